@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no behaviour; its Start and Update are empty.
+/// </summary>
+public class GridView : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// One chunk of a serialized packet; IsDone marks the last chunk.
+/// </summary>
+[Serializable]
+public class LobbyBufferPacket
+{
+    public byte[] Buffer;
+    public bool IsDone;
+}

@@ -1,0 +1,7 @@
+public static class NetworkConnectStateExt
+{
+    public static bool IsInGame(this NetworkConnectState state)
+    {
+        return state == NetworkConnectState.Client || state == NetworkConnectState.Server;
+    }
+}

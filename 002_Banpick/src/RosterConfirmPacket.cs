@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+[System.Serializable]
+public class RosterConfirmPacket: TFMPacket
+{
+    public int NewsID;
+    public List<int> FirstTeam;
+}

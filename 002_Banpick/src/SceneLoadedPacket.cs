@@ -1,0 +1,8 @@
+using Samoyed;
+using System;
+
+[Serializable]
+public class SceneLoadedPacket : TFMPacket
+{
+    public string Scene;
+}
