@@ -70,7 +70,7 @@ public class FileHandler
     /// withSave is ignored here and in the other setters; changes are written to disk only when
     /// SavePrefsObject is called.
     /// </summary>
-    public static void SetPrefsString(string key, string value, bool withSave)
+    public static void SetPrefsString(string key, string value, bool withSave = false)
     {
         PlayerPrefs.SetString(key, value);
     }

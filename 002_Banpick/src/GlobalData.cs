@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Newtonsoft.Json;
 using SFB;
-using Store;
+using static Store;
 
 /// <summary>
 /// Gold earned from one match. It is applied to the day's totals instead of being stored on the

@@ -4,7 +4,7 @@ using System.Text;
 /// <summary>
 /// Provides functionality for converting raw, formatted strings into nested tokens that serve the purpose of textual subsitution.
 /// </summary>
-internal partial class I18nTable
+public partial class I18nTable
 {
     internal class Token
     {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Store;
+using static Store;
 
 /// <summary>
 /// A league built from the team configs, plus sponsor ranges and conditions.

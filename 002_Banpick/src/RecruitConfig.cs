@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Store;
+using static Store;
 
 /// <summary>
 /// One recruit channel. The ranges define the generated athlete, and Cost and Term are the base

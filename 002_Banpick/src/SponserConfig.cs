@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Store;
+using static Store;
 
 /// <summary>
 /// One reward item from a sponsor, identified by type and ID.

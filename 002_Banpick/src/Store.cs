@@ -215,7 +215,7 @@ public class Store {
 		SDK.Instance.WriteFile(name, FileHandler.ReadAllBytes(temp));
 	}
 
-	public T Get<T>(int ID) where T : Savable {
+	public T Get<T>(int ID = 0) where T : Savable {
 		if (!Data.Data.ContainsKey(typeof(T).Name)) {
 			return default(T);
 		}

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Store;
+using static Store;
 
 /// <summary>
 /// Value ranges for one streaming option at each difficulty.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Store;
+using static Store;
 
 /// <summary>
 /// Template for an AI team. The difficulty settings add to the stat and experience rolls.

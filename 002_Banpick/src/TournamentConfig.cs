@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Store;
+using static Store;
 
 /// <summary>
 /// A tournament that splits its teams into four seed groups.

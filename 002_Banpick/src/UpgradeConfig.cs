@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Store;
+using static Store;
 
 /// <summary>
 /// Maps facility upgrades to localisation keys and applies their effects.
