@@ -1,0 +1,107 @@
+// Stand-in for Unity's UnityEngine.Transform and RectTransform: the parent/child tree, sibling order,
+// path Find, and positions as plain values (world position = parent's position + local position;
+// no rotation or scale applied). RectTransform adds the UI layout values and a rect from them.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World = 0, Self = 1 }
+
+    public class Transform : Component, IEnumerable
+    {
+        internal Transform m_Parent;
+        internal List<Transform> m_Children = new List<Transform>();
+        public Vector3 localPosition { get; set; }
+        public Vector3 localScale { get; set; } = Vector3.one;
+        public Vector3 localEulerAngles { get; set; }
+        public Vector3 eulerAngles
+        {
+            get => m_Parent is null ? localEulerAngles : m_Parent.eulerAngles + localEulerAngles;
+            set => localEulerAngles = m_Parent is null ? value : value - m_Parent.eulerAngles;
+        }
+        public Vector3 position
+        {
+            get => m_Parent is null ? localPosition : m_Parent.position + localPosition;
+            set => localPosition = m_Parent is null ? value : value - m_Parent.position;
+        }
+
+        public Transform parent { get => m_Parent; set => SetParent(value); }
+        public Transform root { get { var t = this; while (t.m_Parent is not null) t = t.m_Parent; return t; } }
+        public int childCount => m_Children.Count;
+        public Transform GetChild(int index) => m_Children[index];
+        public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
+
+        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p is not null && p.m_Destroyed) p = null;
+            if (ReferenceEquals(p, m_Parent)) return;
+            for (var a = p; a is not null; a = a.m_Parent) if (ReferenceEquals(a, this)) return;
+            var go = gameObject;
+            bool was = go.activeInHierarchy;
+            var world = position;
+            if (m_Parent is not null) { go.m_Scene = root.gameObject.m_Scene; m_Parent.m_Children.Remove(this); }
+            m_Parent = p;
+            p?.m_Children.Add(this);
+            if (worldPositionStays) position = world;
+            if (was != go.activeInHierarchy) Engine.HierarchyActiveChanged(go, !was);
+        }
+
+        public Transform Find(string n)
+        {
+            var t = this;
+            foreach (var part in n.Split('/'))
+            {
+                t = t.m_Children.Find(c => c.gameObject.name == part);
+                if (t is null) return null;
+            }
+            return t;
+        }
+        public bool IsChildOf(Transform p) { for (var t = this; t is not null; t = t.m_Parent) if (ReferenceEquals(t, p)) return true; return false; }
+
+        List<Transform> Siblings => m_Parent?.m_Children;
+        public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? 0;
+        public void SetSiblingIndex(int index)
+        {
+            var s = Siblings;
+            if (s == null) return;
+            s.Remove(this);
+            s.Insert(Mathf.Clamp(index, 0, s.Count), this);
+        }
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public void Translate(Vector3 translation) => localPosition += translation;
+        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
+    }
+
+    public class RectTransform : Transform
+    {
+        public Vector2 anchoredPosition { get; set; }
+        public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Rect rect
+        {
+            get
+            {
+                var ps = (m_Parent as RectTransform)?.rect.size ?? Vector2.zero;
+                var size = sizeDelta + Vector2.Scale(anchorMax - anchorMin, ps);
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+            }
+        }
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
+            set { var d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); }
+        }
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
+            set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
+        }
+    }
+}
