@@ -11,7 +11,6 @@ namespace UnityEngine.InputSystem
     {
         readonly object m_Value;
         internal InputValue(object value) { m_Value = value; }
-        public object Get() => m_Value;
         public TValue Get<TValue>() where TValue : struct => m_Value is TValue v ? v : default;
         public bool isPressed => m_Value switch { bool b => b, float f => f >= 0.5f, Vector2 v => v.magnitude >= 0.5f, _ => false };
     }

@@ -9,7 +9,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         internal byte[] m_Data = Array.Empty<byte>();
-        public byte[] data => m_Data;
         public string text => Encoding.UTF8.GetString(m_Data);
         public void Dispose() { }
     }
@@ -19,7 +18,6 @@ namespace UnityEngine.Networking
     public class UploadHandler : IDisposable
     {
         internal byte[] m_Data;
-        public byte[] data => m_Data;
         public void Dispose() { }
     }
 
@@ -30,8 +28,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; }
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request) : base(_ => true) { webRequest = request; }
+        internal UnityWebRequestAsyncOperation() : base(_ => true) { }
     }
 
     public class UnityWebRequest : IDisposable
@@ -45,8 +42,6 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler { get; set; }
         public Result result { get; private set; } = Result.InProgress;
         public string error { get; private set; }
-        public long responseCode => 0;
-        public bool isDone => result != Result.InProgress;
         public bool isNetworkError => result == Result.ConnectionError;
         public bool isHttpError => result == Result.ProtocolError;
 
@@ -62,11 +57,10 @@ namespace UnityEngine.Networking
             };
 
         public void SetRequestHeader(string name, string value) => m_Headers[name] = value;
-        public string GetRequestHeader(string name) => m_Headers.TryGetValue(name, out var v) ? v : null;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var op = new UnityWebRequestAsyncOperation(this);
+            var op = new UnityWebRequestAsyncOperation();
             op.m_Step = _ =>
             {
                 result = Result.ConnectionError;

@@ -11,8 +11,6 @@ namespace UnityEngine
         internal GameObject m_GO;
         public GameObject gameObject => m_GO;
         public Transform transform => m_GO?.transform;
-        public string tag { get => m_GO.tag; set => m_GO.tag = value; }
-        public bool CompareTag(string t) => m_GO.tag == t;
 
         public T GetComponent<T>() => m_GO.GetComponent<T>();
         public Component GetComponent(Type type) => m_GO.GetComponent(type);

@@ -51,6 +51,18 @@ namespace UnityEngine
             finally { InFrame = false; }
         }
 
+        // Host-facing: makes a root object a prefab asset. It leaves every scene (scene loads keep it),
+        // runs no messages and is found by no query, as if inactive; Instantiate makes live copies.
+        public static void MakePrefab(GameObject go)
+        {
+            if (go.transform.parent is not null) throw new ArgumentException("A prefab must be a root object.");
+            bool was = go.activeInHierarchy;
+            go.m_IsPrefab = true;
+            go.m_Scene = default;
+            if (was) Engine.HierarchyActiveChanged(go, false);
+        }
+
+        // Frames until the application quits, at most `frames`.
         public static void Run(int frames)
         {
             for (int i = 0; i < frames && !Application.HasQuit; i++) Frame();
@@ -190,9 +202,9 @@ namespace UnityEngine
 
         static void Collect(GameObject go, List<GameObject> into, bool activeOnly)
         {
-            if (activeOnly && !go.m_Active) return;
             into.Add(go);
-            foreach (var ch in go.transform.m_Children) Collect(ch.gameObject, into, activeOnly);
+            foreach (var ch in go.transform.m_Children)
+                if (!activeOnly || ch.gameObject.m_Active) Collect(ch.gameObject, into, activeOnly);
         }
 
         internal static void HierarchyActiveChanged(GameObject go, bool nowActive)
@@ -216,8 +228,9 @@ namespace UnityEngine
 
         internal static void ProcessDestroys()
         {
-            foreach (var d in Destroys.ToArray())
-                if (Time.s_Time >= d.due) { Destroys.Remove(d); DestroyNow(d.obj); }
+            var due = Destroys.FindAll(d => Time.s_Time >= d.due);
+            Destroys.RemoveAll(d => Time.s_Time >= d.due);
+            foreach (var d in due) if (!d.obj.m_Destroyed) DestroyNow(d.obj);
         }
 
         internal static void DestroyNow(Object obj)
@@ -238,11 +251,12 @@ namespace UnityEngine
                         if (b.m_Awoken && !b.m_Destroyed) Send(b, "OnDestroy");
                     }
                     go.transform.m_Parent?.m_Children.Remove(go.transform);
+                    var gone = new HashSet<GameObject>(nodes, ReferenceEqualityComparer.Instance);
+                    Objects.RemoveAll(gone.Contains);
                     foreach (var g in nodes)
                     {
                         g.m_Destroyed = true;
                         foreach (var c in g.m_Components) c.m_Destroyed = true;
-                        Objects.Remove(g);
                     }
                     break;
                 case Transform:

@@ -14,6 +14,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_Active = true;
+        internal bool m_IsPrefab;
         internal Scene m_Scene;
         public string tag = "Untagged";
         public int layer;
@@ -38,7 +39,7 @@ namespace UnityEngine
         public Transform transform => m_Components.Count > 0 ? (Transform)m_Components[0] : null;
         public Scene scene => transform.root.gameObject.m_Scene;
         public bool activeSelf => m_Active;
-        public bool activeInHierarchy => !m_Destroyed && m_Active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !m_Destroyed && m_Active && (transform.parent is null ? !m_IsPrefab : transform.parent.gameObject.activeInHierarchy);
         public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)

@@ -33,7 +33,6 @@ namespace UnityEngine
         static readonly List<KeyCode> s_ToPress = new List<KeyCode>();
 
         public static bool anyKey => s_Held.Count > 0;
-        public static bool anyKeyDown => s_Down.Count > 0;
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World = 0, Self = 1 }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform m_Parent;
@@ -58,7 +56,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public bool IsChildOf(Transform p) { for (var t = this; t is not null; t = t.m_Parent) if (ReferenceEquals(t, p)) return true; return false; }
 
         List<Transform> Siblings => m_Parent?.m_Children;
         public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? 0;
@@ -92,11 +89,6 @@ namespace UnityEngine
                 var size = sizeDelta + Vector2.Scale(anchorMax - anchorMin, ps);
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
-        }
-        public Vector2 offsetMin
-        {
-            get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
-            set { var d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); }
         }
         public Vector2 offsetMax
         {
