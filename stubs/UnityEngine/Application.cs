@@ -39,7 +39,7 @@ namespace UnityEngine
         {
             get
             {
-                s_DataPath ??= Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") ?? Path.Combine(Directory.GetCurrentDirectory(), "UserData");
+                s_DataPath ??= Path.GetFullPath(Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") ?? "UserData");
                 Directory.CreateDirectory(s_DataPath);
                 return s_DataPath;
             }
