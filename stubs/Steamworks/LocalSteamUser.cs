@@ -200,9 +200,10 @@ namespace Steamworks
 
         string PortFile(int port) => Path.Combine(Core.Root, "ports", port.ToString());
 
-        internal T Listen<T>(string kind, int port) where T : SocketManager, new()
+        // A relay socket listens on a virtual port of this user; a normal one on a port of this machine.
+        public T Listen<T>(int port, bool relay = true) where T : SocketManager, new()
         {
-            var m = new T { User = this, Key = kind + port, Port = kind == "ip" ? port : -1 };
+            var m = new T { User = this, Key = (relay ? "relay" : "ip") + port, Port = relay ? -1 : port };
             Listeners[m.Key] = m;
             if (m.Port >= 0)
             {
@@ -221,14 +222,15 @@ namespace Steamworks
         }
 
         // A normal (IP) connect finds the listening user through the port file of this machine.
-        internal T Connect<T>(ulong server, string kind, int port) where T : ConnectionManager, new()
+        public T Connect<T>(SteamId server, int port, bool relay = true) where T : ConnectionManager, new()
         {
-            if (kind == "ip") server = File.Exists(PortFile(port)) ? ulong.Parse(File.ReadAllText(PortFile(port))) : 0;
+            string kind = relay ? "relay" : "ip";
+            if (!relay) server = File.Exists(PortFile(port)) ? ulong.Parse(File.ReadAllText(PortFile(port))) : 0;
             var m = new T();
             var c = NewConn(server);
             c.Client = m;
             m.Connection = new Connection(c.Id);
-            if (server == 0 || !Core.Post(server, new Note { Kind = "sock-connect", Text = kind + port, Conn = c.Id }))
+            if (server.Value == 0 || !Core.Post(server, new Note { Kind = "sock-connect", Text = kind + port, Conn = c.Id }))
             {
                 c.Gone = true;
                 calls.Enqueue(() => m.OnDisconnected(Info(c)));

@@ -26,10 +26,10 @@ namespace Steamworks
 
     public static class SteamNetworkingSockets
     {
-        public static T CreateRelaySocket<T>(int virtualport = 0) where T : SocketManager, new() => SteamClient.Me.Listen<T>("relay", virtualport);
-        public static T CreateNormalSocket<T>(NetAddress address) where T : SocketManager, new() => SteamClient.Me.Listen<T>("ip", address.Port);
-        public static T ConnectRelay<T>(SteamId serverId, int virtualport = 0) where T : ConnectionManager, new() => SteamClient.Me.Connect<T>(serverId, "relay", virtualport);
-        public static T ConnectNormal<T>(NetAddress address) where T : ConnectionManager, new() => SteamClient.Me.Connect<T>(0, "ip", address.Port);
+        public static T CreateRelaySocket<T>(int virtualport = 0) where T : SocketManager, new() => SteamClient.Me.Listen<T>(virtualport);
+        public static T CreateNormalSocket<T>(NetAddress address) where T : SocketManager, new() => SteamClient.Me.Listen<T>(address.Port, false);
+        public static T ConnectRelay<T>(SteamId serverId, int virtualport = 0) where T : ConnectionManager, new() => SteamClient.Me.Connect<T>(serverId, virtualport);
+        public static T ConnectNormal<T>(NetAddress address) where T : ConnectionManager, new() => SteamClient.Me.Connect<T>(0, address.Port, false);
     }
 
     public class SocketManager
