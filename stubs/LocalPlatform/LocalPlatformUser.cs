@@ -74,7 +74,8 @@ namespace LocalPlatform
             string name = Env(nameKey) ?? Environment.UserName;
             uint h = 2166136261;
             foreach (char c in name) h = (h ^ c) * 16777619;
-            return (name, Env(idKey) is string id ? ulong.Parse(id) : idBase + h % 1000000000);
+            if (Env(idKey) is not string id) return (name, idBase + h % 1000000000);
+            return (name, ulong.TryParse(id, out var v) ? v : throw new FormatException($"{idKey} is not a user id: {id}"));
         }
 
         public static void WriteAtomic(string path, byte[] data)
