@@ -129,7 +129,7 @@ public class Store {
 			Add(new BanpickModeData());
 		}
 		
-		Get<PatchOrderData>(0).InitPatchOrder(Get<TodayData>(0), Get<GamePlusData>(0), Config.Game, default(UnityRandom));
+		Get<PatchOrderData>(0)?.InitPatchOrder(Get<TodayData>(0), Get<GamePlusData>(0), Config.Game, default(UnityRandom));
 		foreach (var pair in Data.Data) {
 			foreach (var value in pair.Value) {
 				value?.Init(Config, this);
