@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace Samoyed.UI
+{
+    /// <summary>
+    /// The groups that hold the focus, the last pushed on top. Only the top group is interactable;
+    /// groups pushed as a context (popups, panels over the base screen) make Context non-null.
+    /// Destroyed groups (from an unloaded scene) drop out on their own.
+    /// </summary>
+    public static class FocusStack
+    {
+        class Entry
+        {
+            public CanvasGroup Group;
+            public bool Context;
+        }
+
+        static readonly List<Entry> Entries = new List<Entry>();
+
+        static List<Entry> Alive
+        {
+            get
+            {
+                Entries.RemoveAll(e => !e.Group);
+                return Entries;
+            }
+        }
+
+        public static CanvasGroup Top
+        {
+            get { return Alive.Count > 0 ? Entries[Entries.Count - 1].Group : null; }
+        }
+
+        /// <summary>
+        /// The uppermost open context group, or null when only base screens are on the stack.
+        /// </summary>
+        public static CanvasGroup Context
+        {
+            get { return Alive.LastOrDefault(e => e.Context)?.Group; }
+        }
+
+        /// <summary>
+        /// Shows the group and gives it the focus; the group below stops taking input.
+        /// </summary>
+        public static void Push(CanvasGroup group, bool context = false)
+        {
+            var below = Top;
+            if (below) below.interactable = false;
+            Entries.Add(new Entry { Group = group, Context = context });
+            group.gameObject.SetActive(true);
+            group.interactable = true;
+        }
+
+        /// <summary>
+        /// Removes the top group (hiding it unless told not to) and hands the input back to the one below.
+        /// </summary>
+        public static void Pop(bool deactivate = true)
+        {
+            if (Alive.Count == 0) return;
+            var group = Entries[Entries.Count - 1].Group;
+            Entries.RemoveAt(Entries.Count - 1);
+            group.interactable = false;
+            if (deactivate) group.gameObject.SetActive(false);
+            var top = Top;
+            if (top) top.interactable = true;
+        }
+    }
+}
