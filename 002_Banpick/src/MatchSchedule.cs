@@ -20,7 +20,8 @@ public class MatchSchedule : Savable
     public Dictionary<string, string> MatchInfoParams;
 
     public bool IsPlaying;
-    public int Progress;
+    // How far the fixture has been played, 0 to 1.
+    public float Progress;
     public int BlueScore;
     public int RedScore;
     public int BlueKill;
