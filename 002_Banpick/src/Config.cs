@@ -20,6 +20,7 @@ public class Config : ScriptableObject {
 	public HairConfig Hair;
 	public DifficultySetting Difficulty;
 	public SpecialTrainingConfig SpecialTraining;
+	public StreamingConfig Streaming;
 	public List<RecruitConfig> Recruits = new List<RecruitConfig>();
 	public SponserConfig Sponser;
 	public GiftConfig Gift;

@@ -69,6 +69,11 @@ public static class ListExt {
 		return rand.Range(0, list.Count);
 	}
 
+	// For the files that draw with Unext's UnityRandom.
+	public static int RandomSelectIndex<T>(this IList<T> list, Unext.Core.RandomExt.UnityRandom rand) {
+		return rand.Range(0, list.Count);
+	}
+
 	public static T RandomSelect<T>(this IList<T> list, IRandomInterface rand) {
 		return list[list.RandomSelectIndex(rand)];
 	}
