@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace Samoyed.UI
+{
+    /// <summary>
+    /// The background music: one looping source that lives across scenes; playing the clip that
+    /// already plays leaves it running.
+    /// </summary>
+    public static class AudioHandler
+    {
+        static AudioSource Source;
+
+        public static void PlayBGM(AudioClip clip)
+        {
+            if (!Source)
+            {
+                var obj = new GameObject("BGM");
+                Object.DontDestroyOnLoad(obj);
+                Source = obj.AddComponent<AudioSource>();
+                Source.loop = true;
+            }
+            if (Source.clip == clip && Source.isPlaying) return;
+            Source.clip = clip;
+            Source.Play();
+        }
+    }
+}

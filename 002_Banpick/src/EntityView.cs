@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The art of an entity kind (a champion or what it summons), by the entity's name: the prefab the
+/// field shows, the face and the flip-book frames of the ban/pick screen.
+/// </summary>
+[Serializable]
+public class EntityViewInfo {
+	public string Name;
+	public GameObject ViewPrefab;
+	public Sprite Face;
+	public List<Sprite> Idle = new List<Sprite>();
+	public List<Sprite> BaseAttack = new List<Sprite>();
+}
+
+/// <summary>An entity on the field of a GameView; the view moves it as frames are played.</summary>
+public class EntityView : MonoBehaviour {
+	public EntityViewInfo Info;
+	public int ID;
+	public TeamType Team;
+	public int Hp;
+	public int MaxHp;
+
+	/// <summary>Shows the entity as the frame has it (place, health, action).</summary>
+	public virtual void Apply(EntityFrame frame) {
+		throw new NotImplementedException();
+	}
+}
+
+/// <summary>
+/// A champion on the field: its animators follow the action being played (SpeedBehaviour fits a
+/// clip into ActionPlayingTime), and Stat holds its athlete's numbers in the set so far.
+/// </summary>
+public class ChampionView : EntityView {
+	public Animator EffectRunner;
+	public List<Animator> SubAnimators = new List<Animator>();
+	// How long the current action takes in seconds; below 0 when none is played.
+	public float ActionPlayingTime = -1;
+	public AthleteGameStat Stat = new AthleteGameStat();
+
+	public override void Apply(EntityFrame frame) {
+		throw new NotImplementedException();
+	}
+}

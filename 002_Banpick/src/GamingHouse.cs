@@ -1,0 +1,49 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The team's house on the hub: its places (desks, vases, ...) and the athletes moving between
+/// them; MoveToStadium sends everyone out and fades the screen before the callback.
+/// </summary>
+public class GamingHouse : MonoBehaviour
+{
+    public Image Fade;
+    public Transform Door;
+    public float FadeTime = 1;
+
+    public void MoveToStadium(System.Action done)
+    {
+        StartCoroutine(MoveRoutine(done));
+    }
+
+    IEnumerator MoveRoutine(System.Action done)
+    {
+        Fade.gameObject.SetActive(true);
+        yield return UIAnimations.Ease(0, 1, EasingFunction.Ease.Linear, FadeTime, a => Fade.color = new Color(Fade.color.r, Fade.color.g, Fade.color.b, a));
+        done();
+    }
+}
+
+/// <summary>An athlete of the house: walks to a free place and plays there.</summary>
+public class GamingHouseAthlete : MonoBehaviour
+{
+    public float Speed = 1;
+    public HousePlace Place;
+
+    /// <summary>Walks to the place and uses it (a coroutine).</summary>
+    public IEnumerator Visit(HousePlace place)
+    {
+        throw new NotImplementedException();
+    }
+}
+
+/// <summary>A place in the house an athlete walks to; X is where it stands.</summary>
+public class HousePlace : MonoBehaviour
+{
+    public virtual int X
+    {
+        get { return Mathf.RoundToInt(transform.localPosition.x); }
+    }
+}
