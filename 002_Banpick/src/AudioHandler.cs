@@ -17,7 +17,6 @@ namespace Samoyed.UI
                 var obj = new GameObject("BGM");
                 Object.DontDestroyOnLoad(obj);
                 Source = obj.AddComponent<AudioSource>();
-                Source.loop = true;
             }
             if (Source.clip == clip && Source.isPlaying) return;
             Source.clip = clip;

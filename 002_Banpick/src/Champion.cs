@@ -18,7 +18,8 @@ public class Champion {
 	public readonly int InfoIndex;
 	public readonly TeamType Team;
 	public readonly LinkType Link;
-	protected readonly PatchData Patch;
+	// The champion's balance change in this game: a copy of the career's, which a rule may change.
+	public readonly PatchData Patch;
 
 	public int ID;
 	public AthleteCache Athlete;
@@ -31,7 +32,7 @@ public class Champion {
 	public bool IsDead => Hp <= 0;
 
 	public Champion(Game game, ChampionInfo info, TeamType team, PatchData patch, LinkType link = LinkType.None)
-		: this(game, info, team, Vector2Int.zero, patch, link) {
+		: this(game, info, team, default, patch, link) {
 	}
 
 	public Champion(Game game, ChampionInfo info, TeamType team, Vector2Int position, PatchData patch, LinkType link = LinkType.None) {
@@ -40,17 +41,26 @@ public class Champion {
 		InfoIndex = game.Config.GetChampionIndex(info.Name);
 		Team = team;
 		Position = position;
-		Patch = patch ?? new PatchData(info.Name);
+		Patch = new PatchData(info.Name);
+		if (patch != null) Patch.Add(patch);
 		Link = link;
 		Stat.Champion = info.Name;
 	}
 
 	/// <summary>
-	/// The champion's stats in this game: its info with the career's patch and the game's rule
-	/// applied.
+	/// The champion's stats in this game: its info's with the patch added (AttackSpeed and SkillCool
+	/// stay the frames added to its actions).
 	/// </summary>
 	public PatchData GetPatch() {
-		throw new NotImplementedException();
+		return new PatchData(Info.Name) {
+			Attack = Info.Attack + Patch.Attack,
+			Magic = Info.Magic + Patch.Magic,
+			Defence = Info.Defence + Patch.Defence,
+			MaxHp = Info.MaxHp + Patch.MaxHp,
+			MoveSpeed = Info.MoveSpeed + Patch.MoveSpeed,
+			AttackSpeed = Patch.AttackSpeed,
+			SkillCool = Patch.SkillCool,
+		};
 	}
 
 	public virtual int MoveSpeed { get { return GetPatch().MoveSpeed; } }

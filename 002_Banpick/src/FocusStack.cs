@@ -1,13 +1,12 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
 namespace Samoyed.UI
 {
     /// <summary>
-    /// The groups that hold the focus, the last pushed on top. Only the top group is interactable;
-    /// groups pushed as a context (popups, panels over the base screen) make Context non-null.
-    /// Destroyed groups (from an unloaded scene) drop out on their own.
+    /// The groups that hold the focus, the last pushed on top. Only the top group is interactable.
+    /// The bottom group is the screen's base; anything over it, or a group pushed as a context
+    /// (a popup) even alone, is a context. Destroyed groups (from an unloaded scene) drop out.
     /// </summary>
     public static class FocusStack
     {
@@ -34,11 +33,11 @@ namespace Samoyed.UI
         }
 
         /// <summary>
-        /// The uppermost open context group, or null when only base screens are on the stack.
+        /// The top group when it is a context (a popup or a panel over the base), else null.
         /// </summary>
         public static CanvasGroup Context
         {
-            get { return Alive.LastOrDefault(e => e.Context)?.Group; }
+            get { return Alive.Count > 1 || (Entries.Count == 1 && Entries[0].Context) ? Top : null; }
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Banpick;
 
 /// <summary>
 /// One set of a match as it is simulated: the two sides' champions (each played by an athlete),
@@ -61,7 +62,15 @@ public class Game {
 	/// the first set.
 	/// </summary>
 	public int AddChampion(string name, TeamType team, Athlete athlete, bool isChange = false, PatchData patch = null) {
-		throw new NotImplementedException();
+		var info = Config.GetChampionByName(name);
+		patch = patch ?? Store.Global.Get<ChampionPatch>(0)?.GetPatch(name) ?? new PatchData(name);
+		var champion = new Champion(this, info, team, patch) {
+			ID = Champions.Count,
+			Athlete = new AthleteCache(athlete),
+			IsChange = isChange,
+		};
+		Champions.Add(champion);
+		return champion.ID;
 	}
 
 	public void AddEvent(IGameEvent e) {

@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,17 +25,9 @@ public class GamingHouse : MonoBehaviour
     }
 }
 
-/// <summary>An athlete of the house: walks to a free place and plays there.</summary>
+/// <summary>An athlete of the house (its sprite and animator play at the house's places).</summary>
 public class GamingHouseAthlete : MonoBehaviour
 {
-    public float Speed = 1;
-    public HousePlace Place;
-
-    /// <summary>Walks to the place and uses it (a coroutine).</summary>
-    public IEnumerator Visit(HousePlace place)
-    {
-        throw new NotImplementedException();
-    }
 }
 
 /// <summary>A place in the house an athlete walks to; X is where it stands.</summary>

@@ -20,8 +20,9 @@ public class ViewChampStat : MonoBehaviour
         DefenceInput.text = $"{info.Defence + patch.Defence}";
         HpInput.text = $"{(info.MaxHp + patch.MaxHp) / 10}";
 
-        Action attackAction = info.GetAction("BaseAttack");
-        if (!attackAction) attackAction = info.GetAction<ActionSwitch>("BaseAttack").Actions[0];
+        // A switch of base attacks is timed by its first one.
+        Action attackAction = info.GetAction("BaseAttack") ?? info.GetAction<ActionSwitch>("BaseAttack");
+        if (attackAction is ActionSwitch attackSwitch) attackAction = attackSwitch.Actions[0];
         AttackSpeed.text = $"{attackAction.EndFrame + attackAction.Delay + patch.AttackSpeed}";
         Action skill = info.GetAction("Skill");
         SkillCool.text = skill ? $"{skill.Delay + patch.SkillCool}" : "-";
