@@ -1,14 +1,14 @@
-using System;
 using System.Collections;
 using System.Threading.Tasks;
 using UnityEngine;
 
 /// <summary>
-/// Runs work off the main thread; a coroutine yields the returned routine to wait for it.
+/// Runs work off the main thread; a coroutine yields the returned routine to wait for it. (The
+/// game has a class named Action, hence System.Action.)
 /// </summary>
 public static class BackWorker
 {
-    public static IEnumerator RunInBackground(Action work)
+    public static IEnumerator RunInBackground(System.Action work)
     {
         var task = Task.Run(work);
         while (!task.IsCompleted)

@@ -58,7 +58,6 @@ public class SwapAthletePacket : TFMPacket
 /// </summary>
 public class MatchFlowState
 {
-    public int Team;
     public MatchPhase Phase;
 
     public void RequestSwap(int playerIndex, int from, int to)
