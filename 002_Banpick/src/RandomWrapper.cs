@@ -15,7 +15,6 @@ public interface IRandomInterface {
 /// <summary>
 /// A seeded source, so a draft or a match can be replayed from its seed.
 /// </summary>
-[Serializable]
 public class RandomWrapper : IRandomInterface {
 	private readonly Random random;
 

@@ -18,9 +18,12 @@ public enum StrategyUltTiming {
 	Late,
 }
 
-/// <summary>A team's match plan; None in a part means no order for it.</summary>
+/// <summary>
+/// A team's match plan; None in a part means no order for it. A struct: resetting a team's
+/// plan to default gives all None.
+/// </summary>
 [Serializable]
-public class Strategy {
+public struct Strategy {
 	public StrategyAllyDistance Distance;
 	public StrategyUltCombo Combo;
 	public StrategyUltTiming Timing;

@@ -5,8 +5,8 @@ using System.Linq;
 namespace Banpick
 {
     /// <summary>
-    /// One champion's weights in a linear network: its tier (its own strength) and a weight per
-    /// other champion, scaled by the athlete's attack and defence.
+    /// One champion's weights in a linear network: its tier (its own strength, which scores a
+    /// lone pick) and a weight per other champion, scaled by the athlete's attack and defence.
     /// </summary>
     [Serializable]
     public class ChampSet
@@ -28,7 +28,7 @@ namespace Banpick
 
         public float Score(string target, int atk, int def)
         {
-            return Tier + Weight(target) * Scale(atk, def);
+            return Weight(target) * Scale(atk, def);
         }
 
         /// <summary>The score with no partner: the tier and the mean of the weights.</summary>

@@ -71,8 +71,6 @@ namespace Banpick.ML
 
         static IEnumerable<string> StrategyKeys(Strategy strategy)
         {
-            if (strategy == null)
-                yield break;
             yield return "Distance." + strategy.Distance;
             yield return "Combo." + strategy.Combo;
             yield return "Timing." + strategy.Timing;
