@@ -35,7 +35,7 @@ public class Game {
 	public TeamType Winner;
 
 	public Game(int playerCount, int set, int winMatch, GameConfig config, TeamInfo blue, TeamInfo red,
-		RandomWrapper rand, bool isVisual, GameRule rule = null, Strategy blueStrategy = null, Strategy redStrategy = null) {
+		RandomWrapper rand, bool isVisual, GameRule rule = null, Strategy? blueStrategy = null, Strategy? redStrategy = null) {
 		PlayerCount = playerCount;
 		Set = set;
 		WinMatch = winMatch;
