@@ -1,5 +1,6 @@
 using System;
 using Banpick;
+using New;
 using UnityEngine;
 
 /// <summary>How an entity is bound to another: None for a champion of its own, Summon for one a champion calls up.</summary>
@@ -28,6 +29,7 @@ public class Champion {
 	public AthleteGameStat Stat = new AthleteGameStat();
 
 	public Vector2Int Position;
+	public Vector2Int Spawn;
 	public int Hp;
 	public bool IsDead => Hp <= 0;
 
@@ -66,5 +68,47 @@ public class Champion {
 	public virtual int MoveSpeed { get { return GetPatch().MoveSpeed; } }
 
 	// The share (in percent) of the athlete's speed buff that is added to the move speed.
-	public virtual int MoveSpeedMult { get { throw new NotImplementedException(); } }
+	public virtual int MoveSpeedMult { get { return 100; } }
+
+	// What the game reads while it runs (set up when it starts): the athlete's power and guard in
+	// percent, its speed buffs, the target policy and the state of the current action.
+	public int MaxHp;
+	public int Power = 100;
+	public int Guard = 100;
+	public int Speed;
+	public StatBuff Buff = new StatBuff();
+	public int Vamp;
+	public bool Thorn;
+	public ActionTargetBreaker Breaker;
+	public Champion Target;
+	public Action Doing;
+	public string DoingName;
+	public int DoingStart;
+	// The frame the action lands on.
+	public int DoingFrame;
+	public int AttackReady;
+	public int SkillReady;
+	public int SkillCast = -1;
+	public int StaggerEnd;
+	public int RespawnAt;
+	public int AliveSince;
+	public int Combo;
+	// When each enemy last hit this champion (for assists).
+	public readonly System.Collections.Generic.Dictionary<Champion, int> HitBy = new System.Collections.Generic.Dictionary<Champion, int>();
+
+	public int Move => Mathf.Max(1, MoveSpeed + Buff.MoveSpeed * MoveSpeedMult / 100);
+
+	public float Distance(Champion other) {
+		return Vector2.Distance(new Vector2(Position.x, Position.y), new Vector2(other.Position.x, other.Position.y));
+	}
+
+	public int Range(Action action) {
+		return action.Range > 0 ? action.Range : Info.AttackRange;
+	}
+
+	/// <summary>The base attack to play next: a switch of base attacks is taken in turn.</summary>
+	public Action NextAttack() {
+		var action = Info.GetAction("BaseAttack");
+		return action is ActionSwitch s && s.Actions.Count > 0 ? s.Actions[Combo % s.Actions.Count] : action;
+	}
 }

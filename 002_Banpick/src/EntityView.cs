@@ -25,7 +25,10 @@ public class EntityView : MonoBehaviour {
 
 	/// <summary>Shows the entity as the frame has it (place, health, action).</summary>
 	public virtual void Apply(EntityFrame frame) {
-		throw new NotImplementedException();
+		Hp = frame.Hp;
+		MaxHp = frame.MaxHp;
+		transform.localPosition = new Vector3(frame.X, frame.Y, 0);
+		gameObject.SetActive(frame.Hp > 0);
 	}
 }
 
@@ -39,8 +42,23 @@ public class ChampionView : EntityView {
 	// How long the current action takes in seconds; below 0 when none is played.
 	public float ActionPlayingTime = -1;
 	public AthleteGameStat Stat = new AthleteGameStat();
+	// The action being played, empty when moving or idle.
+	public string Action = "";
 
 	public override void Apply(EntityFrame frame) {
-		throw new NotImplementedException();
+		base.Apply(frame);
+		Stat.Champion = frame.Name;
+		Stat.Kill = frame.Kill;
+		Stat.Death = frame.Death;
+		Stat.Assist = frame.Assist;
+		Stat.Dealing = frame.Dealing;
+		Stat.Damaged = frame.Damaged;
+		ActionPlayingTime = frame.ActionTime;
+		if (frame.Action == Action) return;
+		Action = frame.Action;
+		var state = Action == "" ? "Idle" : Action;
+		foreach (var animator in GetComponentsInChildren<Animator>(true)) {
+			animator.Play(state);
+		}
 	}
 }

@@ -31,6 +31,7 @@ public class EntityFrame {
 	// How long the action takes in seconds, below 0 when there is none.
 	public float ActionTime;
 	public int Dealing;
+	public int Damaged;
 	public int Kill;
 	public int Death;
 	public int Assist;

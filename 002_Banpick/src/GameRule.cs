@@ -22,27 +22,38 @@ public class PatchRule : GameRule {
 	public int Defence;
 
 	public override void Apply(Game game) {
-		throw new NotImplementedException();
+		foreach (var c in game.Champions) {
+			var stat = c.GetPatch();
+			c.Patch.MoveSpeed += MoveSpeed;
+			c.Patch.Attack += stat.Attack * Attack / 100;
+			c.Patch.Magic += stat.Magic * Attack / 100;
+			c.Patch.Defence += stat.Defence * Defence / 100;
+			var attack = c.NextAttack();
+			if (attack) c.Patch.AttackSpeed += (attack.EndFrame + attack.Delay + stat.AttackSpeed) * AttackFrame / 100;
+			var skill = c.Info.GetAction("Skill");
+			if (skill) c.Patch.SkillCool += (skill.Delay + stat.SkillCool) * SkillFrame / 100;
+		}
 	}
 }
 
-/// <summary>Weakens the athletes: their stats count for less in the game.</summary>
+/// <summary>Weakens the athletes: their stats count for a quarter in the game.</summary>
 public class AthleteRule : GameRule {
 	public override void Apply(Game game) {
-		throw new NotImplementedException();
+		game.AthletePower = 25;
 	}
 }
 
-/// <summary>A speed game: a shorter set.</summary>
+/// <summary>A speed game: a set of half the length, where the dead come back sooner.</summary>
 public class SettingRule : GameRule {
 	public override void Apply(Game game) {
-		throw new NotImplementedException();
+		game.Length /= 2;
+		game.RespawnTime /= 2;
 	}
 }
 
 /// <summary>A damage match: the damage dealt decides the set.</summary>
 public class DamageRule : GameRule {
 	public override void Apply(Game game) {
-		throw new NotImplementedException();
+		game.ByDamage = true;
 	}
 }

@@ -25,7 +25,18 @@ public class GameView : MonoBehaviour {
 
 	/// <summary>Takes the game to show and makes the view of each of its champions.</summary>
 	public void Init(Game game) {
-		throw new NotImplementedException();
+		Game = game;
+		foreach (var champion in game.Champions) {
+			var info = Config.GetEntityViewInfo(champion.Info.Name) ?? new EntityViewInfo { Name = champion.Info.Name };
+			var obj = info.ViewPrefab ? Instantiate(info.ViewPrefab, Field) : new GameObject(info.Name);
+			if (!info.ViewPrefab) obj.transform.SetParent(Field, false);
+			var view = obj.GetComponent<EntityView>() ?? obj.AddComponent<ChampionView>();
+			view.Info = info;
+			view.ID = champion.ID;
+			view.Team = champion.Team;
+			view.Hp = view.MaxHp = champion.GetPatch().MaxHp;
+			EntityViews.Add(obj);
+		}
 	}
 
 	public void Subscribe<T>(System.Action<T> handler) where T : IGameEvent {
@@ -65,17 +76,64 @@ public class GameView : MonoBehaviour {
 	/// last one; a match's handler gets every frame and the end.
 	/// </summary>
 	public IEnumerator ViewRoutine(ConcurrentQueue<GameFrameData> queue) {
-		throw new NotImplementedException();
+		var due = 0f;
+		while (true) {
+			yield return null;
+			if (!IsPlay) continue;
+			due += Time.deltaTime * Game.FramePerSecond * PlaySpeed;
+			while (due >= 1) {
+				if (!queue.TryDequeue(out var frame)) {
+					// The simulation is behind: the frame is shown as soon as it is made.
+					due = 1;
+					break;
+				}
+				due -= 1;
+				Show(frame);
+				if (frame.IsEnd) {
+					if (Handler) Handler.EndMatch();
+					yield break;
+				}
+			}
+		}
+	}
+
+	void Show(GameFrameData frame) {
+		var enemy = Handler && Handler.BlueTeam?.ID != NetworkHandler.PlayerIndex ? TeamType.Blue : TeamType.Red;
+		foreach (var entity in frame.Entities) {
+			var obj = EntityViews.Find(v => v && v.GetComponent<EntityView>().ID == entity.ID);
+			if (!obj) continue;
+			var view = obj.GetComponent<EntityView>();
+			// The other side's skill (its ultimate) going off is counted for the match.
+			if (Handler && entity.Team == enemy && entity.Action == "Skill" && view is ChampionView champion && champion.Action != "Skill") {
+				Handler.EnemyUltOn++;
+			}
+			view.Apply(entity);
+		}
+		foreach (var e in frame.Events) {
+			Publish(e);
+		}
+		if (Handler) Handler.HandleFrame(frame.Frame);
 	}
 
 	/// <summary>Keeps the dead champion off the field until it respawns where the event says.</summary>
 	public IEnumerator RespawnRoutine(ChampionView view, RespawnEvent e) {
-		throw new NotImplementedException();
+		if (!view) yield break;
+		view.transform.localPosition = new Vector3(e.X, e.Y, 0);
+		// It comes back growing to its size.
+		yield return UIAnimations.Ease(0, 1, EasingFunction.Ease.EaseOutExpo, 0.3f, s => {
+			if (view) view.transform.localScale = new Vector3(s, s, 1);
+		});
 	}
 
 	/// <summary>Swaps the athletes of two slots of one side, in the game and on the slots.</summary>
 	public void RunSwap(MatchAthleteSlot from, MatchAthleteSlot to) {
-		throw new NotImplementedException();
+		var a = Game.GetChampion(from.ChampionID);
+		var b = Game.GetChampion(to.ChampionID);
+		(a.Athlete, b.Athlete) = (b.Athlete, a.Athlete);
+		(a.IsChange, b.IsChange) = (b.IsChange, a.IsChange);
+		var (id, champion) = (from.ChampionID, from.Champion);
+		from.InitInfo(this, to.ChampionID, to.Champion);
+		to.InitInfo(this, id, champion);
 	}
 
 	/// <summary>Clears the field: every entity view, the subscriptions and the game.</summary>
