@@ -44,10 +44,12 @@ public class BanpickModeData : Savable {
 	}
 }
 
+// The match code names the 1v1 Pve: SingleMatchLobby starts it as SingleMatch and MatchHandler
+// plays it (its one fixture, back to the lobby at the end) as Pve, so they are one type.
 public enum MultiplayType {
 	League,
 	SingleMatch,
-	Pve,
+	Pve = SingleMatch,
 }
 
 /// <summary>What kind of multiplayer game a save belongs to, and its settings.</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 public enum MatchFlowStep
 {
@@ -54,15 +55,117 @@ public class SwapAthletePacket : TFMPacket
 }
 
 /// <summary>
-/// The server's view of one team in today's multiplayer match.
+/// The server's view of one fixture of today's multiplayer matches, shared by its two teams. Each
+/// phase moves on once every connected player of the fixture has reported the step that ends it;
+/// a team nobody plays (a bot, or a player who left) is not waited for.
 /// </summary>
 public class MatchFlowState
 {
-    public MatchPhase Phase;
+    // Seconds the players have to swap athletes before a set starts on its own.
+    public const int SwapSeconds = 30;
 
+    public MatchSchedule Match;
+    public MatchPhase Phase = MatchPhase.Tutorial;
+    public int Set = 1;
+    public float SwapTime;
+
+    // The steps each player reported in this set.
+    private readonly HashSet<(int, MatchFlowStep)> Reports = new HashSet<(int, MatchFlowStep)>();
+
+    // Sides change every set, as in MatchHandler.
+    public TeamInfo BlueTeam => Set % 2 == 0 ? Match.RedTeam : Match.BlueTeam;
+    public TeamInfo RedTeam => Set % 2 == 0 ? Match.BlueTeam : Match.RedTeam;
+
+    private List<int> Players => new[] { Match.BlueTeam.ID, Match.RedTeam.ID }.Where(id => NetworkHandler.Instance.IsConnected(id)).ToList();
+
+    // The step that ends each phase.
+    private static MatchFlowStep EndOf(MatchPhase phase)
+    {
+        switch (phase)
+        {
+            case MatchPhase.Tutorial: return MatchFlowStep.Ready;
+            case MatchPhase.Select: return MatchFlowStep.Banpick;
+            case MatchPhase.BanPick: return MatchFlowStep.Swap;
+            case MatchPhase.Ready: return MatchFlowStep.Game;
+            case MatchPhase.InMatch: return MatchFlowStep.GameEnd;
+            default: return MatchFlowStep.Close;
+        }
+    }
+
+    public void Report(int playerIndex, MatchFlowStep step)
+    {
+        Reports.Add((playerIndex, step));
+        var players = Players;
+        while (players.Count > 0 && players.All(p => Reports.Contains((p, EndOf(Phase)))))
+            Next();
+    }
+
+    private void Next()
+    {
+        switch (Phase)
+        {
+            case MatchPhase.Tutorial:
+                Phase = MatchPhase.Select;
+                Send(new MatchStartSelectPacket());
+                break;
+            case MatchPhase.Select:
+                Phase = MatchPhase.BanPick;
+                Send(new MatchStartBanpickPacket
+                {
+                    BlueOrder = BlueTeam.Athletes.Select(a => a.ID).ToList(),
+                    RedOrder = RedTeam.Athletes.Select(a => a.ID).ToList()
+                });
+                break;
+            case MatchPhase.BanPick:
+                Phase = MatchPhase.Ready;
+                SwapTime = SwapSeconds;
+                Send(new MatchTimePacket { Time = SwapSeconds });
+                break;
+            case MatchPhase.Ready:
+                Phase = MatchPhase.InMatch;
+                Send(new MatchStartPacket());
+                break;
+            case MatchPhase.InMatch:
+                Phase = MatchPhase.EndMatch;
+                Send(new MatchGameEndPacket());
+                break;
+            default:
+                // The next set starts over from the athlete select.
+                Reports.Clear();
+                Set++;
+                Phase = MatchPhase.Select;
+                Send(new MatchStartSelectPacket());
+                break;
+        }
+    }
+
+    // Counts the swap time down: every second the players see it, at zero the set starts.
+    public void Tick(float deltaTime)
+    {
+        if (Phase != MatchPhase.Ready)
+            return;
+        int before = (int)Math.Ceiling(SwapTime);
+        SwapTime -= deltaTime;
+        int left = Math.Max(0, (int)Math.Ceiling(SwapTime));
+        if (left == before)
+            return;
+        Send(new MatchTimePacket { Time = left });
+        if (left == 0)
+            Next();
+    }
+
+    // A player swaps two of their athletes in the swap time; both players see it.
     public void RequestSwap(int playerIndex, int from, int to)
     {
-        throw new NotImplementedException();
+        if (Phase != MatchPhase.Ready)
+            return;
+        Send(new OnAthleteSwapPacket { Team = playerIndex, From = from, To = to });
+    }
+
+    private void Send<T>(T packet) where T : TFMPacket
+    {
+        foreach (var player in Players)
+            NetworkHandler.Instance.SendToPlayer(player, packet);
     }
 }
 
@@ -76,13 +179,38 @@ public class MatchFlowHandler
 
     private readonly Dictionary<int, MatchFlowState> States = new Dictionary<int, MatchFlowState>();
 
+    // Today's fixtures: the 1v1's one match, or the league's matches of the day.
     public void InitMatchFlow()
     {
-        throw new NotImplementedException();
+        States.Clear();
+        var today = Store.Global.Get<TodayData>(0);
+        var matches = Store.Global.Get<MultiplayData>(0).Type == MultiplayType.Pve
+            ? new List<MatchSchedule> { Store.Global.Get<MatchSchedule>(0) }
+            : Store.Global.Query<MatchSchedule>(m => m.Date.Season == today.Time.Season && m.Date.Day == today.Time.Day);
+        foreach (var match in matches)
+        {
+            var state = new MatchFlowState { Match = match };
+            States[match.BlueTeam.ID] = state;
+            States[match.RedTeam.ID] = state;
+        }
     }
 
     public MatchFlowState GetStateByTeam(int team)
     {
         return States[team];
+    }
+
+    public void Tick(float deltaTime)
+    {
+        foreach (var state in States.Values.Distinct().ToList())
+            state.Tick(deltaTime);
+    }
+
+    [SubscribePacket]
+    public static void OnProcess(MatchFlowProcessPacket packet)
+    {
+        if (NetworkHandler.Instance.State != NetworkConnectState.Server || !Instance.States.TryGetValue(packet.PlayerIndex, out var state))
+            return;
+        state.Report(packet.PlayerIndex, packet.Step.Item1);
     }
 }

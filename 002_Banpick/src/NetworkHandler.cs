@@ -2,8 +2,11 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// None is a game with no session, as a single-player career is; the match code names the same
-/// state Offline. Server and Client are the two ends of a multiplayer session.
+/// None is a game with no session: a single-player career, which never needs a platform
+/// connection. The match code names that state Offline and the career code None (TodayData's
+/// championship days, StadiumView), so both names must mean the one state: a separate Offline
+/// that nothing sets would send a single-player match down the network path. Server and Client
+/// are the two ends of a multiplayer session.
 /// </summary>
 public enum NetworkConnectState
 {
@@ -43,10 +46,20 @@ public class NetworkHandler : MonoBehaviour
         PacketHandler.Init();
     }
 
+    // The platform's matchmaking handler starts listening once, after every Awake of the scene
+    // (the platform's handler sets SDK.Matchmaking in its own Awake).
+    private void Start()
+    {
+        if (Instance == this)
+            SDK.Matchmaking?.Init();
+    }
+
     private void Update()
     {
         if (State.IsInGame())
             SDK.Matchmaking.ReceivePacket();
+        if (State == NetworkConnectState.Server)
+            MatchFlowHandler.Instance.Tick(Time.deltaTime);
     }
 
     public void OpenServer(bool isLocal = false)

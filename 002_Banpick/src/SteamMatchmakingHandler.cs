@@ -311,7 +311,7 @@ public class SteamMatchmakingHandler : MonoBehaviour, IMatchmakingSDK
 
         // Run blocks, so it gets its own thread. SocketManager must be assigned before this thread
         // starts.
-        ServerWorker = new Thread(() => SocketManager.Run());
+        ServerWorker = new Thread(() => { try { SocketManager.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
         ServerWorker.Start();
 
         return;
@@ -323,8 +323,8 @@ public class SteamMatchmakingHandler : MonoBehaviour, IMatchmakingSDK
             return;
 
         SocketManager.Close();
-        // Close runs before Abort so connections shut down while the worker is still alive.
-        ServerWorker.Abort();
+        // Close runs before the worker is stopped so connections shut down while it is still alive.
+        ServerWorker.Interrupt();
 
         SocketManager = null;
         ServerWorker = null;
@@ -345,7 +345,7 @@ public class SteamMatchmakingHandler : MonoBehaviour, IMatchmakingSDK
             ConnectionManager = SteamNetworkingSockets.ConnectRelay<TFMConnectionManager>(serverId, 0);
         }
 
-        ConnectWorker = new Thread(() => ConnectionManager.Run());
+        ConnectWorker = new Thread(() => { try { ConnectionManager.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
         ConnectWorker.Start();
     }
 
@@ -356,7 +356,7 @@ public class SteamMatchmakingHandler : MonoBehaviour, IMatchmakingSDK
 
         ConnectionManager.Close();
         // Same order as CloseServer: close the connection first, then stop its worker.
-        ConnectWorker.Abort();
+        ConnectWorker.Interrupt();
 
         ConnectionManager = null;
         ConnectWorker = null;
