@@ -21,6 +21,7 @@ namespace Steamworks
         public Action<Lobby> DataChanged, Entered;
         public Action<Result, Lobby> Created;
         public Action<SteamId> P2PRequest;
+        public Action<Lobby, SteamId> JoinRequested;
 
         readonly ConcurrentQueue<Action> calls = new ConcurrentQueue<Action>();
         readonly object gate = new object();
@@ -68,6 +69,8 @@ namespace Steamworks
                 case "left": calls.Enqueue(() => MemberLeft?.Invoke(lobby, who)); break;
                 case "chat": calls.Enqueue(() => Chat?.Invoke(lobby, who, n.Text)); break;
                 case "data": calls.Enqueue(() => DataChanged?.Invoke(lobby)); break;
+                // There is no friends list to click "join" in: an invite is taken up as it arrives.
+                case "invite": calls.Enqueue(() => JoinRequested?.Invoke(lobby, n.From)); break;
                 case "p2p":
                     if (accepted.Contains(n.From)) ready.Add((n.From, n.Channel, n.Data));
                     else
@@ -118,6 +121,8 @@ namespace Steamworks
             if (r == RoomEnter.Success) calls.Enqueue(() => Entered?.Invoke(new Lobby(id, this)));
             return r;
         }
+
+        public bool Invite(SteamId friend, SteamId lobby) => Core.Post(friend, new Note { Kind = "invite", Lobby = lobby });
 
         public LobbyQuery LobbyList => new LobbyQuery(this, new List<(string, string)>());
 

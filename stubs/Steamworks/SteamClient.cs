@@ -1,7 +1,8 @@
 // Stand-in for the Steamworks API (Facepunch.Steamworks): SteamClient signs in a local user, name from the
 // setting STEAM_USER_NAME (default the OS user name) and id from STEAM_USER_ID (default derived from the
 // name); the static classes here act as that user (see LocalSteamUser). There is no overlay and no
-// on-screen keyboard: those calls report that nothing was shown.
+// on-screen keyboard: the invite overlay takes the friend's id from a setting or standard input, the
+// keyboard reports that nothing was shown.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -49,6 +50,7 @@ namespace Steamworks
             var user = new LocalSteamUser(id, name);
             SteamMatchmaking.Bind(user);
             user.P2PRequest = u => SteamNetworking.OnP2PSessionRequest?.Invoke(u);
+            user.JoinRequested = (l, f) => SteamFriends.JoinRequested(l, f);
             User = user;
             Console.WriteLine($"[Steam] signed in as {name} ({id}), app {appid}");
             if (asyncCallbacks)
@@ -73,8 +75,20 @@ namespace Steamworks
     {
         public static event Action<Data.Lobby, SteamId> OnGameLobbyJoinRequested;
 
-        public static void OpenGameInviteOverlay(SteamId lobby) =>
-            Console.WriteLine($"[Steam] no overlay here: the invite dialog for lobby {lobby} is not shown");
+        internal static void JoinRequested(Data.Lobby lobby, SteamId friend) => OnGameLobbyJoinRequested?.Invoke(lobby, friend);
+
+        // There is no overlay: the friend to invite is the Steam id in the setting STEAM_INVITE or, when it is
+        // unset, one line read from standard input; an empty answer invites nobody.
+        public static void OpenGameInviteOverlay(SteamId lobby)
+        {
+            var friend = Environment.GetEnvironmentVariable("STEAM_INVITE");
+            if (friend == null)
+            {
+                Console.WriteLine($"[Steam] invite to lobby {lobby}: friend's Steam id?");
+                friend = Console.In.ReadLine();
+            }
+            if (ulong.TryParse(friend?.Trim(), out var id)) SteamClient.Me.Invite(id, lobby);
+        }
     }
 
     public enum GamepadTextInputMode { Normal, Password }
