@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Steamworks;
 using UnityEngine;
@@ -79,6 +82,89 @@ public class NetworkTests : IDisposable
         worker.Start();
         Until(() => SDK.Matchmaking.ConnectedCount == 1);
         return (guest, client, worker);
+    }
+
+    // A client end that keeps what the server sent it instead of handling it.
+    class Spy : TFMConnectionManager
+    {
+        public readonly ConcurrentQueue<TFMPacket> Got = new ConcurrentQueue<TFMPacket>();
+        public override void OnMessage(IntPtr data, int size, long n, long t, int ch)
+        {
+            var bytes = new byte[size];
+            System.Runtime.InteropServices.Marshal.Copy(data, bytes, 0, size);
+            Got.Enqueue((TFMPacket)new BinaryFormatter().Deserialize(new MemoryStream(bytes)));
+        }
+        public List<TFMPacket> Take() { var l = new List<TFMPacket>(); while (Got.TryDequeue(out var p)) l.Add(p); return l; }
+    }
+
+    // What the client got, once nothing more comes for a while.
+    static List<TFMPacket> Received(Spy client)
+    {
+        for (int i = 0; i < 50; i++) { EngineLoop.Frame(); Thread.Sleep(2); }
+        return client.Take();
+    }
+
+    [Fact]
+    public void MatchFlowWaitsForItsConnectedPlayersAndTheSwapTimeStartsTheSet()
+    {
+        Host();
+        SingleMatchStore();
+        // The host (team 0) watches: today's fixture is the guest (team 1) against a bot (team 2).
+        var bot = new TeamInfo();
+        Store.Global.Add(bot);
+        var guestTeam = Store.Global.Get<TeamInfo>(1);
+        foreach (var team in new[] { guestTeam, bot })
+            for (int i = 0; i < 2; i++)
+            {
+                var a = new Athlete(false, new AthleteStat { Exp = new List<ChampionExp>() }, new RandomWrapper(i));
+                Store.Global.Add(a);
+                team.Athletes.Add(a);
+            }
+        Store.Global.Get<MatchSchedule>(0).BlueTeam = bot;
+        var net = NetworkHandler.Instance;
+        net.OpenServer();
+        var guest = new LocalSteamUser(GuestId, "Guest", Dir);
+        var client = guest.Connect<Spy>(HostId, 0);
+        var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
+        worker.Start();
+        Until(() => SDK.Matchmaking.ConnectedCount == 1);
+        MatchFlowHandler.Instance.InitMatchFlow();
+        var flow = MatchFlowHandler.Instance.GetStateByTeam(2);
+
+        List<TFMPacket> Step(MatchFlowStep step, MatchPhase then)
+        {
+            client.SendPacket(new MatchFlowProcessPacket { Step = (step, 0) });
+            Until(() => flow.Phase == then && client.Got.Count > 0);
+            return Received(client);
+        }
+        Assert.IsType<MatchStartSelectPacket>(Step(MatchFlowStep.Ready, MatchPhase.Select).Single());
+        var order = (MatchStartBanpickPacket)Step(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
+        Assert.Equal(bot.Athletes.Select(a => a.ID), order.BlueOrder);
+        Assert.Equal(guestTeam.Athletes.Select(a => a.ID), order.RedOrder);
+
+        // Swaps count only in the swap time, and both sides of the fixture see them.
+        client.SendPacket(new RequestAthleteSwapPacket { From = 1, To = 2 });
+        var got = Step(MatchFlowStep.Swap, MatchPhase.Ready);
+        client.SendPacket(new RequestAthleteSwapPacket { From = 3, To = 4 });
+        Until(() => client.Got.Any(p => p is OnAthleteSwapPacket));
+        got.AddRange(Received(client));
+        var swap = (OnAthleteSwapPacket)got.Single(p => p is OnAthleteSwapPacket);
+        Assert.Equal((1, 3, 4), (swap.Team, swap.From, swap.To));
+
+        // Nobody pressed start: the time runs out, counted down every second, and the set starts.
+        EngineLoop.Run(30 * 60);
+        Until(() => client.Got.Any(p => p is MatchStartPacket));
+        got.AddRange(Received(client));
+        Assert.Equal(Enumerable.Range(0, 31).Reverse(), got.OfType<MatchTimePacket>().Select(p => p.Time));
+        Assert.Equal(MatchPhase.InMatch, flow.Phase);
+
+        // After the set the next one starts from the athlete select, sides changed.
+        Assert.IsType<MatchGameEndPacket>(Step(MatchFlowStep.GameEnd, MatchPhase.EndMatch).Single());
+        Assert.IsType<MatchStartSelectPacket>(Step(MatchFlowStep.Close, MatchPhase.Select).Single());
+        order = (MatchStartBanpickPacket)Step(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
+        Assert.Equal(guestTeam.Athletes.Select(a => a.ID), order.BlueOrder);
+        net.CloseServer();
+        worker.Interrupt();
     }
 
     [Fact]
