@@ -25,12 +25,12 @@ namespace UnityEngine
 
     public class Application
     {
-        static string s_DataPath;
+        static string s_DataPath, s_StreamingPath;
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool HasQuit { get; internal set; }
         public static string version => Environment.GetEnvironmentVariable("APP_VERSION") ?? "1.0.0";
-        public static string streamingAssetsPath =>
+        public static string streamingAssetsPath => s_StreamingPath ??
             Environment.GetEnvironmentVariable("STREAMING_ASSETS_PATH") ?? Path.Combine(Directory.GetCurrentDirectory(), "StreamingAssets");
         public static SystemLanguage systemLanguage =>
             Enum.TryParse(Environment.GetEnvironmentVariable("SYSTEM_LANGUAGE"), true, out SystemLanguage l) ? l : SystemLanguage.English;
@@ -51,6 +51,9 @@ namespace UnityEngine
             s_DataPath = Path.GetFullPath(path);
             PlayerPrefs.Reset();
         }
+
+        // Host-facing: where the streaming assets are (the player points it at the game's data folder).
+        public static void SetStreamingAssetsPath(string path) => s_StreamingPath = Path.GetFullPath(path);
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
