@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 public enum ChampionCategory {
 	Melee,
@@ -32,6 +33,8 @@ public class ChampionInfo {
 	public int Defence;
 	public int MoveSpeed;
 	public int AttackRange;
+	// Kinds of action (ActionSwitch) are named by "$type" in the data.
+	[JsonProperty(ItemTypeNameHandling = TypeNameHandling.Auto)]
 	public Dictionary<string, Action> Actions = new Dictionary<string, Action>();
 
 	public Action GetAction(string name) {

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>How a simulated game runs: frames per second and its length in seconds.</summary>
+/// <summary>How a simulated game runs: frames per second and its regular length, in frames.</summary>
 [Serializable]
 public class GameSetting {
-	public float FramePerSecond;
-	public float GameLength;
+	public int FramePerSecond;
+	public int GameLength;
 }
 
 /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 
 /// <summary>
@@ -20,6 +21,8 @@ public class ItemConfig {
 
 [Serializable]
 public class ItemOption {
+	// The option's kind is named by "$type" in the data.
+	[JsonProperty(TypeNameHandling = TypeNameHandling.Auto)]
 	public ItemOptionConfig Data;
 }
 
