@@ -26,6 +26,10 @@ public static class I18n {
 			var language = FileHandler.GetPrefsString("Language", "en");
 			if (info == null || info.Language != language) {
 				info = Load(language);
+				var renames = Store.Global?.Get<NameData>(0);
+				if (renames != null) {
+					info.Table.SetRenames(renames.Names);
+				}
 			}
 			return info;
 		}

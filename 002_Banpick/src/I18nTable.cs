@@ -14,11 +14,14 @@ public partial class I18nTable
     readonly Dictionary<string, string> texts;
     readonly Dictionary<string, Token> parsed = new Dictionary<string, Token>();
     public readonly List<string> Names;
+    // The language's own names, under the career's renames.
+    readonly List<string> baseNames;
 
     public I18nTable(Dictionary<string, string> texts, List<string> names)
     {
         this.texts = texts;
         Names = names;
+        baseNames = new List<string>(names);
     }
 
     /// <summary>Reads a language file: nested objects and lists, and a "names" list.</summary>
@@ -100,13 +103,33 @@ public partial class I18nTable
         return size;
     }
 
-    /// <summary>Gives a name token a new name.</summary>
+    /// <summary>Gives a name token a new name, kept in the career's NameData.</summary>
     public void ChangeName(string name, string newName)
     {
         var index = NameIndex(name);
         if (index >= 0)
         {
             Names[index] = newName;
+            var data = Store.Global?.Get<NameData>(0);
+            if (data != null)
+            {
+                data.Names[name] = newName;
+            }
+        }
+    }
+
+    /// <summary>The language's names with a career's renames laid over them.</summary>
+    public void SetRenames(Dictionary<string, string> renames)
+    {
+        Names.Clear();
+        Names.AddRange(baseNames);
+        foreach (var pair in renames)
+        {
+            var index = NameIndex(pair.Key);
+            if (index >= 0)
+            {
+                Names[index] = pair.Value;
+            }
         }
     }
 

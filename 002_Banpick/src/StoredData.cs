@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 // Records a career keeps under its own kind; no state of their own is read by the game yet.
@@ -7,11 +8,20 @@ public class KeepData : Savable {
 }
 
 [Serializable]
-public class NameData : Savable {
+public class UIData : Savable {
 }
 
+/// <summary>
+/// The names the player gave athletes, by name token ("`12"); laid over the language's names
+/// when the career is loaded or started.
+/// </summary>
 [Serializable]
-public class UIData : Savable {
+public class NameData : Savable {
+	public Dictionary<string, string> Names = new Dictionary<string, string>();
+
+	public override void Init(Config config, Store store) {
+		I18n.Info.Table.SetRenames(Names);
+	}
 }
 
 /// <summary>How often a champion was picked, for the season's news.</summary>

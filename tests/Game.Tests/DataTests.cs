@@ -24,6 +24,143 @@ public class DataTests
 
     static Config LoadConfig() => JsonConvert.DeserializeObject<Config>(File.ReadAllText(Path.Combine(DataDir, "Config.json")));
 
+    public DataTests()
+    {
+        EngineLoop.Reset();
+        var dir = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Application.SetPersistentDataPath(dir);
+        FileHandler.PersistentDataPath = dir;
+        Store.Global = null;
+    }
+
+    // A store on the shipped config with no career, for the draft classes (they read the config through it).
+    static Config BareStore()
+    {
+        var config = LoadConfig();
+        Store.Global = new Store(config, "", new RandomWrapper(1), false);
+        return config;
+    }
+
+    static Athlete MakeAthlete(int attack, int defence, params (string, int)[] champs) => new Athlete(false, new AthleteStat
+    {
+        Attack = ExpValue.ByStatValue(attack),
+        Defence = ExpValue.ByStatValue(defence),
+        Exp = champs.Select(c => new ChampionExp(c.Item1, ExpValue.ByChampValue(c.Item2))).ToList()
+    }, new RandomWrapper(2));
+
+    [Fact]
+    public void I18nTableFillsSlotsFromParametersKeysAndNames()
+    {
+        var table = I18nTable.FromJson(@"{""news"":{""start"":""{coach} leads {name} ({missing})"",""ref"":""see {news.word}"",""word"":""Word""},
+            ""team"":{""t0"":""River Foxes""},""credit"":[{""contents"":[""a"",""b"",""c""]}],""names"":[""KaVel"",""Rono""]}");
+        var param = new Dictionary<string, string> { { "coach", "`1" }, { "name", "team.t0" } };
+        // A parameter that is a key or a name token is translated; an unknown slot stays as it is.
+        Assert.Equal("Rono leads River Foxes ({missing})", table.Get("news.start", param));
+        // A slot with no parameter takes the text of the key it names.
+        Assert.Equal("see Word", table.Get("news.ref"));
+        Assert.Equal("no.such.key", table.Get("no.such.key"));
+        // A label's text that is no key is taken as the raw text.
+        Assert.Equal("Kavel is here", new I18nString("{who} is here", table, false).Build(new Dictionary<string, string> { { "who", "Kavel" } }));
+        Assert.Equal(3, table.GetSize("credit[0].contents"));
+        Assert.Equal("b", table.Get("credit[0].contents[1]"));
+        table.ChangeName("`0", "Renamed");
+        Assert.Equal("Renamed", table.Get("`0"));
+        table.SetRenames(new Dictionary<string, string>());
+        Assert.Equal("KaVel", table.Get("`0"));
+    }
+
+    [Fact]
+    public void MonteBanPickAndMtcsRecommendLegalMoves()
+    {
+        var config = BareStore();
+        var rand = new RandomWrapper(3);
+        var pool = config.Game.GetChampionsByPatch(1);
+        var engines = new IBanPick[]
+        {
+            new MonteBanPick(new MultiNetwork(), config.Game, 1, new RandomWrapper(4), 0, 200),
+            new MtcsBanPick(new PredictionModel(), config.Game, 1, new RandomWrapper(5), new List<int>(), new List<int>(), 0, 0.4f, 200),
+        };
+        foreach (var engine in engines)
+        {
+            for (var i = 0; i < 2; i++)
+            {
+                engine.Add(MakeAthlete(20, 20, (pool[i].Name, 5)), TeamType.Blue);
+                engine.Add(MakeAthlete(20, 20, (pool[i + 2].Name, 5)), TeamType.Red);
+            }
+            // Blue may not pick the first eight champions of the pool (a fearless rule).
+            foreach (var barred in pool.Take(8))
+                engine.BlueBan(barred);
+            var banned = new List<ChampionInfo>();
+            foreach (var team in new[] { TeamType.Blue, TeamType.Red })
+            {
+                var ban = engine.RecommendBan(team, false, -1, false);
+                Assert.Contains(ban, pool);
+                Assert.DoesNotContain(ban, banned);
+                engine.Ban(ban);
+                banned.Add(ban);
+            }
+            var pick = engine.RecommendPick(TeamType.Blue, false, -1, false);
+            Assert.Contains(pick, pool.Skip(8));
+            Assert.DoesNotContain(pick, banned);
+        }
+    }
+
+    [Fact]
+    public void GetBestGivesEachAthleteTheChampionItKnows()
+    {
+        var config = BareStore();
+        var engine = new MonteBanPick(new Network(), config.Game, 1, new RandomWrapper(6), 0, 10);
+        var archerPlayer = MakeAthlete(20, 20, ("Archer", 12));
+        var knightPlayer = MakeAthlete(20, 20, ("Knight", 12));
+        engine.Add(archerPlayer, TeamType.Blue);
+        engine.Add(knightPlayer, TeamType.Blue);
+        engine.Pick(config.Game.GetChampionByName("Knight"), TeamType.Blue, archerPlayer);
+        engine.Pick(config.Game.GetChampionByName("Archer"), TeamType.Blue, knightPlayer);
+        var best = engine.GetBest(TeamType.Blue);
+        Assert.Equal("Archer", best.Single(p => p.Athlete == archerPlayer).Champ.Name);
+        Assert.Equal("Knight", best.Single(p => p.Athlete == knightPlayer).Champ.Name);
+    }
+
+    static (List<PickInfo>, List<PickInfo>) Draft(Config config, int blueStat, int redStat, params string[] champs)
+    {
+        var blue = champs.Take(2).Select(c => new PickInfo(new AthleteCache(MakeAthlete(blueStat, blueStat, (c, 5))), config.Game.GetChampionIndex(c))).ToList();
+        var red = champs.Skip(2).Select(c => new PickInfo(new AthleteCache(MakeAthlete(redStat, redStat, (c, 5))), config.Game.GetChampionIndex(c))).ToList();
+        return (blue, red);
+    }
+
+    [Fact]
+    public void LinearNetworkAdjustMovesScoresTowardTheResult()
+    {
+        var config = BareStore();
+        var (blue, red) = Draft(config, 20, 20, "Knight", "Cleric", "Archer", "Wizard");
+        var network = new LinearNetwork();
+        float blueBefore = network.GetWeightSum(blue, red), redBefore = network.GetWeightSum(red, blue);
+        network.Adjust(blue, red, 20, 0);
+        float blueAfter = network.GetWeightSum(blue, red), redAfter = network.GetWeightSum(red, blue);
+        Assert.InRange(blueAfter, blueBefore + 0.01f, 20);
+        Assert.InRange(redAfter, 0, redBefore - 0.01f);
+        Assert.True(network.GetWeightDiff(blue, red) > 0);
+    }
+
+    [Fact]
+    public void PredictionModelLoadsShippedFilesAndLearns()
+    {
+        var config = BareStore();
+        byte[] Read(int n) => File.ReadAllBytes(Path.Combine(DataDir, $"Model{n}.json"));
+        PredictionModel.SetRawData(Read(2), Read(3), Read(4));
+        var model = new PredictionModel();
+        var (blue, red) = Draft(config, 40, 20, "Knight", "Cleric", "Archer", "Wizard");
+        var strategy = new Strategy();
+        var before = model.Predict(blue, red, strategy, strategy);
+        // The stronger side is favoured before any game is seen.
+        Assert.InRange(before, 0.5f, 1f);
+        model.Fit(blue, red, 0, 3, strategy, strategy);
+        Assert.True(model.Predict(blue, red, strategy, strategy) < before);
+        // A new model starts again from the loaded weights.
+        Assert.Equal(before, new PredictionModel().Predict(blue, red, strategy, strategy), 4);
+    }
+
     [Fact]
     public void ShippedConfigHasWhatTheJobsRead()
     {
