@@ -17,8 +17,17 @@ public class LeagueInfo : Savable
     public RangeInfo Sponser;
     public int MaxFirstCount;
 
+    // The league's search depth for the AI's drafts grows with its level, up to the worlds'.
     public virtual Competition CreateCompetition(int season)
     {
-        throw new NotImplementedException();
+        var league = new League
+        {
+            Info = this,
+            Season = season,
+            Teams = new List<TeamInfo>(this.Teams),
+            BanpickDepth = Store.Global.Config.Worlds.NormalBanpickDepth * this.Level / 4,
+        };
+        league.Init();
+        return league;
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// A team's end of season: the competition it played, its winner and runner-up, the top killer
@@ -33,9 +34,33 @@ public class SeasonResult
     public int KillGold;
     public int AssistGold;
 
-    // Fills the winners and prizes from the finished competition.
+    // Fills the winners and prizes from the finished competition. A title is worth ten matches'
+    // gold and an item of the competition's level, second place half the gold and an item a level
+    // lower, the most kills and the most assists two matches' gold each.
     public void CreateSeasonResult(Competition competition)
     {
-        throw new NotImplementedException();
+        var gold = competition.Info.GoldBase;
+        this.Winner = competition.Winner;
+        this.Second = competition.Second;
+        var kill = competition.PlayerResults.OrderByDescending(p => p.Kill).First().Athlete;
+        var assist = competition.PlayerResults.OrderByDescending(p => p.Assist).First().Athlete;
+        this.MostKill = kill;
+        this.MostKillTeam = kill.Team;
+        this.MostAssist = assist;
+        this.MostAssistTeam = assist.Team;
+
+        this.WinnerGold = gold * 10;
+        this.SecondGold = gold * 5;
+        this.KillGold = gold * 2;
+        this.AssistGold = gold * 2;
+        var level = Math.Clamp(competition.Info.Level, 1, 4);
+        (this.WinnerItemType, this.WinnerItemID) = Item(level);
+        (this.SecondItemType, this.SecondItemID) = Item(Math.Max(1, level - 1));
+    }
+
+    static (int, int) Item(int level)
+    {
+        var item = Store.Global.Config.Items.SelectMany(i => i).Where(i => i.Level == level).ToList().RandomSelect(new UnityRandom());
+        return (item.Type, item.ID);
     }
 }

@@ -61,7 +61,9 @@ namespace TFM
 
     /// <summary>
     /// What a sponsor asks of the team this season: the condition of config key Key with the
-    /// target Value.
+    /// target Value. Keys: win, win_set, win_streak, kill, champion (different champions picked)
+    /// ask for at least Value by the league's end; lose and death allow at most Value; rank asks
+    /// for a final rank of Value or better.
     /// </summary>
     [Serializable]
     public class SponserCondition
@@ -72,7 +74,25 @@ namespace TFM
         // Succeed or Failed once the team's ConditionStat decides it, None until then.
         public SponserState State(int teamID)
         {
-            throw new NotImplementedException();
+            var stat = Store.Global.Get<TodayData>(teamID).NowSeasonStat;
+            int most = this.Key == "lose" ? stat.Lose : this.Key == "death" ? stat.Death : this.Key == "rank" ? stat.Rank : -1;
+            if (most >= 0)
+            {
+                if (this.Key == "rank" && !stat.LeagueEnd)
+                {
+                    return SponserState.None;
+                }
+                return most > this.Value ? SponserState.Failed : stat.LeagueEnd ? SponserState.Succeed : SponserState.None;
+            }
+            int least = this.Key switch
+            {
+                "win" => stat.Win,
+                "win_set" => stat.WinSet,
+                "win_streak" => stat.NowWinStreak,
+                "kill" => stat.Kill,
+                _ => stat.Picks.Count,
+            };
+            return least >= this.Value ? SponserState.Succeed : stat.LeagueEnd ? SponserState.Failed : SponserState.None;
         }
     }
 
@@ -89,10 +109,24 @@ namespace TFM
         public SponserCondition Condition;
         public SponserState State;
 
-        // level: 2 hard, 1 normal, 0 easy.
+        // level: 2 hard, 1 normal, 0 easy. The pay comes from the ranges of the player's league and
+        // grows by half for each level; a hard sponsor adds one of its items.
         public static Sponser Generate(Config config, string key, string conditionKey, int level)
         {
-            throw new NotImplementedException();
+            var rand = new UnityRandom();
+            var league = Store.Global.Get<TeamInfo>(NetworkHandler.PlayerIndex).Participating.Info;
+            var leagueConfig = config.GetCompetitionConfigByLevel(league.Level) as LeagueConfig;
+            var condition = leagueConfig.SponserCondition?.Find(c => c.Key == conditionKey) ?? config.Sponser.RewardData.Find(c => c.Key == conditionKey);
+            var items = config.Sponser.Data.Find(d => d.Key == key).Items;
+            var sponser = new Sponser
+            {
+                Name = key,
+                Income = league.Sponser.RandomInt(rand) * (2 + level) / 2,
+                Item = level == 2 && items?.Count > 0 ? items.RandomSelect(rand) : null,
+                Condition = new SponserCondition { Key = conditionKey, Value = condition.GetInt(level) },
+            };
+            sponser.Materials[rand.Range(0, 4)] = leagueConfig.SponserMaterialRange.RandomInt(rand) * (2 + level) / 2;
+            return sponser;
         }
     }
 }
