@@ -123,9 +123,26 @@ public class NewGamePanel : MonoBehaviour, IProfilePanel
 		UpdateHair();
 	}
 
-	/// <summary>Starts the career with the form's choices and loads the in-game scene.</summary>
+	/// <summary>
+	/// Starts the career with the form's choices (both names needed) in a new slot, which becomes
+	/// the recent one, and loads the in-game scene.
+	/// </summary>
 	public void Create()
 	{
-		throw new NotImplementedException();
+		if (TeamName.text.Length == 0 || CoachName.text.Length == 0) return;
+		string path = $"slot_{DateTime.UtcNow.Ticks}.{Store.Ext}";
+		FileHandler.SetPrefsString("RecentPlaying", path);
+		var rand = RandomWrapper.Create();
+		Store.Global = new Store(Config, path, rand, false);
+		var custom = CommonStore.Data.CustomLogos;
+		var team = new TeamInfo
+		{
+			NameKey = TeamName.text,
+			Symbol = Symbol,
+			CustomLogo = Symbol > 0 ? null : custom[custom.Count + Symbol],
+		};
+		GameData.CreateNewGame(team, CoachName.text, Hair, Config, HairConfig, rand,
+			WithPlus ? PlusPanel.Data : null, WithPlus ? PlusPanel.BanpickMode : null);
+		SceneManager.LoadScene(InGameScene);
 	}
 }

@@ -1,5 +1,5 @@
-using System;
 using System.Collections.Generic;
+using System.Linq;
 using Samoyed.UI;
 using UnityEngine;
 
@@ -31,10 +31,41 @@ public class NewsPanel : MonoBehaviour
         if (InputHandler.IsPad) GetComponent<UIElement>().TriggerFocus();
     }
 
-    /// <summary>Answers the news with the choice (its meaning depends on the kind of news) and closes it.</summary>
+    /// <summary>
+    /// Answers the news with the choice and closes it. A roster call: 0 keeps the current first
+    /// team (at most MaxCount), 1 takes the PlayerCount strongest. A contract: 0 renews every
+    /// athlete, 1 only the first team, releasing the others. Sponsor offers: the offer taken.
+    /// The answer goes to the server as a bot's would (offline, it is handled here at once).
+    /// </summary>
     public void Answer(int choice)
     {
-        throw new NotImplementedException();
+        var today = Store.Global.Get<TodayData>(NetworkHandler.PlayerIndex);
+        var athletes = Store.Global.Get<TeamInfo>(NetworkHandler.PlayerIndex).Athletes;
+        var first = athletes.Where(a => a.Belong == AthleteBelong.FirstTeam);
+        int index = today.NewsAll.IndexOf(News);
+        if (News is RosterNews roster)
+        {
+            var team = choice == 0 ? first.Take(roster.MaxCount) : athletes.OrderByDescending(a => a.StatSum).Take(roster.PlayerCount);
+            Send(new RosterConfirmPacket { NewsID = index, FirstTeam = team.Select(a => a.ID).ToList() });
+        }
+        else if (News is ContractNews)
+        {
+            var ok = new HashSet<int>((choice == 0 ? athletes : first).Select(a => a.ID));
+            Send(new ContractConfirmPacket { NewsID = index, Ok = ok, Cancel = new HashSet<int>(athletes.Select(a => a.ID).Where(id => !ok.Contains(id))) });
+        }
+        else if (News is SponserNews)
+        {
+            Send(new SponserConfirmPacket { NewsID = index, Selected = new List<int> { choice } });
+        }
+        Close();
+    }
+
+    static void Send<T>(T packet) where T : TFMPacket
+    {
+        if (NetworkHandler.Instance.State == NetworkConnectState.Client)
+            NetworkHandler.Instance.SendToServer(packet);
+        else
+            NetworkHandler.Instance.SendToServerBot(NetworkHandler.PlayerIndex, packet);
     }
 
     public void Close()

@@ -6,7 +6,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The overlay shown while a day runs: the date and a bar that follows the progress until it is
-/// full, then the day is moved on.
+/// full; meanwhile the fixtures left up to today (other teams') are played, then the day is moved
+/// on and the career saved.
 /// </summary>
 public class ProgressSchedule : MonoBehaviour
 {
@@ -24,9 +25,37 @@ public class ProgressSchedule : MonoBehaviour
         if (FocusStack.Top == GetComponent<CanvasGroup>()) FocusStack.Pop();
     }
 
-    /// <summary>Shows the date and follows progress() (0 to 1) until it reaches 1.</summary>
+    /// <summary>
+    /// Shows the date and follows progress() (0 to 1) until it reaches 1, while the unplayed
+    /// fixtures of the season up to the day (today's once the day runs) are played in the
+    /// background: simulated in the player's competition, at random elsewhere.
+    /// </summary>
     public IEnumerator RunRoutine(Func<float> progress, SeasonTime time)
     {
-        throw new NotImplementedException();
+        Date.text = $"{time.Season}.{time.Month}.{time.Week}";
+        var today = Store.Global.Get<TodayData>(0);
+        var team = Store.Global.Get<TeamInfo>(NetworkHandler.PlayerIndex);
+        var schedules = Store.Global.Query<MatchSchedule>(s => !s.IsPlaying && s.Date.Season == time.Season
+            && (s.Date.Day < time.Day || (s.Date.Day == time.Day && today.Time.Run == 1))
+            && s.BlueTeam != team && s.RedTeam != team);
+        var work = BackWorker.RunInBackground(() =>
+        {
+            foreach (var schedule in schedules)
+            {
+                bool mine = schedule.Competition == team.Participating;
+                GameRunner.RunAutoSchedule(schedule, mine, mine ? GamePlayType.Simulation : GamePlayType.Random);
+            }
+        });
+        bool running = true;
+        float value = 0;
+        while (running || value < 1)
+        {
+            running = work.MoveNext();
+            value = Mathf.Clamp01(progress());
+            Bar.sizeDelta = new Vector2(BarBack.sizeDelta.x * value, Bar.sizeDelta.y);
+            yield return null;
+        }
+        TodayData.ToNext(new UnityRandom());
+        Store.Global.SaveFile();
     }
 }
