@@ -185,7 +185,7 @@ public class ProfilePanel : MonoBehaviour, IProfilePanel
 	{
 		FocusStack.Push(GetComponent<CanvasGroup>());
 		
-		if (CommonStore.Data.TeamLogo.RawData == null)
+		if (CommonStore.Data.TeamLogo?.RawData == null)
 		{
 			CommonStore.Data.TeamLogo = new CustomLogoData(LogoConfig.Symbol[1]);
 		}

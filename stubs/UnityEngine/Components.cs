@@ -1,6 +1,6 @@
 // Stand-in for Unity's built-in components that the scripts touch: Camera, Animator (holds the
 // parameters and state set on it; no animation runs), AudioSource (no sound: Play/Stop record
-// isPlaying), SpriteRenderer, Rigidbody2D (holds velocity; no physics), Collider2D and CanvasGroup;
+// isPlaying), SpriteRenderer, Rigidbody2D (velocity, moved in Physics2D.cs), Collider2D and CanvasGroup;
 // and the attributes the scripts carry.
 using System;
 using System.Collections.Generic;

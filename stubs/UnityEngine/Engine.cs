@@ -40,6 +40,7 @@ namespace UnityEngine
                 Engine.Ops.RemoveAll(o => o.isDone);
                 Engine.RunStarts();
                 Engine.Broadcast("FixedUpdate");
+                Physics2DStep.Step();
                 Engine.Broadcast("Update");
                 Engine.ResumeCoroutines(false);
                 Engine.Broadcast("LateUpdate");
@@ -82,6 +83,7 @@ namespace UnityEngine
             FrameCount = 0;
             Time.Reset();
             Input.Reset();
+            Physics2DStep.Reset();
             SceneManager.Reset();
             PlayerPrefs.Reset();
             Application.HasQuit = false;
