@@ -88,7 +88,8 @@ public class Champion {
 	public int DoingFrame;
 	public int AttackReady;
 	public int SkillReady;
-	public int SkillCast = -1;
+	public int UltReady;
+	public int UltCast = -1;
 	public int StaggerEnd;
 	public int RespawnAt;
 	public int AliveSince;

@@ -185,6 +185,9 @@ public class Game {
 				c.Power = Mathf.Max(10, 100 + (4 * (attack + exp) + condition / 2) * AthletePower / 100 + request);
 				c.Guard = Mathf.Max(10, 100 + (4 * defence + 2 * exp + condition / 2) * AthletePower / 100 + request);
 				c.Spawn = c.Position = new Vector2Int(team == TeamType.Blue ? 60 : Width - 60, Height * (i + 1) / (side.Count + 1));
+				// The first ultimate is ready halfway through its time.
+				var ult = c.Info.GetAction("Ult");
+				if (ult) c.UltReady = Frames(ult.Delay / 2, c.Buff.SkillSpeed);
 			}
 		}
 	}
@@ -215,10 +218,16 @@ public class Game {
 		if (c.Target == null || c.Target.IsDead || Frame % FramePerSecond == 0) c.Target = ChooseTarget(c, enemies);
 		var target = c.Target;
 		var distance = c.Distance(target);
+		var ult = c.Info.GetAction("Ult");
+		if (ult && Frame >= c.UltReady && distance <= c.Range(ult) && WantUlt(c, target)) {
+			Begin(c, ult, "Ult", c.Buff.SkillSpeed);
+			c.UltCast = Frame;
+			c.UltReady = Frame + Frames(ult.Delay, c.Buff.SkillSpeed);
+			return;
+		}
 		var skill = c.Info.GetAction("Skill");
-		if (skill && Frame >= c.SkillReady && distance <= c.Range(skill) && WantSkill(c, target)) {
+		if (skill && Frame >= c.SkillReady && distance <= c.Range(skill)) {
 			Begin(c, skill, "Skill", c.Buff.SkillSpeed);
-			c.SkillCast = Frame;
 			c.SkillReady = Frame + Frames(skill.Delay + c.Patch.SkillCool, c.Buff.SkillSpeed);
 			return;
 		}
@@ -257,15 +266,16 @@ public class Game {
 	}
 
 	/// <summary>
-	/// Late holds the skill until the target or the caster is worn down; Together waits (two
-	/// seconds at most) to follow an ally's skill, Apart keeps off a staggered target and an ally's.
+	/// The team's plan for ultimates: Late holds one until the target or the caster is worn down;
+	/// Together waits (two seconds at most) to follow an ally's, Apart keeps off a staggered target
+	/// and an ally's.
 	/// </summary>
-	bool WantSkill(Champion c, Champion target) {
+	bool WantUlt(Champion c, Champion target) {
 		var strategy = GetStrategy(c.Team);
 		if (strategy.Timing == StrategyUltTiming.Late && target.Hp * 10 > target.MaxHp * 6 && c.Hp * 10 > c.MaxHp * 4) return false;
-		var allyCast = Champions.Any(a => a != c && a.Team == c.Team && a.SkillCast >= 0 && Frame - a.SkillCast <= FramePerSecond);
+		var allyCast = Champions.Any(a => a != c && a.Team == c.Team && a.UltCast >= 0 && Frame - a.UltCast <= FramePerSecond);
 		switch (strategy.Combo) {
-			case StrategyUltCombo.Together: return allyCast || Frame >= c.SkillReady + FramePerSecond * 2;
+			case StrategyUltCombo.Together: return allyCast || Frame >= c.UltReady + FramePerSecond * 2;
 			case StrategyUltCombo.Apart: return !allyCast && Frame >= target.StaggerEnd;
 			default: return true;
 		}
@@ -282,11 +292,13 @@ public class Game {
 
 	/// <summary>
 	/// The action lands if its target is still near: damage by the champion's attack (or magic) and
-	/// its athlete's power, against the target's defence and guard. A skill staggers the target.
+	/// its athlete's power, against the target's defence and guard. A skill or an ultimate staggers
+	/// the target; an ultimate hits a worn-down or (in a Together combo) staggered target harder.
 	/// </summary>
 	void Hit(Champion c) {
 		var action = c.Doing;
-		var isSkill = c.DoingName == "Skill";
+		var isSkill = c.DoingName != "BaseAttack";
+		var name = c.DoingName;
 		c.Doing = null;
 		if (!isSkill) c.AttackReady = Frame + Frames(action.Delay + c.Patch.AttackSpeed, c.Buff.AttackSpeed);
 		var t = c.Target;
@@ -294,9 +306,11 @@ public class Game {
 		var stat = c.GetPatch();
 		var strategy = GetStrategy(c.Team);
 		var raw = (action.IsMagic ? stat.Magic : stat.Attack) * action.Power / 100f * c.Power / 100f;
-		if (isSkill) {
+		if (name == "Ult") {
 			if (t.Hp * 2 < t.MaxHp) raw *= 1.25f;
 			if (strategy.Combo == StrategyUltCombo.Together && Frame < t.StaggerEnd) raw *= 1.25f;
+		}
+		if (isSkill) {
 			t.StaggerEnd = Frame + FramePerSecond / 3;
 			t.Doing = null;
 		}

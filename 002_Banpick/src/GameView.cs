@@ -103,8 +103,8 @@ public class GameView : MonoBehaviour {
 			var obj = EntityViews.Find(v => v && v.GetComponent<EntityView>().ID == entity.ID);
 			if (!obj) continue;
 			var view = obj.GetComponent<EntityView>();
-			// The other side's skill (its ultimate) going off is counted for the match.
-			if (Handler && entity.Team == enemy && entity.Action == "Skill" && view is ChampionView champion && champion.Action != "Skill") {
+			// The other side's ultimates are counted for the match.
+			if (Handler && entity.Team == enemy && entity.Action == "Ult" && view is ChampionView champion && champion.Action != "Ult") {
 				Handler.EnemyUltOn++;
 			}
 			view.Apply(entity);
