@@ -49,6 +49,61 @@ public class DataTests
         Exp = champs.Select(c => new ChampionExp(c.Item1, ExpValue.ByChampValue(c.Item2))).ToList()
     }, new RandomWrapper(2));
 
+    // The platform object the scenes hold: SDK.Instance (cloud files) and NetworkHandler.Instance.
+    static void Platform()
+    {
+        SDK.Instance = null;
+        var go = new GameObject("Platform");
+        go.AddComponent<SteamworksHandler>();
+        go.AddComponent<SteamMatchmakingHandler>();
+        go.AddComponent<GogGalaxyManager>();
+        go.AddComponent<NetworkHandler>();
+        EngineLoop.Frame();
+    }
+
+    [Fact]
+    public void StoreSavesLoadsQueriesAndFallsBackToBackup()
+    {
+        Application.SetStreamingAssetsPath(DataDir);
+        Platform();
+        var config = LoadConfig();
+        // A fresh slot (no file) starts without failing and holds the records every career has.
+        var store = new Store(config, "slot.tfm", new RandomWrapper(1));
+        Assert.Same(store, Store.Global);
+        Assert.Equal(1, store.Count<BanpickModeData>());
+        GameData.CreateNewGame(new TeamInfo { NameKey = "team.t3", Symbol = 3 }, "Coach", 1, config, config.Hair, new RandomWrapper(2));
+        var athlete = store.Get<TeamInfo>(0).Athletes[0];
+        I18n.Info.Table.ChangeName(athlete.Name, "Hero");
+        var athletes = store.Count<Athlete>();
+        store.SaveFile();
+
+        // Queries see the records; a deleted slot is reused by AddFirst.
+        var teams = store.Count<TeamInfo>();
+        Assert.Equal(teams - 1, store.Count<TeamInfo>(t => t.NameKey != "team.t3"));
+        Assert.Equal(new[] { store.Get<TeamInfo>(0) }, store.Query<TeamInfo>(t => t.NameKey == "team.t3"));
+        Assert.Same(store.Get<Athlete>(3), store.QuerySingle<Athlete>(a => a.ID == 3));
+        var gone = store.Get<Athlete>(5);
+        store.Delete(gone);
+        var fresh = MakeAthlete(10, 10);
+        store.AddFirst(fresh);
+        Assert.Equal(5, fresh.ID);
+        Assert.Same(fresh, store.Get<Athlete>(5));
+        Assert.Equal(athletes, store.Count<Athlete>());
+
+        // The slot is broken: the store loads the _backup copy written with it, renames included.
+        File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "slot.tfm"), new byte[] { 1, 2, 3 });
+        I18n.Info.Table.SetRenames(new Dictionary<string, string>());
+        Store.Global = null;
+        var loaded = new Store(config, "slot.tfm", new RandomWrapper(3));
+        Assert.Same(loaded, Store.Global);
+        Assert.Equal("team.t3", loaded.Get<TeamInfo>(0).NameKey);
+        Assert.Equal(athletes, loaded.Count<Athlete>());
+        Assert.Equal(teams, loaded.Query<TeamInfo>(t => t.Athletes.Count >= 4).Count);
+        Assert.Equal("Hero", I18n.Info.Table.Get(loaded.Get<TeamInfo>(0).Athletes[0].Name));
+        Assert.Equal(store.Get<TodayData>(0).Patch, loaded.Get<TodayData>(0).Patch);
+        Assert.Equal("team.t3", Store.ReadPreview("slot.tfm").Name);
+    }
+
     [Fact]
     public void I18nTableFillsSlotsFromParametersKeysAndNames()
     {
