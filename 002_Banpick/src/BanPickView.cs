@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using Banpick;
 using UnityEngine;
 
 /// <summary>
@@ -21,20 +24,113 @@ public class BanPickView : MonoBehaviour {
 	// The rule's turns (whose, moves left, is it a pick) and how many moves were made.
 	protected List<(TeamType, int, bool)> Turns;
 	protected int Turn;
+	// How many champions each side has picked: its next pick goes to that athlete.
+	readonly Dictionary<TeamType, int> Picks = new Dictionary<TeamType, int>();
 
 	/// <summary>Makes the slots of the champions open at the patch and resets the turns of the rule.</summary>
 	public void Init(MatchSchedule schedule, int banpickRule, int patch, TeamType myTeam) {
-		throw new NotImplementedException();
+		Schedule = schedule;
+		MyTeam = myTeam;
+		Turns = BanpickUtil.GetTurns(banpickRule);
+		Turn = 0;
+		Picks[TeamType.Blue] = Picks[TeamType.Red] = 0;
+		State = BanPickState.Wait;
+		foreach (var old in Slots) {
+			Destroy(old.gameObject);
+		}
+		Slots.Clear();
+		var champions = Handler.Config.Game.GetChampionsByPatch(patch);
+		foreach (var champion in champions) {
+			var slot = Instantiate(SlotPrefab, SlotContainer).GetComponent<BanPickSlot>();
+			slot.Init(this, Handler.Config.GetEntityViewInfo(champion.Name), myTeam);
+			Slots.Add(slot);
+		}
+		var today = Store.Global.Get<TodayData>(0);
+		var ev = schedule?.EventMatch;
+		foreach (var slot in Slots.Where(s => s.Info.Name == today.GlobalBan
+			|| ev?.Type == EventMatchType.CategoryBan && Handler.Config.Game.GetChampionByName(s.Info.Name).Category == ev.Category)) {
+			slot.BanSlot();
+		}
+		MarkFearless();
+	}
+
+	// The champions the fearless rule takes away for this set (as MatchHandler bans them for the AI).
+	void MarkFearless() {
+		var mode = Store.Global.Get<BanpickModeData>(0);
+		if (mode == null || mode.Mode == FearlessMode.None) return;
+		var mine = Handler.Team1.ID == NetworkHandler.PlayerIndex ? Handler.Team1Picks : Handler.Team2Picks;
+		var theirs = Handler.Team1.ID == NetworkHandler.PlayerIndex ? Handler.Team2Picks : Handler.Team1Picks;
+		for (var i = Mathf.Max(0, Handler.NowSet - 1 - mode.ApplyRound); i < Handler.NowSet - 1; i++) {
+			foreach (var slot in Slots) {
+				if (mode.Mode == FearlessMode.Hard) {
+					if (mine[i].Contains(slot.Info.Name) || theirs[i].Contains(slot.Info.Name)) slot.FearlessBanSlot();
+				} else if (mine[i].Contains(slot.Info.Name)) {
+					slot.FearlessMyBanSlot(MyTeam);
+				} else if (theirs[i].Contains(slot.Info.Name)) {
+					slot.FearlessEnemyBanSlot(MyTeam.Enemy());
+				}
+			}
+		}
 	}
 
 	/// <summary>Moves to the next turn: the player's turn waits for a slot, the AI's is searched.</summary>
 	public void ChangeState() {
-		throw new NotImplementedException();
+		var (team, left, isPick) = Turns[Turn];
+		if (left == 0) {
+			State = BanPickState.End;
+			TurnLabel.text = "match.banpick.end";
+			Handler.InitMatch();
+			return;
+		}
+		State = isPick ? BanPickState.Pick : BanPickState.Ban;
+		TurnLabel.text = isPick ? "match.banpick.pick" : "match.banpick.ban";
+		TurnLabel.SetBuildParam(new Dictionary<string, string> { { "team", (team == TeamType.Blue ? Handler.BlueTeam : Handler.RedTeam).Name } });
+		if (team != MyTeam && !NetworkHandler.Instance.State.IsInGame()) {
+			StartCoroutine(AutoRoutine(team, isPick));
+		}
+	}
+
+	IEnumerator AutoRoutine(TeamType team, bool isPick) {
+		var task = isPick ? Handler.AutoPick(team) : Handler.AutoBan(team);
+		yield return new WaitUntil(() => task.IsCompleted);
+		Apply(team, task.Result);
 	}
 
 	/// <summary>The player (by index) chose the slot on their turn.</summary>
 	public void Select(int playerIndex, BanPickSlot slot) {
-		throw new NotImplementedException();
+		if (State != BanPickState.Ban && State != BanPickState.Pick) return;
+		var team = Handler.BlueTeam.ID == playerIndex ? TeamType.Blue : TeamType.Red;
+		if (Turns[Turn].Item1 != team) return;
+		Apply(team, slot.Info.Name);
+	}
+
+	/// <summary>
+	/// A click on the named champion's slot (the player has no pointer: the slot's button calls
+	/// OnSelect).
+	/// </summary>
+	public void Choose(string champion) {
+		Slots.Find(s => s.Info.Name == champion)?.OnSelect();
+	}
+
+	// The move is made; the next turn comes once its slot has played its animation.
+	void Apply(TeamType team, string champion) {
+		var isPick = Turns[Turn].Item3;
+		State = BanPickState.Wait;
+		Turn++;
+		if (isPick) {
+			var order = Picks[team]++;
+			Handler.SelectChampion(team, order, champion);
+			var slot = Slots.Find(s => s.Info.Name == champion);
+			StartCoroutine(team == TeamType.Blue ? slot.BluePickRoutine(order + 1) : slot.RedPickRoutine(order + 1));
+		} else {
+			Handler.BanChampion(team, champion);
+		}
+		StartCoroutine(NextRoutine());
+	}
+
+	IEnumerator NextRoutine() {
+		yield return new WaitForSeconds(1f);
+		ChangeState();
 	}
 
 	/// <summary>Shows the champion as banned.</summary>

@@ -33,6 +33,8 @@ public class Game {
 	// The field: blue starts on the left, red on the right.
 	public const int Width = 1200;
 	public const int Height = 600;
+	// The share of a hit's strength that is taken off the target's health.
+	const float DamageScale = 0.25f;
 
 	// Regulation time and the time to respawn in frames, the athletes' weight in percent and
 	// whether the damage dealt decides the set: the rule may change them when the game starts.
@@ -318,7 +320,7 @@ public class Game {
 		if (GetStrategy(t.Team).Distance == StrategyAllyDistance.Close && Champions.Any(a => a != t && a.Team == t.Team && !a.IsDead && a.Distance(t) < 150)) raw *= 0.9f;
 		if (SuddenDeath) raw *= 2;
 		var defence = Mathf.Max(0, t.GetPatch().Defence) * (100 - c.Buff.DefenceIgnore) / 100f;
-		var damage = Mathf.Max(1, Mathf.RoundToInt(raw * 100 / (100 + defence) * 100 / t.Guard * Rand.Range(0.9f, 1.1f)));
+		var damage = Mathf.Max(1, Mathf.RoundToInt(raw * DamageScale * 100 / (100 + defence) * 100 / t.Guard * Rand.Range(0.9f, 1.1f)));
 		damage = Damage(c, t, damage);
 		if (t.Thorn && !isSkill && !c.IsDead) Damage(t, c, Mathf.Max(1, damage / 5));
 		if (c.Vamp > 0 && !c.IsDead) c.Hp = Mathf.Min(c.MaxHp, c.Hp + damage * c.Vamp / 100);

@@ -87,6 +87,19 @@ public static class GameRunner {
 		schedule.ApplyMatchResult(win1, win2, kill1, kill2);
 	}
 
+	/// <summary>
+	/// Plays the fixtures of the season up to today that the team is not in and nobody played:
+	/// simulated (their sets stored) in the team's competition, at random elsewhere.
+	/// </summary>
+	public static void RunOthers(TeamInfo team) {
+		var today = Store.Global.Get<TodayData>(0);
+		foreach (var schedule in Store.Global.Query<MatchSchedule>(s => !s.IsPlaying && s.Date.Season == today.Time.Season
+			&& s.Date.Day <= today.Time.Day && s.BlueTeam != team && s.RedTeam != team)) {
+			var mine = schedule.Competition == team.Participating;
+			RunAutoSchedule(schedule, mine, mine ? GamePlayType.Simulation : GamePlayType.Random);
+		}
+	}
+
 	// The stat total of the athletes who would play.
 	static float Power(TeamInfo team, int playerCount) {
 		return Lineup(team, playerCount).Sum(a => a.StatSum) + 1f;

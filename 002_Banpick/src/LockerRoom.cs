@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -11,11 +12,29 @@ public class LockerRoom : MonoBehaviour {
 	public Transform StatContainer;
 	public GameObject StatPrefab;
 
+	/// <summary>Shows each athlete's numbers of the set, then the lineup choice for the next one.</summary>
 	public void Init(MatchSchedule schedule, GameStat stat, int set, bool isPlayerWin) {
-		throw new NotImplementedException();
+		gameObject.SetActive(true);
+		Setter.Set();
+		foreach (Transform child in StatContainer) {
+			Destroy(child.gameObject);
+		}
+		foreach (var s in stat.ChampStat) {
+			Instantiate(StatPrefab, StatContainer).GetComponent<AthleteStatView>().Init(s.Stat);
+		}
+		StartCoroutine(Wait(Handler.InitSelect));
 	}
 
+	/// <summary>The lineup is chosen: the athletes go out to the next draft.</summary>
 	public void AfterSelect(int playerCount) {
-		throw new NotImplementedException();
+		StartCoroutine(Wait(() => {
+			gameObject.SetActive(false);
+			Handler.InitBanpick();
+		}));
+	}
+
+	IEnumerator Wait(System.Action next) {
+		yield return new WaitForSeconds(1f);
+		next();
 	}
 }

@@ -126,6 +126,7 @@ public class MatchHandler : MonoBehaviour {
                 && m.Date.Day == today.Time.Day);
 
             if (Match == null) Match = Store.Global.Get<PracticeMatchSchedule>(0);
+            GameRunner.RunOthers(Store.Global.Get<TeamInfo>(0));
         } else {
             if (Store.Global.Get<MultiplayData>(0).Type == MultiplayType.Pve) {
                 Match = Store.Global.Get<MatchSchedule>(0);

@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 /// <summary>
 /// Shown when a competition fixture ends: the competition's standings after it; its button
@@ -11,10 +15,37 @@ public class MatchRankBoard : MonoBehaviour {
 	public GameObject RowPrefab;
 
 	public void Init() {
-		throw new NotImplementedException();
+		gameObject.SetActive(true);
+		foreach (Transform child in Container) {
+			Destroy(child.gameObject);
+		}
+		var competition = Store.Global.Get<TeamInfo>(NetworkHandler.PlayerIndex).Participating;
+		foreach (var team in competition.Teams.OrderBy(competition.GetRank)) {
+			var result = competition.GetMatchResult(team);
+			Instantiate(RowPrefab, Container).GetComponentInChildren<Text>().text =
+				$"{competition.GetRank(team)}. {team.Name} {result.Win}-{result.Lose} ({result.WinSet - result.LoseSet:+#;-#;+0})";
+		}
 	}
 
 	public void Close() {
-		throw new NotImplementedException();
+		if (NetworkHandler.Instance.State.IsInGame()) {
+			NetworkHandler.Instance.SendToServer(new MatchFlowProcessPacket { Step = (MatchFlowStep.Close, 0) });
+			gameObject.SetActive(false);
+			return;
+		}
+		StartCoroutine(CloseRoutine());
+	}
+
+	// The day moves on once the day's other fixtures are played, as after a practice match.
+	IEnumerator CloseRoutine() {
+		var today = Store.Global.Get<TodayData>(NetworkHandler.PlayerIndex);
+		var team = Store.Global.Get<TeamInfo>(NetworkHandler.PlayerIndex);
+		while (Store.Global.Query<MatchSchedule>(m => m.Date.Season == today.Time.Season && m.Date.Day <= today.Time.Day
+			&& !m.IsPlaying && m.BlueTeam != team && m.RedTeam != team).Count != 0) {
+			yield return null;
+		}
+		TodayData.ToNext(default(UnityRandom));
+		yield return BackWorker.RunInBackground(() => Store.Global.SaveFile());
+		SceneManager.LoadScene(InGameScene);
 	}
 }

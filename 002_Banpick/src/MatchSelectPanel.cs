@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -15,12 +16,38 @@ public class MatchSelectPanel : MonoBehaviour {
 	protected int Set;
 	protected readonly List<Athlete> Selected = new List<Athlete>();
 
+	TeamInfo Team => Schedule.BlueTeam.ID == NetworkHandler.PlayerIndex ? Schedule.BlueTeam : Schedule.RedTeam;
+
 	public void Init(MatchSchedule schedule, int set) {
-		throw new NotImplementedException();
+		Schedule = schedule;
+		Set = set;
+		gameObject.SetActive(true);
+		var first = Team.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).ToList();
+		Selected.Clear();
+		Selected.AddRange(first.Take(schedule.PlayerCount));
+		foreach (Transform child in Container) {
+			Destroy(child.gameObject);
+		}
+		foreach (var athlete in first) {
+			Instantiate(SlotPrefab, Container).GetComponent<AthleteInfoSlot>().Init(athlete);
+		}
+		Refresh();
 	}
 
 	/// <summary>Adds the athlete to the lineup, or takes it out.</summary>
 	public void Toggle(Athlete athlete) {
-		throw new NotImplementedException();
+		if (!Selected.Remove(athlete)) {
+			if (Selected.Count >= Schedule.PlayerCount) return;
+			Selected.Add(athlete);
+		}
+		// The chosen play first, in the order chosen; the others keep theirs.
+		var team = Team;
+		team.Athletes = Selected.Concat(team.Athletes.Where(a => !Selected.Contains(a))).ToList();
+		Refresh();
+	}
+
+	void Refresh() {
+		Count.text = "match.select.count";
+		Count.SetBuildParam(new Dictionary<string, string> { { "count", $"{Selected.Count}" }, { "need", $"{Schedule.PlayerCount}" } });
 	}
 }

@@ -37,18 +37,30 @@ public class EngineGameTests
         return config;
     }
 
+    static Config Bare()
+    {
+        var config = JsonConvert.DeserializeObject<Config>(File.ReadAllText(Path.Combine(DataDir, "Config.json")));
+        Store.Global = new Store(config, "", new RandomWrapper(1), false);
+        return config;
+    }
+
+    static Athlete MakeAthlete(int stat, params string[] champs) => new Athlete(false, new AthleteStat
+    {
+        Attack = ExpValue.ByStatValue(stat),
+        Defence = ExpValue.ByStatValue(stat),
+        Exp = champs.Select(c => new ChampionExp(c, ExpValue.ByChampValue(4))).ToList()
+    }, new RandomWrapper(2)) { Properties = new List<AthleteProperty>() };
+
     [Fact]
     public void Scratch()
     {
-        var config = Career(5);
-        var teams = Store.Global.GetAll<TeamInfo>();
-        for (int i = 0; i < 6; i++)
+        var config = Bare();
+        for (int i = 0; i < 9; i++)
         {
-            var blue = teams[1 + i]; var red = teams[2 + i];
-            var game = new Game(2, 1, 2, config.Game, blue, red, new RandomWrapper(i), false);
+            var game = new Game(2, 1, 2, config.Game, null, null, new RandomWrapper(i), false);
             var champs = config.Game.Champions.Skip(i * 4).Take(4).ToList();
-            var b = blue.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).ToList();
-            var r = red.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).ToList();
+            var b = new[] { MakeAthlete(11), MakeAthlete(11) };
+            var r = new[] { MakeAthlete(11), MakeAthlete(11) };
             game.AddChampion(champs[0].Name, TeamType.Blue, b[0]);
             game.AddChampion(champs[1].Name, TeamType.Blue, b[1]);
             game.AddChampion(champs[2].Name, TeamType.Red, r[0]);
@@ -56,7 +68,7 @@ public class EngineGameTests
             var q = GameRunner.RunGame(game);
             GameFrameData f = null;
             var frames = 0;
-            while (f == null || !f.IsEnd) { if (q.TryDequeue(out f)) frames++; }
+            while (f == null || !f.IsEnd) { if (q.TryDequeue(out f)) { frames++; if (i == 1 && frames % 30 == 0 && frames < 400) Out.WriteLine(frames + " " + string.Join(" | ", f.Entities.Select(e => $"{e.Name} {e.X},{e.Y} {e.Hp} {e.Action}"))); } }
             Out.WriteLine($"{string.Join(",", champs.Select(c => c.Name))} frames {frames} {f.BlueScore}:{f.RedScore} win {f.Winner} " + string.Join(" ", f.Entities.Select(e => $"{e.Name}:{e.Kill}/{e.Death}/{e.Assist} d{e.Dealing}")) + " P" + string.Join(",", game.Champions.Select(c => c.Power + "/" + c.Guard)));
         }
     }
