@@ -67,14 +67,19 @@ public static class PlayerHost {
 		}
 	}
 
-	/// <summary>The active component of that type, as a command finds it.</summary>
+	/// <summary>
+	/// The active component of that type, as a command finds it; else a hidden one in the active
+	/// scene (a button can open a hidden panel).
+	/// </summary>
 	public static T Find<T>() where T : Object {
-		return Object.FindObjectOfType<T>();
+		return (T)Find(typeof(T));
 	}
 
 	static Object Find(Type type) {
 		var find = typeof(Object).GetMethod(nameof(Object.FindObjectsOfType), Type.EmptyTypes).MakeGenericMethod(type);
-		return ((Array)find.Invoke(null, null)).Cast<Object>().FirstOrDefault();
+		var active = ((Array)find.Invoke(null, null)).Cast<Object>().FirstOrDefault();
+		if (active || !typeof(Component).IsAssignableFrom(type)) return active;
+		return SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType);
 	}
 
 	/// <summary>Runs one command line and returns what it printed.</summary>
@@ -149,7 +154,7 @@ public static class PlayerHost {
 		}
 		var obj = Find(type);
 		if (!obj) {
-			Console.WriteLine($"Error: no active {type.Name} in the scene");
+			Console.WriteLine($"Error: no {type.Name} in the scene");
 			return;
 		}
 		foreach (var m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public).Where(m => m.Name == name)) {

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[Collection("Engine")]
+public class PlayerTests : IDisposable
+{
+    public void Dispose()
+    {
+        SteamClient.Shutdown();
+        foreach (var name in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID" })
+            Environment.SetEnvironmentVariable(name, null);
+    }
+
+    // A fresh engine, save folder and Steam user; returns the errors and exceptions logged.
+    internal static List<string> Boot(string steamDir = null)
+    {
+        EngineLoop.Reset();
+        SteamClient.Shutdown();
+        SDK.Instance = null;
+        SDK.Matchmaking = null;
+        Store.Global = null;
+        Application.SetPersistentDataPath(PlatformTests.TempDir());
+        Environment.SetEnvironmentVariable("PLATFORM_SHARED_DIR", steamDir ?? PlatformTests.TempDir());
+        Environment.SetEnvironmentVariable("STEAM_USER_NAME", "Tester");
+        Environment.SetEnvironmentVariable("STEAM_USER_ID", "76561198000000042");
+        var errors = new List<string>();
+        Application.logMessageReceived += (msg, trace, type) => { if (type == LogType.Exception || type == LogType.Error) errors.Add(msg); };
+        PlayerHost.Boot();
+        return errors;
+    }
+
+    [Fact]
+    public void TitleSignsInSetsThePrefsPlaysTheDemoAndShowsTheCredits()
+    {
+        var dir = PlatformTests.TempDir();
+        var cloud = Path.Combine(dir, "steam", "users", "76561198000000042", "remote");
+        Directory.CreateDirectory(cloud);
+        File.WriteAllBytes(Path.Combine(cloud, "cloud.tfm"), new byte[] { 1, 2, 3 });
+        var errors = Boot(dir);
+
+        PlayerHost.Load("TitleScene");
+        Assert.Equal("TitleScene", SceneManager.GetActiveScene().name);
+        Assert.Same(PlayerHost.Find<SteamworksHandler>(), SDK.Instance);
+        Assert.True(SDK.Instance.CanMultiplay());
+        Assert.Equal("Tester", SDK.Matchmaking.Name);
+        // Synced from the cloud before the title counted the saves for New Game+.
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "cloud.tfm")));
+        Assert.Equal("en", FileHandler.GetPrefsString("Language"));
+        Assert.Equal(1, FileHandler.GetPrefsInt("NewGamePlus"));
+        Assert.NotNull(Store.Global);
+
+        PlayerHost.Execute("wait 60");
+        var demo = PlayerHost.Find<TitleGameRunner>();
+        Assert.True(demo.IsPlay);
+        Assert.Contains(demo.EntityViews, v => v);
+
+        var title = PlayerHost.Find<TitleHandler>();
+        Assert.DoesNotContain(I18n.Info.Table.Get("credit[0].header"), PlayerHost.Execute("show"));
+        PlayerHost.Execute("press X");
+        var shown = PlayerHost.Execute("show");
+        Assert.StartsWith("[TitleScene]", shown);
+        Assert.Contains(I18n.Info.Table.Get("credit[0].header"), shown);
+        Assert.Contains(I18n.Info.Table.Get("credit[0].contents[0]"), shown);
+        Assert.Same(title.Credit.GetComponent<CanvasGroup>(), Samoyed.UI.FocusStack.Top);
+        // The credits' prefabs stay assets: their copies are in the scene, they are not.
+        Assert.False(title.Credit.HeaderPrefab.activeInHierarchy);
+        Assert.DoesNotContain(title.Credit.HeaderPrefab, SceneManager.GetActiveScene().GetRootGameObjects());
+
+        PlayerHost.Execute("press ESC");
+        Assert.False(title.Credit.gameObject.activeSelf);
+        Assert.Same(title.Buttons, Samoyed.UI.FocusStack.Top);
+        Assert.DoesNotContain(I18n.Info.Table.Get("credit[0].header"), PlayerHost.Execute("show"));
+
+        PlayerHost.Execute("quit");
+        Assert.True(Application.HasQuit);
+        Assert.Empty(errors);
+    }
+}
