@@ -308,10 +308,10 @@ public class SceneRecipes {
 		if (ft == typeof(TextAsset)) return DataFile(name);
 		if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) {
 			if (index < 0 && ft != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(ft)) {
-				// A scene object a root holds (prefabs and assets cannot point into a scene), else
-				// the enclosing object of that type.
+				// The scene's one object of a game type a root holds (not a UI widget; prefabs and
+				// assets cannot point into a scene), else the enclosing object of that type.
 				var shared = rootComponents.Where(ft.IsInstanceOfType).ToList();
-				if (shared.Count == 1 && !inPrefab) return shared[0];
+				if (shared.Count == 1 && !inPrefab && ft.Assembly != Engine && !typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(ft)) return shared[0];
 				var outer = chain.OfType<Component>().LastOrDefault(ft.IsInstanceOfType);
 				if (outer) return outer;
 			}

@@ -77,6 +77,15 @@ public class PlayerTests : IDisposable
         Assert.Same(title.Buttons, Samoyed.UI.FocusStack.Top);
         Assert.DoesNotContain(I18n.Info.Table.Get("credit[0].header"), PlayerHost.Execute("show"));
 
+        // A button's call on a hidden panel; B/ESC hands the focus back to the title's buttons.
+        PlayerHost.Execute("MultiplayerButtons.Open");
+        var multi = PlayerHost.Find<MultiplayerButtons>();
+        Assert.True(multi.isActiveAndEnabled);
+        Assert.Same(title.MultiButtons, Samoyed.UI.FocusStack.Top);
+        PlayerHost.Execute("press B");
+        Assert.False(multi.gameObject.activeSelf);
+        Assert.Same(title.Buttons, Samoyed.UI.FocusStack.Top);
+
         PlayerHost.Execute("quit");
         Assert.True(Application.HasQuit);
         Assert.Empty(errors);
