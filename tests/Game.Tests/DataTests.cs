@@ -245,4 +245,60 @@ public class DataTests
         Assert.Equal(config.Hair.Hairs.Count, config.Hair.Hairs.Count(h => h != null));
         Assert.NotNull(config.GetEntityViewInfo("Knight"));
     }
+
+    // Job 8: the AI drafts a whole set with the career's network (as MatchHandler does through
+    // GameRunner.RunBanpick), gives its picks to its athletes, and the network learns from the game.
+    [Fact]
+    public void Job8_AiDraftsASetAndLearnsFromIt()
+    {
+        Application.SetStreamingAssetsPath(DataDir);
+        Platform();
+        var config = LoadConfig();
+        new Store(config, "ai.tfm", new RandomWrapper(1));
+        GameData.CreateNewGame(new TeamInfo { NameKey = "team.t3", Symbol = 3 }, "Coach", 1, config, config.Hair, new RandomWrapper(2));
+        var store = Store.Global;
+        var today = store.Get<TodayData>(0);
+        var blue = store.Get<TeamInfo>(0);
+        var red = blue.Participating.Teams.First(t => t != blue);
+        var network = Assert.IsType<MultiNetwork>(store.GetNetwork(red.ID));
+        var engine = new MonteBanPick(network, config.Game, today.Patch, new RandomWrapper(3), today.BanpickRule, 300);
+        var athletes = new Dictionary<TeamType, List<Athlete>>
+        {
+            [TeamType.Blue] = blue.Athletes.Take(today.PlayerCount).ToList(),
+            [TeamType.Red] = red.Athletes.Take(today.PlayerCount).ToList(),
+        };
+        var picks = new Dictionary<TeamType, List<string>> { [TeamType.Blue] = new List<string>(), [TeamType.Red] = new List<string>() };
+        foreach (var pair in athletes)
+            pair.Value.ForEach(a => engine.Add(a, pair.Key));
+        var pool = config.Game.GetChampionsByPatch(today.Patch).Select(c => c.Name).ToList();
+        var turns = BanpickUtil.GetTurns(today.BanpickRule);
+        for (var i = 0; turns[i].Item2 > 0; i++)
+        {
+            var (team, _, isPick) = turns[i];
+            var name = GameRunner.RunBanpick(engine, team, isPick, false).Result;
+            Assert.Contains(name, pool);
+            pool.Remove(name);
+            var champ = config.Game.GetChampionByName(name);
+            if (isPick)
+            {
+                engine.Pick(champ, team, athletes[team][picks[team].Count]);
+                picks[team].Add(name);
+            }
+            else
+                engine.Ban(champ);
+        }
+        var best = engine.GetBest(TeamType.Red);
+        Assert.Equal(athletes[TeamType.Red].OrderBy(a => a.ID), best.Select(p => p.Athlete).OrderBy(a => a.ID));
+        Assert.Equal(picks[TeamType.Red].OrderBy(n => n), best.Select(p => p.Champ.Name).OrderBy(n => n));
+
+        var game = new Game(today.PlayerCount, 1, 2, config.Game, blue, red, new RandomWrapper(4), false);
+        for (var i = 0; i < today.PlayerCount; i++)
+            game.AddChampion(picks[TeamType.Blue][i], TeamType.Blue, athletes[TeamType.Blue][i]);
+        best.ForEach(p => game.AddChampion(p.Champ.Name, TeamType.Red, p.Athlete));
+        List<PickInfo> Side(TeamType team) => game.FindChampions(c => c.Team == team).Select(c => new PickInfo(c.Athlete, c.InfoIndex)).ToList();
+        var before = network.Predict(Side(TeamType.Blue), Side(TeamType.Red), game.BlueStrategy, game.RedStrategy);
+        game.RedScore = 10;
+        store.AdjustNetwork(red.ID, game, TeamType.Red);
+        Assert.True(network.Predict(Side(TeamType.Blue), Side(TeamType.Red), game.BlueStrategy, game.RedStrategy) < before);
+    }
 }
