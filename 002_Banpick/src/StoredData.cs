@@ -70,7 +70,8 @@ public class CustomLogoData {
 
 	public void UpdateTexture(Sprite sprite) {
 		logo = sprite;
-		RawData = sprite == null ? null : sprite.texture.EncodeToPNG();
+		// Blank art (a sprite without a texture) gives a blank image.
+		RawData = sprite == null ? null : (sprite.texture ?? new Texture2D(2, 2)).EncodeToPNG();
 	}
 }
 
