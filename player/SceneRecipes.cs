@@ -308,7 +308,7 @@ public class SceneRecipes {
 			if (index < 0 && ft != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(ft)) {
 				// A scene object a root holds (prefabs and assets cannot point into a scene), else
 				// the enclosing object of that type.
-				var shared = rootComponents.Where(ft.IsInstanceOfType).ToList();
+				var shared = (rootComponents ?? new List<Component>()).Where(ft.IsInstanceOfType).ToList();
 				if (shared.Count == 1 && !inPrefab) return shared[0];
 				var outer = chain.OfType<Component>().LastOrDefault(ft.IsInstanceOfType);
 				if (outer) return outer;

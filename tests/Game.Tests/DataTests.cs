@@ -9,8 +9,10 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class DataTests
+public class DataTests : IDisposable
 {
+    public void Dispose() => Steamworks.SteamClient.Shutdown();
+
     static string DataDir
     {
         get
@@ -300,5 +302,30 @@ public class DataTests
         game.RedScore = 10;
         store.AdjustNetwork(red.ID, game, TeamType.Red);
         Assert.True(network.Predict(Side(TeamType.Blue), Side(TeamType.Red), game.BlueStrategy, game.RedStrategy) < before);
+    }
+
+    // Job 4: the player starts at InGameScene; GameDataHandler opens the "RecentPlaying" slot (its
+    // _backup copy, the slot being broken) and the scene shows the career.
+    [Fact]
+    public void Job4_ContinueOpensTheRecentSlotInGameScene()
+    {
+        PlayerTests.Boot();
+        PlayerHost.Load("TitleScene");
+        var config = PlayerHost.Config;
+        FileHandler.SetPrefsString("RecentPlaying", "career.tfm");
+        Store.Global = new Store(config, "career.tfm", RandomWrapper.Create(), false);
+        GameData.CreateNewGame(new TeamInfo { NameKey = "team.t7", Symbol = 7 }, "Coach", 1, config, config.Hair, new RandomWrapper(2));
+        var gold = Store.Global.Get<TodayData>(0).Gold;
+        File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "career.tfm"), new byte[] { 0 });
+        Store.Global = null;
+
+        PlayerHost.Load("InGameScene");
+        Assert.Equal("InGameScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("team.t7", Store.Global.Get<TeamInfo>(0).NameKey);
+        Assert.Equal(gold, Store.Global.Get<TodayData>(0).Gold);
+        // The career's first day has no match: the screen offers the next day.
+        var shown = PlayerHost.Execute("show");
+        Assert.Contains(I18n.Info.Table.Get("menu.progress_empty"), shown);
+        Assert.Contains(I18n.Info.Table.Get("in_game.navigate.next_day"), shown);
     }
 }
