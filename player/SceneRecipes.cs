@@ -310,7 +310,7 @@ public class SceneRecipes {
 			if (index < 0 && ft != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(ft)) {
 				// The scene's one object of a game type a root holds (not a UI widget; prefabs and
 				// assets cannot point into a scene), else the enclosing object of that type.
-				var shared = rootComponents.Where(ft.IsInstanceOfType).ToList();
+				var shared = (rootComponents ?? new List<Component>()).Where(ft.IsInstanceOfType).ToList();
 				if (shared.Count == 1 && !inPrefab && ft.Assembly != Engine && !typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(ft)) return shared[0];
 				var outer = chain.OfType<Component>().LastOrDefault(ft.IsInstanceOfType);
 				if (outer) return outer;
