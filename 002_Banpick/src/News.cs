@@ -32,6 +32,16 @@ public class News
     }
 
     public virtual bool NeedConfirm => false;
+
+    // The title and text keys of a kind of news (news.<kind>.title and .contents), both with the
+    // same parameters.
+    protected void SetKeys(string kind, Dictionary<string, string> param = null)
+    {
+        this.Key = "news." + kind + ".title";
+        this.ContentsKey = "news." + kind + ".contents";
+        this.TitleParam = param ?? new Dictionary<string, string>();
+        this.ContentsParam = this.TitleParam;
+    }
 }
 
 // The end-of-season contract offer: the athletes kept (Ok) and released (Cancel).
@@ -43,6 +53,7 @@ public class ContractNews : News
 
     public ContractNews(SeasonTime time) : base(time)
     {
+        SetKeys("contract");
     }
 
     public override bool NeedConfirm => !this.IsComplete;
@@ -61,6 +72,7 @@ public class RosterNews : News
 
     public RosterNews(SeasonTime time, string competition, int season, int playerCount, int maxCount, string type, List<Athlete> athletes) : base(time)
     {
+        SetKeys("roster_" + type, new Dictionary<string, string> { { "competition", competition }, { "count", playerCount.ToString() }, { "max", maxCount.ToString() } });
         this.Competition = competition;
         this.Season = season;
         this.PlayerCount = playerCount;
@@ -80,6 +92,7 @@ public class SponserNews : News
 
     public SponserNews(SeasonTime time, List<Sponser> sponsers) : base(time)
     {
+        SetKeys("sponser");
         this.Sponsers = sponsers;
     }
 
@@ -96,6 +109,8 @@ public class LeagueNews : News
     public LeagueNews(SeasonTime time, string type, Dictionary<string, string> titleParam, Dictionary<string, string> contentsParam, byte[] picture) : base(time)
     {
         this.Type = type;
+        this.Key = "news.league_" + type + ".title";
+        this.ContentsKey = "news.league_" + type + ".contents";
         this.TitleParam = titleParam;
         this.ContentsParam = contentsParam;
         this.Picture = picture;
@@ -111,6 +126,7 @@ public class PatchNews : News
 
     public PatchNews(SeasonTime time, List<string> newChampions, List<PatchData> patches) : base(time)
     {
+        SetKeys("patch", new Dictionary<string, string> { { "count", newChampions.Count.ToString() } });
         this.NewChampions = newChampions;
         this.Patches = patches;
     }
@@ -127,6 +143,7 @@ public class GiftNews : News
 
     public GiftNews(SeasonTime time, string athlete, int itemType, int itemID, int[] materials) : base(time)
     {
+        SetKeys(itemType < 0 ? "gift_material" : "gift_item", new Dictionary<string, string> { { "athlete", athlete }, { "item", itemType < 0 ? "" : Store.Global.Config.Items[itemType][itemID].Key } });
         this.Athlete = athlete;
         this.ItemType = itemType;
         this.ItemID = itemID;
@@ -142,6 +159,7 @@ public class GlobalBanNews : News
 
     public GlobalBanNews(SeasonTime time, string champion) : base(time)
     {
+        SetKeys("global_ban", new Dictionary<string, string> { { "champion", "champion." + champion.ToEnLower() } });
         this.Champion = champion;
     }
 }
@@ -157,9 +175,33 @@ public class InterviewNews : News
 
     public InterviewNews(SeasonTime time, string interview, int reporter, List<int> types) : base(time)
     {
+        SetKeys("interview_" + interview, new Dictionary<string, string> { { "question", $"news.interview.reporter[{reporter}]" } });
         this.Interview = interview;
         this.Reporter = reporter;
         this.Types = types;
+    }
+
+    public override bool NeedConfirm => !this.IsComplete;
+
+    /// <summary>
+    /// The answer of kind Types[choice]: athletes of that kind (1 or 2) cheer up and those of the
+    /// other kind are put off; a plain answer (3) moves no one, a careless one (4) puts everyone off.
+    /// </summary>
+    public void Answer(TeamInfo team, int choice)
+    {
+        int kind = this.Types[choice];
+        var e = new InterviewEvent();
+        foreach (var athlete in team.Athletes)
+        {
+            int delta = kind == athlete.InterviewType ? 10 : kind == 4 || kind == 3 - athlete.InterviewType ? -10 : 0;
+            if (delta != 0)
+            {
+                athlete.AddCondition(delta);
+                if (delta > 0) e.PositiveCount++; else e.NegativeCount++;
+            }
+        }
+        this.IsComplete = true;
+        EventHandler.Publish(e);
     }
 }
 
@@ -171,7 +213,18 @@ public class PracticeNews : News
 
     public PracticeNews(SeasonTime time, List<TeamInfo> teams) : base(time)
     {
+        SetKeys("practice");
         this.Teams = teams;
+    }
+
+    public override bool NeedConfirm => !this.IsComplete;
+
+    // The opponent (Teams[index]) of the player's practice match of the news' day.
+    public void Choose(int index)
+    {
+        var practice = Store.Global.QuerySingle<MatchSchedule>(m => m.Competition == null && m.RedTeam?.ID == 0 && m.Date.Season == this.Time.Season && m.Date.Day == this.Time.Day);
+        practice.BlueTeam = this.Teams[index];
+        this.IsComplete = true;
     }
 }
 
@@ -183,6 +236,7 @@ public class RecruitStartNews : News
 
     public RecruitStartNews(SeasonTime time, SeasonTime limit) : base(time)
     {
+        SetKeys("recruit_start", new Dictionary<string, string> { { "month", limit.Month.ToString() }, { "week", limit.Week.ToString() } });
         this.Limit = limit;
     }
 }
@@ -195,6 +249,7 @@ public class MetaReportNews : News
 
     public MetaReportNews(SeasonTime time, string type) : base(time)
     {
+        SetKeys("meta_" + type);
         this.Type = type;
     }
 }
@@ -207,6 +262,7 @@ public class NewChampionReportNews : News
 
     public NewChampionReportNews(SeasonTime time, List<Athlete> athletes) : base(time)
     {
+        SetKeys("new_champion", new Dictionary<string, string> { { "count", athletes.Count.ToString() } });
         this.Athletes = athletes;
     }
 }
@@ -219,6 +275,7 @@ public class TrainingReportNews : News
 
     public TrainingReportNews(SeasonTime time, List<Athlete> athletes) : base(time)
     {
+        SetKeys("training_report");
         this.Athletes = new List<Athlete>(athletes);
     }
 }
@@ -229,6 +286,7 @@ public class WorldsReportNews : News
 {
     public WorldsReportNews(SeasonTime time) : base(time)
     {
+        SetKeys("worlds");
     }
 }
 
@@ -238,6 +296,7 @@ public class EventMatchRequestNews : News
 {
     public EventMatchRequestNews(SeasonTime time) : base(time)
     {
+        SetKeys("event_match_request");
     }
 }
 
@@ -250,6 +309,7 @@ public class EventMatchReportNews : News
 
     public EventMatchReportNews(SeasonTime time, MatchSchedule schedule, List<Athlete> athletes) : base(time)
     {
+        SetKeys("event_match_report");
         this.scheduleID = schedule.ID;
         this.Athletes = athletes;
     }

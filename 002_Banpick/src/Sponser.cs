@@ -61,9 +61,8 @@ namespace TFM
 
     /// <summary>
     /// What a sponsor asks of the team this season: the condition of config key Key with the
-    /// target Value. Keys: win, win_set, win_streak, kill, champion (different champions picked)
-    /// ask for at least Value by the league's end; lose and death allow at most Value; rank asks
-    /// for a final rank of Value or better.
+    /// target Value. Keys: win, win_streak, set_diff, kill and kda (kills per death) ask for at
+    /// least Value before the league ends; rank asks for a final rank of Value or better.
     /// </summary>
     [Serializable]
     public class SponserCondition
@@ -75,24 +74,19 @@ namespace TFM
         public SponserState State(int teamID)
         {
             var stat = Store.Global.Get<TodayData>(teamID).NowSeasonStat;
-            int most = this.Key == "lose" ? stat.Lose : this.Key == "death" ? stat.Death : this.Key == "rank" ? stat.Rank : -1;
-            if (most >= 0)
+            if (this.Key == "rank")
             {
-                if (this.Key == "rank" && !stat.LeagueEnd)
-                {
-                    return SponserState.None;
-                }
-                return most > this.Value ? SponserState.Failed : stat.LeagueEnd ? SponserState.Succeed : SponserState.None;
+                return !stat.LeagueEnd ? SponserState.None : stat.Rank <= this.Value ? SponserState.Succeed : SponserState.Failed;
             }
-            int least = this.Key switch
+            int value = this.Key switch
             {
                 "win" => stat.Win,
-                "win_set" => stat.WinSet,
                 "win_streak" => stat.NowWinStreak,
+                "set_diff" => stat.WinSet - stat.LoseSet,
                 "kill" => stat.Kill,
-                _ => stat.Picks.Count,
+                _ => stat.Kill / Math.Max(1, stat.Death),
             };
-            return least >= this.Value ? SponserState.Succeed : stat.LeagueEnd ? SponserState.Failed : SponserState.None;
+            return value >= this.Value ? SponserState.Succeed : stat.LeagueEnd ? SponserState.Failed : SponserState.None;
         }
     }
 
