@@ -78,6 +78,7 @@ public class TestStarter : MonoBehaviour
 		int teamIndex = Mathf.Min(TestLeagueConfig.Teams.Count - 1, (int)(TeamPower) * 4);
 		var myTeam = TestLeagueConfig.Teams[teamIndex].CreateTeam(default(UnityRandom));
 		myTeam.NameKey = I18n.Info.Table.Get(myTeam.NameKey);
+		myTeam.UseKey = true;
 		List<LeagueConfig> leagueConfigs = new List<LeagueConfig>
 		{
 			Config.Amateur,
