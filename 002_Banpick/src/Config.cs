@@ -39,8 +39,10 @@ public class Config : ScriptableObject {
 		return Competitions.FirstOrDefault(c => c.Level == level);
 	}
 
+	// An AI team that took its competition's spare name is the config sharing the player's symbol.
 	public TeamConfig FindTeam(string name) {
-		return Competitions.SelectMany(c => c.Teams).FirstOrDefault(t => t.Name == name);
+		return Competitions.SelectMany(c => c.Teams).FirstOrDefault(t => t.Name == name)
+			?? Competitions.FirstOrDefault(c => c.SpareName == name)?.Teams.Find(t => t.Symbol == Store.Global.Get<TeamInfo>(0).Symbol);
 	}
 
 	public string FindTeamNameBySymbol(int symbol) {
