@@ -34,7 +34,8 @@ public class NewsPanel : MonoBehaviour
     /// <summary>
     /// Answers the news with the choice and closes it. A roster call: 0 keeps the current first
     /// team (at most MaxCount), 1 takes the PlayerCount strongest. A contract: 0 renews every
-    /// athlete, 1 only the first team, releasing the others. Sponsor offers: the offer taken.
+    /// athlete, 1 only the first team, releasing the others. Sponsor offers: the offer taken. A
+    /// practice call: the opponent taken. An interview: the answer given.
     /// The answer goes to the server as a bot's would (offline, it is handled here at once).
     /// </summary>
     public void Answer(int choice)
@@ -56,6 +57,14 @@ public class NewsPanel : MonoBehaviour
         else if (News is SponserNews)
         {
             Send(new SponserConfirmPacket { NewsID = index, Selected = new List<int> { choice } });
+        }
+        else if (News is PracticeNews practice)
+        {
+            practice.Choose(choice);
+        }
+        else if (News is InterviewNews interview)
+        {
+            interview.Answer(Store.Global.Get<TeamInfo>(NetworkHandler.PlayerIndex), choice);
         }
         Close();
     }
