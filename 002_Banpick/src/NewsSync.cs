@@ -62,6 +62,7 @@ public class NewsSync
         foreach (Athlete player in team.Athletes)
         {
             player.Salary = player.NextSalary;
+            EventHandler.Publish(new ContractEvent { Year = player.PlayingSeason + 1 });
             NetworkHandler.Instance.BroadcastToClient(new SyncAthleteSalaryPacket { ID = player.ID, Salary = player.Salary }, false);
         }
     }
