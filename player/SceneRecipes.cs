@@ -87,7 +87,7 @@ public class SceneRecipes {
 			int eq = line.IndexOf('=');
 			int colon = line.IndexOf(':');
 			var head = (colon < 0 ? line : line.Substring(0, colon)).Split(' ', StringSplitOptions.RemoveEmptyEntries);
-			if (head[0] != "root" && eq > 0 && (colon < 0 || eq < colon) && !head[0].Contains('=')) {
+			if (head[0] != "root" && eq > 0 && (colon < 0 || eq < colon) && !head[0].Contains('=') && !line.Substring(0, eq).Trim().Contains(' ')) {
 				var (type, field) = Member(line.Substring(0, eq).Trim(), where);
 				recipe.Values[(type, field)] = line.Substring(eq + 1).Trim();
 				continue;
