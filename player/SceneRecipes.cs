@@ -188,6 +188,8 @@ public class SceneRecipes {
 	/// <summary>Fills the Unity object fields of an asset (the Config): prefabs, art, parts.</summary>
 	public void FillAsset(object asset) {
 		scene = null;
+		rootComponents = new List<Component>();
+		links = new List<(object, FieldInfo, string)>();
 		Walk(asset, new HashSet<object>(ReferenceEqualityComparer.Instance));
 	}
 

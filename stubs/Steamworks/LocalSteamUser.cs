@@ -46,6 +46,14 @@ namespace Steamworks
             while (calls.TryDequeue(out var call)) call();
         }
 
+        // An async call's result: ready in RunCallbacks, after the events the call raised (as Steam's call results are).
+        internal System.Threading.Tasks.Task<T> After<T>(T value)
+        {
+            var result = new System.Threading.Tasks.TaskCompletionSource<T>();
+            calls.Enqueue(() => result.SetResult(value));
+            return result.Task;
+        }
+
         public void Shutdown()
         {
             foreach (var m in Listeners.Values.ToList()) m.Close();

@@ -2,7 +2,7 @@
 // lobbies are files in the shared folder of this machine (see LocalPlatformUser), so players in other
 // processes here see them, join, chat and read each other's data. Only the owner may change lobby data,
 // limits and visibility; a new lobby is unlisted until SetPublic; a lobby everyone left is gone. Events are
-// raised by SteamClient.RunCallbacks.
+// raised by SteamClient.RunCallbacks, which then completes the create and join tasks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,10 +32,10 @@ namespace Steamworks
             u.Created = (r, l) => OnLobbyCreated?.Invoke(r, l);
         }
 
-        public static Task<Lobby?> CreateLobbyAsync(int maxMembers = 100) => Task.FromResult(SteamClient.Me.CreateLobby(maxMembers));
+        public static Task<Lobby?> CreateLobbyAsync(int maxMembers = 100) => SteamClient.Me.After(SteamClient.Me.CreateLobby(maxMembers));
 
         public static Task<Lobby?> JoinLobbyAsync(SteamId lobbyId) =>
-            Task.FromResult(SteamClient.Me.Join(lobbyId) == RoomEnter.Success ? new Lobby(lobbyId, SteamClient.Me) : (Lobby?)null);
+            SteamClient.Me.After(SteamClient.Me.Join(lobbyId) == RoomEnter.Success ? new Lobby(lobbyId, SteamClient.Me) : (Lobby?)null);
 
         public static LobbyQuery LobbyList => SteamClient.Me.LobbyList;
     }
@@ -90,7 +90,7 @@ namespace Steamworks.Data
 
         public Friend Owner => new Friend(S?.Owner ?? 0, U);
         public bool IsOwnedBy(SteamId k) => S?.Owner == k.Value;
-        public Task<RoomEnter> Join() => Task.FromResult(U.Join(Id));
+        public Task<RoomEnter> Join() => U.After(U.Join(Id));
         public void Leave() => U.Core.Leave(Id);
 
         public bool SendChatString(string message)

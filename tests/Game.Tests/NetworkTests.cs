@@ -8,6 +8,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // The network layer between two Steam users of this machine: the host is this process's signed-in
@@ -41,6 +42,23 @@ public class NetworkTests : IDisposable
         go.AddComponent<SteamworksHandler>();
         new GameObject("Network").AddComponent<NetworkHandler>();
         EngineLoop.Frame();
+    }
+
+    // The player as a person starts it, signed in as the host, with a multiplayer profile.
+    void Player(string scene = "TitleScene")
+    {
+        Host();
+        EngineLoop.Reset();
+        SDK.Instance = null;
+        SDK.Matchmaking = null;
+        SteamClient.Shutdown();
+        PlayerHost.Boot();
+        var profile = CommonStore.Data;
+        profile.IsInitProfile = true;
+        profile.TeamName = "Host Team";
+        profile.CoachName = "Coach Host";
+        profile.TeamLogo = new CustomLogoData(new Texture2D(2, 2).EncodeToPNG());
+        PlayerHost.Load(scene);
     }
 
     public void Dispose()
@@ -165,6 +183,26 @@ public class NetworkTests : IDisposable
         Assert.Equal(guestTeam.Athletes.Select(a => a.ID), order.BlueOrder);
         net.CloseServer();
         worker.Interrupt();
+    }
+
+    [Fact]
+    public void Job12HostALobby()
+    {
+        Player();
+        PlayerHost.Execute("NewGameHostPanel.Open");
+        PlayerHost.Execute("ConsoleInputField.set_text \"Friday cup\"");
+        PlayerHost.Execute("NewGameHostPanel.SetSingleMatch true");
+        PlayerHost.Execute("NewGameHostPanel.Create");
+        PlayerHost.Execute("wait 5");
+        Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
+        Assert.True(NetworkHandler.Instance.IsLobbyOwner);
+        Assert.Contains("Host joined.", PlayerHost.Execute("show"));
+
+        // Another player on this machine finds it listed with the host's rules and profile.
+        var lobby = new LocalSteamUser(GuestId, "Guest", Dir).LobbyList.WithKeyValue("GameType", "SingleMatch").RequestAsync().Result.Single();
+        Assert.Equal(("Friday cup", "2", "4", "Draft", "1"), (lobby.GetData("Title"), lobby.GetData("NeedWin"), lobby.GetData("PlayerCount"), lobby.GetData("AthleteType"), lobby.GetData("RunCount")));
+        Assert.Equal(2, lobby.MaxMembers);
+        Assert.Equal("Host Team", lobby.GetMemberData(lobby.Owner, "TeamName"));
     }
 
     [Fact]

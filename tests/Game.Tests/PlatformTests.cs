@@ -54,7 +54,9 @@ public class PlatformTests
         Assert.Empty(await bob.LobbyList.WithKeyValue("GameType", "League").RequestAsync());
         var found = (await bob.LobbyList.WithKeyValue("GameType", "SingleMatch").RequestAsync()).Single();
         Assert.Equal(lobby.Id.Value, found.Id.Value);
-        Assert.Equal(RoomEnter.Success, await found.Join());
+        var join = found.Join();
+        bob.RunCallbacks();
+        Assert.Equal(RoomEnter.Success, await join);
         Assert.Equal(RoomEnter.Full, new LocalSteamUser(1003, "Cy", dir).Join(lobby.Id));
 
         found.SetMemberData("IsReady", "yes");
