@@ -2,74 +2,148 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
+// The match engine (Game, GameRunner, the rules) and job 7: a match played from MatchScene.
 [Collection("Engine")]
-public class EngineGameTests
+public class EngineGameTests : IDisposable
 {
-    readonly ITestOutputHelper Out;
-    public EngineGameTests(ITestOutputHelper o) { Out = o; EngineLoop.Reset(); }
+    public void Dispose() => Steamworks.SteamClient.Shutdown();
 
-    static string DataDir
-    {
-        get
-        {
-            var dir = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "002_Banpick", "data"))) dir = Path.GetDirectoryName(dir);
-            return Path.Combine(dir, "002_Banpick", "data");
-        }
-    }
-
-    static Config Career(int seed)
-    {
-        var dir = Path.Combine(Path.GetTempPath(), "engine-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Application.SetPersistentDataPath(dir);
-        FileHandler.PersistentDataPath = dir;
-        var config = JsonConvert.DeserializeObject<Config>(File.ReadAllText(Path.Combine(DataDir, "Config.json")));
-        if (!NetworkHandler.Instance) new GameObject("Net").AddComponent<NetworkHandler>();
-        var rand = new RandomWrapper(seed);
-        Store.Global = new Store(config, "slot.tfm", rand, false);
-        GameData.CreateNewGame(new TeamInfo { NameKey = "Us" }, "Coach", 0, config, config.Hair, rand);
-        return config;
-    }
-
+    // A store on the shipped config with no career: what a game reads through it.
     static Config Bare()
     {
-        var config = JsonConvert.DeserializeObject<Config>(File.ReadAllText(Path.Combine(DataDir, "Config.json")));
-        Store.Global = new Store(config, "", new RandomWrapper(1), false);
-        return config;
+        EngineLoop.Reset();
+        var dir = PlatformTests.TempDir();
+        Application.SetPersistentDataPath(dir);
+        FileHandler.PersistentDataPath = dir;
+        PlayerHost.Boot();
+        Store.Global = new Store(PlayerHost.Config, "", new RandomWrapper(1), false);
+        return PlayerHost.Config;
     }
 
-    static Athlete MakeAthlete(int stat, params string[] champs) => new Athlete(false, new AthleteStat
+    static Athlete MakeAthlete(int stat) => new Athlete(false, new AthleteStat
     {
         Attack = ExpValue.ByStatValue(stat),
         Defence = ExpValue.ByStatValue(stat),
-        Exp = champs.Select(c => new ChampionExp(c, ExpValue.ByChampValue(4))).ToList()
+        Exp = new List<ChampionExp>()
     }, new RandomWrapper(2)) { Properties = new List<AthleteProperty>() };
 
+    // Four a side: blue's champions and athletes, then red's.
+    static Game MakeGame(Config config, int seed, string[] champions, int blueStat = 10, int redStat = 10, GameRule rule = null)
+    {
+        var game = new Game(4, 1, 2, config.Game, null, null, new RandomWrapper(seed), false, rule);
+        for (int i = 0; i < 8; i++)
+            game.AddChampion(champions[i], i < 4 ? TeamType.Blue : TeamType.Red, MakeAthlete(i < 4 ? blueStat : redStat));
+        return game;
+    }
+
+    static readonly string[] Picks = { "Knight", "Archer", "Wizard", "Cleric", "Ninja", "Gunner", "Pyromancer", "Druid" };
+
+    static List<GameFrameData> Frames(Game game)
+    {
+        var queue = GameRunner.RunGame(game);
+        var frames = new List<GameFrameData>();
+        var until = DateTime.Now.AddSeconds(30);
+        while ((frames.Count == 0 || !frames[^1].IsEnd) && DateTime.Now < until)
+        {
+            if (queue.TryDequeue(out var frame)) frames.Add(frame);
+            else Thread.Sleep(1);
+        }
+        return frames;
+    }
+
     [Fact]
-    public void Scratch()
+    public void GameRunsThroughGameRunnerToAnEndWhoseWinnerTheFramesShow()
     {
         var config = Bare();
-        for (int i = 0; i < 9; i++)
+        var game = MakeGame(config, 3, Picks);
+        var frames = Frames(game);
+
+        var last = frames[^1];
+        Assert.True(last.IsEnd && game.IsEnd);
+        Assert.Equal(Enumerable.Range(1, frames.Count), frames.Select(f => f.Frame));
+        Assert.True(last.Frame >= config.Game.Setting.GameLength);
+        // The kills the frames report are the score, and the side ahead won.
+        var kills = frames.SelectMany(f => f.Events).OfType<KillEvent>().ToList();
+        Assert.Equal(last.BlueScore, kills.Count(k => k.Team == TeamType.Blue));
+        Assert.Equal(last.RedScore, kills.Count(k => k.Team == TeamType.Red));
+        Assert.NotEqual(last.BlueScore, last.RedScore);
+        Assert.Equal(last.BlueScore > last.RedScore ? TeamType.Blue : TeamType.Red, last.Winner);
+        Assert.Equal(last.BlueScore, last.Entities.Where(e => e.Team == TeamType.Blue).Sum(e => e.Kill));
+        Assert.Equal(kills.Count, last.Entities.Sum(e => e.Death));
+        // The dead come back at their side's start; champions move and act.
+        var respawn = frames.SelectMany(f => f.Events).OfType<RespawnEvent>().First();
+        Assert.Equal(Picks.Contains(respawn.Entity) && Array.IndexOf(Picks, respawn.Entity) < 4 ? 60 : Game.Width - 60, respawn.X);
+        Assert.Contains(frames, f => f.Entities.Any(e => e.Action == "Ult"));
+        Assert.True(last.Entities.All(e => e.Dealing > 0));
+    }
+
+    [Fact]
+    public void StrongerAthletesWinMoreSeededGamesAndTheSeedReplaysAGame()
+    {
+        var config = Bare();
+        int strongWins = 0;
+        for (int seed = 0; seed < 12; seed++)
         {
-            var game = new Game(2, 1, 2, config.Game, null, null, new RandomWrapper(i), false);
-            var champs = config.Game.Champions.Skip(i * 4).Take(4).ToList();
-            var b = new[] { MakeAthlete(11), MakeAthlete(11) };
-            var r = new[] { MakeAthlete(11), MakeAthlete(11) };
-            game.AddChampion(champs[0].Name, TeamType.Blue, b[0]);
-            game.AddChampion(champs[1].Name, TeamType.Blue, b[1]);
-            game.AddChampion(champs[2].Name, TeamType.Red, r[0]);
-            game.AddChampion(champs[3].Name, TeamType.Red, r[1]);
-            var q = GameRunner.RunGame(game);
-            GameFrameData f = null;
-            var frames = 0;
-            while (f == null || !f.IsEnd) { if (q.TryDequeue(out f)) { frames++; if (i == 1 && frames % 30 == 0 && frames < 400) Out.WriteLine(frames + " " + string.Join(" | ", f.Entities.Select(e => $"{e.Name} {e.X},{e.Y} {e.Hp} {e.Action}"))); } }
-            Out.WriteLine($"{string.Join(",", champs.Select(c => c.Name))} frames {frames} {f.BlueScore}:{f.RedScore} win {f.Winner} " + string.Join(" ", f.Entities.Select(e => $"{e.Name}:{e.Kill}/{e.Death}/{e.Assist} d{e.Dealing}")) + " P" + string.Join(",", game.Champions.Select(c => c.Power + "/" + c.Guard)));
+            // The strong side plays either side and either set of champions.
+            var swap = seed % 2 == 1;
+            var champions = seed % 4 < 2 ? Picks : Picks.Skip(4).Concat(Picks.Take(4)).ToArray();
+            var game = MakeGame(config, seed, champions, swap ? 8 : 18, swap ? 18 : 8);
+            while (!game.IsEnd) game.Step();
+            if (game.Winner == (swap ? TeamType.Red : TeamType.Blue)) strongWins++;
+        }
+        Assert.True(strongWins >= 10, $"the stronger side won {strongWins} of 12");
+
+        var a = MakeGame(config, 42, Picks);
+        var b = MakeGame(config, 42, Picks);
+        while (!a.IsEnd) { a.Step(); b.Step(); }
+        Assert.Equal((a.Frame, a.BlueScore, a.RedScore), (b.Frame, b.BlueScore, b.RedScore));
+    }
+
+    [Fact]
+    public void RulesChangeWhatTheyNameWhenTheGameStarts()
+    {
+        var config = Bare();
+        var plain = MakeGame(config, 1, Picks);
+        var patched = MakeGame(config, 1, Picks, rule: new PatchRule { MoveSpeed = 3, Attack = -50, AttackFrame = -50, SkillFrame = -80, Defence = 200 });
+        plain.Step();
+        patched.Step();
+        for (int i = 0; i < 8; i++)
+        {
+            PatchData p = plain.Champions[i].GetPatch(), q = patched.Champions[i].GetPatch();
+            var info = plain.Champions[i].Info;
+            var attack = info.GetAction("BaseAttack");
+            Assert.Equal(p.MoveSpeed + 3, q.MoveSpeed);
+            Assert.InRange(q.Attack, p.Attack / 2, p.Attack / 2 + 1);
+            Assert.InRange(q.Magic, p.Magic / 2, p.Magic / 2 + 1);
+            Assert.Equal(p.Defence * 3, q.Defence);
+            Assert.InRange(attack.EndFrame + attack.Delay + q.AttackSpeed, (attack.EndFrame + attack.Delay) / 2, (attack.EndFrame + attack.Delay + 1) / 2);
+            Assert.InRange(info.GetAction("Skill").Delay + q.SkillCool, info.GetAction("Skill").Delay / 5, info.GetAction("Skill").Delay / 5 + 1);
+            Assert.Equal(p.MaxHp, q.MaxHp);
+        }
+
+        // Weak athletes: stats count for less, so strong athletes gain less power.
+        var weak = MakeGame(config, 1, Picks, 30, 30, new AthleteRule());
+        var strong = MakeGame(config, 1, Picks, 30, 30);
+        weak.Step();
+        strong.Step();
+        Assert.True(weak.Champions[0].Power < strong.Champions[0].Power && weak.Champions[0].Power > 100);
+
+        // A speed game is half as long; in a damage match the damage dealt decides.
+        var speed = MakeGame(config, 5, Picks, rule: new SettingRule());
+        speed.Step();
+        Assert.Equal((config.Game.Setting.GameLength / 2, plain.RespawnTime / 2), (speed.Length, speed.RespawnTime));
+        for (int seed = 0; seed < 4; seed++)
+        {
+            var damage = MakeGame(config, seed, Picks, rule: new DamageRule());
+            while (!damage.IsEnd) damage.Step();
+            Assert.Equal(damage.GetDealing(TeamType.Blue) > damage.GetDealing(TeamType.Red) ? TeamType.Blue : TeamType.Red, damage.Winner);
+            Assert.Equal(config.Game.Setting.GameLength, damage.Frame);
         }
     }
 }
