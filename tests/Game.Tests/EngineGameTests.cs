@@ -147,3 +147,71 @@ public class EngineGameTests : IDisposable
         }
     }
 }
+
+[Collection("Engine")]
+public class MatchJobTests : IDisposable
+{
+    public void Dispose() => Steamworks.SteamClient.Shutdown();
+
+    static void Until(Func<bool> done, int frames = 40000)
+    {
+        for (int i = 0; i < frames && !done(); i++)
+        {
+            EngineLoop.Frame();
+            if (i % 20 == 0) Thread.Sleep(1);
+        }
+        Assert.True(done());
+    }
+
+    // A new career as the new-game panel makes it, moved on to the player's first match day.
+    static MatchSchedule CareerAtMatchDay()
+    {
+        PlayerTests.Boot();
+        PlayerHost.Load("TitleScene");
+        var rand = new RandomWrapper(7);
+        FileHandler.SetPrefsString("RecentPlaying", "slot_match.tfm");
+        Store.Global = new Store(PlayerHost.Config, "slot_match.tfm", rand, false);
+        GameData.CreateNewGame(new TeamInfo { NameKey = "Us", Symbol = 3 }, "Coach", 0, PlayerHost.Config, PlayerHost.Config.Hair, rand);
+        var today = Store.Global.Get<TodayData>(0);
+        MatchSchedule Fixture() => Store.Global.QuerySingle<MatchSchedule>(m => (m.BlueTeam?.ID == 0 || m.RedTeam?.ID == 0)
+            && m.Date.Season == today.Time.Season && m.Date.Day == today.Time.Day);
+        while (Fixture() == null) TodayData.ToNext(rand);
+        today.IsPlayTutorial = true;
+        return Fixture();
+    }
+
+    [Fact]
+    public void PlayerPlaysAMatchDayFromTheIntroToItsSavedResult()
+    {
+        var match = CareerAtMatchDay();
+        Console.WriteLine($"blue {match.BlueTeam?.Name} {match.BlueTeam?.Symbol} red {match.RedTeam?.Name} {match.RedTeam?.Symbol}");
+        try { Console.WriteLine(match.BlueTeam.Logo); Console.WriteLine(match.RedTeam.Logo); } catch (Exception e) { Console.WriteLine(e); }
+        PlayerHost.Load("MatchScene");
+        var handler = PlayerHost.Find<MatchHandler>();
+        var log = new List<string>();
+        while (!match.IsPlaying)
+        {
+            Until(() => handler.Phase == MatchPhase.Select);
+            PlayerHost.Execute("press Y");
+            var view = PlayerHost.Find<BanPickView>();
+            Until(() => handler.Phase == MatchPhase.Ready || view && view.State != BanPickState.Wait);
+            while (handler.Phase != MatchPhase.Ready)
+            {
+                Until(() => handler.Phase == MatchPhase.Ready || view.State != BanPickState.Wait);
+                if (handler.Phase == MatchPhase.Ready) break;
+                var slot = view.Slots.First(s => s.CanSelect());
+                log.Add($"{handler.NowSet} {view.State} {slot.Info.Name}");
+                PlayerHost.Execute($"BanPickView.Choose {slot.Info.Name}");
+                Until(() => handler.Phase == MatchPhase.Ready || view.State != BanPickState.Wait && view.State != BanPickState.End || view.State == BanPickState.Wait && false, 5);
+            }
+            PlayerHost.Find<GameView>().PlaySpeed = 10;
+            PlayerHost.Execute("press Y");
+            Until(() => PlayerHost.Find<MatchResultPanel>());
+            log.Add(PlayerHost.Execute("show"));
+            PlayerHost.Execute("MatchResultPanel.Process");
+            if (PlayerHost.Find<MatchRankBoard>()) PlayerHost.Execute("MatchRankBoard.Close");
+        }
+        Until(() => SceneManager.GetActiveScene().name == "InGameScene");
+        Console.WriteLine(string.Join("\n", log));
+    }
+}
