@@ -176,7 +176,7 @@ public class League : Competition
                 {
                     continue;
                 }
-                if ((k + i + k / (n - 1)) % 2 == 1)
+                if ((k % (n - 1) + i + k / (n - 1)) % 2 == 1)
                 {
                     (blue, red) = (red, blue);
                 }

@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Samoyed.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The career: a season's fixtures, results, ranks, playoff and the next season through TodayData,
+// the events the achievements wait for, and the jobs: quick start (5), the day (6), achievements (9).
+[Collection("Engine")]
+public class CareerTests
+{
+    readonly System.Random random = new System.Random(7);
+
+    // Job 5: the quick start (TestScene) through the player, with a fresh save folder.
+    static TodayData QuickStart()
+    {
+        EngineLoop.Reset();
+        var dir = Path.Combine(Path.GetTempPath(), "career-" + Guid.NewGuid());
+        Directory.CreateDirectory(dir);
+        Application.SetPersistentDataPath(dir);
+        SDK.Instance = null;
+        PlayerHost.Boot();
+        PlayerHost.Load("TestScene");
+        EngineLoop.Run(2);
+        return Store.Global.Get<TodayData>(0);
+    }
+
+    static List<MatchSchedule> Fixtures(Func<MatchSchedule, bool> pred) => Store.Global.Query<MatchSchedule>(s => pred(s));
+
+    // Plays a fixture as a simulation would report it: sets of kills, each athlete's numbers, then
+    // the result (blueWins: the sets the blue team takes, at random when null).
+    void Play(MatchSchedule s, bool? blueWins = null, int playerCount = 0)
+    {
+        int blue = 0, red = 0, blueKill = 0, redKill = 0;
+        var config = Store.Global.Config.Game;
+        var champions = config.GetChampionsByPatch(Store.Global.Get<TodayData>(0).Patch);
+        while (blue < s.NeedWin && red < s.NeedWin)
+        {
+            var game = new Game(s.PlayerCount, blue + red + 1, s.NeedWin, config, s.BlueTeam, s.RedTeam, new RandomWrapper(1), false);
+            int i = 0;
+            foreach (var (team, side) in new[] { (s.BlueTeam, TeamType.Blue), (s.RedTeam, TeamType.Red) })
+            {
+                foreach (var a in team.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).Take(s.PlayerCount))
+                {
+                    game.AddChampion(champions[i++].Name, side, a);
+                }
+            }
+            bool blueWin = blueWins ?? random.Next(2) == 0;
+            game.BlueScore = blueWin ? 6 : 3;
+            game.RedScore = blueWin ? 3 : 6;
+            game.Frame = 100;
+            game.IsEnd = true;
+            game.Winner = blueWin ? TeamType.Blue : TeamType.Red;
+            foreach (var c in game.Champions)
+            {
+                c.Stat.Kill = random.Next(5);
+                s.ApplyPlayerResult(game, c.Stat, c.Athlete.Athlete);
+            }
+            if (blueWin) blue++; else red++;
+            blueKill += game.BlueScore;
+            redKill += game.RedScore;
+        }
+        s.ApplyMatchResult(blue, red, blueKill, redKill);
+    }
+
+    // Moves the career on a day as the hub does: news answered (first choice), today's and earlier
+    // fixtures played, then TodayData.ToNext.
+    void NextDay(TodayData today)
+    {
+        foreach (var news in today.NewsAll.Where(n => n.NeedConfirm).ToList())
+        {
+            var panel = PlayerHost.Find<InGameManager>().NewsPanel;
+            panel.Open(news);
+            panel.Answer(0);
+        }
+        foreach (var s in Fixtures(s => !s.IsPlaying && s.Date.Season == today.Time.Season && s.Date.Day <= today.Time.Day && s.BlueTeam != null))
+        {
+            Play(s);
+        }
+        TodayData.ToNext(new RandomWrapper(random.Next()));
+    }
+
+    [Fact]
+    public void QuickStartMakesASaveWithTheLeagueScheduled()
+    {
+        var today = QuickStart();
+        Assert.Equal("InGameScene", SceneManager.GetActiveScene().name);
+        var slot = PlayerPrefs.GetString("RecentPlaying");
+        Assert.StartsWith("slot_", slot);
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, slot)));
+        Assert.Equal((2022, 1), (today.Time.Season, today.Time.Day));
+
+        // The quick start's level is Amateur; its league of ten is the only one with fixtures.
+        var league = (League)Store.Global.Get<TeamInfo>(0).Participating;
+        Assert.Equal(1, league.Info.Level);
+        Assert.Equal(10, league.Teams.Count);
+        var fixtures = Fixtures(s => s.Competition != null);
+        Assert.All(fixtures, s => Assert.Same(league, s.Competition));
+        // A double round robin: every pair meets twice, once on each side; one fixture a team a
+        // day, on the calendar's match days (7..15, 22..30).
+        Assert.Equal(90, fixtures.Count);
+        foreach (var pair in fixtures.GroupBy(s => (Math.Min(s.BlueTeam.ID, s.RedTeam.ID), Math.Max(s.BlueTeam.ID, s.RedTeam.ID))))
+        {
+            Assert.Equal(2, pair.Count());
+            Assert.NotEqual(pair.First().BlueTeam, pair.Last().BlueTeam);
+        }
+        foreach (var day in fixtures.GroupBy(s => s.Date.Day))
+        {
+            Assert.Equal(2, today.Days[day.Key] & 7);
+            Assert.Equal(10, day.SelectMany(s => new[] { s.BlueTeam, s.RedTeam }).Distinct().Count());
+        }
+        Assert.Equal(18, fixtures.Select(s => s.Date.Day).Distinct().Count());
+        Assert.Equal("Round 1 vs " + fixtures[0].RedTeam.Name, I18n.Info.Table.Get("in_game.navigate.round",
+            new Dictionary<string, string> { { "match", fixtures[0].MatchInfo }, { "team", fixtures[0].RedTeam.Name } }));
+    }
+
+    [Fact]
+    public void ASeasonEndsInPlayoffsThenPromotionAndTheNextSeason()
+    {
+        var today = QuickStart();
+        var team = Store.Global.Get<TeamInfo>(0);
+        var league = (League)team.Participating;
+        while (league.Playoff == null)
+        {
+            NextDay(today);
+        }
+
+        // The table: wins, then set difference; the records add up.
+        var table = league.Teams.OrderBy(league.GetRank).ToList();
+        var results = table.Select(league.GetMatchResult).ToList();
+        Assert.Equal(90, results.Sum(r => r.Win));
+        Assert.All(results, r => Assert.Equal(18, r.Win + r.Lose));
+        for (int i = 1; i < results.Count; i++)
+        {
+            Assert.True(results[i - 1].Win > results[i].Win || results[i - 1].Win == results[i].Win && results[i - 1].WinSet - results[i - 1].LoseSet >= results[i].WinSet - results[i].LoseSet);
+        }
+
+        // The top five go to a stepladder playoff on the days before the settlement (BO5): 5th
+        // against 4th first, each winner against the next team up.
+        var playoff = league.Playoff;
+        Assert.Equal(table.Take(5), playoff.Teams);
+        Assert.Equal(new[] { 31, 32, 33, 34 }, playoff.Schedules.Select(s => s.Date.Day));
+        Assert.All(playoff.Schedules, s => Assert.Equal(2, today.Days[s.Date.Day] & 7));
+        Assert.Equal((table[3], table[4]), (playoff.Schedules[0].BlueTeam, playoff.Schedules[0].RedTeam));
+        Assert.Null(playoff.Schedules[1].RedTeam);
+        Assert.False(league.IsEnd);
+
+        while (today.Time.Day < 35)
+        {
+            NextDay(today);
+        }
+        Assert.True(league.IsEnd);
+        Assert.Equal(3, playoff.Schedules[3].NeedWin);
+        Assert.Same(table[0], playoff.Schedules[3].BlueTeam);
+        Assert.Same(playoff.Schedules[2].Winner, playoff.Schedules[3].RedTeam);
+        Assert.Equal(1, league.GetRank(league.Winner));
+        Assert.Equal(2, league.GetRank(league.Second));
+        var loser = playoff.Schedules[0].Winner == table[3] ? table[4] : table[3];
+        Assert.Equal(5, league.GetRank(loser));
+        Assert.Equal(table.Skip(5), league.Teams.OrderBy(league.GetRank).Skip(5));
+        Assert.True(today.NowSeasonStat.LeagueEnd);
+
+        // The settlement day stores the result: winners, the top scorer and the neighbours.
+        Assert.Equal(3, today.TodayType & 7);
+        var result = today.LastResult;
+        Assert.Same(league, result.Competition);
+        Assert.Same(league.Winner, result.Winner);
+        var top = league.PlayerResults.Max(p => p.Kill);
+        Assert.Equal(top, league.PlayerResults.Find(p => p.Athlete == result.MostKill).Kill);
+        Assert.Equal(league.GetPromoted(), result.Promote);
+        Assert.Null(result.Demote);
+
+        // The worlds (day 36) are a knockout of the four seeds ending in the final on day 41.
+        while (today.Time.Day < 37)
+        {
+            NextDay(today);
+        }
+        var worlds = Store.Global.QuerySingle<Competition>(c => c is Tournament) as Tournament;
+        var final = worlds.Bracket.Last().Single();
+        Assert.Equal((3, 41), (final.Round, final.Date.Day));
+        Assert.Equal(worlds.Teams.Count - 1, worlds.Bracket.Sum(r => r.Count(s => s != null)));
+
+        while (today.Time.Day < 48)
+        {
+            NextDay(today);
+        }
+        Assert.True(worlds.IsEnd);
+        Assert.Equal(1, worlds.GetRank(worlds.Winner));
+        Assert.Equal(new[] { 3, 3 }, worlds.Bracket[^2].Select(s => worlds.GetRank(s.Winner == s.BlueTeam ? s.RedTeam : s.BlueTeam)));
+
+        // The next season: promoted and relegated teams swapped leagues, a new schedule.
+        var promoted = league.GetPromoted();
+        var demoted = ((League)Store.Global.QuerySingle<Competition>(c => c.Info.Level == 2)).GetDemoted();
+        NextDay(today);
+        Assert.Equal(1, today.Time.Day);
+        var next = Store.Global.QuerySingle<Competition>(c => c.Season == 2023 && c.Info.Level == 1);
+        Assert.All(promoted, t => Assert.DoesNotContain(t, next.Teams));
+        Assert.All(demoted, t => Assert.Contains(t, next.Teams));
+        Assert.Equal(10, next.Teams.Count);
+        Assert.Equal(3, today.PlayerCount);
+        Assert.Equal(next.Teams.Contains(team) ? 90 : 0, Fixtures(s => s.Competition == next).Count);
+    }
+}
