@@ -188,6 +188,8 @@ public class SceneRecipes {
 	/// <summary>Fills the Unity object fields of an asset (the Config): prefabs, art, parts.</summary>
 	public void FillAsset(object asset) {
 		scene = null;
+		rootComponents = new List<Component>();
+		links = new List<(object, FieldInfo, string)>();
 		Walk(asset, new HashSet<object>(ReferenceEqualityComparer.Instance));
 	}
 
@@ -306,10 +308,10 @@ public class SceneRecipes {
 		if (ft == typeof(TextAsset)) return DataFile(name);
 		if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft)) {
 			if (index < 0 && ft != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(ft)) {
-				// A scene object a root holds (prefabs and assets cannot point into a scene), else
-				// the enclosing object of that type.
-				var shared = rootComponents.Where(ft.IsInstanceOfType).ToList();
-				if (shared.Count == 1 && !inPrefab) return shared[0];
+				// The scene's one object of a game type a root holds (not a UI widget; prefabs and
+				// assets cannot point into a scene), else the enclosing object of that type.
+				var shared = (rootComponents ?? new List<Component>()).Where(ft.IsInstanceOfType).ToList();
+				if (shared.Count == 1 && !inPrefab && ft.Assembly != Engine && !typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(ft)) return shared[0];
 				var outer = chain.OfType<Component>().LastOrDefault(ft.IsInstanceOfType);
 				if (outer) return outer;
 			}

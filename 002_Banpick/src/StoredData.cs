@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 // Records a career keeps under its own kind; no state of their own is read by the game yet.
@@ -7,11 +8,20 @@ public class KeepData : Savable {
 }
 
 [Serializable]
-public class NameData : Savable {
+public class UIData : Savable {
 }
 
+/// <summary>
+/// The names the player gave athletes, by name token ("`12"); laid over the language's names
+/// when the career is loaded or started.
+/// </summary>
 [Serializable]
-public class UIData : Savable {
+public class NameData : Savable {
+	public Dictionary<string, string> Names = new Dictionary<string, string>();
+
+	public override void Init(Config config, Store store) {
+		I18n.Info.Table.SetRenames(Names);
+	}
 }
 
 /// <summary>How often a champion was picked, for the season's news.</summary>
@@ -60,7 +70,8 @@ public class CustomLogoData {
 
 	public void UpdateTexture(Sprite sprite) {
 		logo = sprite;
-		RawData = sprite == null ? null : sprite.texture.EncodeToPNG();
+		// Blank art (a sprite without a texture) gives a blank image.
+		RawData = sprite == null ? null : (sprite.texture ?? new Texture2D(2, 2)).EncodeToPNG();
 	}
 }
 
