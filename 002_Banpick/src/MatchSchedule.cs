@@ -50,6 +50,19 @@ public class MatchSchedule : Savable
         NetworkHandler.Instance.BroadcastToClient(new SyncMatchScheduleResultPacket { ID = this.ID, BlueScore = team1Set, RedScore = team2Set, BlueKill = team1Kill, RedKill = team2Kill });
         if (this.Competition != null)
         {
+            // A fixture decided without its sets' numbers (played at random) gives each side's
+            // first team its sets and an even share of the side's kills and deaths.
+            if (this.countedGame == null)
+            {
+                foreach (var (team, kill, death) in new[] { (this.BlueTeam, team1Kill, team2Kill), (this.RedTeam, team2Kill, team1Kill) })
+                {
+                    var first = team.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).Take(this.PlayerCount).ToList();
+                    foreach (var athlete in first)
+                    {
+                        AddResult(athlete, new AthleteGameStat { Kill = kill / first.Count, Death = death / first.Count }, team1Set + team2Set);
+                    }
+                }
+            }
             // A season's record (for the sponsors) counts competition fixtures only.
             Store.Global.Get<TodayData>(this.BlueTeam.ID)?.ApplyMatch(team1Set, team2Set);
             Store.Global.Get<TodayData>(this.RedTeam.ID)?.ApplyMatch(team2Set, team1Set);
@@ -74,30 +87,7 @@ public class MatchSchedule : Savable
     // achievements and the ending's statistics).
     public void ApplyPlayerResult(Game game, AthleteGameStat stat, Athlete athlete)
     {
-        var record = this.Competition?.PlayerResults.Find(p => p.Athlete == athlete);
-        if (this.Competition != null && record == null)
-        {
-            record = new PlayerResult { Athlete = athlete };
-            this.Competition.PlayerResults.Add(record);
-        }
-        foreach (var r in new[] { record, athlete.Result })
-        {
-            if (r == null)
-            {
-                continue;
-            }
-            r.Deal += stat.Dealing;
-            r.Tank += stat.Damaged;
-            r.Kill += stat.Kill;
-            r.Assist += stat.Assist;
-            r.Death += stat.Death;
-            r.Set++;
-        }
-        if (this.Competition != null)
-        {
-            NetworkHandler.Instance.BroadcastToClient(new SyncPlayerResultPacket { ID = this.Competition.ID, Data = this.Competition.PlayerResults.Select(p => Data(p.Athlete.ID, p)).ToList() });
-        }
-        NetworkHandler.Instance.BroadcastToClient(new SyncAthletePlayerResultPacket { Data = Data(athlete.ID, athlete.Result) });
+        AddResult(athlete, stat, 1);
 
         var side = athlete.Team == game.BlueTeam ? TeamType.Blue : TeamType.Red;
         var winner = game.IsEnd ? game.Winner : game.BlueScore > game.RedScore ? TeamType.Blue : TeamType.Red;
@@ -131,6 +121,34 @@ public class MatchSchedule : Savable
             var setting = game.Config.Setting;
             EventHandler.Publish(new GameWinEvent { MyTeam = athlete.Team.ID, IsSuddenDeath = game.Frame > setting.GameLength + setting.FramePerSecond * 10 });
         }
+    }
+
+    void AddResult(Athlete athlete, AthleteGameStat stat, int sets)
+    {
+        var record = this.Competition?.PlayerResults.Find(p => p.Athlete == athlete);
+        if (this.Competition != null && record == null)
+        {
+            record = new PlayerResult { Athlete = athlete };
+            this.Competition.PlayerResults.Add(record);
+        }
+        foreach (var r in new[] { record, athlete.Result })
+        {
+            if (r == null)
+            {
+                continue;
+            }
+            r.Deal += stat.Dealing;
+            r.Tank += stat.Damaged;
+            r.Kill += stat.Kill;
+            r.Assist += stat.Assist;
+            r.Death += stat.Death;
+            r.Set += sets;
+        }
+        if (this.Competition != null)
+        {
+            NetworkHandler.Instance.BroadcastToClient(new SyncPlayerResultPacket { ID = this.Competition.ID, Data = this.Competition.PlayerResults.Select(p => Data(p.Athlete.ID, p)).ToList() });
+        }
+        NetworkHandler.Instance.BroadcastToClient(new SyncAthletePlayerResultPacket { Data = Data(athlete.ID, athlete.Result) });
     }
 
     // The side's athletes' mean of attack, defence and experience with the champion played.
