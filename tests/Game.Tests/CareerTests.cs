@@ -22,6 +22,7 @@ public class CareerTests
         Directory.CreateDirectory(dir);
         Application.SetPersistentDataPath(dir);
         SDK.Instance = null;
+        Steamworks.SteamClient.Shutdown();
         PlayerHost.Boot();
         PlayerHost.Load("TestScene");
         EngineLoop.Run(2);
@@ -32,7 +33,7 @@ public class CareerTests
 
     // Plays a fixture as a simulation would report it: sets of kills, each athlete's numbers, then
     // the result (blueWins: the sets the blue team takes, at random when null).
-    void Play(MatchSchedule s, bool? blueWins = null, int playerCount = 0)
+    void Play(MatchSchedule s, bool? blueWins = null)
     {
         int blue = 0, red = 0, blueKill = 0, redKill = 0;
         var config = Store.Global.Config.Game;
@@ -59,6 +60,7 @@ public class CareerTests
                 c.Stat.Kill = random.Next(5);
                 s.ApplyPlayerResult(game, c.Stat, c.Athlete.Athlete);
             }
+            game.SaveStat(s, game.Winner, game.BlueScore, game.RedScore, game.Champions.Select(c => new AthleteMatchStat { AthleteID = c.Athlete.Athlete.ID, Stat = c.Stat }).ToList());
             if (blueWin) blue++; else red++;
             blueKill += game.BlueScore;
             redKill += game.RedScore;
@@ -193,14 +195,92 @@ public class CareerTests
 
         // The next season: promoted and relegated teams swapped leagues, a new schedule.
         var promoted = league.GetPromoted();
-        var demoted = ((League)Store.Global.QuerySingle<Competition>(c => c.Info.Level == 2)).GetDemoted();
+        var semiPro = Store.Global.QuerySingle<Competition>(c => c.Info.Level == 2);
         NextDay(today);
         Assert.Equal(1, today.Time.Day);
         var next = Store.Global.QuerySingle<Competition>(c => c.Season == 2023 && c.Info.Level == 1);
         Assert.All(promoted, t => Assert.DoesNotContain(t, next.Teams));
-        Assert.All(demoted, t => Assert.Contains(t, next.Teams));
+        Assert.Equal(2, next.Teams.Except(league.Teams).Intersect(semiPro.Teams).Count());
         Assert.Equal(10, next.Teams.Count);
         Assert.Equal(3, today.PlayerCount);
         Assert.Equal(next.Teams.Contains(team) ? 90 : 0, Fixtures(s => s.Competition == next).Count);
+    }
+
+    // The hub: reads and answers the day's news as a person would (close, or the first choice).
+    static void ReadNews(TodayData today)
+    {
+        for (int i = 0; i < 40 && (today.News.Count > 0 || FocusStack.Top != PlayerHost.Find<InGameManager>().Main); i++)
+        {
+            var panel = PlayerHost.Find<InGameManager>().NewsPanel;
+            PlayerHost.Execute(panel.isActiveAndEnabled && today.NewsAll.Any(n => n.NeedConfirm) ? "NewsPanel.Answer 0" : "NewsPanel.Close");
+        }
+        foreach (var news in today.NewsAll.Where(n => n.NeedConfirm).ToList())
+        {
+            PlayerHost.Find<InGameManager>().NewsPanel.Open(news);
+            PlayerHost.Execute("NewsPanel.Answer 0");
+        }
+    }
+
+    // Y opens the next-day popup, its button runs the day; frames run until the hub is back or
+    // another scene is loaded.
+    static void HubNextDay(TodayData today)
+    {
+        ReadNews(today);
+        PlayerHost.Execute("press Y");
+        PlayerHost.Execute("InGameManager.NextDay");
+        int day = today.Time.Day;
+        for (int i = 0; i < 2000 && today.Time.Day == day && SceneManager.GetActiveScene().name == "InGameScene"; i++)
+        {
+            EngineLoop.Frame();
+        }
+        EngineLoop.Run(3);
+    }
+
+    [Fact]
+    public void Job6TheHubMovesTheDayOnToMatchesAndTheSeasonResult()
+    {
+        var today = QuickStart();
+        var main = PlayerHost.Find<InGameManager>().Main;
+        var team = Store.Global.Get<TeamInfo>(0);
+
+        // A normal day: news shown, the day moves on, recruits are searched.
+        Assert.Contains(today.NewsAll, n => n is RecruitStartNews);
+        HubNextDay(today);
+        Assert.Equal(("InGameScene", 2), (SceneManager.GetActiveScene().name, today.Time.Day));
+        Assert.Same(main, FocusStack.Top);
+
+        // X opens the weekly panel on a day without a match.
+        ReadNews(today);
+        PlayerHost.Execute("press X");
+        Assert.True(PlayerHost.Find<WeeklyPanel>());
+        PlayerHost.Execute("InGameManager.Close");
+
+        // The sponsors (day 5) need an answer; the first match day loads the match scene.
+        while (today.Time.Day < 7)
+        {
+            HubNextDay(today);
+        }
+        Assert.Contains(today.NewsAll, n => n is SponserNews s && s.IsComplete);
+        Assert.NotEmpty(today.Sponsers);
+        Assert.Contains(today.NewsAll, n => n is RosterNews);
+        HubNextDay(today);
+        Assert.Equal(("MatchScene", 7), (SceneManager.GetActiveScene().name, today.Time.Day));
+        // The other fixtures of the day are played while the player's match is on.
+        Assert.All(Fixtures(s => s.Date.Day == 7 && s.BlueTeam != team && s.RedTeam != team), s => Assert.True(s.IsPlaying));
+
+        // The season up to the settlement day; the awards load the season's result.
+        PlayerHost.Load("InGameScene");
+        while ((today.TodayType & 7) != 3)
+        {
+            NextDay(today);
+        }
+        PlayerHost.Load("InGameScene");
+        ReadNews(today);
+        PlayerHost.Execute("press Y");
+        Assert.Same(PlayerHost.Find<InGameManager>().AwardPopup, FocusStack.Top);
+        PlayerHost.Execute("InGameManager.NextDay");
+        EngineLoop.Run(200);
+        Assert.Equal(("SeasonResultScene", 36), (SceneManager.GetActiveScene().name, today.Time.Day));
+        Assert.Same(today.LastResult.Winner, team.Participating.Winner);
     }
 }
