@@ -127,6 +127,39 @@ public class DataTests : IDisposable
         Assert.Equal("KaVel", table.Get("`0"));
     }
 
+    // A career's champion order by its New Game+ choice, and the first patch that opens enough champions.
+    [Fact]
+    public void PatchOrderDealsTheEntryPatchesAndStartPatchWaitsForEnoughChampions()
+    {
+        var config = BareStore();
+        var game = config.Game;
+        var classic = game.Champions.Select(c => c.Patch).ToList();
+        List<int> Order(ChampionPatchType type)
+        {
+            new PatchOrderData().InitPatchOrder(null, new GamePlusData { Champion = type }, game, new RandomWrapper(9));
+            return game.Champions.Select((c, i) => game.GetEntryPatch(i)).ToList();
+        }
+        Assert.Equal(classic, Order(ChampionPatchType.Classic));
+        var random = Order(ChampionPatchType.Random);
+        Assert.NotEqual(classic, random);
+        Assert.Equal(classic.OrderBy(p => p), random.OrderBy(p => p));
+        // Evenly: the first patch's sixteen slots go three or four to each category.
+        Order(ChampionPatchType.RandomEvenly);
+        Assert.All(game.GetChampionsByPatch(1).GroupBy(c => c.Category), g => Assert.InRange(g.Count(), 3, 4));
+        Assert.All(Order(ChampionPatchType.Total), p => Assert.Equal(0, p));
+
+        Order(ChampionPatchType.Classic);
+        Store.Global.Add(new BanpickModeData());
+        var mode = Store.Global.Get<BanpickModeData>(0);
+        Assert.Equal(1, mode.StartPatch(4));
+        mode.Mode = FearlessMode.Hard;
+        mode.ApplyRound = 2;
+        // 4v4: 8 picks and 4 bans a set, and the 16 picks of the two sets before are barred.
+        Assert.Equal(28, mode.MinimumChampionCount(4));
+        var start = mode.StartPatch(4);
+        Assert.True(game.GetChampionsByPatch(start).Count >= 28 && game.GetChampionsByPatch(start - 1).Count < 28);
+    }
+
     [Fact]
     public void MonteBanPickAndMtcsRecommendLegalMoves()
     {
