@@ -45,10 +45,13 @@ public class NetworkTests : IDisposable
     }
 
     // The player as a person starts it, signed in as the host, with a multiplayer profile.
+    readonly List<string> Errors = new List<string>();
+
     void Player(string scene = "TitleScene")
     {
         Host();
         EngineLoop.Reset();
+        Application.logMessageReceived += (msg, trace, type) => { if (type == LogType.Exception || type == LogType.Error) lock (Errors) Errors.Add(msg + "\n" + trace); };
         SDK.Instance = null;
         SDK.Matchmaking = null;
         SteamClient.Shutdown();
@@ -63,6 +66,7 @@ public class NetworkTests : IDisposable
 
     public void Dispose()
     {
+        File.AppendAllLines("/tmp/nt/errors.txt", Errors);
         SteamClient.Shutdown();
         foreach (var k in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID" })
             Environment.SetEnvironmentVariable(k, null);
@@ -197,12 +201,65 @@ public class NetworkTests : IDisposable
         Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
         Assert.True(NetworkHandler.Instance.IsLobbyOwner);
         Assert.Contains("Host joined.", PlayerHost.Execute("show"));
+        Assert.Empty(Errors);
 
         // Another player on this machine finds it listed with the host's rules and profile.
         var lobby = new LocalSteamUser(GuestId, "Guest", Dir).LobbyList.WithKeyValue("GameType", "SingleMatch").RequestAsync().Result.Single();
         Assert.Equal(("Friday cup", "2", "4", "Draft", "1"), (lobby.GetData("Title"), lobby.GetData("NeedWin"), lobby.GetData("PlayerCount"), lobby.GetData("AthleteType"), lobby.GetData("RunCount")));
         Assert.Equal(2, lobby.MaxMembers);
         Assert.Equal("Host Team", lobby.GetMemberData(lobby.Owner, "TeamName"));
+    }
+
+    // A lobby another player hosts, with the data NewGameHostPanel and SingleMatchLobby give it.
+    Steamworks.Data.Lobby Hosted(LocalSteamUser host, string title, string athletes)
+    {
+        var lobby = host.CreateLobby(2).Value;
+        lobby.SetPublic();
+        foreach (var (k, v) in new[] { ("GameType", "SingleMatch"), ("Title", title), ("IsNewGame", "True"), ("RunCount", "1"), ("NeedWin", "3"),
+            ("PlayerCount", "3"), ("ChampionUseType", "Total"), ("ChampionBalanceType", "Base"), ("AthleteType", athletes), ("Attack", "50"), ("Defence", "50"), ("AthleteLevel", "2") })
+            lobby.SetData(k, v);
+        return lobby;
+    }
+
+    [Fact]
+    public void Job13FindAndJoinALobbyOrAnInvite()
+    {
+        Player();
+        var other = new LocalSteamUser(GuestId, "Other", Dir);
+        var draft = Hosted(other, "Draft night", "Draft");
+        Hosted(new LocalSteamUser(7003, "Third", Dir), "Equal day", "Equal");
+        PlayerHost.Load("RoomListScene");
+        PlayerHost.Execute("wait 2");
+        Assert.Equal(2, PlayerHost.Find<LobbyList>().RoomList.childCount);
+        PlayerHost.Execute("LobbyList.QueryDraft");
+        PlayerHost.Execute("wait 2");
+        Assert.Contains("Draft night", PlayerHost.Execute("show"));
+        Assert.DoesNotContain("Equal day", PlayerHost.Execute("show"));
+        PlayerHost.Execute("LobbyRoom.Select");
+        var shown = PlayerHost.Execute("show");
+        Assert.Contains("Sets:\nBest of 5", shown);
+        Assert.Contains("3vs3", shown);
+
+        PlayerHost.Execute("LobbyList.Join");
+        Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
+        Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
+        Assert.Equal(draft.Id.Value.ToString(), NetworkHandler.Instance.NowLobby.Id);
+        var me = draft.Members.Single(m => m.Id.Value == HostId);
+        Assert.Equal(("Host Team", "Coach Host"), (draft.GetMemberData(me, "TeamName"), draft.GetMemberData(me, "CoachName")));
+
+        // Back in the list, an invite from a friend's lobby joins it too.
+        PlayerHost.Execute("LobbyHandler.Leave");
+        PlayerHost.Execute("wait 3");
+        Assert.Equal("RoomListScene", SceneManager.GetActiveScene().name);
+        Assert.Single(draft.Members);
+        var friend = new LocalSteamUser(7004, "Friend", Dir);
+        var invited = Hosted(friend, "Friends only", "Equal");
+        invited.SetPrivate();
+        friend.Invite(HostId, invited.Id);
+        Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
+        PlayerHost.Execute("wait 3");
+        Assert.Equal(2, invited.MemberCount);
+        Assert.Empty(Errors);
     }
 
     [Fact]
