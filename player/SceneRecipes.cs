@@ -25,6 +25,7 @@ public class SceneRecipes {
 		public readonly Dictionary<(Type, string), Spec> Fields = new Dictionary<(Type, string), Spec>();
 		public readonly Dictionary<Type, Spec> Types = new Dictionary<Type, Spec>();
 		public readonly Dictionary<(Type, string), string> Values = new Dictionary<(Type, string), string>();
+		public readonly List<(string, string, string)> ObjectValues = new List<(string, string, string)>();
 	}
 
 	const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -87,7 +88,14 @@ public class SceneRecipes {
 			int eq = line.IndexOf('=');
 			int colon = line.IndexOf(':');
 			var head = (colon < 0 ? line : line.Substring(0, colon)).Split(' ', StringSplitOptions.RemoveEmptyEntries);
-			if (head[0] != "root" && eq > 0 && (colon < 0 || eq < colon) && !head[0].Contains('=')) {
+			if (line.StartsWith("@") && eq > 0) {
+				var left = line.Substring(1, eq - 1).Trim();
+				int dot = left.LastIndexOf('.');
+				if (dot < 0) throw new FormatException($"{where}: expected @Root/path.member = value");
+				recipe.ObjectValues.Add((left.Substring(0, dot), left.Substring(dot + 1), line.Substring(eq + 1).Trim()));
+				continue;
+			}
+			if (eq > 0 && !line.Substring(0, eq).Trim().Contains(' ') && (colon < 0 || eq < colon)) {
 				var (type, field) = Member(line.Substring(0, eq).Trim(), where);
 				recipe.Values[(type, field)] = line.Substring(eq + 1).Trim();
 				continue;
@@ -183,6 +191,28 @@ public class SceneRecipes {
 		}
 		foreach (var go in inactive) go.SetActive(false);
 		foreach (var (target, field, path) in links) field.SetValue(target, Link(path, field.FieldType));
+		foreach (var (path, member, value) in common.ObjectValues.Concat(scene?.ObjectValues ?? new List<(string, string, string)>())) {
+			SetOn((GameObject)Link(path, typeof(GameObject)), member, value);
+		}
+	}
+
+	// A value the scene gives one object: the first of its components with that field or property.
+	static void SetOn(GameObject go, string member, string value) {
+		foreach (var c in go ? go.GetComponents<Component>() : new Component[0]) {
+			for (var t = c.GetType(); t != null; t = t.BaseType) {
+				var f = t.GetField(member, Declared);
+				if (f != null) {
+					f.SetValue(c, PlayerHost.Convert(value, f.FieldType));
+					return;
+				}
+				var p = t.GetProperty(member, Declared);
+				if (p != null && p.CanWrite) {
+					p.SetValue(c, PlayerHost.Convert(value, p.PropertyType));
+					return;
+				}
+			}
+		}
+		Debug.LogError($"player: no '{member}' on {(go ? go.name : "a missing object")}");
 	}
 
 	/// <summary>Fills the Unity object fields of an asset (the Config): prefabs, art, parts.</summary>

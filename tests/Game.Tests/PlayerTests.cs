@@ -90,4 +90,34 @@ public class PlayerTests : IDisposable
         Assert.True(Application.HasQuit);
         Assert.Empty(errors);
     }
+
+    // The recipe's lines as the jobs' scenes use them: shared scene objects, counts, values, links,
+    // prefabs kept out of the scene, components that come with a type.
+    [Fact]
+    public void RecipesFillTheFieldsAsTheSceneWould()
+    {
+        Boot();
+        var dir = PlatformTests.TempDir();
+        File.WriteAllText(Path.Combine(dir, "_all.txt"), "root Input tag=InputHandler: PlayerInput InputHandler\nNewsPanel inactive: CanvasGroup\n");
+        File.WriteAllText(Path.Combine(dir, "Hub.txt"), string.Join("\n",
+            "root InGame inactive: InGameManager", "InGameManager.HousePrefab count=3: GamingHouse",
+            "InGameManager.MatchScene = MatchScene", "InGameManager.FirstSelected = @InGame/Main", "@InGame/RoundLabel.text = round"));
+        SceneManager.SceneBuilder = new SceneRecipes(dir, Application.streamingAssetsPath, PlayerHost.Config).Build;
+        PlayerHost.Load("Hub");
+
+        var hub = PlayerHost.Find<InGameManager>();
+        Assert.False(hub.gameObject.activeSelf);
+        Assert.Same(GameObject.FindWithTag("InputHandler").GetComponent<InputHandler>(), hub.Input);
+        Assert.Same(PlayerHost.Config, hub.Config);
+        Assert.Same(PlayerHost.Config.TeamLogo, hub.LogoConfig);
+        Assert.Equal(3, hub.HousePrefab.Count);
+        Assert.All(hub.HousePrefab, p => Assert.True(p.GetComponent<GamingHouse>() && !p.activeInHierarchy && p.transform.parent == null));
+        Assert.Equal("MatchScene", hub.MatchScene);
+        Assert.Equal("", hub.SeasonResultScene);
+        Assert.Same(hub.Main.gameObject, hub.FirstSelected);
+        Assert.Equal("round", hub.RoundLabel.text);
+        Assert.Same(hub.transform, hub.NewsPanel.transform.parent);
+        Assert.False(hub.NewsPanel.gameObject.activeSelf);
+        Assert.NotNull(hub.NewsPanel.GetComponent<CanvasGroup>());
+    }
 }
