@@ -33,6 +33,8 @@ public class Game {
 	// The field: blue starts on the left, red on the right.
 	public const int Width = 1200;
 	public const int Height = 600;
+	// The share of a hit's strength that is taken off the target's health.
+	const float DamageScale = 0.25f;
 
 	// Regulation time and the time to respawn in frames, the athletes' weight in percent and
 	// whether the damage dealt decides the set: the rule may change them when the game starts.
@@ -185,6 +187,9 @@ public class Game {
 				c.Power = Mathf.Max(10, 100 + (4 * (attack + exp) + condition / 2) * AthletePower / 100 + request);
 				c.Guard = Mathf.Max(10, 100 + (4 * defence + 2 * exp + condition / 2) * AthletePower / 100 + request);
 				c.Spawn = c.Position = new Vector2Int(team == TeamType.Blue ? 60 : Width - 60, Height * (i + 1) / (side.Count + 1));
+				// The first ultimate is ready halfway through its time.
+				var ult = c.Info.GetAction("Ult");
+				if (ult) c.UltReady = Frames(ult.Delay / 2, c.Buff.SkillSpeed);
 			}
 		}
 	}
@@ -215,10 +220,16 @@ public class Game {
 		if (c.Target == null || c.Target.IsDead || Frame % FramePerSecond == 0) c.Target = ChooseTarget(c, enemies);
 		var target = c.Target;
 		var distance = c.Distance(target);
+		var ult = c.Info.GetAction("Ult");
+		if (ult && Frame >= c.UltReady && distance <= c.Range(ult) && WantUlt(c, target)) {
+			Begin(c, ult, "Ult", c.Buff.SkillSpeed);
+			c.UltCast = Frame;
+			c.UltReady = Frame + Frames(ult.Delay, c.Buff.SkillSpeed);
+			return;
+		}
 		var skill = c.Info.GetAction("Skill");
-		if (skill && Frame >= c.SkillReady && distance <= c.Range(skill) && WantSkill(c, target)) {
+		if (skill && Frame >= c.SkillReady && distance <= c.Range(skill)) {
 			Begin(c, skill, "Skill", c.Buff.SkillSpeed);
-			c.SkillCast = Frame;
 			c.SkillReady = Frame + Frames(skill.Delay + c.Patch.SkillCool, c.Buff.SkillSpeed);
 			return;
 		}
@@ -257,15 +268,16 @@ public class Game {
 	}
 
 	/// <summary>
-	/// Late holds the skill until the target or the caster is worn down; Together waits (two
-	/// seconds at most) to follow an ally's skill, Apart keeps off a staggered target and an ally's.
+	/// The team's plan for ultimates: Late holds one until the target or the caster is worn down;
+	/// Together waits (two seconds at most) to follow an ally's, Apart keeps off a staggered target
+	/// and an ally's.
 	/// </summary>
-	bool WantSkill(Champion c, Champion target) {
+	bool WantUlt(Champion c, Champion target) {
 		var strategy = GetStrategy(c.Team);
 		if (strategy.Timing == StrategyUltTiming.Late && target.Hp * 10 > target.MaxHp * 6 && c.Hp * 10 > c.MaxHp * 4) return false;
-		var allyCast = Champions.Any(a => a != c && a.Team == c.Team && a.SkillCast >= 0 && Frame - a.SkillCast <= FramePerSecond);
+		var allyCast = Champions.Any(a => a != c && a.Team == c.Team && a.UltCast >= 0 && Frame - a.UltCast <= FramePerSecond);
 		switch (strategy.Combo) {
-			case StrategyUltCombo.Together: return allyCast || Frame >= c.SkillReady + FramePerSecond * 2;
+			case StrategyUltCombo.Together: return allyCast || Frame >= c.UltReady + FramePerSecond * 2;
 			case StrategyUltCombo.Apart: return !allyCast && Frame >= target.StaggerEnd;
 			default: return true;
 		}
@@ -282,11 +294,13 @@ public class Game {
 
 	/// <summary>
 	/// The action lands if its target is still near: damage by the champion's attack (or magic) and
-	/// its athlete's power, against the target's defence and guard. A skill staggers the target.
+	/// its athlete's power, against the target's defence and guard. A skill or an ultimate staggers
+	/// the target; an ultimate hits a worn-down or (in a Together combo) staggered target harder.
 	/// </summary>
 	void Hit(Champion c) {
 		var action = c.Doing;
-		var isSkill = c.DoingName == "Skill";
+		var isSkill = c.DoingName != "BaseAttack";
+		var name = c.DoingName;
 		c.Doing = null;
 		if (!isSkill) c.AttackReady = Frame + Frames(action.Delay + c.Patch.AttackSpeed, c.Buff.AttackSpeed);
 		var t = c.Target;
@@ -294,9 +308,11 @@ public class Game {
 		var stat = c.GetPatch();
 		var strategy = GetStrategy(c.Team);
 		var raw = (action.IsMagic ? stat.Magic : stat.Attack) * action.Power / 100f * c.Power / 100f;
-		if (isSkill) {
+		if (name == "Ult") {
 			if (t.Hp * 2 < t.MaxHp) raw *= 1.25f;
 			if (strategy.Combo == StrategyUltCombo.Together && Frame < t.StaggerEnd) raw *= 1.25f;
+		}
+		if (isSkill) {
 			t.StaggerEnd = Frame + FramePerSecond / 3;
 			t.Doing = null;
 		}
@@ -304,7 +320,7 @@ public class Game {
 		if (GetStrategy(t.Team).Distance == StrategyAllyDistance.Close && Champions.Any(a => a != t && a.Team == t.Team && !a.IsDead && a.Distance(t) < 150)) raw *= 0.9f;
 		if (SuddenDeath) raw *= 2;
 		var defence = Mathf.Max(0, t.GetPatch().Defence) * (100 - c.Buff.DefenceIgnore) / 100f;
-		var damage = Mathf.Max(1, Mathf.RoundToInt(raw * 100 / (100 + defence) * 100 / t.Guard * Rand.Range(0.9f, 1.1f)));
+		var damage = Mathf.Max(1, Mathf.RoundToInt(raw * DamageScale * 100 / (100 + defence) * 100 / t.Guard * Rand.Range(0.9f, 1.1f)));
 		damage = Damage(c, t, damage);
 		if (t.Thorn && !isSkill && !c.IsDead) Damage(t, c, Mathf.Max(1, damage / 5));
 		if (c.Vamp > 0 && !c.IsDead) c.Hp = Mathf.Min(c.MaxHp, c.Hp + damage * c.Vamp / 100);
