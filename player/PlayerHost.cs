@@ -148,11 +148,19 @@ public static class PlayerHost {
 		int dot = target.LastIndexOf('.');
 		var type = SceneRecipes.FindType(target.Substring(0, dot));
 		var name = target.Substring(dot + 1);
+		// Type.Field.Method: the object in that field of the component (e.g. typing into one of a
+		// form's text fields: NewGamePanel.TeamName.set_text "name").
+		Object obj = null;
+		int field = target.LastIndexOf('.', dot - 1);
+		if (type == null && field > 0 && SceneRecipes.FindType(target.Substring(0, field)) is Type holder && Find(holder) is Object owner && owner) {
+			obj = holder.GetField(target.Substring(field + 1, dot - field - 1))?.GetValue(owner) as Object;
+			type = obj ? obj.GetType() : null;
+		}
 		if (type == null || !typeof(Object).IsAssignableFrom(type)) {
 			Console.WriteLine($"Error: no component type '{target.Substring(0, dot)}'");
 			return;
 		}
-		var obj = Find(type);
+		obj = obj ? obj : Find(type);
 		if (!obj) {
 			Console.WriteLine($"Error: no {type.Name} in the scene");
 			return;

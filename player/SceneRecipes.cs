@@ -41,6 +41,7 @@ public class SceneRecipes {
 	List<Component> rootComponents;
 	List<GameObject> roots;
 	List<(object, FieldInfo, string)> links;
+	GameObject fresh;
 
 	public SceneRecipes(string dir, string dataPath, Config config) {
 		this.dataPath = dataPath;
@@ -264,14 +265,14 @@ public class SceneRecipes {
 		var cur = f.GetValue(obj);
 		var et = ElementType(ft);
 		if (typeof(Object).IsAssignableFrom(ft)) {
-			if (!(cur is Object o && o)) f.SetValue(obj, Make(ft, f.Name, spec, host, chain, inPrefab));
+			if (!(cur is Object o && o)) f.SetValue(obj, Children(obj.GetType(), f.Name, Make(ft, f.Name, spec, host, chain, inPrefab), chain, inPrefab));
 		} else if (et != null) {
 			int count = spec?.Count ?? 0;
 			var items = new List<object>();
 			if (cur is IList old && old.Count > 0) {
 				foreach (var item in old) items.Add(item);
 			} else {
-				for (int i = 0; i < count; i++) items.Add(typeof(Object).IsAssignableFrom(et) ? Make(et, f.Name, spec, host, chain, inPrefab, i) : MakePlain(et, host, chain, inPrefab));
+				for (int i = 0; i < count; i++) items.Add(typeof(Object).IsAssignableFrom(et) ? Children(obj.GetType(), f.Name, Make(et, f.Name, spec, host, chain, inPrefab, i), chain, inPrefab) : MakePlain(et, host, chain, inPrefab));
 			}
 			if (cur == null || items.Count > 0 && ((IList)cur).Count == 0) {
 				IList list = ft.IsArray ? Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(ft);
@@ -285,6 +286,29 @@ public class SceneRecipes {
 		} else if (cur == null && Plain(ft) && !chain.Any(c => c.GetType() == ft)) {
 			f.SetValue(obj, MakePlain(ft, host, chain, inPrefab));
 		}
+	}
+
+	// "Type.Field/Child[/Grandchild...] [flags]: T1 ...": children of the object just made for that
+	// field (of each element for a list), in file order, filled as the field's objects are.
+	Object Children(Type owner, string field, Object made, List<object> chain, bool inPrefab) {
+		var go = made is GameObject g ? g : made is Component c ? c.gameObject : null;
+		if (!go || go != fresh) return made;
+		foreach (var recipe in new[] { scene, common }.Where(r => r != null)) {
+			foreach (var ((type, name), spec) in recipe.Fields) {
+				if (!name.StartsWith(field + "/") || !type.IsAssignableFrom(owner)) continue;
+				var path = name.Substring(field.Length + 1);
+				int slash = path.LastIndexOf('/');
+				var child = new GameObject(path.Substring(slash + 1));
+				child.transform.SetParent(slash < 0 ? go.transform : go.transform.Find(path.Substring(0, slash)), false);
+				bool off = spec.Inactive;
+				foreach (var t in spec.Components) off |= Add(child, t);
+				foreach (var comp in child.GetComponents<Component>()) {
+					if (!(comp is Transform)) Fill(comp, child, chain.Append(comp).ToList(), inPrefab);
+				}
+				if (off) child.SetActive(false);
+			}
+		}
+		return made;
 	}
 
 	object MakePlain(Type t, GameObject host, List<object> chain, bool inPrefab) {
@@ -347,6 +371,7 @@ public class SceneRecipes {
 			if (!(c is Transform)) Fill(c, go, chain.Append(c).ToList(), inPrefab || prefab);
 		}
 		if (off) go.SetActive(false);
+		fresh = go;
 		if (ft == typeof(GameObject)) return go;
 		return typeof(Transform).IsAssignableFrom(ft) ? go.transform : go.GetComponent(ft);
 	}

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Samoyed.UI;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -103,5 +106,80 @@ public class UiTests
         Assert.Same(main.GetComponent<CanvasGroup>(), FocusStack.Top);
         Assert.Same(button, InputHandler.Focused);
         Assert.True(button.GetComponent<Button>().IsInteractable());
+    }
+
+    // The title's new career form filled and started; returns the saved store.
+    static Store Create(string team, string coach, params string[] choices)
+    {
+        PlayerHost.Execute($"NewGamePanel.TeamName.set_text \"{team}\"");
+        PlayerHost.Execute($"NewGamePanel.CoachName.set_text \"{coach}\"");
+        foreach (var line in choices) PlayerHost.Execute(line);
+        PlayerHost.Execute("NewGamePanel.Create");
+        PlayerHost.Execute("wait 5");
+        var slot = FileHandler.GetPrefsString("RecentPlaying");
+        return slot == "" ? null : new Store(Store.Read(slot), null);
+    }
+
+    [Fact]
+    public void Job2NewCareerFromTheTitleIsBuiltSavedAndLoaded()
+    {
+        var errors = PlayerTests.Boot();
+        PlayerHost.Load("TitleScene");
+        var title = PlayerHost.Find<TitleHandler>();
+        PlayerHost.Execute("NewGamePanel.OpenNew");
+        Assert.Same(PlayerHost.Find<NewGamePanel>().GetComponent<CanvasGroup>(), FocusStack.Top);
+        PlayerHost.Execute("press ESC");
+        Assert.Same(title.Buttons, FocusStack.Top);
+
+        PlayerHost.Execute("NewGamePanel.OpenNew");
+        // Both names are needed: without the coach's, nothing starts.
+        Assert.Null(Create("Night Owls", ""));
+        Assert.Equal("TitleScene", SceneManager.GetActiveScene().name);
+        var saved = Create("Night Owls", "Kim", "NewGamePanel.Select 3", "NewGamePanel.SelectHair 2");
+
+        Assert.Equal("InGameScene", SceneManager.GetActiveScene().name);
+        Assert.Equal(("Night Owls", 3, "Kim", 2), (saved.Get<TeamInfo>(0).NameKey, saved.Get<TeamInfo>(0).Symbol, saved.Get<TodayData>(0).CoachName, saved.Get<TodayData>(0).CoachHair));
+        var data = Store.Global;
+        var team = data.Get<TeamInfo>(0);
+        Assert.Equal(("Night Owls", 3, true), (team.Name, team.Symbol, team.UseKey));
+        Assert.Equal(PlayerHost.Config.StartMember.Count, team.Athletes.Count);
+        var today = data.Get<TodayData>(0);
+        Assert.Equal(("Kim", 2, 2, false), (today.CoachName, today.CoachHair, today.PlayerCount, today.IsPlayTutorial));
+        Assert.True(data.Count<TeamInfo>() > 10);
+        Assert.NotEmpty(data.GetAll<LeagueInfo>());
+        Assert.Contains(data.GetAll<Competition>(), c => c.Teams.Contains(team));
+        Assert.Equal(PlayerHost.Config.Game.Champions.Count, data.Get<PatchOrderData>(0).Order.Count);
+        Assert.Null(data.Get<GamePlusData>(0));
+        Assert.Contains("Kim takes over Night Owls", PlayerHost.Execute("show"));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void Job3NewGamePlusOptionsReachTheCareer()
+    {
+        var errors = PlayerTests.Boot();
+        File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "slot_1.tfm"), new byte[1]);
+        PlayerHost.Load("TitleScene");
+        Assert.True(PlayerHost.Find<NewGamePlusButton>().gameObject.activeSelf);
+        PlayerHost.Execute("NewGamePlusPanel.Open");
+        var apply = PlayerHost.Find<NewGamePlusApplyRound>();
+        Assert.False(apply.gameObject.activeSelf);
+        foreach (var line in new[] { "PlayerCount.Select 1", "Champion.Select 3", "Term.Select 2", "Intensity.Select 2", "Difficulty.Select 1", "Banpick.Select 2", "Fearless.Select 2", "ApplyRound.Select 1" })
+            PlayerHost.Execute("NewGamePlus" + line);
+        Assert.True(apply.gameObject.activeSelf);
+        PlayerHost.Execute("press Y");
+        Assert.Same(PlayerHost.Find<NewGamePanel>().GetComponent<CanvasGroup>(), FocusStack.Top);
+        var data = Create("Plus", "Lee");
+
+        var plus = data.Get<GamePlusData>(0);
+        Assert.Equal((GameDifficulty.Hard, 3, PatchTerm.Often, PatchIntensity.Strong, ChampionPatchType.Total, 20),
+            (plus.Difficulty, plus.PlayerCount, plus.Term, plus.Intensity, plus.Champion, plus.BanpickTime));
+        var mode = data.Get<BanpickModeData>(0);
+        Assert.Equal((FearlessMode.Hard, 2), (mode.Mode, mode.ApplyRound));
+        var today = data.Get<TodayData>(0);
+        Assert.Equal((3, 1, true), (today.PlayerCount, today.BanpickRule, today.IsPlayTutorial));
+        Assert.All(data.Get<PatchOrderData>(0).Order, p => Assert.Equal(0, p));
+        Assert.Equal(mode.StartPatch(3), today.Patch);
+        Assert.Empty(errors);
     }
 }
