@@ -82,6 +82,11 @@ public static class PlayerHost {
 		return SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType);
 	}
 
+	static Object FindOn(Type type, string objectName) {
+		return Object.FindObjectsOfType<Component>().Concat(SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)))
+			.FirstOrDefault(c => type.IsInstanceOfType(c) && c.gameObject.name == objectName);
+	}
+
 	/// <summary>Runs one command line and returns what it printed.</summary>
 	public static string Execute(string line) {
 		var text = new StringWriter();
@@ -144,15 +149,17 @@ public static class PlayerHost {
 	}
 
 	// What a button's listener does: a public method of the scene's active component of that type.
+	// Type#Object.Method: the component on the object of that name (where a scene has several).
 	static void Call(string target, List<string> args) {
 		int dot = target.LastIndexOf('.');
-		var type = SceneRecipes.FindType(target.Substring(0, dot));
+		var head = target.Substring(0, dot).Split('#', 2);
+		var type = SceneRecipes.FindType(head[0]);
 		var name = target.Substring(dot + 1);
 		if (type == null || !typeof(Object).IsAssignableFrom(type)) {
-			Console.WriteLine($"Error: no component type '{target.Substring(0, dot)}'");
+			Console.WriteLine($"Error: no component type '{head[0]}'");
 			return;
 		}
-		var obj = Find(type);
+		var obj = head.Length > 1 ? FindOn(type, head[1]) : Find(type);
 		if (!obj) {
 			Console.WriteLine($"Error: no {type.Name} in the scene");
 			return;
