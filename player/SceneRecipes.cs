@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 public class SceneRecipes {
 	class Spec {
 		public readonly List<Type> Components = new List<Type>();
-		public string Name, Tag;
+		public string Name, Tag, Platform;
 		public bool Inactive, Prefab, None;
 		public int Count;
 	}
@@ -107,6 +107,7 @@ public class SceneRecipes {
 				else if (flag == "prefab") spec.Prefab = true;
 				else if (flag == "none") spec.None = true;
 				else if (flag.StartsWith("tag=")) spec.Tag = flag.Substring(4);
+				else if (flag.StartsWith("platform=")) spec.Platform = flag.Substring(9);
 				else if (flag.StartsWith("count=")) spec.Count = int.Parse(flag.Substring(6));
 				else throw new FormatException($"{where}: unknown flag '{flag}'");
 			}
@@ -175,7 +176,10 @@ public class SceneRecipes {
 		}
 		roots = new List<GameObject>();
 		links = new List<(object, FieldInfo, string)>();
-		var specs = common.Roots.Concat(scene?.Roots ?? new List<Spec>()).ToList();
+		// The build's platform: the PLAYER_PLATFORM setting (Steam unless it says Stove).
+		var platform = Environment.GetEnvironmentVariable("PLAYER_PLATFORM") ?? "Steam";
+		var specs = common.Roots.Concat(scene?.Roots ?? new List<Spec>())
+			.Where(r => r.Platform == null || r.Platform.Equals(platform, StringComparison.OrdinalIgnoreCase)).ToList();
 		var inactive = new List<GameObject>();
 		foreach (var spec in specs) {
 			var go = new GameObject(spec.Name);
