@@ -82,10 +82,13 @@ public static class PlayerHost {
 		return SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType);
 	}
 
-	static Object FindOn(Type type, string objectName) {
+	// The component on the object of that name, or at the end of that path (Parent/Child).
+	static Object FindOn(Type type, string path) {
 		return Object.FindObjectsOfType<Component>().Concat(SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)))
-			.FirstOrDefault(c => type.IsInstanceOfType(c) && c.gameObject.name == objectName);
+			.FirstOrDefault(c => type.IsInstanceOfType(c) && ("/" + PathOf(c.transform)).EndsWith("/" + path));
 	}
+
+	static string PathOf(Transform t) => t.parent ? PathOf(t.parent) + "/" + t.gameObject.name : t.gameObject.name;
 
 	/// <summary>Runs one command line and returns what it printed.</summary>
 	public static string Execute(string line) {
@@ -149,7 +152,7 @@ public static class PlayerHost {
 	}
 
 	// What a button's listener does: a public method of the scene's active component of that type.
-	// Type#Object.Method: the component on the object of that name (where a scene has several).
+	// Type#Object.Method: the component on the object of that name or path (where a scene has several).
 	static void Call(string target, List<string> args) {
 		int dot = target.LastIndexOf('.');
 		var head = target.Substring(0, dot).Split('#', 2);

@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 public class SceneRecipes {
 	class Spec {
 		public readonly List<Type> Components = new List<Type>();
-		public string Name, Tag;
+		public string Name, Tag, Parent;
 		public bool Inactive, Prefab, None;
 		public int Count;
 	}
@@ -107,6 +107,7 @@ public class SceneRecipes {
 				else if (flag == "prefab") spec.Prefab = true;
 				else if (flag == "none") spec.None = true;
 				else if (flag.StartsWith("tag=")) spec.Tag = flag.Substring(4);
+				else if (flag.StartsWith("in=@")) spec.Parent = flag.Substring(4);
 				else if (flag.StartsWith("count=")) spec.Count = int.Parse(flag.Substring(6));
 				else throw new FormatException($"{where}: unknown flag '{flag}'");
 			}
@@ -191,6 +192,9 @@ public class SceneRecipes {
 		}
 		foreach (var go in inactive) go.SetActive(false);
 		foreach (var (target, field, path) in links) field.SetValue(target, Link(path, field.FieldType));
+		for (int i = 0; i < specs.Count; i++) {
+			if (specs[i].Parent != null) roots[i].transform.SetParent((Transform)Link(specs[i].Parent, typeof(Transform)), false);
+		}
 		foreach (var (path, member, value) in common.ObjectValues.Concat(scene?.ObjectValues ?? new List<(string, string, string)>())) {
 			SetOn((GameObject)Link(path, typeof(GameObject)), member, value);
 		}

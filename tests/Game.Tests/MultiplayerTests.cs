@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Newtonsoft.Json;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The multiplayer jobs 11, 15, 17, 19, 20 and 21 through the player, and the rules under them. The host
+// is this process's Steam user ("Tester"); another player is a second platform user driven by the test.
+[Collection("Engine")]
+public class MultiplayerTests : IDisposable
+{
+    const ulong HostId = 76561198000000042, GuestId = 76561198000000077;
+    string Dir;
+
+    public void Dispose()
+    {
+        SteamClient.Shutdown();
+        foreach (var k in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID", "FILE_DIALOG_PATH", "STOVE_USER_ID" })
+            Environment.SetEnvironmentVariable(k, null);
+        Stove.PCSDK.NET.StovePC.TestOwnership = null;
+    }
+
+    // A fresh player and save folder; profile: a multiplayer profile already made.
+    List<string> Boot(bool profile = true)
+    {
+        Dir = PlatformTests.TempDir();
+        // Earlier tests' matchmaking handlers must not hear this one's platform events.
+        foreach (var t in new[] { typeof(SteamMatchmaking), typeof(SteamFriends), typeof(SteamNetworking) })
+            foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+        var errors = PlayerTests.Boot(Dir);
+        typeof(CommonStore).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        NetworkHandler.PlayerIndex = 0;
+        if (profile)
+        {
+            FileHandler.PersistentDataPath = Application.persistentDataPath;
+            var p = CommonStore.Data;
+            (p.IsInitProfile, p.TeamName, p.CoachName, p.CoachHair) = (true, "Host Team", "Coach Host", 1);
+            p.TeamLogo = new CustomLogoData(new Texture2D(2, 2).EncodeToPNG());
+        }
+        return errors;
+    }
+
+    static string Run(params string[] lines) => string.Concat(lines.Select(PlayerHost.Execute));
+
+    static void Until(Func<bool> done, int frames = 3000)
+    {
+        for (int i = 0; i < frames && !done(); i++)
+        {
+            EngineLoop.Frame();
+            Thread.Sleep(1);
+        }
+        Assert.True(done());
+    }
+
+    // The host's new league lobby (job 12's window), in LeagueLobbyScene.
+    void HostLeague(string title = "Friday cup")
+    {
+        Boot();
+        PlayerHost.Load("TitleScene");
+        Run("NewGameHostPanel.Open", $"ConsoleInputField.set_text \"{title}\"", "NewGameHostPanel.SetSingleMatch false", "NewGameHostPanel.Create", "wait 5");
+        Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
+    }
+
+    static ILobby Lobby => NetworkHandler.Instance.NowLobby;
+
+    static T Json<T>(string key) => JsonConvert.DeserializeObject<T>(Lobby.GetData(key));
+
+    [Fact]
+    public void Job15LobbyRules()
+    {
+        HostLeague();
+        // The detail window: patches often, the semi-pro level, hard fearless draft.
+        Run("LeagueDetail.Open", "DetailTermOption.Select 3", "DetailGetOption.Right", "DetailFearlessOption.Select 2", "LeagueDetail.Close");
+        // The champion pool without the first and the sixth champion.
+        Run("LeagueLobby.SetChampionUse Custom", "UsingChampPopup.Open", "UsingChampPopup.ToggleUse 0", "UsingChampPopup.ToggleUse 5", "UsingChampPopup.Close");
+        // Ogre's HP set to 800 (typed in tenths), the balance saved to a file.
+        var file = Path.Combine(Dir, "ogre.tfmbc");
+        Environment.SetEnvironmentVariable("FILE_DIALOG_PATH", file);
+        Run("LeagueLobby.SetChampionBalance Custom", "BalanceChampPopup.Open", "BalanceChampPopup.SelectChamp Ogre",
+            "InputField#HostStat/HpInput.set_text 80", "BalanceChampPopup.ChangeHp", "BalanceChampPopup.Save", "BalanceChampPopup.Close");
+
+        // Another player on this machine reads the rules from the lobby.
+        var lobby = new LocalSteamUser(GuestId, "Guest", Dir).LobbyList.WithKeyValue("GameType", "League").RequestAsync().Result.Single();
+        var multi = JsonConvert.DeserializeObject<MultiLeagueConfig>(lobby.GetData("MultiConfig"));
+        var plus = JsonConvert.DeserializeObject<GamePlusData>(lobby.GetData("PlusData"));
+        var mode = JsonConvert.DeserializeObject<BanpickModeData>(lobby.GetData("BanpickMode"));
+        Assert.Equal((true, PatchTerm.Often, 2, FearlessMode.Hard), (multi.IsPatch, plus.Term, multi.LeagueLevel, mode.Mode));
+        var pool = JsonConvert.DeserializeObject<UsingChampData>(lobby.GetData("UsingChamp")).Champions;
+        Assert.Equal(PlayerHost.Config.Game.Champions.Count - 2, pool.Count);
+        Assert.DoesNotContain(0, pool);
+        Assert.DoesNotContain(5, pool);
+        var balance = BalanceChampData.FromBase64(lobby.GetData("BalanceChamp"));
+        Assert.Equal(("Custom", "Custom", "ogre"), (lobby.GetData("ChampionUseType"), lobby.GetData("ChampionBalanceType"), balance.FileName));
+        Assert.Equal(800 - PlayerHost.Config.Game.GetChampionByName("Ogre").MaxHp, balance.GetData("Ogre").MaxHp);
+        Assert.Equal(balance.GetData("Ogre").MaxHp, JsonConvert.DeserializeObject<BalanceChampData>(File.ReadAllText(file)).GetData("Ogre").MaxHp);
+    }
+}
