@@ -116,8 +116,10 @@ public class SwapCard : MonoBehaviour
         Athlete = athlete;
     }
 
+    // A card of a slot the match leaves empty (fewer athletes a side) shows nothing.
     public void View()
     {
+        if (Athlete == null) return;
         gameObject.SetActive(true);
         Name.text = Athlete.Name;
         Attack.text = $"{Athlete.Attack}";

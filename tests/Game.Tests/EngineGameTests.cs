@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Banpick;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -163,7 +164,7 @@ public class MatchJobTests : IDisposable
         Assert.True(done());
     }
 
-    // A new career as the new-game panel makes it, moved on to the player's first match day.
+    // A new career as the new-game panel makes it, moved on to the player's first league match day.
     static MatchSchedule CareerAtMatchDay()
     {
         PlayerTests.Boot();
@@ -175,43 +176,112 @@ public class MatchJobTests : IDisposable
         var today = Store.Global.Get<TodayData>(0);
         MatchSchedule Fixture() => Store.Global.QuerySingle<MatchSchedule>(m => (m.BlueTeam?.ID == 0 || m.RedTeam?.ID == 0)
             && m.Date.Season == today.Time.Season && m.Date.Day == today.Time.Day);
-        while (Fixture() == null) TodayData.ToNext(rand);
+        while (Fixture()?.Competition == null) TodayData.ToNext(rand);
         today.IsPlayTutorial = true;
         return Fixture();
+    }
+
+    // The draft of a set: each turn of the rule is the player's (a slot chosen) or the AI's (a
+    // choice on its turn is refused, then the AI's search moves), in the rule's order.
+    static void Draft(MatchHandler handler, TeamType mine)
+    {
+        var view = PlayerHost.Find<BanPickView>();
+        var turns = Banpick.BanpickUtil.GetTurns(Store.Global.Get<TodayData>(0).BanpickRule);
+        Until(() => handler.Phase == MatchPhase.BanPick);
+        var before = view.Slots.Count(s => s.Selected);
+        for (int turn = 0; turns[turn].Item2 > 0; turn++)
+        {
+            Until(() => view.State == (turns[turn].Item3 ? BanPickState.Pick : BanPickState.Ban));
+            var (team, _, isPick) = turns[turn];
+            Assert.Equal(before + turn, view.Slots.Count(s => s.Selected));
+            var taken = view.Slots.Where(s => s.Selected).ToList();
+            var free = view.Slots.First(s => s.CanSelect());
+            PlayerHost.Execute($"BanPickView.Choose {free.Info.Name}");
+            if (team != mine)
+            {
+                Assert.False(free.Selected);
+                Until(() => view.Slots.Count(s => s.Selected) == before + turn + 1);
+                free = view.Slots.Single(s => s.Selected && !taken.Contains(s));
+            }
+            Assert.True(free.Selected);
+            Until(() => view.State != BanPickState.Wait);
+            Assert.Equal(isPick ? team == TeamType.Blue : false, free.BluePick.activeSelf);
+            Assert.Equal(isPick ? team == TeamType.Red : false, free.RedPick.activeSelf);
+            Assert.Equal(!isPick, free.Ban.activeSelf);
+        }
+        Until(() => handler.Phase == MatchPhase.Ready);
     }
 
     [Fact]
     public void PlayerPlaysAMatchDayFromTheIntroToItsSavedResult()
     {
         var match = CareerAtMatchDay();
-        Console.WriteLine($"blue {match.BlueTeam?.Name} {match.BlueTeam?.Symbol} red {match.RedTeam?.Name} {match.RedTeam?.Symbol}");
-        try { Console.WriteLine(match.BlueTeam.Logo); Console.WriteLine(match.RedTeam.Logo); } catch (Exception e) { Console.WriteLine(e); }
+        var them = match.BlueTeam.ID == 0 ? match.RedTeam : match.BlueTeam;
         PlayerHost.Load("MatchScene");
         var handler = PlayerHost.Find<MatchHandler>();
-        var log = new List<string>();
-        while (!match.IsPlaying)
+        // The day's other fixtures are played when the match starts.
+        Assert.Empty(Store.Global.Query<MatchSchedule>(m => m.Date.Day == match.Date.Day && m != match && !m.IsPlaying));
+        (string, string) swapped = default;
+        for (int set = 1; !match.IsPlaying; set++)
         {
             Until(() => handler.Phase == MatchPhase.Select);
-            PlayerHost.Execute("press Y");
-            var view = PlayerHost.Find<BanPickView>();
-            Until(() => handler.Phase == MatchPhase.Ready || view && view.State != BanPickState.Wait);
-            while (handler.Phase != MatchPhase.Ready)
+            Assert.Equal(set, handler.NowSet);
+            // Sides swap every set.
+            Assert.Same(set % 2 == 1 ? match.BlueTeam : match.RedTeam, handler.BlueTeam);
+            var mine = handler.BlueTeam.ID == 0 ? TeamType.Blue : TeamType.Red;
+            var slots = mine == TeamType.Blue ? handler.BlueAthletes : handler.RedAthletes;
+            var lineup = Store.Global.Get<TeamInfo>(0).Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).Take(2).ToList();
+            if (set == 2)
             {
-                Until(() => handler.Phase == MatchPhase.Ready || view.State != BanPickState.Wait);
-                if (handler.Phase == MatchPhase.Ready) break;
-                var slot = view.Slots.First(s => s.CanSelect());
-                log.Add($"{handler.NowSet} {view.State} {slot.Info.Name}");
-                PlayerHost.Execute($"BanPickView.Choose {slot.Info.Name}");
-                Until(() => handler.Phase == MatchPhase.Ready || view.State != BanPickState.Wait && view.State != BanPickState.End || view.State == BanPickState.Wait && false, 5);
+                // The lineup is chosen again: the first athlete taken out and put back plays second.
+                PlayerHost.Find<MatchSelectPanel>().Toggle(lineup[0]);
+                PlayerHost.Find<MatchSelectPanel>().Toggle(lineup[0]);
+                lineup.Reverse();
+            }
+            PlayerHost.Execute("press Y");
+            Draft(handler, mine);
+            Assert.Equal(lineup, slots.Take(2).Select(s => s.GetInfo()));
+            if (set == 2)
+            {
+                // The player swaps the champions of two athletes before the game.
+                var (a, b) = (slots[0].Champion, slots[1].Champion);
+                var swap = PlayerHost.Find<SwapHandler>();
+                swap.Select(slots[0]);
+                swap.Select(slots[1]);
+                Assert.Equal((b, a), (slots[0].Champion, slots[1].Champion));
+                swapped = (slots[0].GetInfo().Name, b);
             }
             PlayerHost.Find<GameView>().PlaySpeed = 10;
             PlayerHost.Execute("press Y");
-            Until(() => PlayerHost.Find<MatchResultPanel>());
-            log.Add(PlayerHost.Execute("show"));
+            Until(() => handler.Phase == MatchPhase.EndMatch);
+            Assert.True(handler.ResultPanel.gameObject.activeSelf);
+            Assert.Equal(handler.BlueScore + handler.RedScore, handler.BlueAthletes.Concat(handler.RedAthletes).Sum(s => s.Stat.Stat.Kill));
             PlayerHost.Execute("MatchResultPanel.Process");
-            if (PlayerHost.Find<MatchRankBoard>()) PlayerHost.Execute("MatchRankBoard.Close");
         }
+        // The fixture ends when a side has its sets: each set's record is stored and the table has it.
+        Assert.Equal(match.NeedWin, Math.Max(match.BlueScore, match.RedScore));
+        Assert.True(Math.Min(match.BlueScore, match.RedScore) < match.NeedWin);
+        var sets = Store.Global.Query<GameStat>(g => g.Schedule == match).OrderBy(g => g.Set).ToList();
+        Assert.Equal(match.BlueScore + match.RedScore, sets.Count);
+        Assert.All(sets, g => Assert.Equal(2 * match.PlayerCount, g.BluePick.Count + g.RedPick.Count));
+        Assert.Equal(match.BlueKill, sets.Sum(g => g.BlueTeam == match.BlueTeam ? g.BlueScore : g.RedScore));
+        Assert.Contains(sets[1].ChampStat, s => s.Athlete.Name == swapped.Item1 && s.Stat.Champion == swapped.Item2);
+        Assert.Equal(1, match.Competition.GetMatchResult(match.Winner).Win);
+        // The opponent's draft model learned from the sets.
+        var last = sets[^1];
+        PickInfo Pick(AthleteMatchStat s) => new PickInfo(new AthleteCache(s.Athlete), PlayerHost.Config.Game.GetChampionIndex(s.Stat.Champion));
+        var blue = last.ChampStat.Where(s => last.BluePick.Contains(s.Stat.Champion)).Select(Pick).ToList();
+        var red = last.ChampStat.Where(s => last.RedPick.Contains(s.Stat.Champion)).Select(Pick).ToList();
+        Assert.NotEqual(0f, ((Banpick.IModel)Store.Global.GetNetwork(them.ID)).Predict(blue, red, default, default));
+
+        // The standings, then the day moves on, the career is saved and InGameScene loads.
+        Until(() => PlayerHost.Find<MatchRankBoard>());
+        var day = match.Date.Day;
+        PlayerHost.Execute("MatchRankBoard.Close");
         Until(() => SceneManager.GetActiveScene().name == "InGameScene");
-        Console.WriteLine(string.Join("\n", log));
+        Assert.True(Store.Global.Get<TodayData>(0).Time.Day > day);
+        var saved = new Store(PlayerHost.Config, "slot_match.tfm", new RandomWrapper(1));
+        Assert.Equal(Store.Global.Get<TodayData>(0).Time.Day, saved.Get<TodayData>(0).Time.Day);
+        Assert.True(saved.Get<MatchSchedule>(match.ID).IsPlaying);
     }
 }
