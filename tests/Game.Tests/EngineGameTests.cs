@@ -149,6 +149,40 @@ public class EngineGameTests : IDisposable
     }
 }
 
+// The title's demo match (job 1) on GameView: views made, moved, killed and back, then a new match.
+[Collection("Engine")]
+public class TitleDemoTests : IDisposable
+{
+    public void Dispose() => Steamworks.SteamClient.Shutdown();
+
+    [Fact]
+    public void TitleDemoPlaysItsFramesOnTheViewsAndStartsAgain()
+    {
+        PlayerTests.Boot();
+        PlayerHost.Load("TitleScene");
+        var demo = PlayerHost.Find<TitleGameRunner>();
+        demo.PlaySpeed = 20;
+        int kills = 0, respawns = 0;
+        demo.Subscribe<KillEvent>(e => kills++);
+        demo.Subscribe<RespawnEvent>(e => respawns++);
+        PlayerHost.Execute("wait 40");
+        var views = demo.EntityViews.Select(v => v.GetComponent<ChampionView>()).ToList();
+        Assert.Equal(8, views.Count);
+        Assert.Equal(4, views.Count(v => v.Team == TeamType.Blue));
+        var start = views.Select(v => v.transform.localPosition).ToList();
+        for (int i = 0; i < 4000 && demo.EntityViews.Contains(views[0].gameObject); i++) EngineLoop.Frame();
+        // The champions moved and fought; the dead were off the field until they came back.
+        Assert.Contains(views, v => v.transform.localPosition != start[views.IndexOf(v)]);
+        Assert.True(kills > 0 && respawns > 0);
+        Assert.Equal(kills, views.Sum(v => v.Stat.Death));
+        Assert.True(views.All(v => v.Stat.Dealing > 0));
+        // The finished match's views are gone and the next match has its own.
+        PlayerHost.Execute("wait 120");
+        Assert.False(views[0]);
+        Assert.Equal(8, demo.EntityViews.Count(v => v));
+    }
+}
+
 [Collection("Engine")]
 public class MatchJobTests : IDisposable
 {
