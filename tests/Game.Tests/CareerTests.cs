@@ -32,8 +32,9 @@ public class CareerTests
     static List<MatchSchedule> Fixtures(Func<MatchSchedule, bool> pred) => Store.Global.Query<MatchSchedule>(s => pred(s));
 
     // Plays a fixture as a simulation would report it: sets of kills, each athlete's numbers, then
-    // the result (blueWins: the sets the blue team takes, at random when null).
-    void Play(MatchSchedule s, bool? blueWins = null)
+    // the result. sets: whether the blue team takes each set (at random past the list); frame: the
+    // sets' length.
+    void Play(MatchSchedule s, bool[] sets = null, int frame = 100)
     {
         int blue = 0, red = 0, blueKill = 0, redKill = 0;
         var config = Store.Global.Config.Game;
@@ -49,10 +50,10 @@ public class CareerTests
                     game.AddChampion(champions[i++].Name, side, a);
                 }
             }
-            bool blueWin = blueWins ?? random.Next(2) == 0;
+            bool blueWin = sets != null && blue + red < sets.Length ? sets[blue + red] : random.Next(2) == 0;
             game.BlueScore = blueWin ? 6 : 3;
             game.RedScore = blueWin ? 3 : 6;
-            game.Frame = 100;
+            game.Frame = frame;
             game.IsEnd = true;
             game.Winner = blueWin ? TeamType.Blue : TeamType.Red;
             foreach (var c in game.Champions)
@@ -67,6 +68,9 @@ public class CareerTests
         }
         s.ApplyMatchResult(blue, red, blueKill, redKill);
     }
+
+    // Team 0's sets of a fixture as the blue team's.
+    static bool[] For0(MatchSchedule s, params bool[] wins) => wins.Select(w => w == (s.BlueTeam.ID == 0)).ToArray();
 
     // Moves the career on a day as the hub does: news answered (first choice), today's and earlier
     // fixtures played, then TodayData.ToNext.
@@ -282,5 +286,134 @@ public class CareerTests
         EngineLoop.Run(200);
         Assert.Equal(("SeasonResultScene", 36), (SceneManager.GetActiveScene().name, today.Time.Day));
         Assert.Same(today.LastResult.Winner, team.Participating.Winner);
+    }
+
+    class Sdk : ISDK
+    {
+        public readonly List<string> Achievements = new List<string>();
+        public readonly Dictionary<string, int> Stats = new Dictionary<string, int>();
+        public void SetAchievement(string name) => Achievements.Add(name);
+        public void AddStatInt(string stat, int added) => Stats[stat] = Stats.GetValueOrDefault(stat) + added;
+        public void MaxStatInt(string stat, int value) => Stats[stat] = Math.Max(Stats.GetValueOrDefault(stat), value);
+        public void DeleteFile(string name) { }
+        public void WriteFile(string name, byte[] contents) { }
+        public IEnumerable<string> ListFile() => new string[0];
+        public byte[] ReadFile(string name) => null;
+        public DateTime FileTime(string path) => DateTime.MinValue;
+        public bool CanMultiplay() => false;
+    }
+
+    [Fact]
+    public void MatchesAndSetsReachTheAchievements()
+    {
+        var today = QuickStart();
+        var sdk = new Sdk();
+        SDK.Instance = sdk;
+        var saved = Store.Global.Get<EventData>(0);
+        var mine = Fixtures(s => s.Competition != null && (s.BlueTeam.ID == 0 || s.RedTeam.ID == 0)).OrderBy(s => s.Date.Day).ToList();
+
+        // A league match won 2-0: the first win; each set's win and champions in the statistics.
+        Play(mine[0], For0(mine[0], true, true));
+        Assert.Contains("01_FIRST_WIN", sdk.Achievements);
+        Assert.Equal((2, 0), (saved.GetInt("Ending/Win"), saved.GetInt("Ending/Lose")));
+        var champion = Store.Global.Query<GameStat>(g => g.Schedule == mine[0]).First().ChampStat.First(c => c.Athlete.Team.ID == 0).Stat.Champion;
+        Assert.Equal(2, saved.GetInt("Ending/Champ/" + champion + "/Win"));
+        Assert.Equal(2, saved.GetInt("Achievement/Streak/" + champion));
+
+        // A match lost, then one won in sudden death: no new league win for a loss.
+        Play(mine[1], For0(mine[1], false, false));
+        Assert.Single(sdk.Achievements, "01_FIRST_WIN");
+        Assert.Equal(2, saved.GetInt("Ending/LoseStreak"));
+        var setting = Store.Global.Config.Game.Setting;
+        Play(mine[2], For0(mine[2], true, true), setting.GameLength + setting.FramePerSecond * 10 + 1);
+        Assert.Contains("14_SUDDEN_DEATH", sdk.Achievements);
+        Assert.Equal(2, sdk.Stats["TotalLeagueWinCount"]);
+
+        // Other teams' matches leave the player's streaks and statistics alone.
+        champion = Store.Global.Query<GameStat>(g => g.Schedule == mine[2]).Last().ChampStat.First(c => c.Athlete.Team.ID == 0).Stat.Champion;
+        var (streak, count) = (saved.GetInt("Achievement/Streak/" + champion), sdk.Achievements.Count);
+        Assert.True(streak > 0);
+        Play(Fixtures(s => s.Competition != null && s.BlueTeam.ID != 0 && s.RedTeam.ID != 0).First(), null, setting.GameLength * 2);
+        Assert.Equal((streak, count, 2), (saved.GetInt("Achievement/Streak/" + champion), sdk.Achievements.Count, saved.GetInt("Ending/WinStreak")));
+
+        // A best of five lost 0-2 then won 3-2 is a reverse sweep.
+        var bo5 = new MatchSchedule { BlueTeam = mine[3].BlueTeam, RedTeam = mine[3].RedTeam, NeedWin = 3, PlayerCount = 2, Date = new SeasonTime(2022, 1) };
+        Store.Global.Add(bo5);
+        Play(bo5, For0(bo5, false, false, true, true, true));
+        Assert.Contains("08_REVERSE_WIN", sdk.Achievements);
+
+        // The worlds: a knockout of the four seeds, the final on the last match day; team 0 wins it.
+        today.Time.Day = 36;
+        var pool = today.Worlds.Take(15).Prepend(Store.Global.Get<TeamInfo>(0)).ToList();
+        var worlds = (Tournament)Store.Global.Config.Worlds.CreateTournament(pool.Take(4).ToList(), pool.Skip(4).Take(4).ToList(), pool.Skip(8).Take(4).ToList(), pool.Skip(12).ToList()).CreateCompetition(2022);
+        Store.Global.Add<Competition>(worlds);
+        Store.Global.Add(worlds.CreateSchedule(new RandomWrapper(3), 0));
+        Assert.Equal(new[] { 37, 38, 39, 41 }, worlds.Bracket.Select(r => r[0].Date.Day));
+        Assert.Equal((0, 2), (today.Days[40] & 7, today.Days[41] & 7));
+        foreach (var round in worlds.Bracket)
+        {
+            foreach (var s in round)
+            {
+                Play(s, s.BlueTeam.ID == 0 || s.RedTeam.ID == 0 ? For0(s, true, true, true) : null);
+            }
+        }
+        Assert.Contains("07_WORLD", sdk.Achievements);
+        Assert.Equal((1, 2), (worlds.GetRank(Store.Global.Get<TeamInfo>(0)), worlds.GetRank(worlds.Second)));
+        Assert.Equal(16 - 8, worlds.Teams.Count(t => worlds.GetRank(t) == 9));
+    }
+
+    [Fact]
+    public void Job9AWonMatchSetsTheStatsThroughTheSdk()
+    {
+        var today = QuickStart();
+        Assert.IsType<SteamworksHandler>(SDK.Instance);
+        int before = Steamworks.SteamUserStats.GetStatInt("TotalLeagueWinCount");
+        var logs = new List<string>();
+        Application.logMessageReceived += (m, st, t) => logs.Add(m);
+        // The hub's auto play of the player's fixture (a forced win), as InGameManager.AutoRun does.
+        var f = Fixtures(s => s.BlueTeam?.ID == 0 || s.RedTeam?.ID == 0).First();
+        GameRunner.RunAutoSchedule(f, true, f.BlueTeam.ID == 0 ? GamePlayType.Win : GamePlayType.Lose);
+        Assert.Equal(before + 1, Steamworks.SteamUserStats.GetStatInt("TotalLeagueWinCount"));
+        // The achievement itself goes to GOG, where nobody is signed in here.
+        Assert.Contains(logs, l => l.Contains("GetAchievement error") && l.Contains("no user is signed in"));
+    }
+
+    [Fact]
+    public void NewsAnswersChooseThePracticeAndMoveTheLockerRoom()
+    {
+        var today = QuickStart();
+        var sdk = new Sdk();
+        SDK.Instance = sdk;
+        var team = Store.Global.Get<TeamInfo>(0);
+        var hub = PlayerHost.Find<InGameManager>();
+        ReadNews(today);
+
+        // A practice call holds the day until an opponent is taken.
+        var practice = new MatchSchedule { RedTeam = team, Date = new SeasonTime(2022, 1), NeedWin = 1, PlayerCount = 2, MatchInfoKey = "match.practice" };
+        Store.Global.Add(practice);
+        var rivals = team.Participating.Teams.Skip(1).Take(3).ToList();
+        today.AddNews(new PracticeNews(today.Time, rivals));
+        EngineLoop.Run(1);
+        PlayerHost.Execute("press Y");
+        Assert.NotSame(hub.NextPopup, FocusStack.Top);
+        PlayerHost.Execute("NewsPanel.Answer 1");
+        Assert.Same(rivals[1], practice.BlueTeam);
+
+        // An interview's answer cheers up the athletes of its kind and puts off the others.
+        var kinds = team.Athletes.Select(a => (a.InterviewType, a.Condition)).ToList();
+        today.AddInterview("win_streak", new List<int> { 1, 3, 2, 4 }, null);
+        EngineLoop.Run(1);
+        PlayerHost.Execute("NewsPanel.Answer 0");
+        int up = kinds.Count(k => k.InterviewType == 1);
+        Assert.Equal((up, team.Athletes.Count - up), (sdk.Stats["LockerRoomUpCount"], sdk.Stats["LockerRoomDownCount"]));
+        Assert.All(team.Athletes.Zip(kinds), p => Assert.Equal(p.Second.InterviewType == 1, p.First.Condition > p.Second.Condition));
+
+        // Renewing the contracts signs each athlete for one more season of his career.
+        today.Gold = 100000;
+        today.AddNews(new ContractNews(today.Time));
+        EngineLoop.Run(1);
+        PlayerHost.Execute("NewsPanel.Answer 0");
+        Assert.Equal(1, sdk.Stats["MaxContractYear"]);
+        Assert.False(today.NewsAll.Any(n => n.NeedConfirm));
     }
 }
