@@ -25,6 +25,7 @@ public class SceneRecipes {
 		public readonly Dictionary<(Type, string), Spec> Fields = new Dictionary<(Type, string), Spec>();
 		public readonly Dictionary<Type, Spec> Types = new Dictionary<Type, Spec>();
 		public readonly Dictionary<(Type, string), string> Values = new Dictionary<(Type, string), string>();
+		public readonly List<(string, string, string)> ObjectValues = new List<(string, string, string)>();
 	}
 
 	const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
@@ -41,6 +42,7 @@ public class SceneRecipes {
 	List<Component> rootComponents;
 	List<GameObject> roots;
 	List<(object, FieldInfo, string)> links;
+	GameObject fresh;
 
 	public SceneRecipes(string dir, string dataPath, Config config) {
 		this.dataPath = dataPath;
@@ -87,7 +89,14 @@ public class SceneRecipes {
 			int eq = line.IndexOf('=');
 			int colon = line.IndexOf(':');
 			var head = (colon < 0 ? line : line.Substring(0, colon)).Split(' ', StringSplitOptions.RemoveEmptyEntries);
-			if (head[0] != "root" && eq > 0 && (colon < 0 || eq < colon) && !head[0].Contains('=') && !line.Substring(0, eq).Trim().Contains(' ')) {
+			if (line.StartsWith("@") && eq > 0) {
+				var left = line.Substring(1, eq - 1).Trim();
+				int dot = left.LastIndexOf('.');
+				if (dot < 0) throw new FormatException($"{where}: expected @Root/path.member = value");
+				recipe.ObjectValues.Add((left.Substring(0, dot), left.Substring(dot + 1), line.Substring(eq + 1).Trim()));
+				continue;
+			}
+			if (eq > 0 && !line.Substring(0, eq).Trim().Contains(' ') && (colon < 0 || eq < colon)) {
 				var (type, field) = Member(line.Substring(0, eq).Trim(), where);
 				recipe.Values[(type, field)] = line.Substring(eq + 1).Trim();
 				continue;
@@ -183,6 +192,28 @@ public class SceneRecipes {
 		}
 		foreach (var go in inactive) go.SetActive(false);
 		foreach (var (target, field, path) in links) field.SetValue(target, Link(path, field.FieldType));
+		foreach (var (path, member, value) in common.ObjectValues.Concat(scene?.ObjectValues ?? new List<(string, string, string)>())) {
+			SetOn((GameObject)Link(path, typeof(GameObject)), member, value);
+		}
+	}
+
+	// A value the scene gives one object: the first of its components with that field or property.
+	static void SetOn(GameObject go, string member, string value) {
+		foreach (var c in go ? go.GetComponents<Component>() : new Component[0]) {
+			for (var t = c.GetType(); t != null; t = t.BaseType) {
+				var f = t.GetField(member, Declared);
+				if (f != null) {
+					f.SetValue(c, PlayerHost.Convert(value, f.FieldType));
+					return;
+				}
+				var p = t.GetProperty(member, Declared);
+				if (p != null && p.CanWrite) {
+					p.SetValue(c, PlayerHost.Convert(value, p.PropertyType));
+					return;
+				}
+			}
+		}
+		Debug.LogError($"player: no '{member}' on {(go ? go.name : "a missing object")}");
 	}
 
 	/// <summary>Fills the Unity object fields of an asset (the Config): prefabs, art, parts.</summary>
@@ -264,14 +295,14 @@ public class SceneRecipes {
 		var cur = f.GetValue(obj);
 		var et = ElementType(ft);
 		if (typeof(Object).IsAssignableFrom(ft)) {
-			if (!(cur is Object o && o)) f.SetValue(obj, Make(ft, f.Name, spec, host, chain, inPrefab));
+			if (!(cur is Object o && o)) f.SetValue(obj, Children(obj.GetType(), f.Name, Make(ft, f.Name, spec, host, chain, inPrefab), chain, inPrefab));
 		} else if (et != null) {
 			int count = spec?.Count ?? 0;
 			var items = new List<object>();
 			if (cur is IList old && old.Count > 0) {
 				foreach (var item in old) items.Add(item);
 			} else {
-				for (int i = 0; i < count; i++) items.Add(typeof(Object).IsAssignableFrom(et) ? Make(et, f.Name, spec, host, chain, inPrefab, i) : MakePlain(et, host, chain, inPrefab));
+				for (int i = 0; i < count; i++) items.Add(typeof(Object).IsAssignableFrom(et) ? Children(obj.GetType(), f.Name, Make(et, f.Name, spec, host, chain, inPrefab, i), chain, inPrefab) : MakePlain(et, host, chain, inPrefab));
 			}
 			if (cur == null || items.Count > 0 && ((IList)cur).Count == 0) {
 				IList list = ft.IsArray ? Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(ft);
@@ -285,6 +316,29 @@ public class SceneRecipes {
 		} else if (cur == null && Plain(ft) && !chain.Any(c => c.GetType() == ft)) {
 			f.SetValue(obj, MakePlain(ft, host, chain, inPrefab));
 		}
+	}
+
+	// "Type.Field/Child[/Grandchild...] [flags]: T1 ...": children of the object just made for that
+	// field (of each element for a list), in file order, filled as the field's objects are.
+	Object Children(Type owner, string field, Object made, List<object> chain, bool inPrefab) {
+		var go = made is GameObject g ? g : made is Component c ? c.gameObject : null;
+		if (!go || go != fresh) return made;
+		foreach (var recipe in new[] { scene, common }.Where(r => r != null)) {
+			foreach (var ((type, name), spec) in recipe.Fields) {
+				if (!name.StartsWith(field + "/") || !type.IsAssignableFrom(owner)) continue;
+				var path = name.Substring(field.Length + 1);
+				int slash = path.LastIndexOf('/');
+				var child = new GameObject(path.Substring(slash + 1));
+				child.transform.SetParent(slash < 0 ? go.transform : go.transform.Find(path.Substring(0, slash)), false);
+				bool off = spec.Inactive;
+				foreach (var t in spec.Components) off |= Add(child, t);
+				foreach (var comp in child.GetComponents<Component>()) {
+					if (!(comp is Transform)) Fill(comp, child, chain.Append(comp).ToList(), inPrefab);
+				}
+				if (off) child.SetActive(false);
+			}
+		}
+		return made;
 	}
 
 	object MakePlain(Type t, GameObject host, List<object> chain, bool inPrefab) {
@@ -310,7 +364,7 @@ public class SceneRecipes {
 			if (index < 0 && ft != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(ft)) {
 				// The scene's one object of a game type a root holds (not a UI widget; prefabs and
 				// assets cannot point into a scene), else the enclosing object of that type.
-				var shared = (rootComponents ?? new List<Component>()).Where(ft.IsInstanceOfType).ToList();
+				var shared = rootComponents.Where(ft.IsInstanceOfType).ToList();
 				if (shared.Count == 1 && !inPrefab && ft.Assembly != Engine && !typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(ft)) return shared[0];
 				var outer = chain.OfType<Component>().LastOrDefault(ft.IsInstanceOfType);
 				if (outer) return outer;
@@ -347,6 +401,7 @@ public class SceneRecipes {
 			if (!(c is Transform)) Fill(c, go, chain.Append(c).ToList(), inPrefab || prefab);
 		}
 		if (off) go.SetActive(false);
+		fresh = go;
 		if (ft == typeof(GameObject)) return go;
 		return typeof(Transform).IsAssignableFrom(ft) ? go.transform : go.GetComponent(ft);
 	}
