@@ -190,6 +190,8 @@ public static class PlayerHost {
 		if (type == typeof(string)) return text;
 		if (type.IsEnum) return Enum.Parse(type, text, true);
 		if (type == typeof(bool)) return bool.Parse(text);
+		// A stored object (an athlete, a team, ...) by its ID, as a list's slot hands it on.
+		if (typeof(Savable).IsAssignableFrom(type)) return typeof(Store).GetMethod(nameof(Store.Get)).MakeGenericMethod(type).Invoke(Store.Global, new object[] { int.Parse(text) }) ?? throw new ArgumentException($"no {type.Name} {text}");
 		var under = Nullable.GetUnderlyingType(type);
 		if (under != null) return Convert(text, under);
 		return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);

@@ -218,6 +218,15 @@ public class SceneRecipes {
 		if (go.GetComponent(type)) return false;
 		if (type == typeof(Transform)) return false;
 		go.AddComponent(type);
+		// A scroll view holds its viewport, content and scrollbar, as Unity's Scroll View does.
+		if (go.GetComponent<UnityEngine.UI.ScrollRect>() is UnityEngine.UI.ScrollRect scroll && !scroll.content) {
+			scroll.viewport = (RectTransform)new GameObject("Viewport", typeof(RectTransform)).transform;
+			scroll.viewport.SetParent(go.transform, false);
+			scroll.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+			scroll.content.SetParent(scroll.viewport, false);
+			scroll.verticalScrollbar = new GameObject("Scrollbar Vertical").AddComponent<UnityEngine.UI.Scrollbar>();
+			scroll.verticalScrollbar.transform.SetParent(go.transform, false);
+		}
 		var spec = TypeSpec(type);
 		if (spec == null) return false;
 		bool off = spec.Inactive;

@@ -6,7 +6,7 @@ namespace Ver2
     /// <summary>One line of a team's roster in a popup: the athlete's name, stats and salary.</summary>
     public class AthleteBrief : MonoBehaviour
     {
-        public Text Name;
+        public I18nLabel Name;
         public Text Attack;
         public Text Defence;
         public Text Salary;

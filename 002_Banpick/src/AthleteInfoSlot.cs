@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>Shows an athlete's name and main stats; panels that show more derive from it.</summary>
 public class AthleteInfoSlot : MonoBehaviour
 {
-    public Text Name;
+    public I18nLabel Name;
     public Text Attack;
     public Text Defence;
     public Text Age;

@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Samoyed.UI
 {
     /// <summary>
-    /// The background music: one looping source that lives across scenes; playing the clip that
-    /// already plays leaves it running.
+    /// The background music: one source that lives across scenes, its volume the "BGM" pref
+    /// (VolumeChanger); playing the clip that already plays leaves it running.
     /// </summary>
     public static class AudioHandler
     {
@@ -17,6 +17,7 @@ namespace Samoyed.UI
                 var obj = new GameObject("BGM");
                 Object.DontDestroyOnLoad(obj);
                 Source = obj.AddComponent<AudioSource>();
+                obj.AddComponent<VolumeChanger>().Key = "BGM";
             }
             if (Source.clip == clip && Source.isPlaying) return;
             Source.clip = clip;

@@ -5,7 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// Shows a news item of the day: its title and contents; news that needs an answer (a contract, a
-/// request, ...) offers its choices and is answered through them, other news is just closed.
+/// request, ...) offers its choices and is answered through them, other news is just closed. An
+/// interview's answers and a practice call's opponents are offered as a dialogue's choices (Chat).
 /// </summary>
 public class NewsPanel : MonoBehaviour
 {
@@ -29,6 +30,19 @@ public class NewsPanel : MonoBehaviour
         ConfirmButtons.SetActive(news.NeedConfirm);
         CloseButton.SetActive(!news.NeedConfirm);
         if (InputHandler.IsPad) GetComponent<UIElement>().TriggerFocus();
+        var choices = news switch
+        {
+            InterviewNews interview => interview.Types.Select(t => I18n.Info.Table.Get($"news.interview.answer[{t - 1}]")).ToList(),
+            PracticeNews practice => practice.Teams.Select(t => t.Name).ToList(),
+            _ => null,
+        };
+        if (news.NeedConfirm && choices != null)
+            Chat.View(new MessageInfo
+            {
+                Title = Title.text,
+                Messages = new[] { Contents.text },
+                Choices = choices.Select((name, i) => new ChoiceInfo { Name = name, Callback = () => Answer(i) }).ToArray(),
+            });
     }
 
     /// <summary>

@@ -182,4 +182,79 @@ public class UiTests
         Assert.Equal(mode.StartPatch(3), today.Patch);
         Assert.Empty(errors);
     }
+
+    [Fact]
+    public void Job10ViewsShowTheAthleteTheDialogueTheLanguageAndTheVolume()
+    {
+        // The system language (German at the first start) picks the language table.
+        var errors = PlayerTests.Boot();
+        var data = Application.streamingAssetsPath;
+        var de = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(data, "i18n", "en.json")));
+        de["in_game"]["navigate"]["next_day"] = "Nächster Tag";
+        var dir = PlatformTests.TempDir();
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "i18n")).FullName, "de.json"), de.ToString());
+        Application.SetStreamingAssetsPath(dir);
+        System.Environment.SetEnvironmentVariable("SYSTEM_LANGUAGE", "German");
+        try
+        {
+            PlayerHost.Load("TitleScene");
+            Views();
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("SYSTEM_LANGUAGE", null);
+            Application.SetStreamingAssetsPath(data);
+        }
+        Assert.Empty(errors);
+    }
+
+    static void Views()
+    {
+        PlayerHost.Execute("NewGamePanel.OpenNew");
+        Create("Owls", "Kim");
+        var today = Store.Global.Get<TodayData>(0);
+        while (today.News.Count > 0 || FocusStack.Top != PlayerHost.Find<InGameManager>().Main)
+            PlayerHost.Execute("NewsPanel.Close");
+        Assert.Contains("Nächster Tag", PlayerHost.Execute("show"));
+
+        // A team's roster and gold; ESC gives the hub back.
+        var team = Store.Global.Get<TeamInfo>(0);
+        PlayerHost.Execute("AthleteInfoPopup.Open 0");
+        var shown = PlayerHost.Execute("show");
+        Assert.All(team.Athletes, a => Assert.Contains(I18n.Info.Table.Get(a.Name), shown));
+        Assert.Contains($"{today.Gold}", shown);
+        PlayerHost.Execute("press ESC");
+        Assert.Same(PlayerHost.Find<InGameManager>().Main, FocusStack.Top);
+
+        // An athlete's stats and champion ranks, from the sets the team played.
+        var schedule = Store.Global.Query<MatchSchedule>(m => m.Competition == team.Participating && (m.BlueTeam == team || m.RedTeam == team)).First();
+        GameRunner.RunAutoSchedule(schedule, true, GamePlayType.Simulation);
+        var athlete = team.Athletes.First(a => GameStat.GetChampionRanks(PlayerHost.Config.Game, a).Count > 0);
+        PlayerHost.Execute($"AthleteStatPanel.Init {athlete.ID}");
+        var panel = PlayerHost.Find<AthleteStatPanel>();
+        Assert.Equal($"{athlete.Attack}", panel.Attack.text);
+        var ranks = GameStat.GetChampionRanks(PlayerHost.Config.Game, athlete);
+        Assert.Equal(ranks.Select(r => $"{r.PickCount}"), panel.ChampionRank.List.Select(o => o.GetComponent<ChampStatSlot>().Pick.text));
+        PlayerHost.Execute("AthleteStatPanel.Close");
+
+        // An interview plays as a dialogue; its choices answer it (type 1 athletes cheer up).
+        var interview = new InterviewNews(today.Time, "win_streak", 0, new List<int> { 1, 3, 2, 4 });
+        var bold = team.Athletes.Where(a => a.InterviewType == 1).ToDictionary(a => a, a => a.Condition);
+        today.AddNews(interview);
+        PlayerHost.Execute("wait 2");
+        Assert.True(Chat.IsPlaying);
+        var viewer = PlayerHost.Find<ChatViewer>();
+        for (int i = 0; i < 10 && !viewer.SmallChoiceBase.activeSelf; i++) PlayerHost.Execute("press A");
+        Assert.Equal(I18n.Info.Table.Get("news.interview.answer[2]"), viewer.SmallChoices[2].transform.Find("Text").GetComponent<Text>().text);
+        PlayerHost.Execute("ChatViewer.Choice 0");
+        Assert.True(interview.IsComplete);
+        Assert.False(Chat.IsPlaying);
+        Assert.All(bold, p => Assert.Equal(System.Math.Min(50, p.Value + 10), p.Key.Condition));
+        Assert.Same(PlayerHost.Find<InGameManager>().Main, FocusStack.Top);
+
+        // The music's volume follows its pref.
+        FileHandler.SetPrefsFloat("BGM", 30, true);
+        PlayerHost.Execute("wait 1");
+        Assert.Equal(0.3f, GameObject.Find("BGM").GetComponent<AudioSource>().volume, 3);
+    }
 }
