@@ -117,7 +117,7 @@ public class AthleteConfig {
 			Defence = ExpValue.ByStatValue(Defence),
 			Exp = Champions.Select(c => new ChampionExp(c, ExpValue.ByChampValue(ChampionValue))).ToList()
 		};
-		return new Athlete(true, stat, rand) {
+		var athlete = new Athlete(true, stat, rand) {
 			Potential = Potential,
 			Age = Age,
 			Salary = Salary,
@@ -125,6 +125,9 @@ public class AthleteConfig {
 			Result = new PlayerResult(),
 			Properties = new List<AthleteProperty> { AthleteProperty.Create("null") }
 		};
+		// Stored as it is made, as TeamConfig's athletes are: teams and saves refer to it by ID.
+		Store.Global.AddFirst(athlete);
+		return athlete;
 	}
 }
 

@@ -143,6 +143,7 @@ public class UiTests
         var team = data.Get<TeamInfo>(0);
         Assert.Equal(("Night Owls", 3, true), (team.Name, team.Symbol, team.UseKey));
         Assert.Equal(PlayerHost.Config.StartMember.Count, team.Athletes.Count);
+        Assert.All(team.Athletes, a => Assert.Same(a, data.Get<Athlete>(a.ID)));
         var today = data.Get<TodayData>(0);
         Assert.Equal(("Kim", 2, 2, false), (today.CoachName, today.CoachHair, today.PlayerCount, today.IsPlayTutorial));
         Assert.True(data.Count<TeamInfo>() > 10);
@@ -245,7 +246,7 @@ public class UiTests
         Assert.True(Chat.IsPlaying);
         var viewer = PlayerHost.Find<ChatViewer>();
         for (int i = 0; i < 10 && !viewer.SmallChoiceBase.activeSelf; i++) PlayerHost.Execute("press A");
-        Assert.Equal(I18n.Info.Table.Get("news.interview.answer[2]"), viewer.SmallChoices[2].transform.Find("Text").GetComponent<Text>().text);
+        Assert.Equal(I18n.Info.Table.Get("news.interview.answer[2]"), viewer.SmallChoices[1].transform.Find("Text").GetComponent<Text>().text);
         PlayerHost.Execute("ChatViewer.Choice 0");
         Assert.True(interview.IsComplete);
         Assert.False(Chat.IsPlaying);
