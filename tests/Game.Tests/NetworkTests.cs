@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Steamworks;
+using Steamworks.Data;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -74,12 +75,13 @@ public class NetworkTests : IDisposable
 
     static void Until(Func<bool> done, int frames = 3000)
     {
-        for (int i = 0; i < frames && !done(); i++)
+        bool ok = false;
+        for (int i = 0; i < frames && !(ok = done()); i++)
         {
             EngineLoop.Frame();
             Thread.Sleep(1);
         }
-        Assert.True(done());
+        Assert.True(ok);
     }
 
     // A 1v1 store on the host: team 0 the host's, team 1 the guest's, one fixture.
@@ -259,6 +261,161 @@ public class NetworkTests : IDisposable
         Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
         PlayerHost.Execute("wait 3");
         Assert.Equal(2, invited.MemberCount);
+        Assert.Empty(Errors);
+    }
+
+    // Our player hosts a new league from the title, as in job 12.
+    void HostLeague()
+    {
+        Player();
+        PlayerHost.Execute("NewGameHostPanel.Open");
+        PlayerHost.Execute("ConsoleInputField.set_text \"Sunday league\"");
+        PlayerHost.Execute("NewGameHostPanel.SetSingleMatch false");
+        PlayerHost.Execute("NewGameHostPanel.Create");
+        PlayerHost.Execute("wait 5");
+        Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
+    }
+
+    // The other player joins as SteamMatchmakingHandler.OnLobbyEntered does.
+    Steamworks.Data.Lobby Join(LocalSteamUser user, string team)
+    {
+        var lobby = user.LobbyList.RequestAsync().Result.Single();
+        var join = lobby.Join();
+        user.RunCallbacks();
+        Assert.Equal(RoomEnter.Success, join.Result);
+        foreach (var (k, v) in new[] { ("TeamName", team), ("TeamSymbol", Convert.ToBase64String(new Texture2D(2, 2).EncodeToPNG())), ("CoachHair", "1"), ("CoachName", "Coach " + team), ("IsReady", "no") })
+            lobby.SetMemberData(k, v);
+        return lobby;
+    }
+
+    [Fact]
+    public void Job14TheLobbyRoom()
+    {
+        HostLeague();
+        var guest = new LocalSteamUser(GuestId, "Guest", Dir);
+        var heard = new List<string>();
+        guest.Chat = (l, f, m) => heard.Add(f.Name + ": " + m);
+        var lobby = Join(guest, "Guests");
+        lobby.SendChatString("hi all");
+        PlayerHost.Execute("ConsoleInputField.set_text \"welcome\"");
+        PlayerHost.Execute("LobbyChatInput.OnEndEdit");
+        PlayerHost.Execute("LobbyTeamContainer.AddBot");
+        PlayerHost.Execute("LobbyTeamContainer.AddBot");
+        PlayerHost.Execute("wait 3");
+        Assert.Contains("Guest : hi all\n", PlayerHost.Execute("show"));
+
+        // The guest sees the host's line, the bots and the teams in the lobby's data.
+        guest.RunCallbacks();
+        Assert.Equal(new[] { "Guest: hi all", "Host: welcome" }, heard);
+        Assert.Equal("[1,2]", lobby.GetData("BotID"));
+        Assert.Equal(8, lobby.MaxMembers);
+        var bot = lobby.GetData("Bot2Name");
+        Assert.NotEqual("", bot);
+
+        // The host's rows: the members, then the bots; the guest's ready mark lets the host start.
+        var start = PlayerHost.Find<LeagueLobby>().StartButton.GetComponent<UnityEngine.UI.Button>();
+        Assert.False(start.interactable);
+        lobby.SetMemberData("IsReady", "1");
+        PlayerHost.Execute("wait 3");
+        var rows = PlayerHost.Find<LobbyTeamContainer>().Teams.Select(t => t.GetComponent<LobbyTeamInfo>()).ToList();
+        Assert.Equal(new[] { "[Host] Host", "Guest", "TFM Bot1", "TFM Bot2" }, rows.Select(r => r.SteamIDValue));
+        Assert.Equal(new[] { false, true, false, false }, rows.Select(r => r.Ready.activeSelf));
+        Assert.Equal(bot, rows[3].TeamNameValue);
+        Assert.True(start.interactable);
+
+        // The host removes a bot and kicks the guest: a chat command the guest's game acts on.
+        rows[2].KickMember();
+        rows[1].KickMember();
+        guest.RunCallbacks();
+        Assert.Equal("[2]", lobby.GetData("BotID"));
+        Assert.Equal($"Host: /kick {GuestId}", heard.Last());
+        Assert.DoesNotContain("/kick", PlayerHost.Execute("show"));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void OnlyTheOwnersKickCommandSendsAMemberOut()
+    {
+        Player();
+        var owner = new LocalSteamUser(GuestId, "Owner", Dir);
+        var lobby = Hosted(owner, "Kick test", "Draft");
+        lobby.MaxMembers = 3;
+        var other = new LocalSteamUser(7003, "Other", Dir);
+        Join(other, "Others");
+        PlayerHost.Load("RoomListScene");
+        PlayerHost.Execute("LobbyRoom.Select");
+        PlayerHost.Execute("LobbyList.Join");
+        Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
+        var left = new List<string>();
+        owner.MemberLeft = (l, f) => left.Add(f.Name);
+
+        // A member who is not the owner cannot kick; "/kick" alone, or another id, kicks nobody.
+        var mine = other.LobbyList.RequestAsync().Result.Single();
+        mine.SendChatString($"/kick {HostId}");
+        lobby.SendChatString("/kick");
+        lobby.SendChatString($"/kick {GuestId + 100}");
+        PlayerHost.Execute("wait 5");
+        Assert.True(NetworkHandler.Instance.InLobby);
+        Assert.Equal(3, lobby.MemberCount);
+
+        lobby.SendChatString($"/kick {HostId}");
+        PlayerHost.Execute("wait 5");
+        owner.RunCallbacks();
+        Assert.Equal(new[] { "Host" }, left);
+        Assert.Null(NetworkHandler.Instance.NowLobby);
+        Assert.Equal("TitleScene", SceneManager.GetActiveScene().name);
+    }
+
+    static byte[] Serialize(object o)
+    {
+        var ms = new MemoryStream();
+        new BinaryFormatter().Serialize(ms, o);
+        return ms.ToArray();
+    }
+
+    [Fact]
+    public void ALargePacketCrossesTheLobbyInChunks()
+    {
+        // A saved league hosted by another player: its store goes to a guest who enters.
+        Player();
+        var owner = new LocalSteamUser(GuestId, "Owner", Dir);
+        owner.P2PRequest = id => owner.AcceptP2P(id);
+        var lobby = owner.CreateLobby(10).Value;
+        lobby.SetPublic();
+        foreach (var (k, v) in new[] { ("GameType", "League"), ("Title", "Saved"), ("IsNewGame", "False"), ("RunCount", "2"), ("Playoff", "On"), ("PlayerCount", "4"),
+            ("ChampionUseType", "Total"), ("ChampionBalanceType", "Base"), ("Round", "2"), ("BotID", "[]"), ("Matching", $"{{\"Matching\":{{\"0\":{GuestId}}}}}") })
+            lobby.SetData(k, v);
+        var saved = new Store(new RandomWrapper(1));
+        var rand = new System.Random(1);
+        for (int i = 0; i < 4; i++)
+        {
+            var logo = new Texture2D(100, 100);
+            logo.SetPixels(Enumerable.Range(0, 10000).Select(_ => new Color((float)rand.NextDouble(), (float)rand.NextDouble(), (float)rand.NextDouble())).ToArray());
+            saved.Add(new TeamInfo { NameKey = "Saved " + i, UseKey = true, CustomLogo = new CustomLogoData(logo.EncodeToPNG()) });
+        }
+
+        PlayerHost.Load("RoomListScene");
+        PlayerHost.Execute("LobbyRoom.Select");
+        PlayerHost.Execute("LobbyList.Join");
+        Until(() => SceneManager.GetActiveScene().name == "LeagueLobbyScene");
+
+        // The guest's LeagueLobby tells the owner it entered: one chunk, marked done.
+        P2Packet? got = null;
+        Until(() => { owner.RunCallbacks(); return (got = owner.ReadP2P()) != null; });
+        var enter = (LobbyBufferPacket)new BinaryFormatter().Deserialize(new MemoryStream(got.Value.Data));
+        Assert.True(enter.IsDone);
+        Assert.IsType<LobbyEnterPacket>(new BinaryFormatter().Deserialize(new MemoryStream(enter.Buffer)));
+
+        // The owner answers with the store, cut in chunks of 50000 bytes; the guest puts it back together.
+        var bytes = Serialize(new StoreSyncPacket { Data = saved.Data });
+        Assert.True(bytes.Length > 100000);
+        for (int i = 0; i < bytes.Length; i += 50000)
+            owner.SendP2P(HostId, Serialize(new LobbyBufferPacket { Buffer = bytes.Skip(i).Take(50000).ToArray(), IsDone = i + 50000 >= bytes.Length }));
+        Until(() => Store.Global.Count<TeamInfo>() == 4);
+        PlayerHost.Execute("wait 3");
+        Assert.Equal(saved.Get<TeamInfo>(3).CustomLogo.RawData, Store.Global.Get<TeamInfo>(3).CustomLogo.RawData);
+        var rows = PlayerHost.Find<LobbyTeamContainer>().Teams.Select(t => t.GetComponent<LobbyTeamInfo>()).ToList();
+        Assert.Equal(new[] { "Owner", "TFM Bot1", "TFM Bot2", "TFM Bot3" }, rows.Select(r => r.SteamIDValue.Replace("[Host] ", "")));
         Assert.Empty(Errors);
     }
 
