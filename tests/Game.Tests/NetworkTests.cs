@@ -212,13 +212,13 @@ public class NetworkTests : IDisposable
         Assert.Equal("Host Team", lobby.GetMemberData(lobby.Owner, "TeamName"));
     }
 
-    // A lobby another player hosts, with the data NewGameHostPanel and SingleMatchLobby give it.
+    // A lobby another player hosts, with the data NewGameHostPanel, SingleMatchLobby and LobbyTeamContainer give it.
     Steamworks.Data.Lobby Hosted(LocalSteamUser host, string title, string athletes)
     {
         var lobby = host.CreateLobby(2).Value;
         lobby.SetPublic();
         foreach (var (k, v) in new[] { ("GameType", "SingleMatch"), ("Title", title), ("IsNewGame", "True"), ("RunCount", "1"), ("NeedWin", "3"),
-            ("PlayerCount", "3"), ("ChampionUseType", "Total"), ("ChampionBalanceType", "Base"), ("AthleteType", athletes), ("Attack", "50"), ("Defence", "50"), ("AthleteLevel", "2") })
+            ("PlayerCount", "3"), ("ChampionUseType", "Total"), ("ChampionBalanceType", "Base"), ("AthleteType", athletes), ("Attack", "50"), ("Defence", "50"), ("AthleteLevel", "2"), ("BotID", "[]"), ("Matching", "{}") })
             lobby.SetData(k, v);
         return lobby;
     }
