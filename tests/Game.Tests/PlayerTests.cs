@@ -58,7 +58,15 @@ public class PlayerTests : IDisposable
         PlayerHost.Execute("wait 60");
         var demo = PlayerHost.Find<TitleGameRunner>();
         Assert.True(demo.IsPlay);
-        Assert.Contains(demo.EntityViews, v => v);
+        Assert.Equal(8, demo.EntityViews.Count(v => v && v.GetComponent<ChampionView>()));
+        // The champions move as the game's worker thread hands its frames over.
+        var places = demo.EntityViews.Select(v => v.transform.localPosition).ToList();
+        for (int i = 0; i < 300 && places.SequenceEqual(demo.EntityViews.Take(8).Select(v => v.transform.localPosition)); i++)
+        {
+            PlayerHost.Execute("wait 1");
+            System.Threading.Thread.Sleep(10);
+        }
+        Assert.NotEqual(places, demo.EntityViews.Take(8).Select(v => v.transform.localPosition));
 
         var title = PlayerHost.Find<TitleHandler>();
         Assert.DoesNotContain(I18n.Info.Table.Get("credit[0].header"), PlayerHost.Execute("show"));
