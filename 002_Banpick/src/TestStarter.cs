@@ -66,6 +66,7 @@ public class TestStarter : MonoBehaviour
 		Store.Global.Add(new UIData());
 		Store.Global.Add(new AIGrowthData());
 		Store.Global.Add(new KeepData());
+		Store.Global.Add(new BanpickModeData());
 		
 		// This must follow the Adds above because it is called on the stored PatchOrderData and is
 		// passed today.
