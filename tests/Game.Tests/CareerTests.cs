@@ -168,6 +168,9 @@ public class CareerTests
         Assert.Equal(5, league.GetRank(loser));
         Assert.Equal(table.Skip(5), league.Teams.OrderBy(league.GetRank).Skip(5));
         Assert.True(today.NowSeasonStat.LeagueEnd);
+        // Every sponsor's condition is decided once the league has ended.
+        Assert.NotEmpty(today.Sponsers);
+        Assert.All(today.Sponsers, s => Assert.NotEqual(TFM.SponserState.None, s.State));
 
         // The settlement day stores the result: winners, the top scorer and the neighbours.
         Assert.Equal(3, today.TodayType & 7);
@@ -231,11 +234,14 @@ public class CareerTests
     {
         ReadNews(today);
         PlayerHost.Execute("press Y");
+        Assert.Same(PlayerHost.Find<InGameManager>().NextPopup, FocusStack.Top);
         PlayerHost.Execute("InGameManager.NextDay");
         int day = today.Time.Day;
-        for (int i = 0; i < 2000 && today.Time.Day == day && SceneManager.GetActiveScene().name == "InGameScene"; i++)
+        // The other fixtures run on a worker while the progress bar is shown.
+        for (int i = 0; i < 5000 && today.Time.Day == day && SceneManager.GetActiveScene().name == "InGameScene"; i++)
         {
             EngineLoop.Frame();
+            if (i % 10 == 0) System.Threading.Thread.Sleep(1);
         }
         EngineLoop.Run(3);
     }
@@ -322,6 +328,12 @@ public class CareerTests
         var champion = Store.Global.Query<GameStat>(g => g.Schedule == mine[0]).First().ChampStat.First(c => c.Athlete.Team.ID == 0).Stat.Champion;
         Assert.Equal(2, saved.GetInt("Ending/Champ/" + champion + "/Win"));
         Assert.Equal(2, saved.GetInt("Achievement/Streak/" + champion));
+
+        // The athlete's champion ranking: his sets by champion, the most played first.
+        var athlete = Store.Global.Get<TeamInfo>(0).Athletes.First(a => a.Belong == AthleteBelong.FirstTeam);
+        var ranks = GameStat.GetChampionRanks(Store.Global.Config.Game, athlete);
+        Assert.Equal(2, ranks.Sum(r => r.PickCount));
+        Assert.Equal((1f, 1f), (ranks[0].WinRate, ranks[0].BanpickRate * 2 / ranks[0].PickCount));
 
         // A match lost, then one won in sudden death: no new league win for a loss.
         Play(mine[1], For0(mine[1], false, false));
