@@ -27,25 +27,13 @@ public class ProgressSchedule : MonoBehaviour
 
     /// <summary>
     /// Shows the date and follows progress() (0 to 1) until it reaches 1, while the unplayed
-    /// fixtures of the season up to the day (today's once the day runs) are played in the
-    /// background: simulated in the player's competition, at random elsewhere.
+    /// fixtures of other teams up to the day are played in the background (GameRunner.RunOthers).
     /// </summary>
     public IEnumerator RunRoutine(Func<float> progress, SeasonTime time)
     {
         Date.text = $"{time.Season}.{time.Month}.{time.Week}";
-        var today = Store.Global.Get<TodayData>(0);
         var team = Store.Global.Get<TeamInfo>(NetworkHandler.PlayerIndex);
-        var schedules = Store.Global.Query<MatchSchedule>(s => !s.IsPlaying && s.Date.Season == time.Season
-            && (s.Date.Day < time.Day || (s.Date.Day == time.Day && today.Time.Run == 1))
-            && s.BlueTeam != team && s.RedTeam != team);
-        var work = BackWorker.RunInBackground(() =>
-        {
-            foreach (var schedule in schedules)
-            {
-                bool mine = schedule.Competition == team.Participating;
-                GameRunner.RunAutoSchedule(schedule, mine, mine ? GamePlayType.Simulation : GamePlayType.Random);
-            }
-        });
+        var work = BackWorker.RunInBackground(() => GameRunner.RunOthers(team));
         bool running = true;
         float value = 0;
         while (running || value < 1)
