@@ -257,5 +257,19 @@ public class UiTests
         FileHandler.SetPrefsFloat("BGM", 30, true);
         PlayerHost.Execute("wait 1");
         Assert.Equal(0.3f, GameObject.Find("BGM").GetComponent<AudioSource>().volume, 3);
+
+        // The team strategy in the match: as many kinds as the facility allows; X resets them.
+        while (Store.Global.QuerySingle<MatchSchedule>(m => m.Competition != null && (m.BlueTeam == team || m.RedTeam == team) && m.Date.Season == today.Time.Season && m.Date.Day == today.Time.Day) == null)
+            TodayData.ToNext(Store.Global.Rand);
+        PlayerHost.Load("MatchScene");
+        PlayerHost.Execute("MatchHandler.OpenStrategy");
+        Assert.Same(PlayerHost.Find<StrategyPanel>().GetComponent<CanvasGroup>(), FocusStack.Top);
+        PlayerHost.Execute("StrategyPanel.SetTiming 1");
+        PlayerHost.Execute("StrategyPanel.SetCombo 1");
+        Assert.Equal((StrategyUltTiming)1, team.Strategy.Timing);
+        Assert.Equal(StrategyUltCombo.None, team.Strategy.Combo);
+        Assert.Contains($"(1/{today.Facility.MaxStrategy})", PlayerHost.Execute("show"));
+        PlayerHost.Execute("press X");
+        Assert.Equal(StrategyUltTiming.None, team.Strategy.Timing);
     }
 }
