@@ -170,7 +170,22 @@ public class UiTests
         Assert.True(apply.gameObject.activeSelf);
         PlayerHost.Execute("press Y");
         Assert.Same(PlayerHost.Find<NewGamePanel>().GetComponent<CanvasGroup>(), FocusStack.Top);
-        var data = Create("Plus", "Lee");
+        // A custom logo (a negative symbol counts from the coach's last one).
+        var logos = CommonStore.Data.CustomLogos;
+        var logo = new CustomLogoData(new Texture2D(2, 2).EncodeToPNG());
+        logos.AddRange(new[] { logo, new CustomLogoData(new Texture2D(3, 3).EncodeToPNG()) });
+        Store data;
+        try
+        {
+            data = Create("Plus", "Lee", "NewGamePanel.Select -2");
+        }
+        finally
+        {
+            logos.RemoveRange(logos.Count - 2, 2);
+        }
+        Assert.Equal(-2, data.Get<TeamInfo>(0).Symbol);
+        Assert.Equal(logo.RawData, data.Get<TeamInfo>(0).CustomLogo.RawData);
+        data = Store.Global;
 
         var plus = data.Get<GamePlusData>(0);
         Assert.Equal((GameDifficulty.Hard, 3, PatchTerm.Often, PatchIntensity.Strong, ChampionPatchType.Total, 20),
@@ -271,5 +286,52 @@ public class UiTests
         Assert.Contains($"(1/{today.Facility.MaxStrategy})", PlayerHost.Execute("show"));
         PlayerHost.Execute("press X");
         Assert.Equal(StrategyUltTiming.None, team.Strategy.Timing);
+    }
+
+    [Fact]
+    public void NewsAnswersAndWeeklyActivitiesActOnTheTeam()
+    {
+        var errors = PlayerTests.Boot();
+        PlayerHost.Load("TitleScene");
+        PlayerHost.Execute("NewGamePanel.OpenNew");
+        Create("Owls", "Kim");
+        var today = Store.Global.Get<TodayData>(0);
+        var team = Store.Global.Get<TeamInfo>(0);
+        var main = PlayerHost.Find<InGameManager>().Main;
+        while (today.News.Count > 0 || FocusStack.Top != main) PlayerHost.Execute("NewsPanel.Close");
+
+        // A roster call answered "the strongest": they alone are the first team; a contract
+        // answered "the first team only" keeps and pays them and releases the rest.
+        var strongest = team.Athletes.OrderByDescending(a => a.StatSum).Take(2).ToList();
+        today.AddNews(new RosterNews(today.Time, "league.amateur", today.Time.Season, 2, 3, "pre", team.Athletes));
+        PlayerHost.Execute("wait 2");
+        PlayerHost.Execute("NewsPanel.Answer 1");
+        Assert.Equal(strongest.ToHashSet(), team.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).ToHashSet());
+        var contract = new ContractNews(today.Time);
+        today.AddNews(contract);
+        today.Gold = 5000;
+        int cost = strongest.Sum(a => a.NextSalary);
+        PlayerHost.Execute("wait 2");
+        PlayerHost.Execute("NewsPanel.Answer 1");
+        Assert.True(contract.IsComplete);
+        Assert.Equal(strongest.ToHashSet(), team.Athletes.ToHashSet());
+        Assert.Equal(5000 - cost, today.Gold);
+        Assert.Same(main, FocusStack.Top);
+
+        // Mental care lifts the chosen athlete's condition a step and spends the day's activity;
+        // with none left, the weekly panel warns instead of opening an activity.
+        Assert.Equal(1, today.RemainActivity);
+        var athlete = team.Athletes[1];
+        athlete.Condition = -20;
+        PlayerHost.Execute("WeeklyPanel.Open");
+        PlayerHost.Execute("WeeklyPanel.OpenMental");
+        PlayerHost.Execute("MentalAthleteSelect.Choose 1");
+        Assert.Equal((0, 0), (athlete.Condition, today.RemainActivity));
+        Assert.Same(main, FocusStack.Top);
+        PlayerHost.Execute("WeeklyPanel.Open");
+        PlayerHost.Execute("WeeklyPanel.OpenStreaming");
+        Assert.True(PlayerHost.Find<WeeklyPanel>().Modal.gameObject.activeSelf);
+        Assert.False(PlayerHost.Find<WeeklyPanel>().Streaming.gameObject.activeSelf);
+        Assert.Empty(errors);
     }
 }
