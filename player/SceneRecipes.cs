@@ -233,7 +233,11 @@ public class SceneRecipes {
 	}
 
 	void Walk(object obj, HashSet<object> seen) {
-		if (obj == null || !seen.Add(obj)) return;
+		if (obj == null || obj is string || obj.GetType().IsValueType || !seen.Add(obj)) return;
+		if (obj is IList items) {
+			foreach (var item in items) Walk(item, seen);
+			return;
+		}
 		for (var t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != Engine; t = t.BaseType) {
 			foreach (var f in t.GetFields(Declared)) {
 				if (!Serialized(f)) continue;
@@ -241,9 +245,7 @@ public class SceneRecipes {
 				if (typeof(Object).IsAssignableFrom(f.FieldType)) {
 					if (v is ScriptableObject so && so) Walk(so, seen);
 					else if (!(v is Object o && o) && f.FieldType != typeof(Config)) f.SetValue(obj, Make(f.FieldType, f.Name, FieldSpec(t, f.Name), null, new List<object> { obj }, true));
-				} else if (v is IList list) {
-					for (int i = 0; i < list.Count; i++) Walk(list[i], seen);
-				} else if (v != null && !(v is string) && !f.FieldType.IsValueType && Plain(v.GetType())) {
+				} else if (v is IList || v != null && Plain(v.GetType())) {
 					Walk(v, seen);
 				}
 			}
