@@ -65,9 +65,10 @@ public class NetworkTests : IDisposable
         PlayerHost.Load(scene);
     }
 
+    void NoErrors() => Assert.True(Errors.Count == 0, string.Join("\n", Errors.Distinct().Take(3)));
+
     public void Dispose()
     {
-        File.AppendAllLines("/tmp/nt/errors.txt", Errors);
         SteamClient.Shutdown();
         foreach (var k in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID" })
             Environment.SetEnvironmentVariable(k, null);
@@ -203,7 +204,7 @@ public class NetworkTests : IDisposable
         Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
         Assert.True(NetworkHandler.Instance.IsLobbyOwner);
         Assert.Contains("Host joined.", PlayerHost.Execute("show"));
-        Assert.Empty(Errors);
+        NoErrors();
 
         // Another player on this machine finds it listed with the host's rules and profile.
         var lobby = new LocalSteamUser(GuestId, "Guest", Dir).LobbyList.WithKeyValue("GameType", "SingleMatch").RequestAsync().Result.Single();
@@ -261,7 +262,7 @@ public class NetworkTests : IDisposable
         Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
         PlayerHost.Execute("wait 3");
         Assert.Equal(2, invited.MemberCount);
-        Assert.Empty(Errors);
+        NoErrors();
     }
 
     // Our player hosts a new league from the title, as in job 12.
@@ -330,7 +331,7 @@ public class NetworkTests : IDisposable
         Assert.Equal("[2]", lobby.GetData("BotID"));
         Assert.Equal($"Host: /kick {GuestId}", heard.Last());
         Assert.DoesNotContain("/kick", PlayerHost.Execute("show"));
-        Assert.Empty(Errors);
+        NoErrors();
     }
 
     [Fact]
@@ -416,7 +417,62 @@ public class NetworkTests : IDisposable
         Assert.Equal(saved.Get<TeamInfo>(3).CustomLogo.RawData, Store.Global.Get<TeamInfo>(3).CustomLogo.RawData);
         var rows = PlayerHost.Find<LobbyTeamContainer>().Teams.Select(t => t.GetComponent<LobbyTeamInfo>()).ToList();
         Assert.Equal(new[] { "Owner", "TFM Bot1", "TFM Bot2", "TFM Bot3" }, rows.Select(r => r.SteamIDValue.Replace("[Host] ", "")));
-        Assert.Empty(Errors);
+        NoErrors();
+    }
+
+    // The other player's game answers the host's start: it connects to the host's server.
+    (Spy, Thread) Connects(LocalSteamUser guest)
+    {
+        guest.P2PRequest = id => guest.AcceptP2P(id);
+        P2Packet? start = null;
+        Until(() => { guest.RunCallbacks(); return (start = guest.ReadP2P()) != null; });
+        var chunk = (LobbyBufferPacket)new BinaryFormatter().Deserialize(new MemoryStream(start.Value.Data));
+        Assert.IsType<StartGamePacket>(new BinaryFormatter().Deserialize(new MemoryStream(chunk.Buffer)));
+        var client = guest.Connect<Spy>(HostId, 0);
+        var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
+        worker.Start();
+        return (client, worker);
+    }
+
+    [Fact]
+    public void Job18SingleMatch()
+    {
+        Player();
+        PlayerHost.Execute("NewGameHostPanel.Open");
+        PlayerHost.Execute("ConsoleInputField.set_text \"1v1\"");
+        PlayerHost.Execute("NewGameHostPanel.Create");
+        PlayerHost.Execute("wait 5");
+        PlayerHost.Execute("SingleMatchLobby.SetAthleteType Equal");
+        PlayerHost.Execute("SingleMatchLobby.SetWinCondition 3");
+        PlayerHost.Execute("SingleMatchLobby.SetPlayerCount 3");
+        PlayerHost.Execute("SingleMatchLobby.SetAttack 70");
+        var guest = new LocalSteamUser(GuestId, "Guest", Dir);
+        var lobby = Join(guest, "Guests");
+        PlayerHost.Execute("SingleMatchLobby.Run");
+        Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
+        lobby.SetMemberData("IsReady", "1");
+        PlayerHost.Execute("wait 3");
+        PlayerHost.Execute("SingleMatchLobby.Run");
+
+        var (client, worker) = Connects(guest);
+        Until(() => SceneManager.GetActiveScene().name == "MatchScene");
+        Assert.Equal("2", lobby.GetData("RunCount"));
+        Until(() => client.Got.Any(p => p is ChangeScenePacket));
+        var got = Received(client);
+        Assert.Equal(1, ((SetIndexPacket)got[0]).Index);
+        var store = new Store(((StoreSyncPacket)got[1]).Data, new RandomWrapper(1));
+        Assert.Equal("MatchScene", ((ChangeScenePacket)got[2]).SceneName);
+        var match = store.Get<MatchSchedule>(0);
+        Assert.Equal((3, 3, GuestId), (match.NeedWin, match.PlayerCount, match.RedTeam.LastPlayer));
+        Assert.All(match.RedTeam.Athletes, a => Assert.Equal(70, a.GetRawStat().Attack.Stat));
+        NoErrors();
+
+        // Both players in the match: once the guest is ready too, both go to the athlete select.
+        client.SendPacket(new MatchFlowProcessPacket { Step = (MatchFlowStep.Ready, 0) });
+        Until(() => client.Got.Any(p => p is MatchStartSelectPacket));
+        Assert.Equal(MatchPhase.Select, MatchFlowHandler.Instance.GetStateByTeam(1).Phase);
+        NetworkHandler.Instance.CloseServer();
+        worker.Interrupt();
     }
 
     [Fact]
