@@ -15,7 +15,7 @@ using Object = UnityEngine.Object;
 public class SceneRecipes {
 	class Spec {
 		public readonly List<Type> Components = new List<Type>();
-		public string Name, Tag;
+		public string Name, Tag, Platform, Parent;
 		public bool Inactive, Prefab, None;
 		public int Count;
 	}
@@ -42,6 +42,7 @@ public class SceneRecipes {
 	List<Component> rootComponents;
 	List<GameObject> roots;
 	List<(object, FieldInfo, string)> links;
+	GameObject fresh;
 
 	public SceneRecipes(string dir, string dataPath, Config config) {
 		this.dataPath = dataPath;
@@ -107,6 +108,8 @@ public class SceneRecipes {
 				else if (flag == "prefab") spec.Prefab = true;
 				else if (flag == "none") spec.None = true;
 				else if (flag.StartsWith("tag=")) spec.Tag = flag.Substring(4);
+				else if (flag.StartsWith("platform=")) spec.Platform = flag.Substring(9);
+				else if (flag.StartsWith("in=@")) spec.Parent = flag.Substring(4);
 				else if (flag.StartsWith("count=")) spec.Count = int.Parse(flag.Substring(6));
 				else throw new FormatException($"{where}: unknown flag '{flag}'");
 			}
@@ -175,7 +178,10 @@ public class SceneRecipes {
 		}
 		roots = new List<GameObject>();
 		links = new List<(object, FieldInfo, string)>();
-		var specs = common.Roots.Concat(scene?.Roots ?? new List<Spec>()).ToList();
+		// The build's platform: the PLAYER_PLATFORM setting (Steam unless it says Stove).
+		var platform = Environment.GetEnvironmentVariable("PLAYER_PLATFORM") ?? "Steam";
+		var specs = common.Roots.Concat(scene?.Roots ?? new List<Spec>())
+			.Where(r => r.Platform == null || r.Platform.Equals(platform, StringComparison.OrdinalIgnoreCase)).ToList();
 		var inactive = new List<GameObject>();
 		foreach (var spec in specs) {
 			var go = new GameObject(spec.Name);
@@ -191,6 +197,9 @@ public class SceneRecipes {
 		}
 		foreach (var go in inactive) go.SetActive(false);
 		foreach (var (target, field, path) in links) field.SetValue(target, Link(path, field.FieldType));
+		for (int i = 0; i < specs.Count; i++) {
+			if (specs[i].Parent != null) roots[i].transform.SetParent((Transform)Link(specs[i].Parent, typeof(Transform)), false);
+		}
 		foreach (var (path, member, value) in common.ObjectValues.Concat(scene?.ObjectValues ?? new List<(string, string, string)>())) {
 			SetOn((GameObject)Link(path, typeof(GameObject)), member, value);
 		}
@@ -247,6 +256,15 @@ public class SceneRecipes {
 		if (go.GetComponent(type)) return false;
 		if (type == typeof(Transform)) return false;
 		go.AddComponent(type);
+		// A scroll view holds its viewport, content and scrollbar, as Unity's Scroll View does.
+		if (go.GetComponent<UnityEngine.UI.ScrollRect>() is UnityEngine.UI.ScrollRect scroll && !scroll.content) {
+			scroll.viewport = (RectTransform)new GameObject("Viewport", typeof(RectTransform)).transform;
+			scroll.viewport.SetParent(go.transform, false);
+			scroll.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+			scroll.content.SetParent(scroll.viewport, false);
+			scroll.verticalScrollbar = new GameObject("Scrollbar Vertical").AddComponent<UnityEngine.UI.Scrollbar>();
+			scroll.verticalScrollbar.transform.SetParent(go.transform, false);
+		}
 		var spec = TypeSpec(type);
 		if (spec == null) return false;
 		bool off = spec.Inactive;
@@ -294,14 +312,14 @@ public class SceneRecipes {
 		var cur = f.GetValue(obj);
 		var et = ElementType(ft);
 		if (typeof(Object).IsAssignableFrom(ft)) {
-			if (!(cur is Object o && o)) f.SetValue(obj, Make(ft, f.Name, spec, host, chain, inPrefab));
+			if (!(cur is Object o && o)) f.SetValue(obj, Children(obj.GetType(), f.Name, Make(ft, f.Name, spec, host, chain, inPrefab), chain, inPrefab));
 		} else if (et != null) {
 			int count = spec?.Count ?? 0;
 			var items = new List<object>();
 			if (cur is IList old && old.Count > 0) {
 				foreach (var item in old) items.Add(item);
 			} else {
-				for (int i = 0; i < count; i++) items.Add(typeof(Object).IsAssignableFrom(et) ? Make(et, f.Name, spec, host, chain, inPrefab, i) : MakePlain(et, host, chain, inPrefab));
+				for (int i = 0; i < count; i++) items.Add(typeof(Object).IsAssignableFrom(et) ? Children(obj.GetType(), f.Name, Make(et, f.Name, spec, host, chain, inPrefab, i), chain, inPrefab) : MakePlain(et, host, chain, inPrefab));
 			}
 			if (cur == null || items.Count > 0 && ((IList)cur).Count == 0) {
 				IList list = ft.IsArray ? Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(ft);
@@ -315,6 +333,29 @@ public class SceneRecipes {
 		} else if (cur == null && Plain(ft) && !chain.Any(c => c.GetType() == ft)) {
 			f.SetValue(obj, MakePlain(ft, host, chain, inPrefab));
 		}
+	}
+
+	// "Type.Field/Child[/Grandchild...] [flags]: T1 ...": children of the object just made for that
+	// field (of each element for a list), in file order, filled as the field's objects are.
+	Object Children(Type owner, string field, Object made, List<object> chain, bool inPrefab) {
+		var go = made is GameObject g ? g : made is Component c ? c.gameObject : null;
+		if (!go || go != fresh) return made;
+		foreach (var recipe in new[] { scene, common }.Where(r => r != null)) {
+			foreach (var ((type, name), spec) in recipe.Fields) {
+				if (!name.StartsWith(field + "/") || !type.IsAssignableFrom(owner)) continue;
+				var path = name.Substring(field.Length + 1);
+				int slash = path.LastIndexOf('/');
+				var child = new GameObject(path.Substring(slash + 1));
+				child.transform.SetParent(slash < 0 ? go.transform : go.transform.Find(path.Substring(0, slash)), false);
+				bool off = spec.Inactive;
+				foreach (var t in spec.Components) off |= Add(child, t);
+				foreach (var comp in child.GetComponents<Component>()) {
+					if (!(comp is Transform)) Fill(comp, child, chain.Append(comp).ToList(), inPrefab);
+				}
+				if (off) child.SetActive(false);
+			}
+		}
+		return made;
 	}
 
 	object MakePlain(Type t, GameObject host, List<object> chain, bool inPrefab) {
@@ -377,6 +418,7 @@ public class SceneRecipes {
 			if (!(c is Transform)) Fill(c, go, chain.Append(c).ToList(), inPrefab || prefab);
 		}
 		if (off) go.SetActive(false);
+		fresh = go;
 		if (ft == typeof(GameObject)) return go;
 		return typeof(Transform).IsAssignableFrom(ft) ? go.transform : go.GetComponent(ft);
 	}
