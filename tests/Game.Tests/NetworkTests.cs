@@ -476,6 +476,38 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
+    public void Job16StartAMultiplayerLeague()
+    {
+        HostLeague();
+        var guest = new LocalSteamUser(GuestId, "Guest", Dir);
+        var lobby = Join(guest, "Guests");
+        PlayerHost.Execute("LobbyTeamContainer.AddBot");
+        PlayerHost.Execute("LobbyTeamContainer.AddBot");
+        lobby.SetMemberData("IsReady", "1");
+        PlayerHost.Execute("wait 3");
+        PlayerHost.Execute("LeagueLobby.Run");
+
+        var (client, worker) = Connects(guest);
+        Until(() => SceneManager.GetActiveScene().name == "InGameScene");
+        Until(() => client.Got.Any(p => p is ChangeScenePacket));
+        var got = Received(client);
+        Assert.Equal(new[] { typeof(SetIndexPacket), typeof(PlayerCountPacket), typeof(StoreSyncPacket), typeof(ChangeScenePacket) }, got.Select(p => p.GetType()));
+        Assert.Equal((1, 2, "InGameScene"), (((SetIndexPacket)got[0]).Index, ((PlayerCountPacket)got[1]).PlayerCount, ((ChangeScenePacket)got[3]).SceneName));
+
+        // Host and guest hold the same world: four teams (two players, two bots), one league.
+        var store = new Store(((StoreSyncPacket)got[2]).Data, new RandomWrapper(1));
+        Assert.Equal(new ulong?[] { HostId, GuestId, null, null }, store.GetAll<TeamInfo>().Select(t => t.LastPlayer));
+        Assert.Equal(Store.Global.GetAll<TeamInfo>().Select(t => t.Name), store.GetAll<TeamInfo>().Select(t => t.Name));
+        Assert.Equal(MultiplayType.League, store.Get<MultiplayData>(0).Type);
+        Assert.Equal(NetworkConnectState.Server, NetworkHandler.Instance.State);
+        Assert.Equal(0, NetworkHandler.PlayerIndex);
+        Assert.Single(Directory.GetFiles(Application.persistentDataPath, "*.mtfm"));
+        NoErrors();
+        NetworkHandler.Instance.CloseServer();
+        worker.Interrupt();
+    }
+
+    [Fact]
     public void PacketsCrossTheSocketsToTheirSubscribedHandlers()
     {
         Host();
