@@ -117,7 +117,7 @@ public class AthleteConfig {
 			Defence = ExpValue.ByStatValue(Defence),
 			Exp = Champions.Select(c => new ChampionExp(c, ExpValue.ByChampValue(ChampionValue))).ToList()
 		};
-		return new Athlete(true, stat, rand) {
+		var athlete = new Athlete(true, stat, rand) {
 			Potential = Potential,
 			Age = Age,
 			Salary = Salary,
@@ -125,6 +125,10 @@ public class AthleteConfig {
 			Result = new PlayerResult(),
 			Properties = new List<AthleteProperty> { AthleteProperty.Create("null") }
 		};
+		// Registered as soon as it is made, as TeamConfig's athletes are: a team's roster and every
+		// packet name athletes by their store ID.
+		Store.Global.AddFirst(athlete);
+		return athlete;
 	}
 }
 
