@@ -27,7 +27,7 @@ public class MultiplayerTests : IDisposable
     }
 
     // A fresh player and save folder; profile: a multiplayer profile already made.
-    List<string> Boot(bool profile = true)
+    List<string> Boot(bool profile = true, string save = null)
     {
         Dir = PlatformTests.TempDir();
         // Earlier tests' matchmaking handlers must not hear this one's platform events.
@@ -35,6 +35,7 @@ public class MultiplayerTests : IDisposable
             foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
         var errors = PlayerTests.Boot(Dir);
+        if (save != null) Application.SetPersistentDataPath(save);
         typeof(CommonStore).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         NetworkHandler.PlayerIndex = 0;
         if (profile)
@@ -60,9 +61,9 @@ public class MultiplayerTests : IDisposable
     }
 
     // The host's new league lobby (job 12's window), in LeagueLobbyScene.
-    void HostLeague(string title = "Friday cup")
+    void HostLeague(string title = "Friday cup", string save = null)
     {
-        Boot();
+        Boot(save: save);
         PlayerHost.Load("TitleScene");
         Run("NewGameHostPanel.Open", $"ConsoleInputField.set_text \"{title}\"", "NewGameHostPanel.SetSingleMatch false", "NewGameHostPanel.Create", "wait 5");
         Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
@@ -100,5 +101,65 @@ public class MultiplayerTests : IDisposable
         Assert.Equal(("Custom", "Custom", "ogre"), (lobby.GetData("ChampionUseType"), lobby.GetData("ChampionBalanceType"), balance.FileName));
         Assert.Equal(800 - PlayerHost.Config.Game.GetChampionByName("Ogre").MaxHp, balance.GetData("Ogre").MaxHp);
         Assert.Equal(balance.GetData("Ogre").MaxHp, JsonConvert.DeserializeObject<BalanceChampData>(File.ReadAllText(file)).GetData("Ogre").MaxHp);
+    }
+
+    // A league of the host and three bots started (job 16), saved as a .mtfm slot.
+    string SavedLeague()
+    {
+        HostLeague();
+        Run("LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot", "LeagueLobby.Run");
+        Until(() => SceneManager.GetActiveScene().name == "InGameScene");
+        return Application.persistentDataPath;
+    }
+
+    [Fact]
+    public void Job11MultiplayerProfile()
+    {
+        Boot(profile: false);
+        PlayerHost.Load("TitleScene");
+        var logo = new Texture2D(4, 4);
+        logo.SetPixels(Enumerable.Repeat(new Color(1, 0, 0, 1), 16).ToArray());
+        var png = Path.Combine(Dir, "logo.png");
+        File.WriteAllBytes(png, logo.EncodeToPNG());
+        Environment.SetEnvironmentVariable("FILE_DIALOG_PATH", png);
+        Run("MultiplayerButtons.Open", "ProfilePanel.Open", "ConsoleInputField#TeamName.set_text \"Red Foxes\"",
+            "ConsoleInputField#CoachName.set_text Ann", "ProfilePanel.SelectHair 3", "NewGameSymbolSelector.OnClick", "ProfilePanel.Select -1",
+            "ProfilePanel.UpdateProfile");
+        Assert.Contains("Red Foxes", Run("show"));
+
+        // The next start reads the profile back from common.data (also written to the cloud).
+        typeof(CommonStore).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        var p = CommonStore.Data;
+        Assert.Equal((true, "Red Foxes", "Ann", 3), (p.IsInitProfile, p.TeamName, p.CoachName, p.CoachHair));
+        Assert.Equal(p.CustomLogos.Single().RawData, p.TeamLogo.RawData);
+        Assert.Equal(new Color(1, 0, 0, 1), p.TeamLogo.Logo.texture.GetPixel(15, 15));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "common.data")), SDK.Instance.ReadFile("common.data"));
+    }
+
+    [Fact]
+    public void Job17SavedLeagueHostedAgainOrDeleted()
+    {
+        var save = SavedLeague();
+        var slot = Directory.GetFiles(save, "*.mtfm").Single();
+        EngineLoop.Reset();
+        Boot(save: save);
+        PlayerHost.Load("TitleScene");
+        Run("LoadGameHostPanel.Open", "ConsoleInputField#LoadHost/Title.set_text \"Back again\"", "LoadGameHostPanel.SetPublic false", "LoadGameHostPanel.Create", "LoadMultiGameUI.Open");
+        Assert.Contains("Host Team", Run("show"));
+        Run("LoadMultiGameSlot.Click", "wait 5");
+        Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
+        Assert.Equal(("Back again", "False", "League"), (Lobby.GetData("Title"), Lobby.GetData("IsNewGame"), Lobby.GetData("GameType")));
+        Assert.Equal(4, Lobby.MaxMembers);
+        Assert.Equal((MultiplayType.League, 4), (Store.Global.Get<MultiplayData>(0).Type, Store.Global.Count<TeamInfo>()));
+
+        // Back at the title, the slot is deleted (after the question), with its backup and cloud copy.
+        EngineLoop.Reset();
+        Boot(save: save);
+        PlayerHost.Load("TitleScene");
+        Run("LoadMultiGameUI.Open", "LoadMultiGameUI.ToggleState", "LoadMultiGameSlot.Click");
+        Assert.True(File.Exists(slot));
+        Run("ModalWindow.Confirm");
+        Assert.Empty(Directory.GetFiles(save, "*.mtfm*"));
+        Assert.DoesNotContain(Path.GetFileName(slot), SteamRemoteStorage.Files);
     }
 }
