@@ -1,4 +1,4 @@
-// Stand-in for uGUI's InputField. There is no keyboard: the host sets `text`, which textComponent shows. Focus follows Unity:
+// Stand-in for uGUI's InputField. There is no keyboard: the host sets `text`. Focus follows Unity:
 // ActivateInputField (or selecting/clicking the field) focuses it at the next LateUpdate;
 // DeactivateInputField (or deselecting) ends editing and raises onEndEdit. The private flags keep
 // uGUI's names (m_AllowInput, m_ShouldActivateNextUpdate), which subclasses reach by reflection.
@@ -20,8 +20,6 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public int characterLimit { get; set; }
-        // The label that shows what was typed: the one the scene links, else the field's own or its child's.
-        public Text textComponent;
         public bool isFocused => m_AllowInput;
 
         public string text
@@ -39,8 +37,6 @@ namespace UnityEngine.UI
         {
             input ??= "";
             m_Text = characterLimit > 0 && input.Length > characterLimit ? input.Substring(0, characterLimit) : input;
-            var label = textComponent ? textComponent : GetComponentInChildren<Text>(true);
-            if (label) label.text = m_Text;
         }
 
         public void ActivateInputField() => m_ShouldActivateNextUpdate = true;

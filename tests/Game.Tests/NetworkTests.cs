@@ -197,7 +197,7 @@ public class NetworkTests : IDisposable
     {
         Player();
         PlayerHost.Execute("NewGameHostPanel.Open");
-        PlayerHost.Execute("ConsoleInputField.set_text \"Friday cup\"");
+        PlayerHost.Execute("NewGameHostPanel.Title.set_text \"Friday cup\"");
         PlayerHost.Execute("NewGameHostPanel.SetSingleMatch true");
         PlayerHost.Execute("NewGameHostPanel.Create");
         PlayerHost.Execute("wait 5");
@@ -270,7 +270,7 @@ public class NetworkTests : IDisposable
     {
         Player();
         PlayerHost.Execute("NewGameHostPanel.Open");
-        PlayerHost.Execute("ConsoleInputField.set_text \"Sunday league\"");
+        PlayerHost.Execute("NewGameHostPanel.Title.set_text \"Sunday league\"");
         PlayerHost.Execute("NewGameHostPanel.SetSingleMatch false");
         PlayerHost.Execute("NewGameHostPanel.Create");
         PlayerHost.Execute("wait 5");
@@ -298,7 +298,7 @@ public class NetworkTests : IDisposable
         guest.Chat = (l, f, m) => heard.Add(f.Name + ": " + m);
         var lobby = Join(guest, "Guests");
         lobby.SendChatString("hi all");
-        PlayerHost.Execute("ConsoleInputField.set_text \"welcome\"");
+        PlayerHost.Execute("ConsoleInputField#ChatInput.set_text \"welcome\"");
         PlayerHost.Execute("LobbyChatInput.OnEndEdit");
         PlayerHost.Execute("LobbyTeamContainer.AddBot");
         PlayerHost.Execute("LobbyTeamContainer.AddBot");
@@ -439,7 +439,7 @@ public class NetworkTests : IDisposable
     {
         Player();
         PlayerHost.Execute("NewGameHostPanel.Open");
-        PlayerHost.Execute("ConsoleInputField.set_text \"1v1\"");
+        PlayerHost.Execute("NewGameHostPanel.Title.set_text \"1v1\"");
         PlayerHost.Execute("NewGameHostPanel.Create");
         PlayerHost.Execute("wait 5");
         PlayerHost.Execute("SingleMatchLobby.SetAthleteType Equal");
