@@ -334,4 +334,27 @@ public class UiTests
         Assert.False(PlayerHost.Find<WeeklyPanel>().Streaming.gameObject.activeSelf);
         Assert.Empty(errors);
     }
+
+    [Fact]
+    public void TutorialPageHoldsItsStepOnceAndNotForAPlayedCareer()
+    {
+        PlayerTests.Boot();
+        Store.Global = new Store(PlayerHost.Config, "", new RandomWrapper(1), false);
+        Store.Global.Add(new TodayData(0, Store.Global.Rand));
+        var tutorial = new GameObject("Tutorial").AddComponent<TutorialHandler>();
+        tutorial.SelectPage = MakeGroup<UIElement>("SelectPage").gameObject;
+        tutorial.GamePage = MakeGroup<UIElement>("GamePage").gameObject;
+        tutorial.SelectPage.SetActive(false);
+        int steps = 0;
+        tutorial.Select(() => steps++);
+        Assert.Equal((0, true), (steps, tutorial.SelectPage.activeSelf));
+        Assert.Same(tutorial.SelectPage.GetComponent<CanvasGroup>(), FocusStack.Context);
+        tutorial.Close();
+        Assert.Equal((1, false), (steps, tutorial.SelectPage.activeSelf));
+        tutorial.Select(() => steps++);
+        Store.Global.Get<TodayData>(0).IsPlayTutorial = true;
+        tutorial.Game(() => steps++);
+        Assert.Equal(3, steps);
+        Assert.Null(FocusStack.Context);
+    }
 }
