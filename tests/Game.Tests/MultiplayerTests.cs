@@ -64,7 +64,7 @@ public class MultiplayerTests : IDisposable
     {
         Boot();
         PlayerHost.Load("TitleScene");
-        Run("NewGameHostPanel.Open", $"ConsoleInputField.set_text \"{title}\"", "NewGameHostPanel.SetSingleMatch false", "NewGameHostPanel.Create", "wait 5");
+        Run("NewGameHostPanel.Open", $"NewGameHostPanel.Title.set_text \"{title}\"", "NewGameHostPanel.SetSingleMatch false", "NewGameHostPanel.Create", "wait 5");
         Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
     }
 
