@@ -101,7 +101,19 @@ public class BanPickView : MonoBehaviour {
 		if (State != BanPickState.Ban && State != BanPickState.Pick) return;
 		var team = Handler.BlueTeam.ID == playerIndex ? TeamType.Blue : TeamType.Red;
 		if (Turns[Turn].Item1 != team) return;
+		// In a network game the server takes the move and hands it to both players (OnBanPick).
+		if (NetworkHandler.Instance.State.IsInGame()) {
+			NetworkHandler.Instance.SendToServer(new BanPickRequestPacket { ChampionID = slot.Info.Name, Step = Turn });
+			return;
+		}
 		Apply(team, slot.Info.Name);
+	}
+
+	/// <summary>A move of the network game's draft, as the server took it.</summary>
+	[SubscribePacket]
+	public static void OnBanPick(OnBanPickPacket packet) {
+		var view = FindObjectOfType<BanPickView>();
+		view.Apply(view.Handler.BlueTeam.ID == packet.Team ? TeamType.Blue : TeamType.Red, packet.ChampionID);
 	}
 
 	/// <summary>

@@ -68,6 +68,8 @@ public class MatchFlowState
     public MatchPhase Phase = MatchPhase.Tutorial;
     public int Set = 1;
     public float SwapTime;
+    // The draft's moves made so far in this set.
+    public int DraftTurn;
 
     // The steps each player reported in this set.
     private readonly HashSet<(int, MatchFlowStep)> Reports = new HashSet<(int, MatchFlowStep)>();
@@ -110,6 +112,7 @@ public class MatchFlowState
                 break;
             case MatchPhase.Select:
                 Phase = MatchPhase.BanPick;
+                DraftTurn = 0;
                 Send(new MatchStartBanpickPacket
                 {
                     BlueOrder = BlueTeam.Athletes.Select(a => a.ID).ToList(),
@@ -162,6 +165,19 @@ public class MatchFlowState
         Send(new OnAthleteSwapPacket { Team = playerIndex, From = from, To = to });
     }
 
+    // A player's ban or pick counts when it is the move the draft is at and that player's side's turn;
+    // both players then make it.
+    public void RequestBanPick(int playerIndex, int step, string champion)
+    {
+        if (Phase != MatchPhase.BanPick || step != DraftTurn)
+            return;
+        var (side, left, _) = Banpick.BanpickUtil.GetTurns(Store.Global.Get<TodayData>(0).BanpickRule)[step];
+        if (left == 0 || (side == TeamType.Blue ? BlueTeam : RedTeam).ID != playerIndex)
+            return;
+        DraftTurn++;
+        Send(new OnBanPickPacket { Team = playerIndex, ChampionID = champion });
+    }
+
     private void Send<T>(T packet) where T : TFMPacket
     {
         foreach (var player in Players)
@@ -204,6 +220,13 @@ public class MatchFlowHandler
     {
         foreach (var state in States.Values.Distinct().ToList())
             state.Tick(deltaTime);
+    }
+
+    [SubscribePacket]
+    public static void OnBanPickRequest(BanPickRequestPacket packet)
+    {
+        if (NetworkHandler.Instance.State == NetworkConnectState.Server && Instance.States.TryGetValue(packet.PlayerIndex, out var state))
+            state.RequestBanPick(packet.PlayerIndex, packet.Step, packet.ChampionID);
     }
 
     [SubscribePacket]

@@ -153,6 +153,8 @@ public class NetworkHandler : MonoBehaviour
     {
         Store.Global.Data = packet.Data;
         Store.Global.InitEntry();
+        // As a loaded store does (Store.Init): the champions enter at the synced patch order.
+        Store.Global.Get<PatchOrderData>(0)?.InitPatchOrder(Store.Global.Get<TodayData>(0), Store.Global.Get<GamePlusData>(0), Store.Global.Config.Game, default(UnityRandom));
     }
 
     [SubscribePacket]
