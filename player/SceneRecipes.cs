@@ -176,7 +176,9 @@ public class SceneRecipes {
 		}
 		roots = new List<GameObject>();
 		links = new List<(object, FieldInfo, string)>();
-		var specs = common.Roots.Concat(scene?.Roots ?? new List<Spec>()).ToList();
+		// A scene's root of the same name stands in for this file's (a Stove build's platform object).
+		var own = scene?.Roots ?? new List<Spec>();
+		var specs = common.Roots.Where(r => !own.Any(o => o.Name == r.Name)).Concat(own).ToList();
 		var inactive = new List<GameObject>();
 		foreach (var spec in specs) {
 			var go = new GameObject(spec.Name);

@@ -6,8 +6,11 @@ using System.Reflection;
 using System.Threading;
 using Newtonsoft.Json;
 using Steamworks;
+using Stove.PCSDK.NET;
+using Stove.PCSDK.NET.Matchmaking;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using LocalPlatform;
 using Xunit;
 
 // The multiplayer jobs 11, 15, 17, 19, 20 and 21 through the player, and the rules under them. The host
@@ -23,7 +26,9 @@ public class MultiplayerTests : IDisposable
         SteamClient.Shutdown();
         foreach (var k in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID", "FILE_DIALOG_PATH", "STOVE_USER_ID" })
             Environment.SetEnvironmentVariable(k, null);
-        Stove.PCSDK.NET.StovePC.TestOwnership = null;
+        StovePC.TestOwnership = null;
+        StovePC.Uninitialize();
+        StoveMatchSDK.UnInitialize();
     }
 
     // A fresh player and save folder; profile: a multiplayer profile already made.
@@ -161,5 +166,88 @@ public class MultiplayerTests : IDisposable
         Run("ModalWindow.Confirm");
         Assert.Empty(Directory.GetFiles(save, "*.mtfm*"));
         Assert.DoesNotContain(Path.GetFileName(slot), SteamRemoteStorage.Files);
+    }
+
+    // The STOVE build's title, this process signed in as StoveHost and owning what `owned` says.
+    List<string> StoveStart(params StovePCOwnership[] owned)
+    {
+        Environment.SetEnvironmentVariable("STOVE_USER_ID", StoveHost.ToString());
+        StovePC.Uninitialize();
+        StoveMatchSDK.UnInitialize();
+        foreach (var f in typeof(StoveMatchCallback).GetFields()) f.SetValue(StoveMatchSDK.Callback, null);
+        var errors = Boot();
+        StovePC.TestOwnership = owned;
+        PlayerHost.Load("StoveTitleScene");
+        return errors;
+    }
+
+    // A purchase record; the build's game id is the config's (none here: empty).
+    const ulong StoveHost = 5001, StoveGuest = 5002;
+    static StovePCOwnership Owned(ulong member = StoveHost, int code = 1, int game = 3, string id = "") =>
+        new StovePCOwnership { MemberNo = member, OwnershipCode = code, GameCode = game, GameId = id };
+
+    [Fact]
+    public void Job21StoveStartQuitsAtTheOwnershipCheck()
+    {
+        var errors = StoveStart();
+        Assert.IsType<StoveHandler>(SDK.Instance);
+        Assert.IsType<StoveMatchmakingHandler>(SDK.Matchmaking);
+        Assert.Equal(StoveHost, SDK.Matchmaking.Id);
+        Assert.True(Application.HasQuit);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void StoveOwnershipCountsOnlyThisMembersPurchaseOfThisGame()
+    {
+        foreach (var other in new[] { Owned(member: StoveGuest), Owned(code: 0), Owned(game: 1), Owned(id: "other") })
+        {
+            StoveStart(other);
+            Assert.True(Application.HasQuit);
+        }
+        StoveStart(Owned(member: StoveGuest), Owned());
+        Assert.False(Application.HasQuit);
+    }
+
+    // Behind a purchase (only a test can hand one in), the STOVE lobby and its packets work.
+    [Fact]
+    public void StoveLobbyAndPacketsWorkBehindTheOwnershipCheck()
+    {
+        StoveStart(Owned());
+        Assert.False(Application.HasQuit);
+        var task = SDK.Matchmaking.CreateLobbyAsync(4);
+        Until(() => task.IsComplete && NetworkHandler.Instance.IsLobbyOwner);
+        Lobby.SetData("Title", "Cup");
+
+        var guest = new StoveMatchClient(new LocalPlatformUser("stove", StoveGuest, "Guest", Dir), new StoveMatchCallback());
+        var got = new List<TFMPacket>();
+        var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+        guest.Callback.EventRequestLobbyList = (e, l) => guest.JoinLobby(l.lobbyDataArray.Single(x => x.metaData.Any(m => m.value == "Cup")).lobby, "");
+        guest.Callback.EventRecvLobbyBinarydata = (e, d) =>
+        {
+            var stove = (StovePacket)bf.Deserialize(new MemoryStream(d.binarydata, 4, BitConverter.ToInt32(d.binarydata, 0)));
+            got.Add((TFMPacket)bf.Deserialize(new MemoryStream(stove.Data)));
+        };
+        guest.Connect("Guest");
+        guest.AddRequestLobbyListFilter("Title", "Cup", StovePCMatchmakingComparisonType.Equal);
+        guest.RequestLobbyList(0, 20);
+        guest.RunCallback();
+        guest.RunCallback();
+        guest.SetLobbyUserdata(Lobby.Id, "TeamName", "Guest Team");
+        Until(() => Lobby.MemberCount == 2 && Lobby.GetMemberData(SDK.Matchmaking.GetFriend(StoveGuest), "TeamName") == "Guest Team");
+
+        // The game starts: the host's broadcast reaches the guest, the guest's packet reaches the
+        // host's subscribed handler.
+        NetworkHandler.Instance.OpenServer();
+        EngineLoop.Frame();
+        NetworkHandler.Instance.BroadcastToClient(new PlayerCountPacket { PlayerCount = 3 });
+        Until(() => { guest.RunCallback(); return got.Count == 1; });
+        Assert.Equal(3, ((PlayerCountPacket)got[0]).PlayerCount);
+        var data = new MemoryStream();
+        bf.Serialize(data, new PlayerCountPacket { PlayerCount = 5 });
+        var frame = new MemoryStream();
+        bf.Serialize(frame, new StovePacket { Type = StovePacketType.Single, To = StoveHost, IsLast = true, Data = data.ToArray() });
+        guest.SendLobbyBinarydata(Lobby.Id, BitConverter.GetBytes((int)frame.Length).Concat(frame.ToArray()).ToArray(), "");
+        Until(() => MultiLeagueHandler.PlayerCount == 5);
     }
 }
