@@ -158,11 +158,19 @@ public static class PlayerHost {
 		var head = target.Substring(0, dot).Split('#', 2);
 		var type = SceneRecipes.FindType(head[0]);
 		var name = target.Substring(dot + 1);
+		// Type.Field.Method: the object in that field of the component (e.g. typing into one of a
+		// form's text fields: NewGamePanel.TeamName.set_text "name").
+		Object obj = null;
+		int field = target.LastIndexOf('.', dot - 1);
+		if (type == null && field > 0 && SceneRecipes.FindType(target.Substring(0, field)) is Type holder && Find(holder) is Object owner && owner) {
+			obj = holder.GetField(target.Substring(field + 1, dot - field - 1))?.GetValue(owner) as Object;
+			type = obj ? obj.GetType() : null;
+		}
 		if (type == null || !typeof(Object).IsAssignableFrom(type)) {
 			Console.WriteLine($"Error: no component type '{head[0]}'");
 			return;
 		}
-		var obj = head.Length > 1 ? FindOn(type, head[1]) : Find(type);
+		obj = obj ? obj : head.Length > 1 ? FindOn(type, head[1]) : Find(type);
 		if (!obj) {
 			Console.WriteLine($"Error: no {type.Name} in the scene");
 			return;
@@ -192,6 +200,8 @@ public static class PlayerHost {
 		if (type == typeof(string)) return text;
 		if (type.IsEnum) return Enum.Parse(type, text, true);
 		if (type == typeof(bool)) return bool.Parse(text);
+		// A stored object (an athlete, a team, ...) by its ID, as a list's slot hands it on.
+		if (typeof(Savable).IsAssignableFrom(type)) return typeof(Store).GetMethod(nameof(Store.Get)).MakeGenericMethod(type).Invoke(Store.Global, new object[] { int.Parse(text) }) ?? throw new ArgumentException($"no {type.Name} {text}");
 		var under = Nullable.GetUnderlyingType(type);
 		if (under != null) return Convert(text, under);
 		return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);

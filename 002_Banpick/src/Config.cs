@@ -125,8 +125,7 @@ public class AthleteConfig {
 			Result = new PlayerResult(),
 			Properties = new List<AthleteProperty> { AthleteProperty.Create("null") }
 		};
-		// Registered as soon as it is made, as TeamConfig's athletes are: a team's roster and every
-		// packet name athletes by their store ID.
+		// Stored as it is made, as TeamConfig's athletes are: teams and saves refer to it by ID.
 		Store.Global.AddFirst(athlete);
 		return athlete;
 	}

@@ -24,7 +24,7 @@ public class MultiplayerTests : IDisposable
     public void Dispose()
     {
         SteamClient.Shutdown();
-        foreach (var k in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID", "FILE_DIALOG_PATH", "STOVE_USER_ID" })
+        foreach (var k in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID", "FILE_DIALOG_PATH", "STOVE_USER_ID", "PLAYER_PLATFORM" })
             Environment.SetEnvironmentVariable(k, null);
         StovePC.TestOwnership = null;
         StovePC.Uninitialize();
@@ -70,7 +70,7 @@ public class MultiplayerTests : IDisposable
     {
         Boot(save: save);
         PlayerHost.Load("TitleScene");
-        Run("NewGameHostPanel.Open", $"ConsoleInputField.set_text \"{title}\"", "NewGameHostPanel.SetSingleMatch false", "NewGameHostPanel.Create", "wait 5");
+        Run("NewGameHostPanel.Open", $"NewGameHostPanel.Title.set_text \"{title}\"", "NewGameHostPanel.SetSingleMatch false", "NewGameHostPanel.Create", "wait 5");
         Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
     }
 
@@ -127,8 +127,8 @@ public class MultiplayerTests : IDisposable
         var png = Path.Combine(Dir, "logo.png");
         File.WriteAllBytes(png, logo.EncodeToPNG());
         Environment.SetEnvironmentVariable("FILE_DIALOG_PATH", png);
-        Run("MultiplayerButtons.Open", "ProfilePanel.Open", "ConsoleInputField#TeamName.set_text \"Red Foxes\"",
-            "ConsoleInputField#CoachName.set_text Ann", "ProfilePanel.SelectHair 3", "NewGameSymbolSelector.OnClick", "ProfilePanel.Select -1",
+        Run("MultiplayerButtons.Open", "ProfilePanel.Open", "ProfilePanel.TeamName.set_text \"Red Foxes\"",
+            "ProfilePanel.CoachName.set_text Ann", "ProfilePanel.SelectHair 3", "NewGameSymbolSelector.OnClick", "ProfilePanel.Select -1",
             "ProfilePanel.UpdateProfile");
         Assert.Contains("Red Foxes", Run("show"));
 
@@ -149,7 +149,7 @@ public class MultiplayerTests : IDisposable
         EngineLoop.Reset();
         Boot(save: save);
         PlayerHost.Load("TitleScene");
-        Run("LoadGameHostPanel.Open", "ConsoleInputField#LoadHost/Title.set_text \"Back again\"", "LoadGameHostPanel.SetPublic false", "LoadGameHostPanel.Create", "LoadMultiGameUI.Open");
+        Run("LoadGameHostPanel.Open", "LoadGameHostPanel.Title.set_text \"Back again\"", "LoadGameHostPanel.SetPublic false", "LoadGameHostPanel.Create", "LoadMultiGameUI.Open");
         Assert.Contains("Host Team", Run("show"));
         Run("LoadMultiGameSlot.Click", "wait 5");
         Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
@@ -171,13 +171,14 @@ public class MultiplayerTests : IDisposable
     // The STOVE build's title, this process signed in as StoveHost and owning what `owned` says.
     List<string> StoveStart(params StovePCOwnership[] owned)
     {
+        Environment.SetEnvironmentVariable("PLAYER_PLATFORM", "Stove");
         Environment.SetEnvironmentVariable("STOVE_USER_ID", StoveHost.ToString());
         StovePC.Uninitialize();
         StoveMatchSDK.UnInitialize();
         foreach (var f in typeof(StoveMatchCallback).GetFields()) f.SetValue(StoveMatchSDK.Callback, null);
         var errors = Boot();
         StovePC.TestOwnership = owned;
-        PlayerHost.Load("StoveTitleScene");
+        PlayerHost.Load("TitleScene");
         return errors;
     }
 

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Samoyed.UI;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -103,5 +106,156 @@ public class UiTests
         Assert.Same(main.GetComponent<CanvasGroup>(), FocusStack.Top);
         Assert.Same(button, InputHandler.Focused);
         Assert.True(button.GetComponent<Button>().IsInteractable());
+    }
+
+    // The title's new career form filled and started; returns the saved store.
+    static Store Create(string team, string coach, params string[] choices)
+    {
+        PlayerHost.Execute($"NewGamePanel.TeamName.set_text \"{team}\"");
+        PlayerHost.Execute($"NewGamePanel.CoachName.set_text \"{coach}\"");
+        foreach (var line in choices) PlayerHost.Execute(line);
+        PlayerHost.Execute("NewGamePanel.Create");
+        PlayerHost.Execute("wait 5");
+        var slot = FileHandler.GetPrefsString("RecentPlaying");
+        return slot == "" ? null : new Store(Store.Read(slot), null);
+    }
+
+    [Fact]
+    public void Job2NewCareerFromTheTitleIsBuiltSavedAndLoaded()
+    {
+        var errors = PlayerTests.Boot();
+        PlayerHost.Load("TitleScene");
+        var title = PlayerHost.Find<TitleHandler>();
+        PlayerHost.Execute("NewGamePanel.OpenNew");
+        Assert.Same(PlayerHost.Find<NewGamePanel>().GetComponent<CanvasGroup>(), FocusStack.Top);
+        PlayerHost.Execute("press ESC");
+        Assert.Same(title.Buttons, FocusStack.Top);
+
+        PlayerHost.Execute("NewGamePanel.OpenNew");
+        // Both names are needed: without the coach's, nothing starts.
+        Assert.Null(Create("Night Owls", ""));
+        Assert.Equal("TitleScene", SceneManager.GetActiveScene().name);
+        var saved = Create("Night Owls", "Kim", "NewGamePanel.Select 3", "NewGamePanel.SelectHair 2");
+
+        Assert.Equal("InGameScene", SceneManager.GetActiveScene().name);
+        Assert.Equal(("Night Owls", 3, "Kim", 2), (saved.Get<TeamInfo>(0).NameKey, saved.Get<TeamInfo>(0).Symbol, saved.Get<TodayData>(0).CoachName, saved.Get<TodayData>(0).CoachHair));
+        var data = Store.Global;
+        var team = data.Get<TeamInfo>(0);
+        Assert.Equal(("Night Owls", 3, true), (team.Name, team.Symbol, team.UseKey));
+        Assert.Equal(PlayerHost.Config.StartMember.Count, team.Athletes.Count);
+        Assert.All(team.Athletes, a => Assert.Same(a, data.Get<Athlete>(a.ID)));
+        var today = data.Get<TodayData>(0);
+        Assert.Equal(("Kim", 2, 2, false), (today.CoachName, today.CoachHair, today.PlayerCount, today.IsPlayTutorial));
+        Assert.True(data.Count<TeamInfo>() > 10);
+        Assert.NotEmpty(data.GetAll<LeagueInfo>());
+        Assert.Contains(data.GetAll<Competition>(), c => c.Teams.Contains(team));
+        Assert.Equal(PlayerHost.Config.Game.Champions.Count, data.Get<PatchOrderData>(0).Order.Count);
+        Assert.Null(data.Get<GamePlusData>(0));
+        Assert.Contains("Kim takes over Night Owls", PlayerHost.Execute("show"));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void Job3NewGamePlusOptionsReachTheCareer()
+    {
+        var errors = PlayerTests.Boot();
+        File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "slot_1.tfm"), new byte[1]);
+        PlayerHost.Load("TitleScene");
+        Assert.True(PlayerHost.Find<NewGamePlusButton>().gameObject.activeSelf);
+        PlayerHost.Execute("NewGamePlusPanel.Open");
+        var apply = PlayerHost.Find<NewGamePlusApplyRound>();
+        Assert.False(apply.gameObject.activeSelf);
+        foreach (var line in new[] { "PlayerCount.Select 1", "Champion.Select 3", "Term.Select 2", "Intensity.Select 2", "Difficulty.Select 1", "Banpick.Select 2", "Fearless.Select 2", "ApplyRound.Select 1" })
+            PlayerHost.Execute("NewGamePlus" + line);
+        Assert.True(apply.gameObject.activeSelf);
+        PlayerHost.Execute("press Y");
+        Assert.Same(PlayerHost.Find<NewGamePanel>().GetComponent<CanvasGroup>(), FocusStack.Top);
+        var data = Create("Plus", "Lee");
+
+        var plus = data.Get<GamePlusData>(0);
+        Assert.Equal((GameDifficulty.Hard, 3, PatchTerm.Often, PatchIntensity.Strong, ChampionPatchType.Total, 20),
+            (plus.Difficulty, plus.PlayerCount, plus.Term, plus.Intensity, plus.Champion, plus.BanpickTime));
+        var mode = data.Get<BanpickModeData>(0);
+        Assert.Equal((FearlessMode.Hard, 2), (mode.Mode, mode.ApplyRound));
+        var today = data.Get<TodayData>(0);
+        Assert.Equal((3, 1, true), (today.PlayerCount, today.BanpickRule, today.IsPlayTutorial));
+        Assert.All(data.Get<PatchOrderData>(0).Order, p => Assert.Equal(0, p));
+        Assert.Equal(mode.StartPatch(3), today.Patch);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void Job10ViewsShowTheAthleteTheDialogueTheLanguageAndTheVolume()
+    {
+        // The system language (German at the first start) picks the language table.
+        var errors = PlayerTests.Boot();
+        var data = Application.streamingAssetsPath;
+        var de = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(data, "i18n", "en.json")));
+        de["in_game"]["navigate"]["next_day"] = "Nächster Tag";
+        var dir = PlatformTests.TempDir();
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "i18n")).FullName, "de.json"), de.ToString());
+        Application.SetStreamingAssetsPath(dir);
+        System.Environment.SetEnvironmentVariable("SYSTEM_LANGUAGE", "German");
+        try
+        {
+            PlayerHost.Load("TitleScene");
+            Views();
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("SYSTEM_LANGUAGE", null);
+            Application.SetStreamingAssetsPath(data);
+        }
+        Assert.Empty(errors);
+    }
+
+    static void Views()
+    {
+        PlayerHost.Execute("NewGamePanel.OpenNew");
+        Create("Owls", "Kim");
+        var today = Store.Global.Get<TodayData>(0);
+        while (today.News.Count > 0 || FocusStack.Top != PlayerHost.Find<InGameManager>().Main)
+            PlayerHost.Execute("NewsPanel.Close");
+        Assert.Contains("Nächster Tag", PlayerHost.Execute("show"));
+
+        // A team's roster and gold; ESC gives the hub back.
+        var team = Store.Global.Get<TeamInfo>(0);
+        PlayerHost.Execute("AthleteInfoPopup.Open 0");
+        var shown = PlayerHost.Execute("show");
+        Assert.All(team.Athletes, a => Assert.Contains(I18n.Info.Table.Get(a.Name), shown));
+        Assert.Contains($"{today.Gold}", shown);
+        PlayerHost.Execute("press ESC");
+        Assert.Same(PlayerHost.Find<InGameManager>().Main, FocusStack.Top);
+
+        // An athlete's stats and champion ranks, from the sets the team played.
+        var schedule = Store.Global.Query<MatchSchedule>(m => m.Competition == team.Participating && (m.BlueTeam == team || m.RedTeam == team)).First();
+        GameRunner.RunAutoSchedule(schedule, true, GamePlayType.Simulation);
+        var athlete = team.Athletes.First(a => GameStat.GetChampionRanks(PlayerHost.Config.Game, a).Count > 0);
+        PlayerHost.Execute($"AthleteStatPanel.Init {athlete.ID}");
+        var panel = PlayerHost.Find<AthleteStatPanel>();
+        Assert.Equal($"{athlete.Attack}", panel.Attack.text);
+        var ranks = GameStat.GetChampionRanks(PlayerHost.Config.Game, athlete);
+        Assert.Equal(ranks.Select(r => $"{r.PickCount}"), panel.ChampionRank.List.Select(o => o.GetComponent<ChampStatSlot>().Pick.text));
+        PlayerHost.Execute("AthleteStatPanel.Close");
+
+        // An interview plays as a dialogue; its choices answer it (type 1 athletes cheer up).
+        var interview = new InterviewNews(today.Time, "win_streak", 0, new List<int> { 1, 3, 2, 4 });
+        var bold = team.Athletes.Where(a => a.InterviewType == 1).ToDictionary(a => a, a => a.Condition);
+        today.AddNews(interview);
+        PlayerHost.Execute("wait 2");
+        Assert.True(Chat.IsPlaying);
+        var viewer = PlayerHost.Find<ChatViewer>();
+        for (int i = 0; i < 10 && !viewer.SmallChoiceBase.activeSelf; i++) PlayerHost.Execute("press A");
+        Assert.Equal(I18n.Info.Table.Get("news.interview.answer[2]"), viewer.SmallChoices[1].transform.Find("Text").GetComponent<Text>().text);
+        PlayerHost.Execute("ChatViewer.Choice 0");
+        Assert.True(interview.IsComplete);
+        Assert.False(Chat.IsPlaying);
+        Assert.All(bold, p => Assert.Equal(System.Math.Min(50, p.Value + 10), p.Key.Condition));
+        Assert.Same(PlayerHost.Find<InGameManager>().Main, FocusStack.Top);
+
+        // The music's volume follows its pref.
+        FileHandler.SetPrefsFloat("BGM", 30, true);
+        PlayerHost.Execute("wait 1");
+        Assert.Equal(0.3f, GameObject.Find("BGM").GetComponent<AudioSource>().volume, 3);
     }
 }
