@@ -200,6 +200,12 @@ public static class PlayerHost {
 		if (type == typeof(string)) return text;
 		if (type.IsEnum) return Enum.Parse(type, text, true);
 		if (type == typeof(bool)) return bool.Parse(text);
+		// Vectors as x,y or x,y,z (an axis input, a position).
+		if (type == typeof(Vector2) || type == typeof(Vector3)) {
+			var xyz = text.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+			if (xyz.Length != (type == typeof(Vector2) ? 2 : 3)) throw new FormatException($"'{text}' is not a {type.Name}");
+			return type == typeof(Vector2) ? new Vector2(xyz[0], xyz[1]) : new Vector3(xyz[0], xyz[1], xyz[2]);
+		}
 		// A stored object (an athlete, a team, ...) by its ID, as a list's slot hands it on.
 		if (typeof(Savable).IsAssignableFrom(type)) return typeof(Store).GetMethod(nameof(Store.Get)).MakeGenericMethod(type).Invoke(Store.Global, new object[] { int.Parse(text) }) ?? throw new ArgumentException($"no {type.Name} {text}");
 		var under = Nullable.GetUnderlyingType(type);

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Newtonsoft.Json;
 using Steamworks;
@@ -23,6 +25,8 @@ public class MultiplayerTests : IDisposable
 
     public void Dispose()
     {
+        foreach (var g in Guests) g.Worker?.Interrupt();
+        if (NetworkHandler.Instance) NetworkHandler.Instance.CloseServer();
         SteamClient.Shutdown();
         foreach (var k in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID", "FILE_DIALOG_PATH", "STOVE_USER_ID", "PLAYER_PLATFORM" })
             Environment.SetEnvironmentVariable(k, null);
@@ -250,5 +254,101 @@ public class MultiplayerTests : IDisposable
         bf.Serialize(frame, new StovePacket { Type = StovePacketType.Single, To = StoveHost, IsLast = true, Data = data.ToArray() });
         guest.SendLobbyBinarydata(Lobby.Id, BitConverter.GetBytes((int)frame.Length).Concat(frame.ToArray()).ToArray(), "");
         Until(() => MultiLeagueHandler.PlayerCount == 5);
+    }
+
+    // Another player of this machine: in the host's lobby, then the client end of the league, which
+    // keeps what the server sends it (Got) and sends what the test gives it.
+    class Guest : TFMConnectionManager
+    {
+        public readonly ConcurrentQueue<TFMPacket> Got = new ConcurrentQueue<TFMPacket>();
+        public Thread Worker;
+        public override void OnMessage(IntPtr data, int size, long n, long t, int ch)
+        {
+            var bytes = new byte[size];
+            System.Runtime.InteropServices.Marshal.Copy(data, bytes, 0, size);
+            Got.Enqueue((TFMPacket)new BinaryFormatter().Deserialize(new MemoryStream(bytes)));
+        }
+        public List<T> All<T>() => Got.OfType<T>().ToList();
+    }
+
+    readonly List<Guest> Guests = new List<Guest>();
+
+    // The host's league with these guests and bots up to four teams, started (job 16): everyone in
+    // the league, the host in InGameScene.
+    void League(params string[] guests)
+    {
+        HostLeague();
+        var users = new List<LocalSteamUser>();
+        foreach (var name in guests)
+        {
+            var user = new LocalSteamUser(GuestId + (ulong)users.Count, name, Dir);
+            var lobby = user.LobbyList.RequestAsync().Result.Single();
+            var join = lobby.Join();
+            user.RunCallbacks();
+            foreach (var (k, v) in new[] { ("TeamName", name + " Team"), ("TeamSymbol", Convert.ToBase64String(new Texture2D(2, 2).EncodeToPNG())), ("CoachHair", "2"), ("CoachName", "Coach " + name), ("IsReady", "1") })
+                lobby.SetMemberData(k, v);
+            users.Add(user);
+        }
+        for (int i = guests.Length + 1; i < 4; i++) Run("LobbyTeamContainer.AddBot");
+        Run("wait 3", "LeagueLobby.Run");
+        Until(() => NetworkHandler.Instance.State == NetworkConnectState.Server);
+        foreach (var user in users)
+        {
+            var client = user.Connect<Guest>(HostId, 0);
+            client.Worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
+            client.Worker.Start();
+            Guests.Add(client);
+        }
+        Until(() => SceneManager.GetActiveScene().name == "InGameScene" && Guests.All(g => g.All<ChangeScenePacket>().Any()));
+    }
+
+    static TodayData Today => Store.Global.Get<TodayData>(0);
+
+    [Fact]
+    public void Job20WaitingRoom()
+    {
+        League("Ann", "Bob");
+        var (ann, bob) = (Guests[0], Guests[1]);
+        // The host is done with the day: it waits in the room, where Ann, done too, comes in.
+        Run("InGameManager.NextDay");
+        Until(() => SceneManager.GetActiveScene().name == "WaitRoomScene");
+        ann.SendPacket(new EndLeagueScenePacket { State = MultiLeagueState.Manage });
+        Until(() => PlayerHost.Find<WaitingCoachOther>());
+        var other = PlayerHost.Find<WaitingCoachOther>();
+        Assert.Equal(1, other.Index);
+        Assert.Contains("Coach Ann", Run("show"));
+
+        // Ann walks and talks: her coach goes there in the host's room, her line shows over it.
+        ann.SendPacket(new WaitingMoveStatePacket { IsMove = true });
+        ann.SendPacket(new WaitingMovePacket { X = 90, Y = -10 });
+        ann.SendPacket(new ChatPacket { Text = "Hello room" });
+        Until(() => Vector2.Distance(other.transform.localPosition, new Vector2(90, -10)) < 1 && other.GetComponent<Animator>().GetBool("Move"));
+        Until(() => Run("show").Contains("Hello room"));
+
+        // The host walks up to the computer and talks: Ann and Bob see both.
+        var me = PlayerHost.Find<WaitingCoach>();
+        var start = me.transform.position;
+        var way = (Vector2)(PlayerHost.Find<WaitingComputer>().transform.position - start);
+        // The coach walks a unit a frame.
+        Run($"PlayerInput.SendAction Navigate {way.x / way.magnitude},{way.y / way.magnitude}", $"wait {(int)way.magnitude}", "PlayerInput.SendAction Navigate 0,0", "wait 2");
+        Assert.True(Vector2.Distance(me.transform.position, start) > way.magnitude - 10);
+        Assert.True(PlayerHost.Find<WaitingComputer>().IsOn);
+        Run("press A");
+        Assert.Same(PlayerHost.Find<WaitingComputer>().Computer, Samoyed.UI.FocusStack.Top);
+        Run("press B", "ConsoleInputField.set_text \"See you\"", "WaitingChatInput.OnEndEdit");
+        foreach (var g in Guests)
+        {
+            Until(() => g.All<ChatResponsePacket>().Any(c => c.Data.PlayerIndex == 0 && c.Data.Text == "See you"));
+            Assert.Contains(g.All<WaitingMoveResponsePacket>(), m => m.ID == 0 && Vector2.Distance(new Vector2(m.X, m.Y), start) > way.magnitude - 10);
+            Assert.Contains(g.All<ChatResponsePacket>(), c => c.Data.PlayerIndex == 1 && c.Data.Text == "Hello room");
+            Assert.Contains(g.All<WaitingEnterPacket>(), e => e.ID == 1);
+        }
+        Assert.Contains("See you", Run("show"));
+
+        // Bob is done: the day runs, everyone goes back to the hub and the room is emptied.
+        bob.SendPacket(new EndLeagueScenePacket { State = MultiLeagueState.Manage });
+        Until(() => SceneManager.GetActiveScene().name == "InGameScene");
+        Assert.Empty(MultiLeagueHandler.Instance.Waitings);
+        Until(() => ann.All<ClearWaitingPacket>().Any());
     }
 }
