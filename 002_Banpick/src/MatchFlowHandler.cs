@@ -94,12 +94,29 @@ public class MatchFlowState
         }
     }
 
-    public void Report(int playerIndex, MatchFlowStep step)
+    // Set wins by team ID: a set's first GameEnd report names its winner (the step's argument).
+    private readonly Dictionary<int, int> Wins = new Dictionary<int, int>();
+    public bool IsOver => Wins.Values.Any(w => w >= Match.NeedWin);
+
+    public void Report(int playerIndex, MatchFlowStep step, int winner = -1)
     {
+        if (step == MatchFlowStep.GameEnd && Phase == MatchPhase.InMatch && !Reports.Any(r => r.Item2 == step))
+            SetWon(winner);
         Reports.Add((playerIndex, step));
         var players = Players;
-        while (players.Count > 0 && players.All(p => Reports.Contains((p, EndOf(Phase)))))
+        // A decided fixture stays at its end: its players leave the match scene.
+        while (players.Count > 0 && players.All(p => Reports.Contains((p, EndOf(Phase)))) && !(IsOver && Phase == MatchPhase.EndMatch))
             Next();
+    }
+
+    // The league records the fixture once a team has the sets it needs (kills are not reported).
+    private void SetWon(int winner)
+    {
+        if (winner != Match.BlueTeam.ID && winner != Match.RedTeam.ID)
+            return;
+        Wins[winner] = Wins.GetValueOrDefault(winner) + 1;
+        if (IsOver)
+            Match.ApplyMatchResult(Wins.GetValueOrDefault(Match.BlueTeam.ID), Wins.GetValueOrDefault(Match.RedTeam.ID), 0, 0);
     }
 
     private void Next()
@@ -113,11 +130,13 @@ public class MatchFlowState
             case MatchPhase.Select:
                 Phase = MatchPhase.BanPick;
                 DraftTurn = 0;
+                Taken.Clear();
                 Send(new MatchStartBanpickPacket
                 {
                     BlueOrder = BlueTeam.Athletes.Select(a => a.ID).ToList(),
                     RedOrder = RedTeam.Athletes.Select(a => a.ID).ToList()
                 });
+                BotMoves();
                 break;
             case MatchPhase.BanPick:
                 Phase = MatchPhase.Ready;
@@ -175,7 +194,35 @@ public class MatchFlowState
         if (left == 0 || (side == TeamType.Blue ? BlueTeam : RedTeam).ID != playerIndex)
             return;
         DraftTurn++;
+        Taken.Add(champion);
         Send(new OnBanPickPacket { Team = playerIndex, ChampionID = champion });
+        BotMoves();
+    }
+
+    // The draft's champions banned or picked so far in this set.
+    private readonly List<string> Taken = new List<string>();
+
+    // A side nobody plays (a bot, or a player who left) drafts on its turns, as the AI fixtures
+    // do: it bans the open champion the other side knows best, its next athlete picks the open
+    // champion it knows best.
+    private void BotMoves()
+    {
+        var today = Store.Global.Get<TodayData>(0);
+        var turns = Banpick.BanpickUtil.GetTurns(today.BanpickRule);
+        while (Phase == MatchPhase.BanPick && DraftTurn < turns.Count)
+        {
+            var (side, left, isPick) = turns[DraftTurn];
+            var team = side == TeamType.Blue ? BlueTeam : RedTeam;
+            if (left == 0 || Players.Contains(team.ID))
+                return;
+            var open = Store.Global.Config.Game.GetChampionsByPatch(today.Patch).Select(c => c.Name).Where(n => n != today.GlobalBan && !Taken.Contains(n)).ToList();
+            var picks = turns.Take(DraftTurn).Count(t => t.Item1 == side && t.Item3);
+            var athletes = isPick ? new List<Athlete> { team.Athletes[picks] } : (team == BlueTeam ? RedTeam : BlueTeam).Athletes.Take(Match.PlayerCount).ToList();
+            var champion = open.OrderByDescending(n => athletes.Max(a => a.GetExp(n))).First();
+            DraftTurn++;
+            Taken.Add(champion);
+            Send(new OnBanPickPacket { Team = team.ID, ChampionID = champion });
+        }
     }
 
     private void Send<T>(T packet) where T : TFMPacket
@@ -205,6 +252,12 @@ public class MatchFlowHandler
             : Store.Global.Query<MatchSchedule>(m => m.Date.Season == today.Time.Season && m.Date.Day == today.Time.Day);
         foreach (var match in matches)
         {
+            // A fixture no player plays (two bots, or players who left) is played out here at once.
+            if (!NetworkHandler.Instance.IsConnected(match.BlueTeam.ID) && !NetworkHandler.Instance.IsConnected(match.RedTeam.ID))
+            {
+                GameRunner.RunAutoSchedule(match, true, GamePlayType.Simulation);
+                continue;
+            }
             var state = new MatchFlowState { Match = match };
             States[match.BlueTeam.ID] = state;
             States[match.RedTeam.ID] = state;
@@ -234,6 +287,6 @@ public class MatchFlowHandler
     {
         if (NetworkHandler.Instance.State != NetworkConnectState.Server || !Instance.States.TryGetValue(packet.PlayerIndex, out var state))
             return;
-        state.Report(packet.PlayerIndex, packet.Step.Item1);
+        state.Report(packet.PlayerIndex, packet.Step.Item1, packet.Step.Item2);
     }
 }

@@ -545,7 +545,7 @@ public class MatchHandler : MonoBehaviour {
 
 
         NetworkHandler.Instance.SendToServer(new MatchFlowProcessPacket {
-            Step = (MatchFlowStep.GameEnd, 0)
+            Step = (MatchFlowStep.GameEnd, (winTeam == TeamType.Blue ? BlueTeam : RedTeam).ID)
         });
 
         var isPlayerWin = (winTeam == TeamType.Blue && BlueTeam.ID == NetworkHandler.PlayerIndex) || (winTeam == TeamType.Red && RedTeam.ID == NetworkHandler.PlayerIndex);

@@ -28,8 +28,9 @@ public class MatchRankBoard : MonoBehaviour {
 	}
 
 	public void Close() {
+		// In a multiplayer league the server moves the day on once every player is done.
 		if (NetworkHandler.Instance.State.IsInGame()) {
-			NetworkHandler.Instance.SendToServer(new MatchFlowProcessPacket { Step = (MatchFlowStep.Close, 0) });
+			NetworkHandler.Instance.SendToServer(new EndLeagueScenePacket { State = MultiLeagueState.Match });
 			gameObject.SetActive(false);
 			return;
 		}

@@ -351,4 +351,72 @@ public class MultiplayerTests : IDisposable
         Assert.Empty(MultiLeagueHandler.Instance.Waitings);
         Until(() => ann.All<ClearWaitingPacket>().Any());
     }
+
+    // The host's fixture of the day in MatchScene, set after set against a side the server drafts for.
+    static MatchSchedule PlayMatch()
+    {
+        Until(() => SceneManager.GetActiveScene().name == "MatchScene" && PlayerHost.Find<MatchHandler>());
+        var handler = PlayerHost.Find<MatchHandler>();
+        var match = handler.GetSchedule();
+        var turns = Banpick.BanpickUtil.GetTurns(Today.BanpickRule);
+        bool Over() => handler.FinalResult.gameObject.activeInHierarchy;
+        while (!Over())
+        {
+            Until(() => handler.Phase == MatchPhase.Select || Over(), 30000);
+            if (Over()) break;
+            var mine = handler.BlueTeam.ID == 0 ? TeamType.Blue : TeamType.Red;
+            Run("press Y");
+            var view = PlayerHost.Find<BanPickView>();
+            var turn = typeof(BanPickView).GetField("Turn", BindingFlags.NonPublic | BindingFlags.Instance);
+            Until(() => handler.Phase == MatchPhase.BanPick);
+            // The host's moves on its turns; the server makes the other side's.
+            while (true)
+            {
+                Until(() => handler.Phase == MatchPhase.Ready || view.State != BanPickState.Wait && turns[(int)turn.GetValue(view)].Item1 == mine);
+                if (handler.Phase == MatchPhase.Ready) break;
+                Run($"BanPickView.Choose {view.Slots.First(s => s.CanSelect()).Info.Name}");
+            }
+            Until(() => handler.Phase == MatchPhase.Ready);
+            PlayerHost.Find<GameView>().PlaySpeed = 10;
+            Run("press Y");
+            Until(() => handler.Phase == MatchPhase.EndMatch || handler.Phase == MatchPhase.Select, 30000);
+        }
+        return match;
+    }
+
+    [Fact]
+    public void Job19MultiplayerLeagueDays()
+    {
+        League("Ann");
+        var ann = Guests[0];
+        // A day ends when the host and Ann are done: it runs for both, the bots run their teams.
+        var day = Today.Time.Day;
+        Run("InGameManager.NextDay");
+        ann.SendPacket(new EndLeagueScenePacket { State = MultiLeagueState.Manage });
+        Until(() => Today.Time.Day == day + 1 && SceneManager.GetActiveScene().name == "InGameScene");
+        Until(() => ann.All<SyncDayPacket>().Any(p => p.Time.Day == day + 1) && ann.All<ChangeScenePacket>().Count(c => c.SceneName == "InGameScene") == 2);
+        Assert.Equal(new[] { false, false, true, true }, Store.Global.GetAll<TeamInfo>().Select(t => Store.Global.Get<TodayData>(t.ID).RemainActivity == 0));
+
+        // Ann leaves: from then on her team is a bot's, and the host's days go on alone.
+        ann.Close();
+        ann.Worker.Interrupt();
+        Until(() => SDK.Matchmaking.ConnectedCount == 0);
+        while ((Today.TodayType & 0b111) != 2)
+        {
+            day = Today.Time.Day;
+            Run("InGameManager.NextDay");
+            Until(() => Today.Time.Day == day + 1 && SceneManager.GetActiveScene().name == "InGameScene");
+        }
+        // Match day: the bots' fixture is played at once, the host plays Ann's team, drafted by the server.
+        var today = Store.Global.Query<MatchSchedule>(m => m.Date.Day == Today.Time.Day);
+        Run("InGameManager.NextDay");
+        var match = PlayMatch();
+        Assert.Contains(0, new[] { match.BlueTeam.ID, match.RedTeam.ID });
+        Assert.All(today.Where(m => m != match), m => Assert.True(m.IsPlaying));
+        Run("MatchRankBoard.Close");
+        Until(() => SceneManager.GetActiveScene().name == "InGameScene" && Today.Time.Day == day + 2);
+        Assert.True(match.IsPlaying);
+        Assert.Equal(match.NeedWin, Math.Max(match.BlueScore, match.RedScore));
+        Assert.Equal(1, match.Competition.GetMatchResult(match.Winner).Win);
+    }
 }
