@@ -122,6 +122,47 @@ public class MultiplayerTests : IDisposable
     }
 
     [Fact]
+    public void LeagueRowsPutTheirRulesInTheLobbyAndThePoolKeepsItsMinimum()
+    {
+        HostLeague();
+        // A new league's defaults are in the lobby before the window opens.
+        var multi = Json<MultiLeagueConfig>("MultiConfig");
+        Assert.Equal((true, true, true, 1, 500), (multi.IsExpand, multi.IsPatch, multi.AddNewChampion, multi.LeagueLevel, multi.StartGold));
+        // No patches keeps the term chosen before; no new champions; the gold is held to 100000; the
+        // level wraps from the first to the last.
+        Run("LeagueDetail.Open", "DetailTermOption.Select 3", "DetailTermOption.Select 0", "DetailChampionOption.Select 0",
+            "DetailStartGoldOption.Text.set_text 250000", "DetailStartGoldOption.OnEndInput", "DetailGetOption.Left", "LeagueDetail.Close");
+        multi = Json<MultiLeagueConfig>("MultiConfig");
+        Assert.Equal((false, false, 100000, 4), (multi.IsPatch, multi.AddNewChampion, multi.StartGold, multi.LeagueLevel));
+        Assert.Equal(PatchTerm.Often, Json<GamePlusData>("PlusData").Term);
+
+        // The host cannot close the pool below the draft's minimum: it stays open, unpublished.
+        Run("UsingChampPopup.Open");
+        var pool = PlayerHost.Find<UsingChampPopup>();
+        for (int i = 1; i < PlayerHost.Config.Game.Champions.Count; i++) pool.ToggleUse(i);
+        Run("UsingChampPopup.Close");
+        Assert.True(pool.gameObject.activeSelf);
+        Assert.Equal(PlayerHost.Config.Game.Champions.Count, Json<UsingChampData>("UsingChamp").Champions.Count);
+    }
+
+    [Fact]
+    public void BalanceFileLoadsBackWhatWasSaved()
+    {
+        HostLeague();
+        var file = Path.Combine(Dir, "tuned.tfmbc");
+        Environment.SetEnvironmentVariable("FILE_DIALOG_PATH", file);
+        // Wizard's magic (its larger attack) typed in tenths and one frame more skill time, saved;
+        // then reset, and the file loaded back is what the lobby gets.
+        Run("BalanceChampPopup.Open", "BalanceChampPopup.SelectChamp Wizard", "InputField#HostStat/AttackInput.set_text 80",
+            "BalanceChampPopup.ChangeAttack", "BalanceChampPopup.RightSkillCool", "BalanceChampPopup.Save", "BalanceChampPopup.InitChampion");
+        Assert.Equal(0, PlayerHost.Find<BalanceChampPopup>().Data.GetData("Wizard").Magic);
+        Run("BalanceChampPopup.Load", "BalanceChampPopup.Close");
+        var sent = BalanceChampData.FromBase64(Lobby.GetData("BalanceChamp"));
+        var wizard = sent.GetData("Wizard");
+        Assert.Equal((800 - PlayerHost.Config.Game.GetChampionByName("Wizard").Magic, 0, 1, "tuned"), (wizard.Magic, wizard.Attack, wizard.SkillCool, sent.FileName));
+    }
+
+    [Fact]
     public void Job11MultiplayerProfile()
     {
         Boot(profile: false);
