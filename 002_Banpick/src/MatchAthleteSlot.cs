@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// </summary>
 public class MatchAthleteSlot : MonoBehaviour
 {
-    public Text Name;
+    public I18nLabel Name;
     public Text ChampionName;
     public Image ChampionFace;
     public GameObject Selected;
@@ -104,7 +104,7 @@ public class AthleteStatView : MonoBehaviour
 /// <summary>The athlete's card shown in the swap phase: name, stats and condition.</summary>
 public class SwapCard : MonoBehaviour
 {
-    public Text Name;
+    public I18nLabel Name;
     public Text Attack;
     public Text Defence;
     public Text Condition;

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 /// <summary>An athlete's card flipped up in the stadium intro: name and stats.</summary>
 public class StadiumCard : MonoBehaviour {
-	public Text Name;
+	public I18nLabel Name;
 	public Text Attack;
 	public Text Defence;
 

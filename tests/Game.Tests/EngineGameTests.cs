@@ -309,7 +309,7 @@ public class MatchJobTests : IDisposable
         Assert.NotEqual(0f, ((Banpick.IModel)Store.Global.GetNetwork(them.ID)).Predict(blue, red, default, default));
 
         // The standings, then the day moves on, the career is saved and InGameScene loads.
-        Until(() => PlayerHost.Find<MatchRankBoard>());
+        Until(() => handler.FinalResult.gameObject.activeSelf);
         var day = match.Date.Day;
         PlayerHost.Execute("MatchRankBoard.Close");
         Until(() => SceneManager.GetActiveScene().name == "InGameScene");
