@@ -285,6 +285,14 @@ public class MatchJobTests : IDisposable
                 Assert.Equal((b, a), (slots[0].Champion, slots[1].Champion));
                 swapped = (slots[0].GetInfo().Name, b);
             }
+            if (set == 1)
+            {
+                // The team's plan: View opens it, Y closes it (and does not start the game).
+                PlayerHost.Execute("press View");
+                PlayerHost.Execute("StrategyPanel.SetTiming 2");
+                PlayerHost.Execute("press Y");
+                Assert.Equal((StrategyUltTiming.Late, MatchPhase.Ready), (Store.Global.Get<TeamInfo>(0).Strategy.Timing, handler.Phase));
+            }
             PlayerHost.Find<GameView>().PlaySpeed = 10;
             PlayerHost.Execute("press Y");
             Until(() => handler.Phase == MatchPhase.EndMatch);
