@@ -98,15 +98,14 @@ public class NetworkTests : IDisposable
     }
 
     // The guest's client end as SteamMatchmakingHandler.Connect makes it: a relay connection run by
-    // its own worker thread.
-    (LocalSteamUser, TFMConnectionManager, Thread) Guest()
+    // its own worker thread, accepted by the host's server.
+    (T, Thread) Connect<T>(LocalSteamUser guest) where T : TFMConnectionManager, new()
     {
-        var guest = new LocalSteamUser(GuestId, "Guest", Dir);
-        var client = guest.Connect<TFMConnectionManager>(HostId, 0);
+        var client = guest.Connect<T>(HostId, 0);
         var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
         worker.Start();
         Until(() => SDK.Matchmaking.ConnectedCount == 1);
-        return (guest, client, worker);
+        return (client, worker);
     }
 
     // A client end that keeps what the server sent it instead of handling it.
@@ -145,35 +144,40 @@ public class NetworkTests : IDisposable
                 Store.Global.Add(a);
                 team.Athletes.Add(a);
             }
-        Store.Global.Get<MatchSchedule>(0).BlueTeam = bot;
-        var net = NetworkHandler.Instance;
-        net.OpenServer();
-        var guest = new LocalSteamUser(GuestId, "Guest", Dir);
-        var client = guest.Connect<Spy>(HostId, 0);
-        var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
-        worker.Start();
-        Until(() => SDK.Matchmaking.ConnectedCount == 1);
+        Store.Global.Add(new TodayData(0, new RandomWrapper(1)) { PlayerCount = 2 });
+        var match = Store.Global.Get<MatchSchedule>(0);
+        (match.BlueTeam, match.RedTeam) = (guestTeam, bot);
+        NetworkHandler.Instance.OpenServer();
+        var (client, worker) = Connect<Spy>(new LocalSteamUser(GuestId, "Guest", Dir));
         MatchFlowHandler.Instance.InitMatchFlow();
         var flow = MatchFlowHandler.Instance.GetStateByTeam(2);
 
-        List<TFMPacket> Step(MatchFlowStep step, MatchPhase then)
+        List<TFMPacket> Step(TFMPacket packet, Func<bool> then)
         {
-            client.SendPacket(new MatchFlowProcessPacket { Step = (step, 0) });
-            Until(() => flow.Phase == then && client.Got.Count > 0);
+            client.SendPacket(packet);
+            Until(() => then() && client.Got.Count > 0);
             return Received(client);
         }
-        Assert.IsType<MatchStartSelectPacket>(Step(MatchFlowStep.Ready, MatchPhase.Select).Single());
-        var order = (MatchStartBanpickPacket)Step(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
-        Assert.Equal(bot.Athletes.Select(a => a.ID), order.BlueOrder);
-        Assert.Equal(guestTeam.Athletes.Select(a => a.ID), order.RedOrder);
+        List<TFMPacket> Report(MatchFlowStep step, MatchPhase then) => Step(new MatchFlowProcessPacket { Step = (step, 0) }, () => flow.Phase == then);
+        Assert.IsType<MatchStartSelectPacket>(Report(MatchFlowStep.Ready, MatchPhase.Select).Single());
+        var order = (MatchStartBanpickPacket)Report(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
+        Assert.Equal(guestTeam.Athletes.Select(a => a.ID), order.BlueOrder);
+        Assert.Equal(bot.Athletes.Select(a => a.ID), order.RedOrder);
+
+        // The draft takes a move only at its turn and from that turn's side (two a side: a blue ban first).
+        var move = (OnBanPickPacket)Step(new BanPickRequestPacket { Step = 0, ChampionID = "Knight" }, () => flow.DraftTurn == 1).Single();
+        Assert.Equal((1, "Knight"), (move.Team, move.ChampionID));
+        client.SendPacket(new BanPickRequestPacket { Step = 0, ChampionID = "Archer" });
+        client.SendPacket(new BanPickRequestPacket { Step = 1, ChampionID = "Archer" });
 
         // Swaps count only in the swap time, and both sides of the fixture see them.
         client.SendPacket(new RequestAthleteSwapPacket { From = 1, To = 2 });
-        var got = Step(MatchFlowStep.Swap, MatchPhase.Ready);
+        var got = Report(MatchFlowStep.Swap, MatchPhase.Ready);
         client.SendPacket(new RequestAthleteSwapPacket { From = 3, To = 4 });
         Until(() => client.Got.Any(p => p is OnAthleteSwapPacket));
         got.AddRange(Received(client));
-        var swap = (OnAthleteSwapPacket)got.Single(p => p is OnAthleteSwapPacket);
+        Assert.Equal(1, flow.DraftTurn);
+        var swap = (OnAthleteSwapPacket)got.Single(p => !(p is MatchTimePacket));
         Assert.Equal((1, 3, 4), (swap.Team, swap.From, swap.To));
 
         // Nobody pressed start: the time runs out, counted down every second, and the set starts.
@@ -184,11 +188,11 @@ public class NetworkTests : IDisposable
         Assert.Equal(MatchPhase.InMatch, flow.Phase);
 
         // After the set the next one starts from the athlete select, sides changed.
-        Assert.IsType<MatchGameEndPacket>(Step(MatchFlowStep.GameEnd, MatchPhase.EndMatch).Single());
-        Assert.IsType<MatchStartSelectPacket>(Step(MatchFlowStep.Close, MatchPhase.Select).Single());
-        order = (MatchStartBanpickPacket)Step(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
-        Assert.Equal(guestTeam.Athletes.Select(a => a.ID), order.BlueOrder);
-        net.CloseServer();
+        Assert.IsType<MatchGameEndPacket>(Report(MatchFlowStep.GameEnd, MatchPhase.EndMatch).Single());
+        Assert.IsType<MatchStartSelectPacket>(Report(MatchFlowStep.Close, MatchPhase.Select).Single());
+        order = (MatchStartBanpickPacket)Report(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
+        Assert.Equal(bot.Athletes.Select(a => a.ID), order.BlueOrder);
+        NetworkHandler.Instance.CloseServer();
         worker.Interrupt();
     }
 
@@ -428,10 +432,7 @@ public class NetworkTests : IDisposable
         Until(() => { guest.RunCallbacks(); return (start = guest.ReadP2P()) != null; });
         var chunk = (LobbyBufferPacket)new BinaryFormatter().Deserialize(new MemoryStream(start.Value.Data));
         Assert.IsType<StartGamePacket>(new BinaryFormatter().Deserialize(new MemoryStream(chunk.Buffer)));
-        var client = guest.Connect<Spy>(HostId, 0);
-        var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
-        worker.Start();
-        return (client, worker);
+        return Connect<Spy>(guest);
     }
 
     [Fact]
@@ -514,7 +515,7 @@ public class NetworkTests : IDisposable
         SingleMatchStore();
         var net = NetworkHandler.Instance;
         net.OpenServer();
-        var (_, client, worker) = Guest();
+        var (client, worker) = Connect<TFMConnectionManager>(new LocalSteamUser(GuestId, "Guest", Dir));
 
         // Server to client: the connection was matched to the guest's team by its Steam id.
         net.SetClientPlayerIndex(SDK.Matchmaking.GetConnectionByIndex(0).Id);
