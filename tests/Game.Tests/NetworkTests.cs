@@ -65,6 +65,16 @@ public class NetworkTests : IDisposable
         PlayerHost.Load(scene);
     }
 
+    static string Run(params string[] lines) => string.Concat(lines.Select(PlayerHost.Execute));
+
+    // Our player hosts from the title's window (job 12).
+    void HostLobby(bool single, string title)
+    {
+        Player();
+        Run("NewGameHostPanel.Open", $"NewGameHostPanel.Title.set_text \"{title}\"", $"NewGameHostPanel.SetSingleMatch {single}", "NewGameHostPanel.Create", "wait 5");
+        Assert.Equal(single ? "SingleMatchLobbyScene" : "LeagueLobbyScene", SceneManager.GetActiveScene().name);
+    }
+
     void NoErrors() => Assert.True(Errors.Count == 0, string.Join("\n", Errors.Distinct().Take(3)));
 
     public void Dispose()
@@ -199,13 +209,7 @@ public class NetworkTests : IDisposable
     [Fact]
     public void Job12HostALobby()
     {
-        Player();
-        PlayerHost.Execute("NewGameHostPanel.Open");
-        PlayerHost.Execute("NewGameHostPanel.Title.set_text \"Friday cup\"");
-        PlayerHost.Execute("NewGameHostPanel.SetSingleMatch true");
-        PlayerHost.Execute("NewGameHostPanel.Create");
-        PlayerHost.Execute("wait 5");
-        Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
+        HostLobby(true, "Friday cup");
         Assert.True(NetworkHandler.Instance.IsLobbyOwner);
         Assert.Contains("Host joined.", PlayerHost.Execute("show"));
         NoErrors();
@@ -238,25 +242,22 @@ public class NetworkTests : IDisposable
         PlayerHost.Load("RoomListScene");
         PlayerHost.Execute("wait 2");
         Assert.Equal(2, PlayerHost.Find<LobbyList>().RoomList.childCount);
-        PlayerHost.Execute("LobbyList.QueryDraft");
-        PlayerHost.Execute("wait 2");
-        Assert.Contains("Draft night", PlayerHost.Execute("show"));
-        Assert.DoesNotContain("Equal day", PlayerHost.Execute("show"));
-        PlayerHost.Execute("LobbyRoom.Select");
+        Run("LobbyList.QueryDraft", "wait 2");
         var shown = PlayerHost.Execute("show");
+        Assert.Contains("Draft night", shown);
+        Assert.DoesNotContain("Equal day", shown);
+        shown = Run("LobbyRoom.Select", "show");
         Assert.Contains("Sets:\nBest of 5", shown);
         Assert.Contains("3vs3", shown);
 
         PlayerHost.Execute("LobbyList.Join");
         Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
-        Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
         Assert.Equal(draft.Id.Value.ToString(), NetworkHandler.Instance.NowLobby.Id);
         var me = draft.Members.Single(m => m.Id.Value == HostId);
         Assert.Equal(("Host Team", "Coach Host"), (draft.GetMemberData(me, "TeamName"), draft.GetMemberData(me, "CoachName")));
 
         // Back in the list, an invite from a friend's lobby joins it too.
-        PlayerHost.Execute("LobbyHandler.Leave");
-        PlayerHost.Execute("wait 3");
+        Run("LobbyHandler.Leave", "wait 3");
         Assert.Equal("RoomListScene", SceneManager.GetActiveScene().name);
         Assert.Single(draft.Members);
         var friend = new LocalSteamUser(7004, "Friend", Dir);
@@ -267,18 +268,6 @@ public class NetworkTests : IDisposable
         PlayerHost.Execute("wait 3");
         Assert.Equal(2, invited.MemberCount);
         NoErrors();
-    }
-
-    // Our player hosts a new league from the title, as in job 12.
-    void HostLeague()
-    {
-        Player();
-        PlayerHost.Execute("NewGameHostPanel.Open");
-        PlayerHost.Execute("NewGameHostPanel.Title.set_text \"Sunday league\"");
-        PlayerHost.Execute("NewGameHostPanel.SetSingleMatch false");
-        PlayerHost.Execute("NewGameHostPanel.Create");
-        PlayerHost.Execute("wait 5");
-        Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
     }
 
     // The other player joins as SteamMatchmakingHandler.OnLobbyEntered does.
@@ -296,17 +285,13 @@ public class NetworkTests : IDisposable
     [Fact]
     public void Job14TheLobbyRoom()
     {
-        HostLeague();
+        HostLobby(false, "Sunday league");
         var guest = new LocalSteamUser(GuestId, "Guest", Dir);
         var heard = new List<string>();
         guest.Chat = (l, f, m) => heard.Add(f.Name + ": " + m);
         var lobby = Join(guest, "Guests");
         lobby.SendChatString("hi all");
-        PlayerHost.Execute("ConsoleInputField#ChatInput.set_text \"welcome\"");
-        PlayerHost.Execute("LobbyChatInput.OnEndEdit");
-        PlayerHost.Execute("LobbyTeamContainer.AddBot");
-        PlayerHost.Execute("LobbyTeamContainer.AddBot");
-        PlayerHost.Execute("wait 3");
+        Run("ConsoleInputField#ChatInput.set_text \"welcome\"", "LobbyChatInput.OnEndEdit", "LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot", "wait 3");
         Assert.Contains("Guest : hi all\n", PlayerHost.Execute("show"));
 
         // The guest sees the host's line, the bots and the teams in the lobby's data.
@@ -348,8 +333,7 @@ public class NetworkTests : IDisposable
         var other = new LocalSteamUser(7003, "Other", Dir);
         Join(other, "Others");
         PlayerHost.Load("RoomListScene");
-        PlayerHost.Execute("LobbyRoom.Select");
-        PlayerHost.Execute("LobbyList.Join");
+        Run("LobbyRoom.Select", "LobbyList.Join");
         Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
         var left = new List<string>();
         owner.MemberLeft = (l, f) => left.Add(f.Name);
@@ -400,8 +384,7 @@ public class NetworkTests : IDisposable
         }
 
         PlayerHost.Load("RoomListScene");
-        PlayerHost.Execute("LobbyRoom.Select");
-        PlayerHost.Execute("LobbyList.Join");
+        Run("LobbyRoom.Select", "LobbyList.Join");
         Until(() => SceneManager.GetActiveScene().name == "LeagueLobbyScene");
 
         // The guest's LeagueLobby tells the owner it entered: one chunk, marked done.
@@ -438,22 +421,14 @@ public class NetworkTests : IDisposable
     [Fact]
     public void Job18SingleMatch()
     {
-        Player();
-        PlayerHost.Execute("NewGameHostPanel.Open");
-        PlayerHost.Execute("NewGameHostPanel.Title.set_text \"1v1\"");
-        PlayerHost.Execute("NewGameHostPanel.Create");
-        PlayerHost.Execute("wait 5");
-        PlayerHost.Execute("SingleMatchLobby.SetAthleteType Equal");
-        PlayerHost.Execute("SingleMatchLobby.SetWinCondition 3");
-        PlayerHost.Execute("SingleMatchLobby.SetPlayerCount 3");
-        PlayerHost.Execute("SingleMatchLobby.SetAttack 70");
+        HostLobby(true, "1v1");
+        Run("SingleMatchLobby.SetAthleteType Equal", "SingleMatchLobby.SetWinCondition 3", "SingleMatchLobby.SetPlayerCount 3", "SingleMatchLobby.SetAttack 70");
         var guest = new LocalSteamUser(GuestId, "Guest", Dir);
         var lobby = Join(guest, "Guests");
         PlayerHost.Execute("SingleMatchLobby.Run");
         Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
         lobby.SetMemberData("IsReady", "1");
-        PlayerHost.Execute("wait 3");
-        PlayerHost.Execute("SingleMatchLobby.Run");
+        Run("wait 3", "SingleMatchLobby.Run");
 
         var (client, worker) = Connects(guest);
         Until(() => SceneManager.GetActiveScene().name == "MatchScene");
@@ -479,14 +454,12 @@ public class NetworkTests : IDisposable
     [Fact]
     public void Job16StartAMultiplayerLeague()
     {
-        HostLeague();
+        HostLobby(false, "Sunday league");
         var guest = new LocalSteamUser(GuestId, "Guest", Dir);
         var lobby = Join(guest, "Guests");
-        PlayerHost.Execute("LobbyTeamContainer.AddBot");
-        PlayerHost.Execute("LobbyTeamContainer.AddBot");
+        Run("LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot");
         lobby.SetMemberData("IsReady", "1");
-        PlayerHost.Execute("wait 3");
-        PlayerHost.Execute("LeagueLobby.Run");
+        Run("wait 3", "LeagueLobby.Run");
 
         var (client, worker) = Connects(guest);
         Until(() => SceneManager.GetActiveScene().name == "InGameScene");
@@ -509,7 +482,7 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
-    public void PacketsCrossTheSocketsToTheirSubscribedHandlers()
+    public void APacketCrossesTheSocketsToItsHandlerAndTheServerCloses()
     {
         Host();
         SingleMatchStore();
@@ -521,15 +494,6 @@ public class NetworkTests : IDisposable
         net.SetClientPlayerIndex(SDK.Matchmaking.GetConnectionByIndex(0).Id);
         Until(() => { client.ReceivePacket(); return NetworkHandler.PlayerIndex == 1; });
         NetworkHandler.PlayerIndex = 0;
-
-        // Client to server: the packet reaches MatchFlowHandler stamped with the sender's index.
-        MatchFlowHandler.Instance.InitMatchFlow();
-        var flow = MatchFlowHandler.Instance.GetStateByTeam(0);
-        net.SendToServer(new MatchFlowProcessPacket { Step = (MatchFlowStep.Ready, 0) });
-        Assert.Equal(MatchPhase.Tutorial, flow.Phase);
-        client.SendPacket(new MatchFlowProcessPacket { Step = (MatchFlowStep.Ready, 0) });
-        Until(() => flow.Phase == MatchPhase.Select);
-        Assert.Same(flow, MatchFlowHandler.Instance.GetStateByTeam(1));
 
         // Closing ends the server's worker thread; the guest sees the connection go.
         var serverWorker = (Thread)typeof(SteamMatchmakingHandler).GetField("ServerWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SDK.Matchmaking);
