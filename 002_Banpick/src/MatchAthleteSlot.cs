@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// </summary>
 public class MatchAthleteSlot : MonoBehaviour
 {
-    public Text Name;
+    public I18nLabel Name;
     public Text ChampionName;
     public Image ChampionFace;
     public GameObject Selected;
@@ -104,7 +104,7 @@ public class AthleteStatView : MonoBehaviour
 /// <summary>The athlete's card shown in the swap phase: name, stats and condition.</summary>
 public class SwapCard : MonoBehaviour
 {
-    public Text Name;
+    public I18nLabel Name;
     public Text Attack;
     public Text Defence;
     public Text Condition;
@@ -116,8 +116,10 @@ public class SwapCard : MonoBehaviour
         Athlete = athlete;
     }
 
+    // A card of a slot the match leaves empty (fewer athletes a side) shows nothing.
     public void View()
     {
+        if (Athlete == null) return;
         gameObject.SetActive(true);
         Name.text = Athlete.Name;
         Attack.text = $"{Athlete.Attack}";

@@ -170,7 +170,22 @@ public class UiTests
         Assert.True(apply.gameObject.activeSelf);
         PlayerHost.Execute("press Y");
         Assert.Same(PlayerHost.Find<NewGamePanel>().GetComponent<CanvasGroup>(), FocusStack.Top);
-        var data = Create("Plus", "Lee");
+        // A custom logo (a negative symbol counts from the coach's last one).
+        var logos = CommonStore.Data.CustomLogos;
+        var logo = new CustomLogoData(new Texture2D(2, 2).EncodeToPNG());
+        logos.AddRange(new[] { logo, new CustomLogoData(new Texture2D(3, 3).EncodeToPNG()) });
+        Store data;
+        try
+        {
+            data = Create("Plus", "Lee", "NewGamePanel.Select -2");
+        }
+        finally
+        {
+            logos.RemoveRange(logos.Count - 2, 2);
+        }
+        Assert.Equal(-2, data.Get<TeamInfo>(0).Symbol);
+        Assert.Equal(logo.RawData, data.Get<TeamInfo>(0).CustomLogo.RawData);
+        data = Store.Global;
 
         var plus = data.Get<GamePlusData>(0);
         Assert.Equal((GameDifficulty.Hard, 3, PatchTerm.Often, PatchIntensity.Strong, ChampionPatchType.Total, 20),
@@ -257,5 +272,89 @@ public class UiTests
         FileHandler.SetPrefsFloat("BGM", 30, true);
         PlayerHost.Execute("wait 1");
         Assert.Equal(0.3f, GameObject.Find("BGM").GetComponent<AudioSource>().volume, 3);
+
+        // The team strategy in the match: as many kinds as the facility allows; X resets them.
+        while (Store.Global.QuerySingle<MatchSchedule>(m => m.Competition != null && (m.BlueTeam == team || m.RedTeam == team) && m.Date.Season == today.Time.Season && m.Date.Day == today.Time.Day) == null)
+            TodayData.ToNext(Store.Global.Rand);
+        PlayerHost.Load("MatchScene");
+        PlayerHost.Execute("MatchHandler.OpenStrategy");
+        Assert.Same(PlayerHost.Find<StrategyPanel>().GetComponent<CanvasGroup>(), FocusStack.Top);
+        PlayerHost.Execute("StrategyPanel.SetTiming 1");
+        PlayerHost.Execute("StrategyPanel.SetCombo 1");
+        Assert.Equal((StrategyUltTiming)1, team.Strategy.Timing);
+        Assert.Equal(StrategyUltCombo.None, team.Strategy.Combo);
+        Assert.Contains($"(1/{today.Facility.MaxStrategy})", PlayerHost.Execute("show"));
+        PlayerHost.Execute("press X");
+        Assert.Equal(StrategyUltTiming.None, team.Strategy.Timing);
+    }
+
+    [Fact]
+    public void NewsAnswersAndWeeklyActivitiesActOnTheTeam()
+    {
+        var errors = PlayerTests.Boot();
+        PlayerHost.Load("TitleScene");
+        PlayerHost.Execute("NewGamePanel.OpenNew");
+        Create("Owls", "Kim");
+        var today = Store.Global.Get<TodayData>(0);
+        var team = Store.Global.Get<TeamInfo>(0);
+        var main = PlayerHost.Find<InGameManager>().Main;
+        while (today.News.Count > 0 || FocusStack.Top != main) PlayerHost.Execute("NewsPanel.Close");
+
+        // A roster call answered "the strongest": they alone are the first team; a contract
+        // answered "the first team only" keeps and pays them and releases the rest.
+        var strongest = team.Athletes.OrderByDescending(a => a.StatSum).Take(2).ToList();
+        today.AddNews(new RosterNews(today.Time, "league.amateur", today.Time.Season, 2, 3, "pre", team.Athletes));
+        PlayerHost.Execute("wait 2");
+        PlayerHost.Execute("NewsPanel.Answer 1");
+        Assert.Equal(strongest.ToHashSet(), team.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).ToHashSet());
+        var contract = new ContractNews(today.Time);
+        today.AddNews(contract);
+        today.Gold = 5000;
+        int cost = strongest.Sum(a => a.NextSalary);
+        PlayerHost.Execute("wait 2");
+        PlayerHost.Execute("NewsPanel.Answer 1");
+        Assert.True(contract.IsComplete);
+        Assert.Equal(strongest.ToHashSet(), team.Athletes.ToHashSet());
+        Assert.Equal(5000 - cost, today.Gold);
+        Assert.Same(main, FocusStack.Top);
+
+        // Mental care lifts the chosen athlete's condition a step and spends the day's activity;
+        // with none left, the weekly panel warns instead of opening an activity.
+        Assert.Equal(1, today.RemainActivity);
+        var athlete = team.Athletes[1];
+        athlete.Condition = -20;
+        PlayerHost.Execute("WeeklyPanel.Open");
+        PlayerHost.Execute("WeeklyPanel.OpenMental");
+        PlayerHost.Execute("MentalAthleteSelect.Choose 1");
+        Assert.Equal((0, 0), (athlete.Condition, today.RemainActivity));
+        Assert.Same(main, FocusStack.Top);
+        PlayerHost.Execute("WeeklyPanel.Open");
+        PlayerHost.Execute("WeeklyPanel.OpenStreaming");
+        Assert.True(PlayerHost.Find<WeeklyPanel>().Modal.gameObject.activeSelf);
+        Assert.False(PlayerHost.Find<WeeklyPanel>().Streaming.gameObject.activeSelf);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void TutorialPageHoldsItsStepOnceAndNotForAPlayedCareer()
+    {
+        PlayerTests.Boot();
+        Store.Global = new Store(PlayerHost.Config, "", new RandomWrapper(1), false);
+        Store.Global.Add(new TodayData(0, Store.Global.Rand));
+        var tutorial = new GameObject("Tutorial").AddComponent<TutorialHandler>();
+        tutorial.SelectPage = MakeGroup<UIElement>("SelectPage").gameObject;
+        tutorial.GamePage = MakeGroup<UIElement>("GamePage").gameObject;
+        tutorial.SelectPage.SetActive(false);
+        int steps = 0;
+        tutorial.Select(() => steps++);
+        Assert.Equal((0, true), (steps, tutorial.SelectPage.activeSelf));
+        Assert.Same(tutorial.SelectPage.GetComponent<CanvasGroup>(), FocusStack.Context);
+        tutorial.Close();
+        Assert.Equal((1, false), (steps, tutorial.SelectPage.activeSelf));
+        tutorial.Select(() => steps++);
+        Store.Global.Get<TodayData>(0).IsPlayTutorial = true;
+        tutorial.Game(() => steps++);
+        Assert.Equal(3, steps);
+        Assert.Null(FocusStack.Context);
     }
 }
