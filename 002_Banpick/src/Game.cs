@@ -350,6 +350,8 @@ public class Game {
 		if (killer.Team == TeamType.Blue) BlueScore++;
 		else RedScore++;
 		FrameEvents.Add(new KillEvent { Team = killer.Team, Killer = killer.Info.Name, Victim = victim.Info.Name });
+		// In sudden death the dead do not come back: the champion leaves the field.
+		if (SuddenDeath) FrameEvents.Add(new RemoveEntityEvent { Entity = victim.Info.Name });
 	}
 
 	void Respawn(Champion c) {

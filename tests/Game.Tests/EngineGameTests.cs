@@ -27,19 +27,19 @@ public class EngineGameTests : IDisposable
         return PlayerHost.Config;
     }
 
-    static Athlete MakeAthlete(int stat) => new Athlete(false, new AthleteStat
+    static Athlete MakeAthlete(int stat, int defence = -1) => new Athlete(false, new AthleteStat
     {
         Attack = ExpValue.ByStatValue(stat),
-        Defence = ExpValue.ByStatValue(stat),
+        Defence = ExpValue.ByStatValue(defence < 0 ? stat : defence),
         Exp = new List<ChampionExp>()
     }, new RandomWrapper(2)) { Properties = new List<AthleteProperty>() };
 
     // Four a side: blue's champions and athletes, then red's.
-    static Game MakeGame(Config config, int seed, string[] champions, int blueStat = 10, int redStat = 10, GameRule rule = null)
+    static Game MakeGame(Config config, int seed, string[] champions, int blueStat = 10, int redStat = 10, GameRule rule = null, int defence = -1)
     {
         var game = new Game(4, 1, 2, config.Game, null, null, new RandomWrapper(seed), false, rule);
         for (int i = 0; i < 8; i++)
-            game.AddChampion(champions[i], i < 4 ? TeamType.Blue : TeamType.Red, MakeAthlete(i < 4 ? blueStat : redStat));
+            game.AddChampion(champions[i], i < 4 ? TeamType.Blue : TeamType.Red, MakeAthlete(i < 4 ? blueStat : redStat, defence));
         return game;
     }
 
@@ -82,6 +82,35 @@ public class EngineGameTests : IDisposable
         Assert.Equal(Picks.Contains(respawn.Entity) && Array.IndexOf(Picks, respawn.Entity) < 4 ? 60 : Game.Width - 60, respawn.X);
         Assert.Contains(frames, f => f.Entities.Any(e => e.Action == "Ult"));
         Assert.True(last.Entities.All(e => e.Dealing > 0));
+    }
+
+    [Fact]
+    public void TiedSetPlaysOnIntoSuddenDeathWhereTheDeadLeaveAndItStillEnds()
+    {
+        var config = Bare();
+        int length = (int)config.Game.Setting.GameLength, fps = (int)config.Game.Setting.FramePerSecond;
+        foreach (var (seed, defence) in new[] { (3, 2000), (2, 9999) })
+        {
+            // Athletes who can hardly be hurt: no kill in regulation.
+            var game = MakeGame(config, seed, Picks, 1, 1, defence: defence);
+            var frames = Frames(game);
+            var last = frames[^1];
+            Assert.True(last.IsEnd && last.Frame > length + fps * 10);
+            Assert.Empty(frames.Where(f => f.Frame <= length).SelectMany(f => f.Events).OfType<KillEvent>());
+            var removed = frames.SelectMany(f => f.Events).OfType<RemoveEntityEvent>().ToList();
+            if (defence == 2000)
+            {
+                // The first kill of sudden death ends it; its victim does not come back.
+                Assert.Equal(frames.SelectMany(f => f.Events).OfType<KillEvent>().Last().Victim, Assert.Single(removed).Entity);
+                Assert.Equal(last.BlueScore > last.RedScore ? TeamType.Blue : TeamType.Red, last.Winner);
+            }
+            else
+            {
+                // A minute into sudden death the damage dealt decides.
+                Assert.Equal(length + fps * 70, last.Frame);
+                Assert.Equal(game.GetDealing(TeamType.Blue) > game.GetDealing(TeamType.Red) ? TeamType.Blue : TeamType.Red, last.Winner);
+            }
+        }
     }
 
     [Fact]
@@ -244,6 +273,33 @@ public class MatchJobTests : IDisposable
             Assert.Equal(!isPick, free.Ban.activeSelf);
         }
         Until(() => handler.Phase == MatchPhase.Ready);
+    }
+
+    [Fact]
+    public void UnwatchedFixturesAreDecidedTheWayGiven()
+    {
+        var match = CareerAtMatchDay();
+        var others = Store.Global.Query<MatchSchedule>(m => m.Date.Day == match.Date.Day && m != match);
+        var rule = Banpick.BanpickUtil.GetTurns(Store.Global.Get<TodayData>(0).BanpickRule);
+        // Simulated: drafted by the rule's turns and played; each set stored with its numbers.
+        GameRunner.RunAutoSchedule(others[0], true, GamePlayType.Simulation);
+        var sets = Store.Global.Query<GameStat>(g => g.Schedule == others[0]);
+        Assert.Equal((others[0].NeedWin, others[0].BlueScore + others[0].RedScore), (Math.Max(others[0].BlueScore, others[0].RedScore), sets.Count));
+        Assert.Equal(others[0].BlueKill + others[0].RedKill, sets.Sum(g => g.BlueScore + g.RedScore));
+        foreach (var g in sets)
+        {
+            Assert.Equal(rule.Count(t => t.Item2 > 0 && !t.Item3), g.BlueBan.Count + g.RedBan.Count);
+            Assert.Equal((others[0].PlayerCount, others[0].PlayerCount), (g.BluePick.Count, g.RedPick.Count));
+            Assert.Empty(g.BluePick.Intersect(g.RedPick.Concat(g.BlueBan).Concat(g.RedBan)));
+            Assert.All(g.ChampStat, s => Assert.Contains(s.Athlete.Team, new[] { g.BlueTeam, g.RedTeam }));
+            Assert.Equal(g.BlueScore, g.ChampStat.Where(s => s.Athlete.Team == g.BlueTeam).Sum(s => s.Stat.Kill));
+        }
+        // Forced: the blue side wins (or loses) every set; nothing is stored without saveStat.
+        GameRunner.RunAutoSchedule(others[1], false, GamePlayType.Win);
+        GameRunner.RunAutoSchedule(others[2], false, GamePlayType.Lose);
+        Assert.Equal((others[1].NeedWin, 0, 0, others[2].NeedWin), (others[1].BlueScore, others[1].RedScore, others[2].BlueScore, others[2].RedScore));
+        Assert.True(others[1].IsPlaying && others[1].BlueKill > others[1].RedKill);
+        Assert.Empty(Store.Global.Query<GameStat>(g => g.Schedule == others[1]));
     }
 
     [Fact]
