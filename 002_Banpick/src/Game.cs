@@ -60,7 +60,7 @@ public class Game {
 		Rand = rand;
 		IsVisual = isVisual;
 		Rule = rule ?? new GameRule();
-		Length = (int) config.Setting.GameLength;
+		Length = config.Setting.GameLength;
 		RespawnTime = FramePerSecond * 5;
 		SetStrategy(blueStrategy ?? blue?.Strategy ?? new Strategy(), redStrategy ?? red?.Strategy ?? new Strategy());
 	}
@@ -106,7 +106,7 @@ public class Game {
 		return Champions.Find(c => c.ID == id);
 	}
 
-	public int FramePerSecond => Mathf.Max(1, (int) Config.Setting.FramePerSecond);
+	public int FramePerSecond => Config.Setting.FramePerSecond;
 
 	// Ten seconds after regulation the dead stay dead and every hit counts double.
 	public bool SuddenDeath => Frame >= Length + FramePerSecond * 10;

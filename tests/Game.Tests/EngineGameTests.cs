@@ -88,7 +88,7 @@ public class EngineGameTests : IDisposable
     public void TiedSetPlaysOnIntoSuddenDeathWhereTheDeadLeaveAndItStillEnds()
     {
         var config = Bare();
-        int length = (int)config.Game.Setting.GameLength, fps = (int)config.Game.Setting.FramePerSecond;
+        int length = config.Game.Setting.GameLength, fps = config.Game.Setting.FramePerSecond;
         foreach (var (seed, defence) in new[] { (3, 2000), (2, 9999) })
         {
             // Athletes who can hardly be hurt: no kill in regulation.
