@@ -251,7 +251,7 @@ public class CareerTests
     {
         var today = QuickStart();
         var errors = new List<string>();
-        Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception || t == LogType.Error) errors.Add(m); };
+        Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception || t == LogType.Error) errors.Add(m + st); };
         var main = PlayerHost.Find<InGameManager>().Main;
         var team = Store.Global.Get<TeamInfo>(0);
 
@@ -277,7 +277,7 @@ public class CareerTests
         Assert.Contains(today.NewsAll, n => n is RosterNews);
         HubNextDay(today);
         Assert.Equal(("MatchScene", 7), (SceneManager.GetActiveScene().name, today.Time.Day));
-        Assert.Empty(errors);
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
         // The other fixtures of the day are played while the player's match is on.
         Assert.All(Fixtures(s => s.Date.Day == 7 && s.BlueTeam != team && s.RedTeam != team), s => Assert.True(s.IsPlaying));
 
