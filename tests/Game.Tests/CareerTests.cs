@@ -121,6 +121,15 @@ public class CareerTests
         Assert.Equal(18, fixtures.Select(s => s.Date.Day).Distinct().Count());
         Assert.Equal("Round 1 vs " + fixtures[0].RedTeam.Name, I18n.Info.Table.Get("in_game.navigate.round",
             new Dictionary<string, string> { { "match", fixtures[0].MatchInfo }, { "team", fixtures[0].RedTeam.Name } }));
+
+        // Another level and team: the Pro league's strongest team plays 4v4 from the start.
+        var starter = new GameObject("Starter").AddComponent<TestStarter>();
+        (starter.Config, starter.Level, starter.TeamPower, starter.Gold) = (PlayerHost.Config, LeagueLevel.Pro, TeamPower.Top, 900);
+        EngineLoop.Run(3);
+        Assert.NotEqual(slot, PlayerPrefs.GetString("RecentPlaying"));
+        var pro = Store.Global.Get<TeamInfo>(0);
+        Assert.Equal((4, 4, 900, I18n.Info.Table.Get("team.t33")), (pro.Participating.Info.Level, Store.Global.Get<TodayData>(0).PlayerCount, Store.Global.Get<TodayData>(0).Gold, pro.Name));
+        Assert.All(Fixtures(s => s.Competition != null), s => Assert.Equal(4, s.PlayerCount));
     }
 
     [Fact]
