@@ -125,7 +125,7 @@ public class AthleteConfig {
 			Result = new PlayerResult(),
 			Properties = new List<AthleteProperty> { AthleteProperty.Create("null") }
 		};
-		// Stored as it is made, as TeamConfig's athletes are: teams and saves refer to it by ID.
+		// Registered in the store as a team config's athletes are (stats and packets name athletes by ID).
 		Store.Global.AddFirst(athlete);
 		return athlete;
 	}

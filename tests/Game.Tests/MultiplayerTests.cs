@@ -6,8 +6,11 @@ using System.Reflection;
 using System.Threading;
 using Newtonsoft.Json;
 using Steamworks;
+using Stove.PCSDK.NET;
+using Stove.PCSDK.NET.Matchmaking;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using LocalPlatform;
 using Xunit;
 
 // The multiplayer jobs 11, 15, 17, 19, 20 and 21 through the player, and the rules under them. The host
@@ -21,13 +24,15 @@ public class MultiplayerTests : IDisposable
     public void Dispose()
     {
         SteamClient.Shutdown();
-        foreach (var k in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID", "FILE_DIALOG_PATH", "STOVE_USER_ID" })
+        foreach (var k in new[] { "PLATFORM_SHARED_DIR", "STEAM_USER_NAME", "STEAM_USER_ID", "FILE_DIALOG_PATH", "STOVE_USER_ID", "PLAYER_PLATFORM" })
             Environment.SetEnvironmentVariable(k, null);
-        Stove.PCSDK.NET.StovePC.TestOwnership = null;
+        StovePC.TestOwnership = null;
+        StovePC.Uninitialize();
+        StoveMatchSDK.UnInitialize();
     }
 
     // A fresh player and save folder; profile: a multiplayer profile already made.
-    List<string> Boot(bool profile = true)
+    List<string> Boot(bool profile = true, string save = null)
     {
         Dir = PlatformTests.TempDir();
         // Earlier tests' matchmaking handlers must not hear this one's platform events.
@@ -35,6 +40,7 @@ public class MultiplayerTests : IDisposable
             foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
                 if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
         var errors = PlayerTests.Boot(Dir);
+        if (save != null) Application.SetPersistentDataPath(save);
         typeof(CommonStore).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         NetworkHandler.PlayerIndex = 0;
         if (profile)
@@ -60,11 +66,11 @@ public class MultiplayerTests : IDisposable
     }
 
     // The host's new league lobby (job 12's window), in LeagueLobbyScene.
-    void HostLeague(string title = "Friday cup")
+    void HostLeague(string title = "Friday cup", string save = null)
     {
-        Boot();
+        Boot(save: save);
         PlayerHost.Load("TitleScene");
-        Run("NewGameHostPanel.Open", $"ConsoleInputField.set_text \"{title}\"", "NewGameHostPanel.SetSingleMatch false", "NewGameHostPanel.Create", "wait 5");
+        Run("NewGameHostPanel.Open", $"NewGameHostPanel.Title.set_text \"{title}\"", "NewGameHostPanel.SetSingleMatch false", "NewGameHostPanel.Create", "wait 5");
         Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
     }
 
@@ -100,5 +106,149 @@ public class MultiplayerTests : IDisposable
         Assert.Equal(("Custom", "Custom", "ogre"), (lobby.GetData("ChampionUseType"), lobby.GetData("ChampionBalanceType"), balance.FileName));
         Assert.Equal(800 - PlayerHost.Config.Game.GetChampionByName("Ogre").MaxHp, balance.GetData("Ogre").MaxHp);
         Assert.Equal(balance.GetData("Ogre").MaxHp, JsonConvert.DeserializeObject<BalanceChampData>(File.ReadAllText(file)).GetData("Ogre").MaxHp);
+    }
+
+    // A league of the host and three bots started (job 16), saved as a .mtfm slot.
+    string SavedLeague()
+    {
+        HostLeague();
+        Run("LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot", "LeagueLobby.Run");
+        Until(() => SceneManager.GetActiveScene().name == "InGameScene");
+        return Application.persistentDataPath;
+    }
+
+    [Fact]
+    public void Job11MultiplayerProfile()
+    {
+        Boot(profile: false);
+        PlayerHost.Load("TitleScene");
+        var logo = new Texture2D(4, 4);
+        logo.SetPixels(Enumerable.Repeat(new Color(1, 0, 0, 1), 16).ToArray());
+        var png = Path.Combine(Dir, "logo.png");
+        File.WriteAllBytes(png, logo.EncodeToPNG());
+        Environment.SetEnvironmentVariable("FILE_DIALOG_PATH", png);
+        Run("MultiplayerButtons.Open", "ProfilePanel.Open", "ProfilePanel.TeamName.set_text \"Red Foxes\"",
+            "ProfilePanel.CoachName.set_text Ann", "ProfilePanel.SelectHair 3", "NewGameSymbolSelector.OnClick", "ProfilePanel.Select -1",
+            "ProfilePanel.UpdateProfile");
+        Assert.Contains("Red Foxes", Run("show"));
+
+        // The next start reads the profile back from common.data (also written to the cloud).
+        typeof(CommonStore).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        var p = CommonStore.Data;
+        Assert.Equal((true, "Red Foxes", "Ann", 3), (p.IsInitProfile, p.TeamName, p.CoachName, p.CoachHair));
+        Assert.Equal(p.CustomLogos.Single().RawData, p.TeamLogo.RawData);
+        Assert.Equal(new Color(1, 0, 0, 1), p.TeamLogo.Logo.texture.GetPixel(15, 15));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "common.data")), SDK.Instance.ReadFile("common.data"));
+    }
+
+    [Fact]
+    public void Job17SavedLeagueHostedAgainOrDeleted()
+    {
+        var save = SavedLeague();
+        var slot = Directory.GetFiles(save, "*.mtfm").Single();
+        EngineLoop.Reset();
+        Boot(save: save);
+        PlayerHost.Load("TitleScene");
+        Run("LoadGameHostPanel.Open", "LoadGameHostPanel.Title.set_text \"Back again\"", "LoadGameHostPanel.SetPublic false", "LoadGameHostPanel.Create", "LoadMultiGameUI.Open");
+        Assert.Contains("Host Team", Run("show"));
+        Run("LoadMultiGameSlot.Click", "wait 5");
+        Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
+        Assert.Equal(("Back again", "False", "League"), (Lobby.GetData("Title"), Lobby.GetData("IsNewGame"), Lobby.GetData("GameType")));
+        Assert.Equal(4, Lobby.MaxMembers);
+        Assert.Equal((MultiplayType.League, 4), (Store.Global.Get<MultiplayData>(0).Type, Store.Global.Count<TeamInfo>()));
+
+        // Back at the title, the slot is deleted (after the question), with its backup and cloud copy.
+        EngineLoop.Reset();
+        Boot(save: save);
+        PlayerHost.Load("TitleScene");
+        Run("LoadMultiGameUI.Open", "LoadMultiGameUI.ToggleState", "LoadMultiGameSlot.Click");
+        Assert.True(File.Exists(slot));
+        Run("ModalWindow.Confirm");
+        Assert.Empty(Directory.GetFiles(save, "*.mtfm*"));
+        Assert.DoesNotContain(Path.GetFileName(slot), SteamRemoteStorage.Files);
+    }
+
+    // The STOVE build's title, this process signed in as StoveHost and owning what `owned` says.
+    List<string> StoveStart(params StovePCOwnership[] owned)
+    {
+        Environment.SetEnvironmentVariable("PLAYER_PLATFORM", "Stove");
+        Environment.SetEnvironmentVariable("STOVE_USER_ID", StoveHost.ToString());
+        StovePC.Uninitialize();
+        StoveMatchSDK.UnInitialize();
+        foreach (var f in typeof(StoveMatchCallback).GetFields()) f.SetValue(StoveMatchSDK.Callback, null);
+        var errors = Boot();
+        StovePC.TestOwnership = owned;
+        PlayerHost.Load("TitleScene");
+        return errors;
+    }
+
+    // A purchase record; the build's game id is the config's (none here: empty).
+    const ulong StoveHost = 5001, StoveGuest = 5002;
+    static StovePCOwnership Owned(ulong member = StoveHost, int code = 1, int game = 3, string id = "") =>
+        new StovePCOwnership { MemberNo = member, OwnershipCode = code, GameCode = game, GameId = id };
+
+    [Fact]
+    public void Job21StoveStartQuitsAtTheOwnershipCheck()
+    {
+        var errors = StoveStart();
+        Assert.IsType<StoveHandler>(SDK.Instance);
+        Assert.IsType<StoveMatchmakingHandler>(SDK.Matchmaking);
+        Assert.Equal(StoveHost, SDK.Matchmaking.Id);
+        Assert.True(Application.HasQuit);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void StoveOwnershipCountsOnlyThisMembersPurchaseOfThisGame()
+    {
+        foreach (var other in new[] { Owned(member: StoveGuest), Owned(code: 0), Owned(game: 1), Owned(id: "other") })
+        {
+            StoveStart(other);
+            Assert.True(Application.HasQuit);
+        }
+        StoveStart(Owned(member: StoveGuest), Owned());
+        Assert.False(Application.HasQuit);
+    }
+
+    // Behind a purchase (only a test can hand one in), the STOVE lobby and its packets work.
+    [Fact]
+    public void StoveLobbyAndPacketsWorkBehindTheOwnershipCheck()
+    {
+        StoveStart(Owned());
+        Assert.False(Application.HasQuit);
+        var task = SDK.Matchmaking.CreateLobbyAsync(4);
+        Until(() => task.IsComplete && NetworkHandler.Instance.IsLobbyOwner);
+        Lobby.SetData("Title", "Cup");
+
+        var guest = new StoveMatchClient(new LocalPlatformUser("stove", StoveGuest, "Guest", Dir), new StoveMatchCallback());
+        var got = new List<TFMPacket>();
+        var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+        guest.Callback.EventRequestLobbyList = (e, l) => guest.JoinLobby(l.lobbyDataArray.Single(x => x.metaData.Any(m => m.value == "Cup")).lobby, "");
+        guest.Callback.EventRecvLobbyBinarydata = (e, d) =>
+        {
+            var stove = (StovePacket)bf.Deserialize(new MemoryStream(d.binarydata, 4, BitConverter.ToInt32(d.binarydata, 0)));
+            got.Add((TFMPacket)bf.Deserialize(new MemoryStream(stove.Data)));
+        };
+        guest.Connect("Guest");
+        guest.AddRequestLobbyListFilter("Title", "Cup", StovePCMatchmakingComparisonType.Equal);
+        guest.RequestLobbyList(0, 20);
+        guest.RunCallback();
+        guest.RunCallback();
+        guest.SetLobbyUserdata(Lobby.Id, "TeamName", "Guest Team");
+        Until(() => Lobby.MemberCount == 2 && Lobby.GetMemberData(SDK.Matchmaking.GetFriend(StoveGuest), "TeamName") == "Guest Team");
+
+        // The game starts: the host's broadcast reaches the guest, the guest's packet reaches the
+        // host's subscribed handler.
+        NetworkHandler.Instance.OpenServer();
+        EngineLoop.Frame();
+        NetworkHandler.Instance.BroadcastToClient(new PlayerCountPacket { PlayerCount = 3 });
+        Until(() => { guest.RunCallback(); return got.Count == 1; });
+        Assert.Equal(3, ((PlayerCountPacket)got[0]).PlayerCount);
+        var data = new MemoryStream();
+        bf.Serialize(data, new PlayerCountPacket { PlayerCount = 5 });
+        var frame = new MemoryStream();
+        bf.Serialize(frame, new StovePacket { Type = StovePacketType.Single, To = StoveHost, IsLast = true, Data = data.ToArray() });
+        guest.SendLobbyBinarydata(Lobby.Id, BitConverter.GetBytes((int)frame.Length).Concat(frame.ToArray()).ToArray(), "");
+        Until(() => MultiLeagueHandler.PlayerCount == 5);
     }
 }
