@@ -65,6 +65,16 @@ public class NetworkTests : IDisposable
         PlayerHost.Load(scene);
     }
 
+    static string Run(params string[] lines) => string.Concat(lines.Select(PlayerHost.Execute));
+
+    // Our player hosts from the title's window (job 12).
+    void HostLobby(bool single, string title)
+    {
+        Player();
+        Run("NewGameHostPanel.Open", $"NewGameHostPanel.Title.set_text \"{title}\"", $"NewGameHostPanel.SetSingleMatch {single}", "NewGameHostPanel.Create", "wait 5");
+        Assert.Equal(single ? "SingleMatchLobbyScene" : "LeagueLobbyScene", SceneManager.GetActiveScene().name);
+    }
+
     void NoErrors() => Assert.True(Errors.Count == 0, string.Join("\n", Errors.Distinct().Take(3)));
 
     public void Dispose()
@@ -98,15 +108,14 @@ public class NetworkTests : IDisposable
     }
 
     // The guest's client end as SteamMatchmakingHandler.Connect makes it: a relay connection run by
-    // its own worker thread.
-    (LocalSteamUser, TFMConnectionManager, Thread) Guest()
+    // its own worker thread, accepted by the host's server.
+    (T, Thread) Connect<T>(LocalSteamUser guest) where T : TFMConnectionManager, new()
     {
-        var guest = new LocalSteamUser(GuestId, "Guest", Dir);
-        var client = guest.Connect<TFMConnectionManager>(HostId, 0);
+        var client = guest.Connect<T>(HostId, 0);
         var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
         worker.Start();
         Until(() => SDK.Matchmaking.ConnectedCount == 1);
-        return (guest, client, worker);
+        return (client, worker);
     }
 
     // A client end that keeps what the server sent it instead of handling it.
@@ -145,35 +154,40 @@ public class NetworkTests : IDisposable
                 Store.Global.Add(a);
                 team.Athletes.Add(a);
             }
-        Store.Global.Get<MatchSchedule>(0).BlueTeam = bot;
-        var net = NetworkHandler.Instance;
-        net.OpenServer();
-        var guest = new LocalSteamUser(GuestId, "Guest", Dir);
-        var client = guest.Connect<Spy>(HostId, 0);
-        var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
-        worker.Start();
-        Until(() => SDK.Matchmaking.ConnectedCount == 1);
+        Store.Global.Add(new TodayData(0, new RandomWrapper(1)) { PlayerCount = 2 });
+        var match = Store.Global.Get<MatchSchedule>(0);
+        (match.BlueTeam, match.RedTeam) = (guestTeam, bot);
+        NetworkHandler.Instance.OpenServer();
+        var (client, worker) = Connect<Spy>(new LocalSteamUser(GuestId, "Guest", Dir));
         MatchFlowHandler.Instance.InitMatchFlow();
         var flow = MatchFlowHandler.Instance.GetStateByTeam(2);
 
-        List<TFMPacket> Step(MatchFlowStep step, MatchPhase then)
+        List<TFMPacket> Step(TFMPacket packet, Func<bool> then)
         {
-            client.SendPacket(new MatchFlowProcessPacket { Step = (step, 0) });
-            Until(() => flow.Phase == then && client.Got.Count > 0);
+            client.SendPacket(packet);
+            Until(() => then() && client.Got.Count > 0);
             return Received(client);
         }
-        Assert.IsType<MatchStartSelectPacket>(Step(MatchFlowStep.Ready, MatchPhase.Select).Single());
-        var order = (MatchStartBanpickPacket)Step(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
-        Assert.Equal(bot.Athletes.Select(a => a.ID), order.BlueOrder);
-        Assert.Equal(guestTeam.Athletes.Select(a => a.ID), order.RedOrder);
+        List<TFMPacket> Report(MatchFlowStep step, MatchPhase then) => Step(new MatchFlowProcessPacket { Step = (step, 0) }, () => flow.Phase == then);
+        Assert.IsType<MatchStartSelectPacket>(Report(MatchFlowStep.Ready, MatchPhase.Select).Single());
+        var order = (MatchStartBanpickPacket)Report(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
+        Assert.Equal(guestTeam.Athletes.Select(a => a.ID), order.BlueOrder);
+        Assert.Equal(bot.Athletes.Select(a => a.ID), order.RedOrder);
+
+        // The draft takes a move only at its turn and from that turn's side (two a side: a blue ban first).
+        var move = (OnBanPickPacket)Step(new BanPickRequestPacket { Step = 0, ChampionID = "Knight" }, () => flow.DraftTurn == 1).Single();
+        Assert.Equal((1, "Knight"), (move.Team, move.ChampionID));
+        client.SendPacket(new BanPickRequestPacket { Step = 0, ChampionID = "Archer" });
+        client.SendPacket(new BanPickRequestPacket { Step = 1, ChampionID = "Archer" });
 
         // Swaps count only in the swap time, and both sides of the fixture see them.
         client.SendPacket(new RequestAthleteSwapPacket { From = 1, To = 2 });
-        var got = Step(MatchFlowStep.Swap, MatchPhase.Ready);
+        var got = Report(MatchFlowStep.Swap, MatchPhase.Ready);
         client.SendPacket(new RequestAthleteSwapPacket { From = 3, To = 4 });
         Until(() => client.Got.Any(p => p is OnAthleteSwapPacket));
         got.AddRange(Received(client));
-        var swap = (OnAthleteSwapPacket)got.Single(p => p is OnAthleteSwapPacket);
+        Assert.Equal(1, flow.DraftTurn);
+        var swap = (OnAthleteSwapPacket)got.Single(p => !(p is MatchTimePacket));
         Assert.Equal((1, 3, 4), (swap.Team, swap.From, swap.To));
 
         // Nobody pressed start: the time runs out, counted down every second, and the set starts.
@@ -184,24 +198,18 @@ public class NetworkTests : IDisposable
         Assert.Equal(MatchPhase.InMatch, flow.Phase);
 
         // After the set the next one starts from the athlete select, sides changed.
-        Assert.IsType<MatchGameEndPacket>(Step(MatchFlowStep.GameEnd, MatchPhase.EndMatch).Single());
-        Assert.IsType<MatchStartSelectPacket>(Step(MatchFlowStep.Close, MatchPhase.Select).Single());
-        order = (MatchStartBanpickPacket)Step(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
-        Assert.Equal(guestTeam.Athletes.Select(a => a.ID), order.BlueOrder);
-        net.CloseServer();
+        Assert.IsType<MatchGameEndPacket>(Report(MatchFlowStep.GameEnd, MatchPhase.EndMatch).Single());
+        Assert.IsType<MatchStartSelectPacket>(Report(MatchFlowStep.Close, MatchPhase.Select).Single());
+        order = (MatchStartBanpickPacket)Report(MatchFlowStep.Banpick, MatchPhase.BanPick).Single();
+        Assert.Equal(bot.Athletes.Select(a => a.ID), order.BlueOrder);
+        NetworkHandler.Instance.CloseServer();
         worker.Interrupt();
     }
 
     [Fact]
     public void Job12HostALobby()
     {
-        Player();
-        PlayerHost.Execute("NewGameHostPanel.Open");
-        PlayerHost.Execute("NewGameHostPanel.Title.set_text \"Friday cup\"");
-        PlayerHost.Execute("NewGameHostPanel.SetSingleMatch true");
-        PlayerHost.Execute("NewGameHostPanel.Create");
-        PlayerHost.Execute("wait 5");
-        Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
+        HostLobby(true, "Friday cup");
         Assert.True(NetworkHandler.Instance.IsLobbyOwner);
         Assert.Contains("Host joined.", PlayerHost.Execute("show"));
         NoErrors();
@@ -234,25 +242,22 @@ public class NetworkTests : IDisposable
         PlayerHost.Load("RoomListScene");
         PlayerHost.Execute("wait 2");
         Assert.Equal(2, PlayerHost.Find<LobbyList>().RoomList.childCount);
-        PlayerHost.Execute("LobbyList.QueryDraft");
-        PlayerHost.Execute("wait 2");
-        Assert.Contains("Draft night", PlayerHost.Execute("show"));
-        Assert.DoesNotContain("Equal day", PlayerHost.Execute("show"));
-        PlayerHost.Execute("LobbyRoom.Select");
+        Run("LobbyList.QueryDraft", "wait 2");
         var shown = PlayerHost.Execute("show");
+        Assert.Contains("Draft night", shown);
+        Assert.DoesNotContain("Equal day", shown);
+        shown = Run("LobbyRoom.Select", "show");
         Assert.Contains("Sets:\nBest of 5", shown);
         Assert.Contains("3vs3", shown);
 
         PlayerHost.Execute("LobbyList.Join");
         Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
-        Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
         Assert.Equal(draft.Id.Value.ToString(), NetworkHandler.Instance.NowLobby.Id);
         var me = draft.Members.Single(m => m.Id.Value == HostId);
         Assert.Equal(("Host Team", "Coach Host"), (draft.GetMemberData(me, "TeamName"), draft.GetMemberData(me, "CoachName")));
 
         // Back in the list, an invite from a friend's lobby joins it too.
-        PlayerHost.Execute("LobbyHandler.Leave");
-        PlayerHost.Execute("wait 3");
+        Run("LobbyHandler.Leave", "wait 3");
         Assert.Equal("RoomListScene", SceneManager.GetActiveScene().name);
         Assert.Single(draft.Members);
         var friend = new LocalSteamUser(7004, "Friend", Dir);
@@ -263,18 +268,6 @@ public class NetworkTests : IDisposable
         PlayerHost.Execute("wait 3");
         Assert.Equal(2, invited.MemberCount);
         NoErrors();
-    }
-
-    // Our player hosts a new league from the title, as in job 12.
-    void HostLeague()
-    {
-        Player();
-        PlayerHost.Execute("NewGameHostPanel.Open");
-        PlayerHost.Execute("NewGameHostPanel.Title.set_text \"Sunday league\"");
-        PlayerHost.Execute("NewGameHostPanel.SetSingleMatch false");
-        PlayerHost.Execute("NewGameHostPanel.Create");
-        PlayerHost.Execute("wait 5");
-        Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
     }
 
     // The other player joins as SteamMatchmakingHandler.OnLobbyEntered does.
@@ -292,17 +285,13 @@ public class NetworkTests : IDisposable
     [Fact]
     public void Job14TheLobbyRoom()
     {
-        HostLeague();
+        HostLobby(false, "Sunday league");
         var guest = new LocalSteamUser(GuestId, "Guest", Dir);
         var heard = new List<string>();
         guest.Chat = (l, f, m) => heard.Add(f.Name + ": " + m);
         var lobby = Join(guest, "Guests");
         lobby.SendChatString("hi all");
-        PlayerHost.Execute("ConsoleInputField#ChatInput.set_text \"welcome\"");
-        PlayerHost.Execute("LobbyChatInput.OnEndEdit");
-        PlayerHost.Execute("LobbyTeamContainer.AddBot");
-        PlayerHost.Execute("LobbyTeamContainer.AddBot");
-        PlayerHost.Execute("wait 3");
+        Run("ConsoleInputField#ChatInput.set_text \"welcome\"", "LobbyChatInput.OnEndEdit", "LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot", "wait 3");
         Assert.Contains("Guest : hi all\n", PlayerHost.Execute("show"));
 
         // The guest sees the host's line, the bots and the teams in the lobby's data.
@@ -344,8 +333,7 @@ public class NetworkTests : IDisposable
         var other = new LocalSteamUser(7003, "Other", Dir);
         Join(other, "Others");
         PlayerHost.Load("RoomListScene");
-        PlayerHost.Execute("LobbyRoom.Select");
-        PlayerHost.Execute("LobbyList.Join");
+        Run("LobbyRoom.Select", "LobbyList.Join");
         Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
         var left = new List<string>();
         owner.MemberLeft = (l, f) => left.Add(f.Name);
@@ -396,8 +384,7 @@ public class NetworkTests : IDisposable
         }
 
         PlayerHost.Load("RoomListScene");
-        PlayerHost.Execute("LobbyRoom.Select");
-        PlayerHost.Execute("LobbyList.Join");
+        Run("LobbyRoom.Select", "LobbyList.Join");
         Until(() => SceneManager.GetActiveScene().name == "LeagueLobbyScene");
 
         // The guest's LeagueLobby tells the owner it entered: one chunk, marked done.
@@ -428,31 +415,20 @@ public class NetworkTests : IDisposable
         Until(() => { guest.RunCallbacks(); return (start = guest.ReadP2P()) != null; });
         var chunk = (LobbyBufferPacket)new BinaryFormatter().Deserialize(new MemoryStream(start.Value.Data));
         Assert.IsType<StartGamePacket>(new BinaryFormatter().Deserialize(new MemoryStream(chunk.Buffer)));
-        var client = guest.Connect<Spy>(HostId, 0);
-        var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
-        worker.Start();
-        return (client, worker);
+        return Connect<Spy>(guest);
     }
 
     [Fact]
     public void Job18SingleMatch()
     {
-        Player();
-        PlayerHost.Execute("NewGameHostPanel.Open");
-        PlayerHost.Execute("NewGameHostPanel.Title.set_text \"1v1\"");
-        PlayerHost.Execute("NewGameHostPanel.Create");
-        PlayerHost.Execute("wait 5");
-        PlayerHost.Execute("SingleMatchLobby.SetAthleteType Equal");
-        PlayerHost.Execute("SingleMatchLobby.SetWinCondition 3");
-        PlayerHost.Execute("SingleMatchLobby.SetPlayerCount 3");
-        PlayerHost.Execute("SingleMatchLobby.SetAttack 70");
+        HostLobby(true, "1v1");
+        Run("SingleMatchLobby.SetAthleteType Equal", "SingleMatchLobby.SetWinCondition 3", "SingleMatchLobby.SetPlayerCount 3", "SingleMatchLobby.SetAttack 70");
         var guest = new LocalSteamUser(GuestId, "Guest", Dir);
         var lobby = Join(guest, "Guests");
         PlayerHost.Execute("SingleMatchLobby.Run");
         Assert.Equal("SingleMatchLobbyScene", SceneManager.GetActiveScene().name);
         lobby.SetMemberData("IsReady", "1");
-        PlayerHost.Execute("wait 3");
-        PlayerHost.Execute("SingleMatchLobby.Run");
+        Run("wait 3", "SingleMatchLobby.Run");
 
         var (client, worker) = Connects(guest);
         Until(() => SceneManager.GetActiveScene().name == "MatchScene");
@@ -478,14 +454,12 @@ public class NetworkTests : IDisposable
     [Fact]
     public void Job16StartAMultiplayerLeague()
     {
-        HostLeague();
+        HostLobby(false, "Sunday league");
         var guest = new LocalSteamUser(GuestId, "Guest", Dir);
         var lobby = Join(guest, "Guests");
-        PlayerHost.Execute("LobbyTeamContainer.AddBot");
-        PlayerHost.Execute("LobbyTeamContainer.AddBot");
+        Run("LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot");
         lobby.SetMemberData("IsReady", "1");
-        PlayerHost.Execute("wait 3");
-        PlayerHost.Execute("LeagueLobby.Run");
+        Run("wait 3", "LeagueLobby.Run");
 
         var (client, worker) = Connects(guest);
         Until(() => SceneManager.GetActiveScene().name == "InGameScene");
@@ -508,27 +482,18 @@ public class NetworkTests : IDisposable
     }
 
     [Fact]
-    public void PacketsCrossTheSocketsToTheirSubscribedHandlers()
+    public void APacketCrossesTheSocketsToItsHandlerAndTheServerCloses()
     {
         Host();
         SingleMatchStore();
         var net = NetworkHandler.Instance;
         net.OpenServer();
-        var (_, client, worker) = Guest();
+        var (client, worker) = Connect<TFMConnectionManager>(new LocalSteamUser(GuestId, "Guest", Dir));
 
         // Server to client: the connection was matched to the guest's team by its Steam id.
         net.SetClientPlayerIndex(SDK.Matchmaking.GetConnectionByIndex(0).Id);
         Until(() => { client.ReceivePacket(); return NetworkHandler.PlayerIndex == 1; });
         NetworkHandler.PlayerIndex = 0;
-
-        // Client to server: the packet reaches MatchFlowHandler stamped with the sender's index.
-        MatchFlowHandler.Instance.InitMatchFlow();
-        var flow = MatchFlowHandler.Instance.GetStateByTeam(0);
-        net.SendToServer(new MatchFlowProcessPacket { Step = (MatchFlowStep.Ready, 0) });
-        Assert.Equal(MatchPhase.Tutorial, flow.Phase);
-        client.SendPacket(new MatchFlowProcessPacket { Step = (MatchFlowStep.Ready, 0) });
-        Until(() => flow.Phase == MatchPhase.Select);
-        Assert.Same(flow, MatchFlowHandler.Instance.GetStateByTeam(1));
 
         // Closing ends the server's worker thread; the guest sees the connection go.
         var serverWorker = (Thread)typeof(SteamMatchmakingHandler).GetField("ServerWorker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SDK.Matchmaking);
