@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -318,8 +319,14 @@ public class SceneRecipes {
 		} else if (et != null) {
 			int count = spec?.Count ?? 0;
 			var items = new List<object>();
+			var file = Path.Combine(dataPath, $"{owner.Name}.{f.Name}.json");
 			if (cur is IList old && old.Count > 0) {
 				foreach (var item in old) items.Add(item);
+			} else if (typeof(ScriptableObject).IsAssignableFrom(et) && File.Exists(file)) {
+				foreach (var item in (IList)JsonConvert.DeserializeObject(File.ReadAllText(file), typeof(List<>).MakeGenericType(et))) {
+					Walk(item, new HashSet<object>(ReferenceEqualityComparer.Instance));
+					items.Add(item);
+				}
 			} else {
 				for (int i = 0; i < count; i++) items.Add(typeof(Object).IsAssignableFrom(et) ? Children(obj.GetType(), f.Name, Make(et, f.Name, spec, host, chain, inPrefab, i), chain, inPrefab) : MakePlain(et, host, chain, inPrefab));
 			}
