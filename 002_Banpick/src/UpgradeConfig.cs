@@ -213,7 +213,7 @@ public class UpgradeConfig : ScriptableObject {
         // apply the same upgrade by ID.
         Global.Get<TodayData>(index).AddGold(-Cost);
         Type.Upgrade(index, ID);
-        if(Global.Config.Upgrades.TrueForAll(u => u.IsDone(index))) EventHandler.Publish(new DoneUpgradeEvent());
+        EventHandler.Publish(new DoneUpgradeEvent());
 
         if(NetworkHandler.Instance.State == NetworkConnectState.Client) {
             NetworkHandler.Instance.SendToServer<TryUpgradePacket>(new TryUpgradePacket {

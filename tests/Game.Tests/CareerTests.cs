@@ -403,7 +403,7 @@ public class CareerTests
     }
 
     [Fact]
-    public void NewsAnswersChooseThePracticeAndMoveTheLockerRoom()
+    public void NewsAnswersAndUpgradesReachTheirEvents()
     {
         var today = QuickStart();
         var sdk = new Sdk();
@@ -439,5 +439,9 @@ public class CareerTests
         PlayerHost.Execute("NewsPanel.Answer 0");
         Assert.Equal(1, sdk.Stats["MaxContractYear"]);
         Assert.False(today.NewsAll.Any(n => n.NeedConfirm));
+
+        // A facility upgrade bought counts as done.
+        Store.Global.Config.Upgrades.First(u => u.OkPre(0) && !u.IsDone(0)).Apply(0);
+        Assert.Equal(1, sdk.Stats["DoneUpgrade"]);
     }
 }
