@@ -121,6 +121,15 @@ public class CareerTests
         Assert.Equal(18, fixtures.Select(s => s.Date.Day).Distinct().Count());
         Assert.Equal("Round 1 vs " + fixtures[0].RedTeam.Name, I18n.Info.Table.Get("in_game.navigate.round",
             new Dictionary<string, string> { { "match", fixtures[0].MatchInfo }, { "team", fixtures[0].RedTeam.Name } }));
+
+        // Another level and team: the Pro league's strongest team plays 4v4 from the start.
+        var starter = new GameObject("Starter").AddComponent<TestStarter>();
+        (starter.Config, starter.Level, starter.TeamPower, starter.Gold) = (PlayerHost.Config, LeagueLevel.Pro, TeamPower.Top, 900);
+        EngineLoop.Run(3);
+        Assert.NotEqual(slot, PlayerPrefs.GetString("RecentPlaying"));
+        var pro = Store.Global.Get<TeamInfo>(0);
+        Assert.Equal((4, 4, 900, I18n.Info.Table.Get("team.t33")), (pro.Participating.Info.Level, Store.Global.Get<TodayData>(0).PlayerCount, Store.Global.Get<TodayData>(0).Gold, pro.Name));
+        Assert.All(Fixtures(s => s.Competition != null), s => Assert.Equal(4, s.PlayerCount));
     }
 
     [Fact]
@@ -251,7 +260,7 @@ public class CareerTests
     {
         var today = QuickStart();
         var errors = new List<string>();
-        Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception || t == LogType.Error) errors.Add(m); };
+        Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception || t == LogType.Error) errors.Add(m + st); };
         var main = PlayerHost.Find<InGameManager>().Main;
         var team = Store.Global.Get<TeamInfo>(0);
 
@@ -277,7 +286,7 @@ public class CareerTests
         Assert.Contains(today.NewsAll, n => n is RosterNews);
         HubNextDay(today);
         Assert.Equal(("MatchScene", 7), (SceneManager.GetActiveScene().name, today.Time.Day));
-        Assert.Empty(errors);
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
         // The other fixtures of the day are played while the player's match is on.
         Assert.All(Fixtures(s => s.Date.Day == 7 && s.BlueTeam != team && s.RedTeam != team), s => Assert.True(s.IsPlaying));
 
@@ -394,7 +403,7 @@ public class CareerTests
     }
 
     [Fact]
-    public void NewsAnswersChooseThePracticeAndMoveTheLockerRoom()
+    public void NewsAnswersAndUpgradesReachTheirEvents()
     {
         var today = QuickStart();
         var sdk = new Sdk();
@@ -430,5 +439,9 @@ public class CareerTests
         PlayerHost.Execute("NewsPanel.Answer 0");
         Assert.Equal(1, sdk.Stats["MaxContractYear"]);
         Assert.False(today.NewsAll.Any(n => n.NeedConfirm));
+
+        // A facility upgrade bought counts as done.
+        Store.Global.Config.Upgrades.First(u => u.OkPre(0) && !u.IsDone(0)).Apply(0);
+        Assert.Equal(1, sdk.Stats["DoneUpgrade"]);
     }
 }
