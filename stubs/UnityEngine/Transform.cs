@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Transform and RectTransform: the parent/child tree, sibling order,
 // path Find, and positions as plain values (world position = parent's position + local position;
-// no rotation or scale applied). RectTransform adds the UI layout values and a rect from them.
+// no rotation or scale applied). RectTransform adds the UI layout values and a rect from them; its
+// anchoredPosition is the local position's x and y, so moving the transform moves it.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -75,7 +76,7 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public Vector2 anchoredPosition { get; set; }
+        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
