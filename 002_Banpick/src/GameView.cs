@@ -27,7 +27,7 @@ public class GameView : MonoBehaviour {
 	public void Init(Game game) {
 		Game = game;
 		foreach (var champion in game.Champions) {
-			var info = Config.GetEntityViewInfo(champion.Info.Name) ?? new EntityViewInfo { Name = champion.Info.Name };
+			var info = Config.GetEntityViewInfo(champion.Info.Name);
 			var obj = info.ViewPrefab ? Instantiate(info.ViewPrefab, Field) : new GameObject(info.Name);
 			if (!info.ViewPrefab) obj.transform.SetParent(Field, false);
 			var view = obj.GetComponent<EntityView>() ?? obj.AddComponent<ChampionView>();
@@ -115,11 +115,13 @@ public class GameView : MonoBehaviour {
 		if (Handler) Handler.HandleFrame(frame.Frame);
 	}
 
-	/// <summary>Keeps the dead champion off the field until it respawns where the event says.</summary>
+	/// <summary>
+	/// The champion, off the field while dead (its frames hide it), comes back where the event
+	/// says, growing to its size.
+	/// </summary>
 	public IEnumerator RespawnRoutine(ChampionView view, RespawnEvent e) {
 		if (!view) yield break;
 		view.transform.localPosition = new Vector3(e.X, e.Y, 0);
-		// It comes back growing to its size.
 		yield return UIAnimations.Ease(0, 1, EasingFunction.Ease.EaseOutExpo, 0.3f, s => {
 			if (view) view.transform.localScale = new Vector3(s, s, 1);
 		});

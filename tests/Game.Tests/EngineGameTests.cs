@@ -217,12 +217,16 @@ public class MatchJobTests : IDisposable
 {
     public void Dispose() => Steamworks.SteamClient.Shutdown();
 
+    // Frames run until done; a tutorial page shown on the way is closed as the player would.
     static void Until(Func<bool> done, int frames = 40000)
     {
+        var tutorial = PlayerHost.Find<TutorialHandler>();
         for (int i = 0; i < frames && !done(); i++)
         {
             EngineLoop.Frame();
             if (i % 20 == 0) Thread.Sleep(1);
+            if (tutorial && new[] { tutorial.AfterIntroPage, tutorial.SelectPage, tutorial.BanpickPage, tutorial.SwapPage, tutorial.GamePage }.Any(p => p.activeSelf))
+                PlayerHost.Execute("TutorialHandler.Close");
         }
         Assert.True(done());
     }
@@ -240,7 +244,6 @@ public class MatchJobTests : IDisposable
         MatchSchedule Fixture() => Store.Global.QuerySingle<MatchSchedule>(m => (m.BlueTeam?.ID == 0 || m.RedTeam?.ID == 0)
             && m.Date.Season == today.Time.Season && m.Date.Day == today.Time.Day);
         while (Fixture()?.Competition == null) TodayData.ToNext(rand);
-        today.IsPlayTutorial = true;
         return Fixture();
     }
 
@@ -356,6 +359,8 @@ public class MatchJobTests : IDisposable
             Assert.Equal(handler.BlueScore + handler.RedScore, handler.BlueAthletes.Concat(handler.RedAthletes).Sum(s => s.Stat.Stat.Kill));
             PlayerHost.Execute("MatchResultPanel.Process");
         }
+        // A new career's first match showed the tutorial's pages, each closed once.
+        Assert.All(new[] { "AfterIntroPage", "SelectPage", "BanpickPage", "SwapPage", "GamePage" }, p => Assert.Equal(1, FileHandler.GetPrefsInt("Tutorial." + p)));
         // The fixture ends when a side has its sets: each set's record is stored and the table has it.
         Assert.Equal(match.NeedWin, Math.Max(match.BlueScore, match.RedScore));
         Assert.True(Math.Min(match.BlueScore, match.RedScore) < match.NeedWin);
