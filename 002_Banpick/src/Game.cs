@@ -60,7 +60,7 @@ public class Game {
 		Rand = rand;
 		IsVisual = isVisual;
 		Rule = rule ?? new GameRule();
-		Length = (int) config.Setting.GameLength;
+		Length = config.Setting.GameLength;
 		RespawnTime = FramePerSecond * 5;
 		SetStrategy(blueStrategy ?? blue?.Strategy ?? new Strategy(), redStrategy ?? red?.Strategy ?? new Strategy());
 	}
@@ -106,7 +106,7 @@ public class Game {
 		return Champions.Find(c => c.ID == id);
 	}
 
-	public int FramePerSecond => Mathf.Max(1, (int) Config.Setting.FramePerSecond);
+	public int FramePerSecond => Config.Setting.FramePerSecond;
 
 	// Ten seconds after regulation the dead stay dead and every hit counts double.
 	public bool SuddenDeath => Frame >= Length + FramePerSecond * 10;
@@ -350,6 +350,8 @@ public class Game {
 		if (killer.Team == TeamType.Blue) BlueScore++;
 		else RedScore++;
 		FrameEvents.Add(new KillEvent { Team = killer.Team, Killer = killer.Info.Name, Victim = victim.Info.Name });
+		// In sudden death the dead do not come back: the champion leaves the field.
+		if (SuddenDeath) FrameEvents.Add(new RemoveEntityEvent { Entity = victim.Info.Name });
 	}
 
 	void Respawn(Champion c) {
