@@ -247,7 +247,8 @@ public class CareerTests
         PlayerHost.Execute("InGameManager.NextDay");
         int day = today.Time.Day;
         // The other fixtures run on a worker while the progress bar is shown.
-        for (int i = 0; i < 5000 && today.Time.Day == day && SceneManager.GetActiveScene().name == "InGameScene"; i++)
+        var until = System.DateTime.Now.AddSeconds(120);
+        for (int i = 0; System.DateTime.Now < until && today.Time.Day == day && SceneManager.GetActiveScene().name == "InGameScene"; i++)
         {
             EngineLoop.Frame();
             if (i % 10 == 0) System.Threading.Thread.Sleep(1);

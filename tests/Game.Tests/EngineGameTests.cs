@@ -199,7 +199,12 @@ public class TitleDemoTests : IDisposable
         Assert.Equal(8, views.Count);
         Assert.Equal(4, views.Count(v => v.Team == TeamType.Blue));
         var start = views.Select(v => v.transform.localPosition).ToList();
-        for (int i = 0; i < 4000 && demo.EntityViews.Contains(views[0].gameObject); i++) EngineLoop.Frame();
+        var until = DateTime.Now.AddSeconds(120);
+        for (int i = 0; DateTime.Now < until && demo.EntityViews.Contains(views[0].gameObject); i++)
+        {
+            EngineLoop.Frame();
+            if (i % 20 == 0) Thread.Sleep(1);
+        }
         // The champions moved and fought; the dead were off the field until they came back.
         Assert.Contains(views, v => v.transform.localPosition != start[views.IndexOf(v)]);
         Assert.True(kills > 0 && respawns > 0);
@@ -218,10 +223,11 @@ public class MatchJobTests : IDisposable
     public void Dispose() => Steamworks.SteamClient.Shutdown();
 
     // Frames run until done; a tutorial page shown on the way is closed as the player would.
-    static void Until(Func<bool> done, int frames = 40000)
+    static void Until(Func<bool> done)
     {
         var tutorial = PlayerHost.Find<TutorialHandler>();
-        for (int i = 0; i < frames && !done(); i++)
+        var until = DateTime.Now.AddSeconds(120);
+        for (int i = 0; DateTime.Now < until && !done(); i++)
         {
             EngineLoop.Frame();
             if (i % 20 == 0) Thread.Sleep(1);

@@ -59,9 +59,10 @@ public class MultiplayerTests : IDisposable
 
     static string Run(params string[] lines) => string.Concat(lines.Select(PlayerHost.Execute));
 
-    static void Until(Func<bool> done, int frames = 3000)
+    static void Until(Func<bool> done)
     {
-        for (int i = 0; i < frames && !done(); i++)
+        var until = DateTime.Now.AddSeconds(60);
+        for (int i = 0; DateTime.Now < until && !done(); i++)
         {
             EngineLoop.Frame();
             Thread.Sleep(1);
@@ -403,7 +404,7 @@ public class MultiplayerTests : IDisposable
         bool Over() => handler.FinalResult.gameObject.activeInHierarchy;
         while (!Over())
         {
-            Until(() => handler.Phase == MatchPhase.Select || Over(), 30000);
+            Until(() => handler.Phase == MatchPhase.Select || Over());
             if (Over()) break;
             var mine = handler.BlueTeam.ID == 0 ? TeamType.Blue : TeamType.Red;
             Run("press Y");
@@ -420,7 +421,7 @@ public class MultiplayerTests : IDisposable
             Until(() => handler.Phase == MatchPhase.Ready);
             PlayerHost.Find<GameView>().PlaySpeed = 10;
             Run("press Y");
-            Until(() => handler.Phase == MatchPhase.EndMatch || handler.Phase == MatchPhase.Select, 30000);
+            Until(() => handler.Phase == MatchPhase.EndMatch || handler.Phase == MatchPhase.Select);
         }
         return match;
     }

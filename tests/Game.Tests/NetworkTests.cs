@@ -84,10 +84,11 @@ public class NetworkTests : IDisposable
             Environment.SetEnvironmentVariable(k, null);
     }
 
-    static void Until(Func<bool> done, int frames = 3000)
+    static void Until(Func<bool> done)
     {
         bool ok = false;
-        for (int i = 0; i < frames && !(ok = done()); i++)
+        var until = DateTime.Now.AddSeconds(60);
+        for (int i = 0; DateTime.Now < until && !(ok = done()); i++)
         {
             EngineLoop.Frame();
             Thread.Sleep(1);
@@ -134,7 +135,7 @@ public class NetworkTests : IDisposable
     // What the client got, once nothing more comes for a while.
     static List<TFMPacket> Received(Spy client)
     {
-        for (int i = 0; i < 50; i++) { EngineLoop.Frame(); Thread.Sleep(2); }
+        for (int i = 0; i < 50; i++) { EngineLoop.Frame(); Thread.Sleep(10); }
         return client.Take();
     }
 

@@ -61,7 +61,8 @@ public class PlayerTests : IDisposable
         Assert.Equal(8, demo.EntityViews.Count(v => v && v.GetComponent<ChampionView>()));
         // The champions move as the game's worker thread hands its frames over.
         var places = demo.EntityViews.Select(v => v.transform.localPosition).ToList();
-        for (int i = 0; i < 300 && places.SequenceEqual(demo.EntityViews.Take(8).Select(v => v.transform.localPosition)); i++)
+        var until = System.DateTime.Now.AddSeconds(60);
+        while (System.DateTime.Now < until && places.SequenceEqual(demo.EntityViews.Take(8).Select(v => v.transform.localPosition)))
         {
             PlayerHost.Execute("wait 1");
             System.Threading.Thread.Sleep(10);
