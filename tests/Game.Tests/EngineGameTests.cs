@@ -268,7 +268,10 @@ public class MatchJobTests : IDisposable
             Assert.Equal(before + turn, view.Slots.Count(s => s.Selected));
             var taken = view.Slots.Where(s => s.Selected).ToList();
             var free = view.Slots.First(s => s.CanSelect());
-            PlayerHost.Execute($"BanPickView.Choose {free.Info.Name}");
+            // On the AI's turn the click is made with no frame after it, so the AI's own move
+            // (which may take the same champion) cannot land before the refusal is checked.
+            if (team == mine) PlayerHost.Execute($"BanPickView.Choose {free.Info.Name}");
+            else view.Choose(free.Info.Name);
             if (team != mine)
             {
                 Assert.False(free.Selected);

@@ -465,8 +465,9 @@ public class NetworkTests : IDisposable
         var (client, worker) = Connects(guest);
         Until(() => SceneManager.GetActiveScene().name == "InGameScene");
         Until(() => client.Got.Any(p => p is ChangeScenePacket));
+        // What the server sends to start the league comes first; the league's own days follow.
         var got = Received(client);
-        Assert.Equal(new[] { typeof(SetIndexPacket), typeof(PlayerCountPacket), typeof(StoreSyncPacket), typeof(ChangeScenePacket) }, got.Select(p => p.GetType()));
+        Assert.Equal(new[] { typeof(SetIndexPacket), typeof(PlayerCountPacket), typeof(StoreSyncPacket), typeof(ChangeScenePacket) }, got.Take(4).Select(p => p.GetType()));
         Assert.Equal((1, 2, "InGameScene"), (((SetIndexPacket)got[0]).Index, ((PlayerCountPacket)got[1]).PlayerCount, ((ChangeScenePacket)got[3]).SceneName));
 
         // Host and guest hold the same world: four teams (two players, two bots), one league.
