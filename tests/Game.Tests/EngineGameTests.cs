@@ -19,7 +19,7 @@ public class EngineGameTests : IDisposable
     static Config Bare()
     {
         EngineLoop.Reset();
-        var dir = PlatformTests.TempDir();
+        var dir = PlayerTests.TempDir();
         Application.SetPersistentDataPath(dir);
         FileHandler.PersistentDataPath = dir;
         PlayerHost.Boot();

@@ -38,7 +38,7 @@ public class MultiplayerTests : IDisposable
     // A fresh player and save folder; profile: a multiplayer profile already made.
     List<string> Boot(bool profile = true, string save = null)
     {
-        Dir = PlatformTests.TempDir();
+        Dir = PlayerTests.TempDir();
         // Earlier tests' matchmaking handlers must not hear this one's platform events.
         foreach (var t in new[] { typeof(SteamMatchmaking), typeof(SteamFriends), typeof(SteamNetworking) })
             foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
@@ -254,6 +254,10 @@ public class MultiplayerTests : IDisposable
         }
         StoveStart(Owned(member: StoveGuest), Owned());
         Assert.False(Application.HasQuit);
+
+        // Behind it, StoveHandler sends a max stat only when it is higher than the last one sent.
+        foreach (var v in new[] { 5, 3, 7, 6 }) SDK.Instance.MaxStatInt("maxGold", v);
+        Assert.Equal(7, new LocalPlatformUser("stove", StoveHost, "Host", Dir).ReadJson<Dictionary<string, long>>("stats.json")["MAXGOLD"]);
     }
 
     // Behind a purchase (only a test can hand one in), the STOVE lobby and its packets work.

@@ -24,7 +24,7 @@ public class NetworkTests : IDisposable
     void Host()
     {
         EngineLoop.Reset();
-        Dir = PlatformTests.TempDir();
+        Dir = PlayerTests.TempDir();
         Application.SetPersistentDataPath(Path.Combine(Dir, "save"));
         Environment.SetEnvironmentVariable("PLATFORM_SHARED_DIR", Dir);
         Environment.SetEnvironmentVariable("STEAM_USER_NAME", "Host");

@@ -17,6 +17,8 @@ public class PlayerTests : IDisposable
             Environment.SetEnvironmentVariable(name, null);
     }
 
+    internal static string TempDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"))).FullName;
+
     // A fresh engine, save folder and Steam user; returns the errors and exceptions logged.
     internal static List<string> Boot(string steamDir = null)
     {
@@ -25,8 +27,8 @@ public class PlayerTests : IDisposable
         SDK.Instance = null;
         SDK.Matchmaking = null;
         Store.Global = null;
-        Application.SetPersistentDataPath(PlatformTests.TempDir());
-        Environment.SetEnvironmentVariable("PLATFORM_SHARED_DIR", steamDir ?? PlatformTests.TempDir());
+        Application.SetPersistentDataPath(PlayerTests.TempDir());
+        Environment.SetEnvironmentVariable("PLATFORM_SHARED_DIR", steamDir ?? PlayerTests.TempDir());
         Environment.SetEnvironmentVariable("STEAM_USER_NAME", "Tester");
         Environment.SetEnvironmentVariable("STEAM_USER_ID", "76561198000000042");
         var errors = new List<string>();
@@ -38,7 +40,7 @@ public class PlayerTests : IDisposable
     [Fact]
     public void TitleSignsInSetsThePrefsPlaysTheDemoAndShowsTheCredits()
     {
-        var dir = PlatformTests.TempDir();
+        var dir = PlayerTests.TempDir();
         var cloud = Path.Combine(dir, "steam", "users", "76561198000000042", "remote");
         Directory.CreateDirectory(cloud);
         File.WriteAllBytes(Path.Combine(cloud, "cloud.tfm"), new byte[] { 1, 2, 3 });
@@ -106,7 +108,7 @@ public class PlayerTests : IDisposable
     public void RecipesFillTheFieldsAsTheSceneWould()
     {
         Boot();
-        var dir = PlatformTests.TempDir();
+        var dir = PlayerTests.TempDir();
         File.WriteAllText(Path.Combine(dir, "_all.txt"), "root Input tag=InputHandler: PlayerInput InputHandler\nNewsPanel inactive: CanvasGroup\n");
         File.WriteAllText(Path.Combine(dir, "Hub.txt"), string.Join("\n",
             "root InGame inactive: InGameManager", "InGameManager.HousePrefab count=3: GamingHouse",

@@ -207,7 +207,7 @@ public class UiTests
         var data = Application.streamingAssetsPath;
         var de = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(data, "i18n", "en.json")));
         de["in_game"]["navigate"]["next_day"] = "Nächster Tag";
-        var dir = PlatformTests.TempDir();
+        var dir = PlayerTests.TempDir();
         File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "i18n")).FullName, "de.json"), de.ToString());
         Application.SetStreamingAssetsPath(dir);
         System.Environment.SetEnvironmentVariable("SYSTEM_LANGUAGE", "German");
