@@ -42,8 +42,7 @@ namespace Banpick
         {
             if (!StatSums.TryGetValue(champIndex, out var sum))
             {
-                var champ = Store.Global.Config.Game.GetChampion(champIndex);
-                sum = Attack + Defence + (champ == null ? 0 : Athlete.GetExp(champ.Name));
+                sum = Attack + Defence + Athlete.GetExp(champIndex);
                 StatSums.Add(champIndex, sum);
             }
             return sum;
