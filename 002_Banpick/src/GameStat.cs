@@ -30,33 +30,24 @@ public class GameStat : Savable
     public static List<ChampionRankStat> GetChampionRanks(GameConfig config, Athlete athlete)
     {
         var sets = Store.Global.Query<GameStat>(g => g.ChampStat.Any(c => c.AthleteID == athlete.ID));
+        var stats = sets.Select(g => (Set: g, Stat: g.ChampStat.Find(c => c.AthleteID == athlete.ID).Stat));
         var ranks = new List<ChampionRankStat>();
-        foreach (var set in sets)
+        foreach (var played in stats.GroupBy(p => p.Stat.Champion))
         {
-            var stat = set.ChampStat.Find(c => c.AthleteID == athlete.ID).Stat;
-            var rank = ranks.Find(r => r.Name == stat.Champion);
-            if (rank == null)
+            int picks = played.Count();
+            // Bans count the athlete's sets that banned the champion.
+            int bans = sets.Count(g => g.BlueBan.Contains(played.Key) || g.RedBan.Contains(played.Key));
+            ranks.Add(new ChampionRankStat
             {
-                rank = new ChampionRankStat { Name = stat.Champion };
-                ranks.Add(rank);
-            }
-            bool blue = set.BlueTeam == athlete.Team;
-            rank.PickCount++;
-            rank.WinRate += set.WinTeam == (blue ? TeamType.Blue : TeamType.Red) ? 1 : 0;
-            rank.Rate += stat.Kill + stat.Assist;
-            rank.BanpickRate += stat.Death;
-            rank.AverDeal += stat.Dealing;
-            rank.AverTank += stat.Damaged;
-        }
-        // The sums become rates and means; bans count the athlete's sets that banned the champion.
-        foreach (var rank in ranks)
-        {
-            rank.BanCount = sets.Count(g => g.BlueBan.Contains(rank.Name) || g.RedBan.Contains(rank.Name));
-            rank.WinRate /= rank.PickCount;
-            rank.Rate /= Math.Max(1f, rank.BanpickRate);
-            rank.BanpickRate = (rank.PickCount + rank.BanCount) / (float)sets.Count;
-            rank.AverDeal /= rank.PickCount;
-            rank.AverTank /= rank.PickCount;
+                Name = played.Key,
+                PickCount = picks,
+                BanCount = bans,
+                WinRate = played.Count(p => p.Set.WinTeam == (p.Set.BlueTeam == athlete.Team ? TeamType.Blue : TeamType.Red)) / (float)picks,
+                Rate = played.Sum(p => p.Stat.Kill + p.Stat.Assist) / Math.Max(1f, played.Sum(p => p.Stat.Death)),
+                BanpickRate = (picks + bans) / (float)sets.Count,
+                AverDeal = played.Sum(p => p.Stat.Dealing) / (float)picks,
+                AverTank = played.Sum(p => p.Stat.Damaged) / (float)picks,
+            });
         }
         return ranks.OrderByDescending(r => r.PickCount).ThenByDescending(r => r.WinRate).ThenBy(r => config.GetChampionIndex(r.Name)).ToList();
     }
