@@ -37,13 +37,6 @@ public class TournamentInfo : LeagueInfo {
 	public List<TeamInfo> Seed4;
 
 	public override Competition CreateCompetition(int season) {
-		var tournament = new Tournament {
-			Info = this,
-			Season = season,
-			Teams = new List<TeamInfo>(Teams),
-			BanpickDepth = Store.Global.Config.Worlds.NormalBanpickDepth
-		};
-		tournament.Init();
-		return tournament;
+		return Fill(new Tournament(), season, Store.Global.Config.Worlds.NormalBanpickDepth);
 	}
 }

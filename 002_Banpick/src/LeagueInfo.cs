@@ -20,14 +20,17 @@ public class LeagueInfo : Savable
     // The league's search depth for the AI's drafts grows with its level, up to the worlds'.
     public virtual Competition CreateCompetition(int season)
     {
-        var league = new League
-        {
-            Info = this,
-            Season = season,
-            Teams = new List<TeamInfo>(this.Teams),
-            BanpickDepth = Store.Global.Config.Worlds.NormalBanpickDepth * this.Level / 4,
-        };
-        league.Init();
-        return league;
+        return Fill(new League(), season, Store.Global.Config.Worlds.NormalBanpickDepth * this.Level / 4);
+    }
+
+    // The competition of this league's teams in the season, each with an empty record.
+    protected Competition Fill(Competition competition, int season, int banpickDepth)
+    {
+        competition.Info = this;
+        competition.Season = season;
+        competition.Teams = new List<TeamInfo>(this.Teams);
+        competition.BanpickDepth = banpickDepth;
+        competition.Init();
+        return competition;
     }
 }
