@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// How often each champion was picked, banned and won with in one competition.
+/// The champion statistics record of one competition, stored and synced beside it. It keeps only
+/// its competition: no pick, ban or win count is kept or read yet.
 /// </summary>
 [Serializable]
 public class CompetitionChampionStat : Savable
