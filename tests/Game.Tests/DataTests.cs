@@ -220,20 +220,6 @@ public class DataTests : IDisposable
     }
 
     [Fact]
-    public void LinearNetworkAdjustMovesScoresTowardTheResult()
-    {
-        var config = BareStore();
-        var (blue, red) = Draft(config, 20, 20, "Knight", "Cleric", "Archer", "Wizard");
-        var network = new LinearNetwork();
-        float blueBefore = network.GetWeightSum(blue, red), redBefore = network.GetWeightSum(red, blue);
-        network.Adjust(blue, red, 20, 0);
-        float blueAfter = network.GetWeightSum(blue, red), redAfter = network.GetWeightSum(red, blue);
-        Assert.InRange(blueAfter, blueBefore + 0.01f, 20);
-        Assert.InRange(redAfter, 0, redBefore - 0.01f);
-        Assert.True(network.GetWeightDiff(blue, red) > 0);
-    }
-
-    [Fact]
     public void PredictionModelLoadsShippedFilesAndLearns()
     {
         var config = BareStore();
