@@ -18,9 +18,7 @@ public class CareerTests
     static TodayData QuickStart()
     {
         EngineLoop.Reset();
-        var dir = Path.Combine(Path.GetTempPath(), "career-" + Guid.NewGuid());
-        Directory.CreateDirectory(dir);
-        Application.SetPersistentDataPath(dir);
+        Application.SetPersistentDataPath(PlayerTests.TempDir());
         SDK.Instance = null;
         Steamworks.SteamClient.Shutdown();
         PlayerHost.Boot();

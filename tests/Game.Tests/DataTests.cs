@@ -29,8 +29,7 @@ public class DataTests : IDisposable
     public DataTests()
     {
         EngineLoop.Reset();
-        var dir = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
+        var dir = PlayerTests.TempDir();
         Application.SetPersistentDataPath(dir);
         FileHandler.PersistentDataPath = dir;
         Store.Global = null;
