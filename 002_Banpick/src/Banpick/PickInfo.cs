@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Banpick
 {
@@ -62,7 +63,17 @@ namespace Banpick
             "Bb Rb Bb Rb Bp Rp Rp Bp Rb Bb Rp Bp Bp Rp",
         };
 
-        static readonly Dictionary<int, List<(TeamType, int, bool)>> Turns = new Dictionary<int, List<(TeamType, int, bool)>>();
+        static readonly List<(TeamType, int, bool)>[] Turns = Orders.Select(Parse).ToArray();
+
+        static List<(TeamType, int, bool)> Parse(string orders)
+        {
+            var order = orders.Split(' ');
+            var turns = new List<(TeamType, int, bool)>();
+            for (int i = 0; i < order.Length; i++)
+                turns.Add((order[i][0] == 'B' ? TeamType.Blue : TeamType.Red, order.Length - i, order[i][1] == 'p'));
+            turns.Add((TeamType.Blue, 0, false));
+            return turns;
+        }
 
         /// <summary>
         /// Entry i is the turn after i moves: whose it is, how many moves are left, and whether
@@ -70,19 +81,7 @@ namespace Banpick
         /// </summary>
         public static List<(TeamType, int, bool)> GetTurns(int rule)
         {
-            lock (Turns)
-            {
-                if (!Turns.TryGetValue(rule, out var turns))
-                {
-                    var order = Orders[Math.Clamp(rule, 0, Orders.Length - 1)].Split(' ');
-                    turns = new List<(TeamType, int, bool)>();
-                    for (int i = 0; i < order.Length; i++)
-                        turns.Add((order[i][0] == 'B' ? TeamType.Blue : TeamType.Red, order.Length - i, order[i][1] == 'p'));
-                    turns.Add((TeamType.Blue, 0, false));
-                    Turns.Add(rule, turns);
-                }
-                return turns;
-            }
+            return Turns[Math.Clamp(rule, 0, Turns.Length - 1)];
         }
     }
 }
