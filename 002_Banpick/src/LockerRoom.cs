@@ -16,9 +16,7 @@ public class LockerRoom : MonoBehaviour {
 	public void Init(MatchSchedule schedule, GameStat stat, int set, bool isPlayerWin) {
 		gameObject.SetActive(true);
 		Setter.Set();
-		foreach (Transform child in StatContainer) {
-			Destroy(child.gameObject);
-		}
+		ObjectPool.ClearChild(StatContainer);
 		foreach (var s in stat.ChampStat) {
 			Instantiate(StatPrefab, StatContainer).GetComponent<AthleteStatView>().Init(s.Stat);
 		}

@@ -16,9 +16,7 @@ public class MatchRankBoard : MonoBehaviour {
 
 	public void Init() {
 		gameObject.SetActive(true);
-		foreach (Transform child in Container) {
-			Destroy(child.gameObject);
-		}
+		ObjectPool.ClearChild(Container);
 		var competition = Store.Global.Get<TeamInfo>(NetworkHandler.PlayerIndex).Participating;
 		foreach (var team in competition.Teams.OrderBy(competition.GetRank)) {
 			var result = competition.GetMatchResult(team);

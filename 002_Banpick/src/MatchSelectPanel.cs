@@ -25,9 +25,7 @@ public class MatchSelectPanel : MonoBehaviour {
 		var first = Team.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).ToList();
 		Selected.Clear();
 		Selected.AddRange(first.Take(schedule.PlayerCount));
-		foreach (Transform child in Container) {
-			Destroy(child.gameObject);
-		}
+		ObjectPool.ClearChild(Container);
 		foreach (var athlete in first) {
 			Instantiate(SlotPrefab, Container).GetComponent<AthleteInfoSlot>().Init(athlete);
 		}
