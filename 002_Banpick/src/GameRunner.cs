@@ -115,7 +115,7 @@ public static class GameRunner {
 	/// </summary>
 	static void Draft(Game game) {
 		var today = Store.Global.Get<TodayData>(0);
-		var open = game.Config.GetChampionsByPatch(today.Patch).Select(c => c.Name).Where(n => n != today.GlobalBan).ToList();
+		var open = OpenChampions(game.Config, today);
 		var lineups = new Dictionary<TeamType, List<Athlete>> {
 			{ TeamType.Blue, Lineup(game.BlueTeam, game.PlayerCount) },
 			{ TeamType.Red, Lineup(game.RedTeam, game.PlayerCount) },
@@ -124,15 +124,25 @@ public static class GameRunner {
 		foreach (var (team, left, isPick) in BanpickUtil.GetTurns(today.BanpickRule)) {
 			if (left == 0 || open.Count == 0) break;
 			if (!isPick) {
-				var ban = open.OrderByDescending(n => lineups[team.Enemy()].Max(a => a.GetExp(n))).First();
+				var ban = BestKnown(open, lineups[team.Enemy()]);
 				open.Remove(ban);
 				(team == TeamType.Blue ? game.BlueBan : game.RedBan).Add(ban);
 			} else if (picked[team] < lineups[team].Count) {
 				var athlete = lineups[team][picked[team]++];
-				var pick = open.OrderByDescending(n => athlete.GetExp(n)).First();
+				var pick = BestKnown(open, new[] { athlete });
 				open.Remove(pick);
 				game.AddChampion(pick, team, athlete);
 			}
 		}
+	}
+
+	/// <summary>The champions open in today's draft: the patch's, less the day's global ban.</summary>
+	public static List<string> OpenChampions(GameConfig config, TodayData today) {
+		return config.GetChampionsByPatch(today.Patch).Select(c => c.Name).Where(n => n != today.GlobalBan).ToList();
+	}
+
+	/// <summary>The open champion the athletes know best (a quick draft's ban against them, or pick for them).</summary>
+	public static string BestKnown(List<string> open, IEnumerable<Athlete> athletes) {
+		return open.OrderByDescending(n => athletes.Max(a => a.GetExp(n))).First();
 	}
 }

@@ -202,8 +202,8 @@ public class MatchFlowState
     // The draft's champions banned or picked so far in this set.
     private readonly List<string> Taken = new List<string>();
 
-    // A side nobody plays (a bot, or a player who left) drafts on its turns, as the AI fixtures
-    // do: it bans the open champion the other side knows best, its next athlete picks the open
+    // A side nobody plays (a bot, or a player who left) drafts on its turns by the AI fixtures'
+    // rule (GameRunner.BestKnown): it bans the open champion the other side knows best, its next athlete picks the open
     // champion it knows best.
     private void BotMoves()
     {
@@ -215,10 +215,10 @@ public class MatchFlowState
             var team = side == TeamType.Blue ? BlueTeam : RedTeam;
             if (left == 0 || Players.Contains(team.ID))
                 return;
-            var open = Store.Global.Config.Game.GetChampionsByPatch(today.Patch).Select(c => c.Name).Where(n => n != today.GlobalBan && !Taken.Contains(n)).ToList();
+            var open = GameRunner.OpenChampions(Store.Global.Config.Game, today).Where(n => !Taken.Contains(n)).ToList();
             var picks = turns.Take(DraftTurn).Count(t => t.Item1 == side && t.Item3);
             var athletes = isPick ? new List<Athlete> { team.Athletes[picks] } : (team == BlueTeam ? RedTeam : BlueTeam).Athletes.Take(Match.PlayerCount).ToList();
-            var champion = open.OrderByDescending(n => athletes.Max(a => a.GetExp(n))).First();
+            var champion = GameRunner.BestKnown(open, athletes);
             DraftTurn++;
             Taken.Add(champion);
             Send(new OnBanPickPacket { Team = team.ID, ChampionID = champion });
