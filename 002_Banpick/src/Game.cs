@@ -102,6 +102,11 @@ public class Game {
 		return Champions.Where(pred).ToList();
 	}
 
+	// The champions the side picked (not what they summon), by name.
+	public List<string> GetPicks(TeamType team) {
+		return FindChampions(c => c.Team == team && c.Link == LinkType.None).Select(c => c.Info.Name).ToList();
+	}
+
 	public Champion GetChampion(int id) {
 		return Champions.Find(c => c.ID == id);
 	}
@@ -396,8 +401,8 @@ public class Game {
 			WinTeam = winTeam,
 			BlueBan = new List<string>(BlueBan),
 			RedBan = new List<string>(RedBan),
-			BluePick = FindChampions(c => c.Team == TeamType.Blue && c.Link == LinkType.None).Select(c => c.Info.Name).ToList(),
-			RedPick = FindChampions(c => c.Team == TeamType.Red && c.Link == LinkType.None).Select(c => c.Info.Name).ToList(),
+			BluePick = GetPicks(TeamType.Blue),
+			RedPick = GetPicks(TeamType.Red),
 			ChampStat = stats,
 		};
 		Store.Global.Add(stat);

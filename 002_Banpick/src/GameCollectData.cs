@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 /// <summary>The summary of a finished set sent as telemetry: sides, picks, bans, strategies and score.</summary>
 public class GameCollectData {
@@ -19,8 +18,8 @@ public class GameCollectData {
 		BlueScore = game.BlueScore;
 		RedScore = game.RedScore;
 		Winner = game.Winner;
-		BluePick = game.FindChampions(c => c.Team == TeamType.Blue && c.Link == LinkType.None).Select(c => c.Info.Name).ToList();
-		RedPick = game.FindChampions(c => c.Team == TeamType.Red && c.Link == LinkType.None).Select(c => c.Info.Name).ToList();
+		BluePick = game.GetPicks(TeamType.Blue);
+		RedPick = game.GetPicks(TeamType.Red);
 		BlueBan = new List<string>(game.BlueBan);
 		RedBan = new List<string>(game.RedBan);
 		BlueStrategy = game.BlueStrategy;
