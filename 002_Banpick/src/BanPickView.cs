@@ -19,7 +19,6 @@ public class BanPickView : MonoBehaviour {
 	public BanPickState State = BanPickState.Wait;
 
 	public readonly List<BanPickSlot> Slots = new List<BanPickSlot>();
-	protected MatchSchedule Schedule;
 	protected TeamType MyTeam;
 	// The rule's turns (whose, moves left, is it a pick) and how many moves were made.
 	protected List<(TeamType, int, bool)> Turns;
@@ -29,7 +28,6 @@ public class BanPickView : MonoBehaviour {
 
 	/// <summary>Makes the slots of the champions open at the patch and resets the turns of the rule.</summary>
 	public void Init(MatchSchedule schedule, int banpickRule, int patch, TeamType myTeam) {
-		Schedule = schedule;
 		MyTeam = myTeam;
 		Turns = BanpickUtil.GetTurns(banpickRule);
 		Turn = 0;

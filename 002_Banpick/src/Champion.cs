@@ -75,7 +75,6 @@ public class Champion {
 	public int MaxHp;
 	public int Power = 100;
 	public int Guard = 100;
-	public int Speed;
 	public StatBuff Buff = new StatBuff();
 	public int Vamp;
 	public bool Thorn;

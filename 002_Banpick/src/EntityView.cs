@@ -20,13 +20,9 @@ public class EntityView : MonoBehaviour {
 	public EntityViewInfo Info;
 	public int ID;
 	public TeamType Team;
-	public int Hp;
-	public int MaxHp;
 
-	/// <summary>Shows the entity as the frame has it (place, health, action).</summary>
+	/// <summary>Shows the entity where the frame has it, off the field while dead.</summary>
 	public virtual void Apply(EntityFrame frame) {
-		Hp = frame.Hp;
-		MaxHp = frame.MaxHp;
 		transform.localPosition = new Vector3(frame.X, frame.Y, 0);
 		gameObject.SetActive(frame.Hp > 0);
 	}

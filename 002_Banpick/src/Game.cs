@@ -18,8 +18,6 @@ public class Game {
 	public readonly TeamInfo BlueTeam;
 	public readonly TeamInfo RedTeam;
 	public readonly RandomWrapper Rand;
-	// Whether the game is watched (played on a GameView) rather than only resolved.
-	public readonly bool IsVisual;
 	public readonly GameRule Rule;
 
 	public Strategy BlueStrategy;
@@ -58,7 +56,6 @@ public class Game {
 		BlueTeam = blue;
 		RedTeam = red;
 		Rand = rand;
-		IsVisual = isVisual;
 		Rule = rule ?? new GameRule();
 		Length = config.Setting.GameLength;
 		RespawnTime = FramePerSecond * 5;
@@ -146,7 +143,7 @@ public class Game {
 		data.Winner = Winner;
 		foreach (var c in Champions) {
 			data.Entities.Add(new EntityFrame {
-				ID = c.ID, Name = c.Info.Name, Team = c.Team, X = c.Position.x, Y = c.Position.y, Hp = c.Hp, MaxHp = c.MaxHp,
+				ID = c.ID, Name = c.Info.Name, Team = c.Team, X = c.Position.x, Y = c.Position.y, Hp = c.Hp,
 				Action = c.Doing ? c.DoingName : "", ActionTime = c.Doing ? (c.DoingFrame - c.DoingStart) / (float) FramePerSecond : -1,
 				Dealing = c.Stat.Dealing, Damaged = c.Stat.Damaged, Kill = c.Stat.Kill, Death = c.Stat.Death, Assist = c.Stat.Assist,
 			});

@@ -25,7 +25,6 @@ public class EntityFrame {
 	public float X;
 	public float Y;
 	public int Hp;
-	public int MaxHp;
 	// The action being played ("BaseAttack", "Skill", ...), empty when moving or idle.
 	public string Action;
 	// How long the action takes in seconds, below 0 when there is none.

@@ -34,7 +34,6 @@ public class GameView : MonoBehaviour {
 			view.Info = info;
 			view.ID = champion.ID;
 			view.Team = champion.Team;
-			view.Hp = view.MaxHp = champion.GetPatch().MaxHp;
 			EntityViews.Add(obj);
 		}
 	}

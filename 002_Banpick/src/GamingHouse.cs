@@ -3,13 +3,12 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The team's house on the hub: its places (desks, vases, ...) and the athletes moving between
-/// them; MoveToStadium sends everyone out and fades the screen before the callback.
+/// The team's house on the hub, with its places (desks, vases, ...) and athletes; MoveToStadium
+/// fades the screen out, then runs the callback.
 /// </summary>
 public class GamingHouse : MonoBehaviour
 {
     public Image Fade;
-    public Transform Door;
     public float FadeTime = 1;
 
     public void MoveToStadium(System.Action done)

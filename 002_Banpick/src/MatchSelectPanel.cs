@@ -13,14 +13,12 @@ public class MatchSelectPanel : MonoBehaviour {
 	public I18nLabel Count;
 
 	protected MatchSchedule Schedule;
-	protected int Set;
 	protected readonly List<Athlete> Selected = new List<Athlete>();
 
 	TeamInfo Team => Schedule.BlueTeam.ID == NetworkHandler.PlayerIndex ? Schedule.BlueTeam : Schedule.RedTeam;
 
 	public void Init(MatchSchedule schedule, int set) {
 		Schedule = schedule;
-		Set = set;
 		gameObject.SetActive(true);
 		var first = Team.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).ToList();
 		Selected.Clear();

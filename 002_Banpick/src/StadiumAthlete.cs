@@ -4,10 +4,7 @@ using UnityEngine;
 public class StadiumAthlete : MonoBehaviour {
 	public float WalkTime = 1.5f;
 
-	protected Athlete Athlete;
-
 	public void Init(Athlete athlete, Vector3 goal) {
-		Athlete = athlete;
 		Vector2 start = transform.localPosition;
 		StartCoroutine(UIAnimations.Ease(0, 1, EasingFunction.Ease.Linear, WalkTime, t => transform.localPosition = Vector2.Lerp(start, goal, t)));
 	}
