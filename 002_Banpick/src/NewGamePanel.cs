@@ -26,8 +26,6 @@ public class NewGamePanel : MonoBehaviour, IProfilePanel
 
 	public int Symbol = 1;
 	public int Hair;
-	int SymbolPage;
-	int HairPage;
 	bool WithPlus;
 
 	/// <summary>Opened by the New Game+ panel: the career takes that panel's choices.</summary>
@@ -79,10 +77,9 @@ public class NewGamePanel : MonoBehaviour, IProfilePanel
 		Logo.Init(Symbol > 0 ? LogoConfig.Symbol[Symbol] : custom[custom.Count + Symbol].Logo);
 		for (int i = 0; i < Symbols.Count; i++)
 		{
-			int index = SymbolPage * Symbols.Count + i;
-			if (index == 0) Symbols[i].InitCustomButton(this);
-			else if (index <= custom.Count) Symbols[i].Init(this, -index, Symbol);
-			else Symbols[i].Init(this, index - custom.Count, Symbol);
+			if (i == 0) Symbols[i].InitCustomButton(this);
+			else if (i <= custom.Count) Symbols[i].Init(this, -i, Symbol);
+			else Symbols[i].Init(this, i - custom.Count, Symbol);
 		}
 	}
 
@@ -91,36 +88,8 @@ public class NewGamePanel : MonoBehaviour, IProfilePanel
 		HairImage.sprite = HairConfig.Hairs[Hair];
 		for (int i = 0; i < Hairs.Count; i++)
 		{
-			Hairs[i].Init(this, HairPage * Hairs.Count + i, Hair);
+			Hairs[i].Init(this, i, Hair);
 		}
-	}
-
-	public void LeftSymbol()
-	{
-		if (SymbolPage == 0) return;
-		SymbolPage--;
-		UpdatePage();
-	}
-
-	public void RightSymbol()
-	{
-		if ((SymbolPage + 1) * Symbols.Count >= LogoConfig.Symbol.Count + CommonStore.Data.CustomLogos.Count) return;
-		SymbolPage++;
-		UpdatePage();
-	}
-
-	public void LeftHair()
-	{
-		if (HairPage == 0) return;
-		HairPage--;
-		UpdateHair();
-	}
-
-	public void RightHair()
-	{
-		if ((HairPage + 1) * Hairs.Count >= HairConfig.Hairs.Count) return;
-		HairPage++;
-		UpdateHair();
 	}
 
 	/// <summary>

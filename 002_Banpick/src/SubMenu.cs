@@ -8,21 +8,12 @@ namespace Samoyed.UI
     }
 
     /// <summary>
-    /// A menu that opens over the main screen (tagged "SubMenu"): Push shows it and takes the focus,
-    /// Pop closes it, also popping the focus when it holds the top of the stack.
+    /// A menu that opens over the main screen (tagged "SubMenu"): Pop closes it, also popping the
+    /// focus when it holds the top of the stack.
     /// </summary>
     public class SubMenu : MonoBehaviour
     {
         public GameObject Menu;
-
-        public bool IsOpen => Menu.activeSelf;
-
-        public void Push()
-        {
-            Menu.SetActive(true);
-            var group = Menu.GetComponent<CanvasGroup>();
-            if (group) FocusStack.Push(group, true);
-        }
 
         public void Pop(bool deactivate)
         {
