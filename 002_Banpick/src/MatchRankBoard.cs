@@ -35,14 +35,9 @@ public class MatchRankBoard : MonoBehaviour {
 		StartCoroutine(CloseRoutine());
 	}
 
-	// The day moves on once the day's other fixtures are played, as after a practice match.
+	// The day's other fixtures were played when the match started (MatchHandler.Init): the day
+	// moves on, the career is saved and the hub loads.
 	IEnumerator CloseRoutine() {
-		var today = Store.Global.Get<TodayData>(NetworkHandler.PlayerIndex);
-		var team = Store.Global.Get<TeamInfo>(NetworkHandler.PlayerIndex);
-		while (Store.Global.Query<MatchSchedule>(m => m.Date.Season == today.Time.Season && m.Date.Day <= today.Time.Day
-			&& !m.IsPlaying && m.BlueTeam != team && m.RedTeam != team).Count != 0) {
-			yield return null;
-		}
 		TodayData.ToNext(default(UnityRandom));
 		yield return BackWorker.RunInBackground(() => Store.Global.SaveFile());
 		SceneManager.LoadScene(InGameScene);

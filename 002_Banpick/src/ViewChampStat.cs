@@ -21,7 +21,7 @@ public class ViewChampStat : MonoBehaviour
         HpInput.text = $"{(info.MaxHp + patch.MaxHp) / 10}";
 
         // A switch of base attacks is timed by its first one.
-        Action attackAction = info.GetAction("BaseAttack") ?? info.GetAction<ActionSwitch>("BaseAttack");
+        Action attackAction = info.GetAction("BaseAttack");
         if (attackAction is ActionSwitch attackSwitch) attackAction = attackSwitch.Actions[0];
         AttackSpeed.text = $"{attackAction.EndFrame + attackAction.Delay + patch.AttackSpeed}";
         Action skill = info.GetAction("Skill");
