@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization.Formatters.Binary;
-using System.Threading;
 using Newtonsoft.Json;
 using Steamworks;
 using Stove.PCSDK.NET;
@@ -39,10 +36,7 @@ public class MultiplayerTests : IDisposable
     List<string> Boot(bool profile = true, string save = null)
     {
         Dir = PlayerTests.TempDir();
-        // Earlier tests' matchmaking handlers must not hear this one's platform events.
-        foreach (var t in new[] { typeof(SteamMatchmaking), typeof(SteamFriends), typeof(SteamNetworking) })
-            foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
-                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+        NetworkTests.Unhook();
         var errors = PlayerTests.Boot(Dir);
         if (save != null) Application.SetPersistentDataPath(save);
         typeof(CommonStore).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -59,16 +53,7 @@ public class MultiplayerTests : IDisposable
 
     static string Run(params string[] lines) => string.Concat(lines.Select(PlayerHost.Execute));
 
-    static void Until(Func<bool> done)
-    {
-        var until = DateTime.Now.AddSeconds(60);
-        for (int i = 0; DateTime.Now < until && !done(); i++)
-        {
-            EngineLoop.Frame();
-            Thread.Sleep(1);
-        }
-        Assert.True(done());
-    }
+    static void Until(Func<bool> done) => NetworkTests.Until(done);
 
     // The host's new league lobby (job 12's window), in LeagueLobbyScene.
     void HostLeague(string title = "Friday cup", string save = null)
@@ -302,22 +287,9 @@ public class MultiplayerTests : IDisposable
         Until(() => MultiLeagueHandler.PlayerCount == 5);
     }
 
-    // Another player of this machine: in the host's lobby, then the client end of the league, which
-    // keeps what the server sends it (Got) and sends what the test gives it.
-    class Guest : TFMConnectionManager
-    {
-        public readonly ConcurrentQueue<TFMPacket> Got = new ConcurrentQueue<TFMPacket>();
-        public Thread Worker;
-        public override void OnMessage(IntPtr data, int size, long n, long t, int ch)
-        {
-            var bytes = new byte[size];
-            System.Runtime.InteropServices.Marshal.Copy(data, bytes, 0, size);
-            Got.Enqueue((TFMPacket)new BinaryFormatter().Deserialize(new MemoryStream(bytes)));
-        }
-        public List<T> All<T>() => Got.OfType<T>().ToList();
-    }
-
-    readonly List<Guest> Guests = new List<Guest>();
+    // Other players of this machine: in the host's lobby, then the client ends of the league, which
+    // keep what the server sends them (Got) and send what the test gives them.
+    readonly List<NetworkTests.Spy> Guests = new List<NetworkTests.Spy>();
 
     // The host's league with these guests and bots up to four teams, started (job 16): everyone in
     // the league, the host in InGameScene.
@@ -340,9 +312,8 @@ public class MultiplayerTests : IDisposable
         Until(() => NetworkHandler.Instance.State == NetworkConnectState.Server);
         foreach (var user in users)
         {
-            var client = user.Connect<Guest>(HostId, 0);
-            client.Worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
-            client.Worker.Start();
+            var client = user.Connect<NetworkTests.Spy>(HostId, 0);
+            client.Worker = NetworkTests.Start(client);
             Guests.Add(client);
         }
         Until(() => SceneManager.GetActiveScene().name == "InGameScene" && Guests.All(g => g.All<ChangeScenePacket>().Any()));

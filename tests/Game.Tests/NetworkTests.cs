@@ -30,10 +30,7 @@ public class NetworkTests : IDisposable
         Environment.SetEnvironmentVariable("STEAM_USER_NAME", "Host");
         Environment.SetEnvironmentVariable("STEAM_USER_ID", HostId.ToString());
         SteamClient.Shutdown();
-        // A process signs in once; earlier tests' handlers must not hear this one's events.
-        foreach (var t in new[] { typeof(SteamMatchmaking), typeof(SteamFriends), typeof(SteamNetworking) })
-            foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
-                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+        Unhook();
         SDK.Instance = null;
         SDK.Matchmaking = null;
         NetworkHandler.PlayerIndex = 0;
@@ -84,7 +81,15 @@ public class NetworkTests : IDisposable
             Environment.SetEnvironmentVariable(k, null);
     }
 
-    static void Until(Func<bool> done)
+    // A process signs in once; earlier tests' handlers must not hear this one's platform events.
+    internal static void Unhook()
+    {
+        foreach (var t in new[] { typeof(SteamMatchmaking), typeof(SteamFriends), typeof(SteamNetworking) })
+            foreach (var f in t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+    }
+
+    internal static void Until(Func<bool> done)
     {
         bool ok = false;
         var until = DateTime.Now.AddSeconds(60);
@@ -108,21 +113,29 @@ public class NetworkTests : IDisposable
         Store.Global.Add(new MatchSchedule { BlueTeam = host, RedTeam = guest, NeedWin = 2, PlayerCount = 4 });
     }
 
+    // A client end's worker thread, as SteamMatchmakingHandler.Connect runs it.
+    internal static Thread Start(TFMConnectionManager client)
+    {
+        var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
+        worker.Start();
+        return worker;
+    }
+
     // The guest's client end as SteamMatchmakingHandler.Connect makes it: a relay connection run by
     // its own worker thread, accepted by the host's server.
     (T, Thread) Connect<T>(LocalSteamUser guest) where T : TFMConnectionManager, new()
     {
         var client = guest.Connect<T>(HostId, 0);
-        var worker = new Thread(() => { try { client.Run(); } catch (ThreadInterruptedException) { } }) { IsBackground = true };
-        worker.Start();
+        var worker = Start(client);
         Until(() => SDK.Matchmaking.ConnectedCount == 1);
         return (client, worker);
     }
 
     // A client end that keeps what the server sent it instead of handling it.
-    class Spy : TFMConnectionManager
+    internal class Spy : TFMConnectionManager
     {
         public readonly ConcurrentQueue<TFMPacket> Got = new ConcurrentQueue<TFMPacket>();
+        public Thread Worker;
         public override void OnMessage(IntPtr data, int size, long n, long t, int ch)
         {
             var bytes = new byte[size];
@@ -130,6 +143,7 @@ public class NetworkTests : IDisposable
             Got.Enqueue((TFMPacket)new BinaryFormatter().Deserialize(new MemoryStream(bytes)));
         }
         public List<TFMPacket> Take() { var l = new List<TFMPacket>(); while (Got.TryDequeue(out var p)) l.Add(p); return l; }
+        public List<T> All<T>() => Got.OfType<T>().ToList();
     }
 
     // What the client got, once nothing more comes for a while.
