@@ -13,21 +13,17 @@ public class MatchSelectPanel : MonoBehaviour {
 	public I18nLabel Count;
 
 	protected MatchSchedule Schedule;
-	protected int Set;
 	protected readonly List<Athlete> Selected = new List<Athlete>();
 
 	TeamInfo Team => Schedule.BlueTeam.ID == NetworkHandler.PlayerIndex ? Schedule.BlueTeam : Schedule.RedTeam;
 
 	public void Init(MatchSchedule schedule, int set) {
 		Schedule = schedule;
-		Set = set;
 		gameObject.SetActive(true);
 		var first = Team.Athletes.Where(a => a.Belong == AthleteBelong.FirstTeam).ToList();
 		Selected.Clear();
 		Selected.AddRange(first.Take(schedule.PlayerCount));
-		foreach (Transform child in Container) {
-			Destroy(child.gameObject);
-		}
+		ObjectPool.ClearChild(Container);
 		foreach (var athlete in first) {
 			Instantiate(SlotPrefab, Container).GetComponent<AthleteInfoSlot>().Init(athlete);
 		}
