@@ -108,7 +108,7 @@ public class Champion {
 
 	/// <summary>The base attack to play next: a switch of base attacks is taken in turn.</summary>
 	public Action NextAttack() {
-		var action = Info.GetAction("BaseAttack");
+		var action = Info.GetAction<Action>("BaseAttack");
 		return action is ActionSwitch s && s.Actions.Count > 0 ? s.Actions[Combo % s.Actions.Count] : action;
 	}
 }

@@ -37,12 +37,15 @@ public class ChampionInfo {
 	[JsonProperty(ItemTypeNameHandling = TypeNameHandling.Auto)]
 	public Dictionary<string, Action> Actions = new Dictionary<string, Action>();
 
+	// A switch of actions is no plain action: GetAction answers null for it (BalanceChampPopup then
+	// takes the switch's first action), GetAction<ActionSwitch> gives the switch.
 	public Action GetAction(string name) {
-		return Actions.TryGetValue(name, out var action) ? action : null;
+		var action = GetAction<Action>(name);
+		return action is ActionSwitch ? null : action;
 	}
 
 	public T GetAction<T>(string name) where T : Action {
-		return GetAction(name) as T;
+		return Actions.TryGetValue(name, out var action) ? action as T : null;
 	}
 }
 

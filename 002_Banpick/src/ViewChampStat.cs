@@ -22,7 +22,7 @@ public class ViewChampStat : MonoBehaviour
 
         // A switch of base attacks is timed by its first one.
         Action attackAction = info.GetAction("BaseAttack");
-        if (attackAction is ActionSwitch attackSwitch) attackAction = attackSwitch.Actions[0];
+        if (!attackAction) attackAction = info.GetAction<ActionSwitch>("BaseAttack").Actions[0];
         AttackSpeed.text = $"{attackAction.EndFrame + attackAction.Delay + patch.AttackSpeed}";
         Action skill = info.GetAction("Skill");
         SkillCool.text = skill ? $"{skill.Delay + patch.SkillCool}" : "-";

@@ -243,8 +243,8 @@ public class DataTests : IDisposable
         var game = config.Game;
         Assert.Equal(40, game.Champions.Count);
         Assert.True(game.GetChampionsByPatch(1).Count >= 14);
-        Assert.All(game.Champions, c => Assert.True(c.GetAction("BaseAttack") && c.GetAction("Skill")));
-        Assert.IsType<ActionSwitch>(game.GetChampionByName("Werewolf").GetAction("BaseAttack"));
+        Assert.All(game.Champions, c => Assert.True(c.GetAction<Action>("BaseAttack") && c.GetAction("Skill")));
+        Assert.IsType<ActionSwitch>(game.GetChampionByName("Werewolf").GetAction<Action>("BaseAttack"));
         Assert.NotNull(game.GetChampionByName("Ogre"));
         for (var level = 1; level <= 5; level++)
         {
