@@ -1,23 +1,16 @@
 // Stand-in for Unity's Time, Input, KeyCode, Screen and Cursor. Time is simulated: every
-// EngineLoop.Frame() is 1/60 s of unscaled time (times timeScale for scaled time). Input has no
-// devices; the host presses keys with Input.PressKey.
+// EngineLoop.Frame() is 1/60 s. Input has no devices; the host presses keys with Input.PressKey.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Time
     {
-        internal static double s_Time, s_Unscaled;
-        public static float timeScale { get; set; } = 1f;
-        public static float unscaledDeltaTime => 1f / 60f;
-        public static float deltaTime => unscaledDeltaTime * timeScale;
-        public static float time => (float)s_Time;
-        public static float unscaledTime => (float)s_Unscaled;
-        public static float realtimeSinceStartup => (float)s_Unscaled;
-        public static int frameCount => EngineLoop.FrameCount;
+        internal static double s_Time;
+        public static float deltaTime => 1f / 60f;
 
-        internal static void Advance() { s_Time += deltaTime; s_Unscaled += unscaledDeltaTime; }
-        internal static void Reset() { s_Time = s_Unscaled = 0; timeScale = 1f; }
+        internal static void Advance() => s_Time += deltaTime;
+        internal static void Reset() => s_Time = 0;
     }
 
     public enum KeyCode
@@ -29,40 +22,31 @@ namespace UnityEngine
 
     public class Input
     {
-        static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
         static readonly List<KeyCode> s_ToPress = new List<KeyCode>();
 
-        public static bool anyKey => s_Held.Count > 0;
-        public static bool GetKey(KeyCode key) => s_Held.Contains(key);
+        public static bool anyKey => s_Down.Count > 0;
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-        public static Vector3 mousePosition { get; set; }
 
-        // Host-facing: the key is down during the next frame and released (GetKeyUp) the frame after.
+        // Host-facing: the key is down during the next frame, and up again the frame after.
         public static void PressKey(KeyCode key) => s_ToPress.Add(key);
 
         internal static void BeginFrame()
         {
             s_Down.Clear();
-            s_Up.Clear();
-            s_Up.UnionWith(s_Held);
-            s_Held.Clear();
-            s_Held.UnionWith(s_ToPress);
             s_Down.UnionWith(s_ToPress);
             s_ToPress.Clear();
         }
 
         internal static void Reset()
         {
-            s_Held.Clear(); s_Down.Clear(); s_Up.Clear(); s_ToPress.Clear();
-            mousePosition = default;
+            s_Down.Clear(); s_ToPress.Clear();
             InputSystem.Gamepad.s_Current = null;
         }
     }
 
     public class Screen
     {
-        public static int width => 1920;
         public static int height => 1080;
     }
 

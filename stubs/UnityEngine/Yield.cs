@@ -1,6 +1,6 @@
-// Stand-in for Unity's yield instructions (WaitForSeconds, WaitForSecondsRealtime, WaitUntil,
-// WaitWhile, WaitForEndOfFrame, CustomYieldInstruction), Coroutine and AsyncOperation; the engine
-// loop in Engine.cs resumes coroutines on them.
+// Stand-in for Unity's yield instructions (WaitForSeconds, WaitUntil, WaitForEndOfFrame,
+// CustomYieldInstruction), Coroutine and AsyncOperation; the engine loop in Engine.cs resumes
+// coroutines on them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,30 +30,6 @@ namespace UnityEngine
         readonly Func<bool> m_Pred;
         public WaitUntil(Func<bool> predicate) { m_Pred = predicate; }
         public override bool keepWaiting => !m_Pred();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Pred;
-        public WaitWhile(Func<bool> predicate) { m_Pred = predicate; }
-        public override bool keepWaiting => m_Pred();
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_Wait;
-        double m_Until = -1;
-        public WaitForSecondsRealtime(float time) { m_Wait = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_Until < 0) m_Until = Time.s_Unscaled + m_Wait;
-                if (Time.s_Unscaled < m_Until) return true;
-                m_Until = -1;
-                return false;
-            }
-        }
     }
 
     public sealed class Coroutine : YieldInstruction
