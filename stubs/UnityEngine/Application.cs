@@ -27,7 +27,6 @@ namespace UnityEngine
     {
         static string s_DataPath, s_StreamingPath;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static bool HasQuit { get; internal set; }
         public static string version => Environment.GetEnvironmentVariable("APP_VERSION") ?? "1.0.0";
         public static string streamingAssetsPath => s_StreamingPath ??
@@ -99,9 +98,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Prefs[key] = value;
         public static void SetFloat(string key, float value) => Prefs[key] = value;
         public static void SetString(string key, string value) => Prefs[key] = value ?? "";
-        public static bool HasKey(string key) => Prefs.ContainsKey(key);
-        public static void DeleteKey(string key) => Prefs.Remove(key);
-        public static void DeleteAll() => Prefs.Clear();
 
         public static void Save()
         {
@@ -125,16 +121,12 @@ namespace UnityEngine
 
         static string Str(object message) => message?.ToString() ?? "Null";
         public static void Log(object message) => Write(LogType.Log, Str(message));
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, Str(message));
         public static void LogError(object message) => Write(LogType.Error, Str(message));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception.ToString());
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Str(message)); }
     }
 
-    // Unity's JsonUtility writes public fields and [SerializeField] fields, never properties.
+    // Unity's JsonUtility reads public fields and [SerializeField] fields, never properties.
     public static class JsonUtility
     {
         class FieldsOnly : DefaultContractResolver
@@ -162,11 +154,6 @@ namespace UnityEngine
             ObjectCreationHandling = ObjectCreationHandling.Replace,
         };
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint) =>
-            obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_Settings);
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, s_Settings);
-        public static object FromJson(string json, Type type) => JsonConvert.DeserializeObject(json, type, s_Settings);
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, s_Settings);
     }
 }
