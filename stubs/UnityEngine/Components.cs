@@ -1,5 +1,5 @@
 // Stand-in for Unity's built-in components that the scripts touch: Camera, Animator (holds the
-// parameters and state set on it; no animation runs), AudioSource (no sound: Play/Stop record
+// parameters and state set on it; no animation runs), AudioSource (no sound: Play sets
 // isPlaying), SpriteRenderer, Rigidbody2D (velocity, moved in Physics2D.cs), Collider2D and CanvasGroup;
 // and the attributes the scripts carry.
 using System;
@@ -47,9 +47,7 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) => m_Params[name] = value;
         public void SetFloat(string name, float value) => m_Params[name] = value;
-        public void SetTrigger(string name) => m_Params[name] = true;
         public bool GetBool(string name) => m_Params.TryGetValue(name, out var v) && v is true;
-        public float GetFloat(string name) => m_Params.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void Play(string stateName) => currentState = stateName;
     }
 
@@ -59,7 +57,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 
     public class SpriteRenderer : Component
@@ -77,9 +74,7 @@ namespace UnityEngine
 
     public class CanvasGroup : Behaviour
     {
-        public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -88,7 +83,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public readonly Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
     }
 
