@@ -284,7 +284,7 @@ namespace UnityEngine
         {
             var old = go.transform;
             if (old is RectTransform r) return r;
-            var rt = new RectTransform { m_GO = go, localPosition = old.localPosition, localScale = old.localScale, localEulerAngles = old.localEulerAngles };
+            var rt = new RectTransform { m_GO = go, localPosition = old.localPosition, localScale = old.localScale };
             rt.m_Parent = old.m_Parent;
             if (old.m_Parent is not null) old.m_Parent.m_Children[old.m_Parent.m_Children.IndexOf(old)] = rt;
             rt.m_Children = old.m_Children;

@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.Transform and RectTransform: the parent/child tree, sibling order,
 // path Find, and positions as plain values (world position = parent's position + local position;
-// no rotation or scale applied). RectTransform adds the UI layout values and a rect from them; its
-// anchoredPosition is the local position's x and y, so moving the transform moves it.
+// no rotation or scale applied). RectTransform adds its size (sizeDelta) and the rect it spans, with
+// its anchors together and its pivot at its centre (nothing moves them); its anchoredPosition is the
+// local position's x and y, so moving the transform moves it.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -13,12 +14,6 @@ namespace UnityEngine
         internal List<Transform> m_Children = new List<Transform>();
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
-        public Vector3 localEulerAngles { get; set; }
-        public Vector3 eulerAngles
-        {
-            get => m_Parent is null ? localEulerAngles : m_Parent.eulerAngles + localEulerAngles;
-            set => localEulerAngles = m_Parent is null ? value : value - m_Parent.eulerAngles;
-        }
         public Vector3 position
         {
             get => m_Parent is null ? localPosition : m_Parent.position + localPosition;
@@ -58,17 +53,12 @@ namespace UnityEngine
             return t;
         }
 
-        List<Transform> Siblings => m_Parent?.m_Children;
-        public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? 0;
-        public void SetSiblingIndex(int index)
+        public void SetAsLastSibling()
         {
-            var s = Siblings;
-            if (s == null) return;
-            s.Remove(this);
-            s.Insert(Mathf.Clamp(index, 0, s.Count), this);
+            if (m_Parent is null) return;
+            m_Parent.m_Children.Remove(this);
+            m_Parent.m_Children.Add(this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public void Translate(Vector3 translation) => localPosition += translation;
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
@@ -78,23 +68,12 @@ namespace UnityEngine
     {
         public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
 
-        public Rect rect
-        {
-            get
-            {
-                var ps = (m_Parent as RectTransform)?.rect.size ?? Vector2.zero;
-                var size = sizeDelta + Vector2.Scale(anchorMax - anchorMin, ps);
-                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
-            }
-        }
+        public Rect rect => new Rect(-sizeDelta.x * 0.5f, -sizeDelta.y * 0.5f, sizeDelta.x, sizeDelta.y);
         public Vector2 offsetMax
         {
-            get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
-            set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
+            get => anchoredPosition + sizeDelta * 0.5f;
+            set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += d * 0.5f; }
         }
     }
 }
