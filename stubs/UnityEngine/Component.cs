@@ -2,7 +2,6 @@
 // to the GameObject, `enabled` with OnEnable/OnDisable, and coroutines run by the headless engine.
 using System;
 using System.Collections;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -19,7 +18,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GO.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => m_GO.GetComponentInParent<T>(includeInactive);
         public void SendMessage(string methodName) => m_GO.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => m_GO.SendMessage(methodName, value);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => m_GO.SendMessage(methodName, value, options);
     }
 
@@ -46,22 +44,8 @@ namespace UnityEngine
     {
         internal bool m_Awoken, m_Started, m_StartQueued, m_Pending;
 
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = Engine.FindMessage(GetType(), methodName, value);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                Debug.LogError($"Coroutine '{methodName}' couldn't be started!");
-                return null;
-            }
-            var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            return Engine.StartCoroutine(this, routine, methodName);
-        }
+        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_Owner == this) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutines(this, c => c.m_Root == routine);
-        public void StopCoroutine(string methodName) => Engine.StopCoroutines(this, c => c.m_Method == methodName);
-        public void StopAllCoroutines() => Engine.StopCoroutines(this, c => true);
     }
 }

@@ -198,7 +198,7 @@ namespace UnityEngine
                 b.m_StartQueued = false;
                 if (b.m_Destroyed || b.m_Started || !b.m_Enabled || !b.gameObject.activeInHierarchy) continue;
                 b.m_Started = true;
-                if (Send(b, "Start") is IEnumerator e) StartCoroutine(b, e, "Start");
+                if (Send(b, "Start") is IEnumerator e) StartCoroutine(b, e);
             }
         }
 
@@ -325,7 +325,6 @@ namespace UnityEngine
             var go = new GameObject(src.name, src.transform is RectTransform ? new[] { typeof(RectTransform) } : Type.EmptyTypes);
             go.m_Active = src.m_Active;
             go.tag = src.tag;
-            go.layer = src.layer;
             map[src] = go;
             map[src.transform] = go.transform;
             pairs.Add((src.transform, go.transform));
@@ -402,7 +401,7 @@ namespace UnityEngine
         }
 
         // ---- coroutines ----
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) { Debug.LogError("Coroutine routine is null"); return null; }
             if (!owner || !owner.gameObject.activeInHierarchy)
@@ -410,7 +409,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{owner?.name}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { m_Owner = owner, m_Root = routine, m_Method = method };
+            var co = new Coroutine { m_Owner = owner, m_Root = routine };
             co.m_Stack.Push(routine);
             Routines.Add(co);
             Step(co);

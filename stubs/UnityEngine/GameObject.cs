@@ -17,9 +17,7 @@ namespace UnityEngine
         internal bool m_IsPrefab;
         internal Scene m_Scene;
         public string tag = "Untagged";
-        public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -37,10 +35,8 @@ namespace UnityEngine
 
         public GameObject gameObject => this;
         public Transform transform => m_Components.Count > 0 ? (Transform)m_Components[0] : null;
-        public Scene scene => transform.root.gameObject.m_Scene;
         public bool activeSelf => m_Active;
         public bool activeInHierarchy => !m_Destroyed && m_Active && (transform.parent is null ? !m_IsPrefab : transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -110,7 +106,6 @@ namespace UnityEngine
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;

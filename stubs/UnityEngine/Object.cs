@@ -20,7 +20,6 @@ namespace UnityEngine
         }
         internal string m_OwnName { get => m_Name; set => m_Name = value ?? ""; }
 
-        public int GetInstanceID() => m_Id;
         public override int GetHashCode() => m_Id;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !this;
         public override string ToString() => $"{name} ({GetType().FullName})";
@@ -54,8 +53,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent);
-        public static Object Instantiate(Object original) => Engine.Clone(original, null);
-        public static Object Instantiate(Object original, Transform parent) => Engine.Clone(original, parent);
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object
