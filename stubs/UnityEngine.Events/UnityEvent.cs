@@ -7,13 +7,11 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     [Serializable]
     public abstract class UnityEventBase
     {
         internal List<Delegate> m_Calls = new List<Delegate>();
-        public void RemoveAllListeners() => m_Calls.Clear();
         internal Delegate[] Calls => m_Calls.ToArray();
     }
 
@@ -21,7 +19,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_Calls.Remove(call);
         public void Invoke() { foreach (UnityAction c in Calls) c(); }
     }
 
@@ -29,7 +26,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_Calls.Remove(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in Calls) c(arg0); }
     }
 }

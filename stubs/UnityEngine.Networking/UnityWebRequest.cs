@@ -6,19 +6,17 @@ using System.Text;
 
 namespace UnityEngine.Networking
 {
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         internal byte[] m_Data = Array.Empty<byte>();
         public string text => Encoding.UTF8.GetString(m_Data);
-        public void Dispose() { }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
 
-    public class UploadHandler : IDisposable
+    public class UploadHandler
     {
         internal byte[] m_Data;
-        public void Dispose() { }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler
@@ -47,8 +45,6 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
-        public static UnityWebRequest Get(string uri) =>
-            new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
         public static UnityWebRequest Post(string uri, string postData) =>
             new UnityWebRequest(uri, "POST")
             {

@@ -2,20 +2,17 @@
 // the host fills SceneManager.SceneBuilder, which creates a scene's objects from its name.
 // LoadScene takes effect, as in Unity, after the current frame (or, called between frames, at the
 // start of the next EngineLoop.Frame()): the active scene's root objects that are not
-// DontDestroyOnLoad are destroyed, a new active Scene of that name is made, SceneBuilder(name) runs
-// (every object it creates belongs to that scene; Awake/OnEnable wait until it returns, then run in
-// creation order), then sceneLoaded is raised. LoadSceneAsync does the same on a following frame,
-// once allowSceneActivation is true (progress stays at 0.9 until then).
+// DontDestroyOnLoad are destroyed, a new active Scene of that name is made, then SceneBuilder(name)
+// runs (every object it creates belongs to that scene; Awake/OnEnable wait until it returns, then run
+// in creation order). LoadSceneAsync does the same on a following frame, once allowSceneActivation
+// is true (progress stays at 0.9 until then).
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
-
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         internal readonly int m_Handle;
         readonly string m_Name;
@@ -32,12 +29,6 @@ namespace UnityEngine.SceneManagement
             rootGameObjects.Clear();
             rootGameObjects.AddRange(GetRootGameObjects());
         }
-
-        public bool Equals(Scene o) => m_Handle == o.m_Handle;
-        public override bool Equals(object o) => o is Scene s && Equals(s);
-        public override int GetHashCode() => m_Handle;
-        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
     }
 
     public class SceneManager
@@ -49,7 +40,6 @@ namespace UnityEngine.SceneManagement
 
         // Host-facing: builds a scene's objects from its name.
         public static Action<string> SceneBuilder;
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         internal static Scene CreationScene => s_Active;
         public static Scene GetActiveScene() => s_Active;
@@ -81,14 +71,12 @@ namespace UnityEngine.SceneManagement
             try { SceneBuilder?.Invoke(name); }
             catch (Exception e) { Debug.LogException(e); }
             finally { Engine.Resume(); }
-            sceneLoaded?.Invoke(s_Active, LoadSceneMode.Single);
         }
 
         internal static void Reset()
         {
             s_Active = new Scene(s_NextHandle++, "");
             s_Pending = null;
-            sceneLoaded = null;
         }
     }
 }

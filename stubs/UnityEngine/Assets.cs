@@ -9,21 +9,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            so.name = "";
-            foreach (var msg in new[] { "Awake", "OnEnable" })
-            {
-                var m = Engine.Msg(type, msg);
-                if (m != null) Engine.Call(so, m, null);
-            }
-            return so;
-        }
-    }
+    public class ScriptableObject : Object { }
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
@@ -46,8 +32,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         readonly byte[] m_Bytes;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         public TextAsset(byte[] bytes) { m_Bytes = bytes ?? Array.Empty<byte>(); }
         public string text => Encoding.UTF8.GetString(m_Bytes);
         public byte[] bytes => m_Bytes;
