@@ -10,7 +10,6 @@ namespace UnityEngine.EventSystems
     [RequireComponent(typeof(RectTransform))]
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake() { }
         protected virtual void OnEnable() { }
         protected virtual void Start() { }
         protected virtual void OnDisable() { }
@@ -37,19 +36,16 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
     }
 
     public interface IEventSystemHandler { }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     public class EventSystem : UIBehaviour
     {

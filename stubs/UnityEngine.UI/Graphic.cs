@@ -8,7 +8,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public virtual bool raycastTarget { get; set; } = true;
         public virtual Material material { get; set; }
         public RectTransform rectTransform => transform as RectTransform;
         // No canvas to rebuild: marking dirty has nothing to schedule.

@@ -1,52 +1,30 @@
 // Stand-in for uGUI's InputField. There is no keyboard: the host sets `text`. Focus follows Unity:
 // ActivateInputField (or selecting/clicking the field) focuses it at the next LateUpdate;
-// DeactivateInputField (or deselecting) ends editing and raises onEndEdit. The private flags keep
-// uGUI's names (m_AllowInput, m_ShouldActivateNextUpdate), which subclasses reach by reflection.
-using System;
-using UnityEngine.Events;
+// DeactivateInputField (or deselecting) ends editing. The private flags keep uGUI's names
+// (m_AllowInput, m_ShouldActivateNextUpdate), which subclasses reach by reflection.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
     public class InputField : Selectable, IUpdateSelectedHandler, IPointerClickHandler
     {
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-
         [SerializeField] protected string m_Text = "";
         protected bool m_AllowInput;
         bool m_ShouldActivateNextUpdate;
 
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public int characterLimit { get; set; }
         public bool isFocused => m_AllowInput;
 
         public string text
         {
             get => m_Text;
-            set
-            {
-                if (m_Text == (value ?? "")) return;
-                SetTextWithoutNotify(value);
-                onValueChanged.Invoke(m_Text);
-            }
+            set => SetTextWithoutNotify(value);
         }
 
-        public void SetTextWithoutNotify(string input)
-        {
-            input ??= "";
-            m_Text = characterLimit > 0 && input.Length > characterLimit ? input.Substring(0, characterLimit) : input;
-        }
+        public void SetTextWithoutNotify(string input) => m_Text = input ?? "";
 
         public void ActivateInputField() => m_ShouldActivateNextUpdate = true;
 
-        public void DeactivateInputField()
-        {
-            if (!m_AllowInput) return;
-            m_AllowInput = false;
-            onEndEdit.Invoke(m_Text);
-        }
+        public void DeactivateInputField() => m_AllowInput = false;
 
         protected virtual void LateUpdate()
         {

@@ -29,14 +29,13 @@ namespace UnityEngine.UI
         public Sprite disabledSprite { get; set; }
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
     {
         public bool interactable { get; set; } = true;
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public SpriteState spriteState { get; set; }
         protected bool hasSelection { get; private set; }
-        protected bool isPointerInside { get; private set; }
 
         public virtual bool IsInteractable()
         {
@@ -47,45 +46,28 @@ namespace UnityEngine.UI
             return true;
         }
 
-        public virtual void Select() => EventSystem.current.SetSelectedGameObject(gameObject);
         public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
         public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
         public virtual void OnPointerDown(PointerEventData eventData)
         {
             if (IsInteractable() && navigation.mode != Navigation.Mode.None) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
         }
-        public virtual void OnPointerUp(PointerEventData eventData) { }
-        public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
-        public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 
-        void Press()
+        public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (IsActive() && IsInteractable()) onClick.Invoke();
         }
-        public virtual void OnPointerClick(PointerEventData eventData) => Press();
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
-        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-        public ToggleEvent onValueChanged = new ToggleEvent();
-        bool m_IsOn;
-        public bool isOn
-        {
-            get => m_IsOn;
-            set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
-        }
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsActive() && IsInteractable()) isOn = !isOn;
-        }
+        public bool isOn { get; set; }
     }
 
     public class Scrollbar : Selectable
