@@ -9,7 +9,6 @@ namespace Unext.Core
         public struct UnityRandom
         {
             public int Range(int minInclusive, int maxExclusive) => UnityEngine.Random.Range(minInclusive, maxExclusive);
-            public float Range(float minInclusive, float maxInclusive) => UnityEngine.Random.Range(minInclusive, maxInclusive);
         }
     }
 }

@@ -54,7 +54,6 @@ namespace UnityEngine.InputSystem.Controls
         int m_Frame = -1;
         // Host-facing: the button is pressed during the next frame.
         public void Press() => m_Frame = EngineLoop.FrameCount + 1;
-        public bool isPressed => m_Frame == EngineLoop.FrameCount;
         public bool wasPressedThisFrame => m_Frame == EngineLoop.FrameCount;
     }
 }
