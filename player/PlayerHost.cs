@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Newtonsoft.Json;
-using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -237,9 +236,8 @@ public static class PlayerHost {
 		var scene = SceneManager.GetActiveScene();
 		Console.WriteLine($"[{scene.name}]");
 		foreach (var root in scene.GetRootGameObjects()) {
-			foreach (var c in root.GetComponentsInChildren<Component>()) {
-				var text = c is Text t && t.isActiveAndEnabled ? t.text : c is TMP_Text tmp && tmp.isActiveAndEnabled ? tmp.text : null;
-				if (!string.IsNullOrWhiteSpace(text)) Console.WriteLine(text);
+			foreach (var t in root.GetComponentsInChildren<Text>()) {
+				if (t.isActiveAndEnabled && !string.IsNullOrWhiteSpace(t.text)) Console.WriteLine(t.text);
 			}
 		}
 	}

@@ -1,13 +1,8 @@
-// Stand-in for TextMesh Pro's TMPro namespace (TitleHandler.cs imports it): TMP_Text and
-// TextMeshProUGUI hold their text; nothing is drawn.
+// Stand-in for TextMesh Pro's TMPro namespace. TitleHandler.cs imports it and names none of its types;
+// the text component is here so the namespace exists. Nothing is drawn headless.
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public abstract class TMP_Text : MaskableGraphic
-    {
-        public virtual string text { get; set; } = "";
-    }
-
-    public class TextMeshProUGUI : TMP_Text { }
+    public class TextMeshProUGUI : MaskableGraphic { }
 }
