@@ -25,7 +25,7 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
     }
 
-    public class Material : Object { public Material() { } }
+    public class Material : Object { }
     public class AudioClip : Object { }
     public class Font : Object { }
 

@@ -105,7 +105,6 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag) => Live.Where(g => g.tag == tag).ToArray();
 
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
