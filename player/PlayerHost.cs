@@ -75,16 +75,18 @@ public static class PlayerHost {
 	}
 
 	static Object Find(Type type) {
-		var find = typeof(Object).GetMethod(nameof(Object.FindObjectsOfType), Type.EmptyTypes).MakeGenericMethod(type);
-		var active = ((Array)find.Invoke(null, null)).Cast<Object>().FirstOrDefault();
-		if (active || !typeof(Component).IsAssignableFrom(type)) return active;
-		return SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType);
+		if (!typeof(Component).IsAssignableFrom(type)) return Object.FindObjectsOfType<Object>().FirstOrDefault(type.IsInstanceOfType);
+		return Components().FirstOrDefault(type.IsInstanceOfType);
+	}
+
+	// The active components, then every component of the active scene, hidden ones too.
+	static IEnumerable<Component> Components() {
+		return Object.FindObjectsOfType<Component>().Concat(SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)));
 	}
 
 	// The component on the object of that name, or at the end of that path (Parent/Child).
 	static Object FindOn(Type type, string path) {
-		return Object.FindObjectsOfType<Component>().Concat(SceneManager.GetActiveScene().GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)))
-			.FirstOrDefault(c => type.IsInstanceOfType(c) && ("/" + PathOf(c.transform)).EndsWith("/" + path));
+		return Components().FirstOrDefault(c => type.IsInstanceOfType(c) && ("/" + PathOf(c.transform)).EndsWith("/" + path));
 	}
 
 	static string PathOf(Transform t) => t.parent ? PathOf(t.parent) + "/" + t.gameObject.name : t.gameObject.name;
