@@ -55,8 +55,6 @@ public class SceneRecipes {
 		}
 	}
 
-	public IEnumerable<string> Scenes => scenes.Keys;
-
 	// ---- reading ----
 
 	/// <summary>A type of the game or the engine, by its name or full name.</summary>
@@ -139,35 +137,21 @@ public class SceneRecipes {
 		return (NeedType(text.Substring(0, dot), where), text.Substring(dot + 1));
 	}
 
-	// Scene lines first, then the lines for every scene; a field or value is looked up on the
-	// component's class and its bases.
-	T Lookup<T>(Func<Recipe, T> get) where T : class {
-		return (scene == null ? null : get(scene)) ?? get(common);
-	}
-
-	Spec FieldSpec(Type owner, string field) {
-		for (var t = owner; t != null; t = t.BaseType) {
-			var s = Lookup(r => r.Fields.TryGetValue((t, field), out var v) ? v : null);
-			if (s != null) return s;
-		}
-		return null;
-	}
-
-	string ValueOf(Type owner, string field) {
-		for (var t = owner; t != null; t = t.BaseType) {
-			var s = Lookup(r => r.Values.TryGetValue((t, field), out var v) ? v : null);
-			if (s != null) return s;
-		}
-		return null;
-	}
-
-	Spec TypeSpec(Type type) {
+	// Scene lines first, then the lines for every scene; a field, value or type is looked up on the
+	// class and then its bases.
+	T Lookup<T>(Type type, Func<Recipe, Type, T> get) where T : class {
 		for (var t = type; t != null; t = t.BaseType) {
-			var s = Lookup(r => r.Types.TryGetValue(t, out var v) ? v : null);
-			if (s != null) return s;
+			var found = (scene == null ? null : get(scene, t)) ?? get(common, t);
+			if (found != null) return found;
 		}
 		return null;
 	}
+
+	Spec FieldSpec(Type owner, string field) => Lookup(owner, (r, t) => r.Fields.GetValueOrDefault((t, field)));
+
+	string ValueOf(Type owner, string field) => Lookup(owner, (r, t) => r.Values.GetValueOrDefault((t, field)));
+
+	Spec TypeSpec(Type type) => Lookup(type, (r, t) => r.Types.GetValueOrDefault(t));
 
 	// ---- building ----
 
