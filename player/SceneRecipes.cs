@@ -223,16 +223,13 @@ public class SceneRecipes {
 			foreach (var item in items) Walk(item, seen);
 			return;
 		}
-		for (var t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != Engine; t = t.BaseType) {
-			foreach (var f in t.GetFields(Declared)) {
-				if (!Serialized(f)) continue;
-				var v = f.GetValue(obj);
-				if (typeof(Object).IsAssignableFrom(f.FieldType)) {
-					if (v is ScriptableObject so && so) Walk(so, seen);
-					else if (!(v is Object o && o) && f.FieldType != typeof(Config)) f.SetValue(obj, Make(f.FieldType, f.Name, FieldSpec(t, f.Name), null, new List<object> { obj }, true));
-				} else if (v is IList || v != null && Plain(v.GetType())) {
-					Walk(v, seen);
-				}
+		foreach (var (t, f) in SerializedFields(obj)) {
+			var v = f.GetValue(obj);
+			if (typeof(Object).IsAssignableFrom(f.FieldType)) {
+				if (v is ScriptableObject so && so) Walk(so, seen);
+				else if (!(v is Object o && o) && f.FieldType != typeof(Config)) f.SetValue(obj, Make(f.FieldType, f.Name, FieldSpec(t, f.Name), null, new List<object> { obj }, true));
+			} else if (v is IList || v != null && Plain(v.GetType())) {
+				Walk(v, seen);
 			}
 		}
 	}
@@ -260,9 +257,15 @@ public class SceneRecipes {
 		return off;
 	}
 
-	static bool Serialized(FieldInfo f) {
-		return !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
-			&& !typeof(Delegate).IsAssignableFrom(f.FieldType);
+	// The fields the scene would have saved, with the class (or base) that declares each: public or
+	// [SerializeField], not readonly, constant, [NonSerialized] or a delegate; the engine's own left out.
+	static IEnumerable<(Type, FieldInfo)> SerializedFields(object obj) {
+		for (var t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != Engine; t = t.BaseType) {
+			foreach (var f in t.GetFields(Declared)) {
+				if (!f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
+					&& !typeof(Delegate).IsAssignableFrom(f.FieldType)) yield return (t, f);
+			}
+		}
 	}
 
 	static bool Plain(Type t) {
@@ -279,11 +282,7 @@ public class SceneRecipes {
 	// under; chain: the objects being filled, outermost first (a field of an enclosing type takes it).
 	void Fill(object obj, GameObject host, List<object> chain, bool inPrefab) {
 		if (chain.Count > 12) return;
-		for (var t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != Engine; t = t.BaseType) {
-			foreach (var f in t.GetFields(Declared)) {
-				if (Serialized(f)) FillField(obj, t, f, host, chain, inPrefab);
-			}
-		}
+		foreach (var (t, f) in SerializedFields(obj)) FillField(obj, t, f, host, chain, inPrefab);
 	}
 
 	void FillField(object obj, Type owner, FieldInfo f, GameObject host, List<object> chain, bool inPrefab) {
