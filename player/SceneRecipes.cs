@@ -55,8 +55,6 @@ public class SceneRecipes {
 		}
 	}
 
-	public IEnumerable<string> Scenes => scenes.Keys;
-
 	// ---- reading ----
 
 	/// <summary>A type of the game or the engine, by its name or full name.</summary>
@@ -139,35 +137,21 @@ public class SceneRecipes {
 		return (NeedType(text.Substring(0, dot), where), text.Substring(dot + 1));
 	}
 
-	// Scene lines first, then the lines for every scene; a field or value is looked up on the
-	// component's class and its bases.
-	T Lookup<T>(Func<Recipe, T> get) where T : class {
-		return (scene == null ? null : get(scene)) ?? get(common);
-	}
-
-	Spec FieldSpec(Type owner, string field) {
-		for (var t = owner; t != null; t = t.BaseType) {
-			var s = Lookup(r => r.Fields.TryGetValue((t, field), out var v) ? v : null);
-			if (s != null) return s;
-		}
-		return null;
-	}
-
-	string ValueOf(Type owner, string field) {
-		for (var t = owner; t != null; t = t.BaseType) {
-			var s = Lookup(r => r.Values.TryGetValue((t, field), out var v) ? v : null);
-			if (s != null) return s;
-		}
-		return null;
-	}
-
-	Spec TypeSpec(Type type) {
+	// Scene lines first, then the lines for every scene; a field, value or type is looked up on the
+	// class and then its bases.
+	T Lookup<T>(Type type, Func<Recipe, Type, T> get) where T : class {
 		for (var t = type; t != null; t = t.BaseType) {
-			var s = Lookup(r => r.Types.TryGetValue(t, out var v) ? v : null);
-			if (s != null) return s;
+			var found = (scene == null ? null : get(scene, t)) ?? get(common, t);
+			if (found != null) return found;
 		}
 		return null;
 	}
+
+	Spec FieldSpec(Type owner, string field) => Lookup(owner, (r, t) => r.Fields.GetValueOrDefault((t, field)));
+
+	string ValueOf(Type owner, string field) => Lookup(owner, (r, t) => r.Values.GetValueOrDefault((t, field)));
+
+	Spec TypeSpec(Type type) => Lookup(type, (r, t) => r.Types.GetValueOrDefault(t));
 
 	// ---- building ----
 
@@ -239,16 +223,13 @@ public class SceneRecipes {
 			foreach (var item in items) Walk(item, seen);
 			return;
 		}
-		for (var t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != Engine; t = t.BaseType) {
-			foreach (var f in t.GetFields(Declared)) {
-				if (!Serialized(f)) continue;
-				var v = f.GetValue(obj);
-				if (typeof(Object).IsAssignableFrom(f.FieldType)) {
-					if (v is ScriptableObject so && so) Walk(so, seen);
-					else if (!(v is Object o && o) && f.FieldType != typeof(Config)) f.SetValue(obj, Make(f.FieldType, f.Name, FieldSpec(t, f.Name), null, new List<object> { obj }, true));
-				} else if (v is IList || v != null && Plain(v.GetType())) {
-					Walk(v, seen);
-				}
+		foreach (var (t, f) in SerializedFields(obj)) {
+			var v = f.GetValue(obj);
+			if (typeof(Object).IsAssignableFrom(f.FieldType)) {
+				if (v is ScriptableObject so && so) Walk(so, seen);
+				else if (!(v is Object o && o) && f.FieldType != typeof(Config)) f.SetValue(obj, Make(f.FieldType, f.Name, FieldSpec(t, f.Name), null, new List<object> { obj }, true));
+			} else if (v is IList || v != null && Plain(v.GetType())) {
+				Walk(v, seen);
 			}
 		}
 	}
@@ -276,9 +257,15 @@ public class SceneRecipes {
 		return off;
 	}
 
-	static bool Serialized(FieldInfo f) {
-		return !f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
-			&& !typeof(Delegate).IsAssignableFrom(f.FieldType);
+	// The fields the scene would have saved, with the class (or base) that declares each: public or
+	// [SerializeField], not readonly, constant, [NonSerialized] or a delegate; the engine's own left out.
+	static IEnumerable<(Type, FieldInfo)> SerializedFields(object obj) {
+		for (var t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != Engine; t = t.BaseType) {
+			foreach (var f in t.GetFields(Declared)) {
+				if (!f.IsInitOnly && !f.IsLiteral && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
+					&& !typeof(Delegate).IsAssignableFrom(f.FieldType)) yield return (t, f);
+			}
+		}
 	}
 
 	static bool Plain(Type t) {
@@ -295,11 +282,7 @@ public class SceneRecipes {
 	// under; chain: the objects being filled, outermost first (a field of an enclosing type takes it).
 	void Fill(object obj, GameObject host, List<object> chain, bool inPrefab) {
 		if (chain.Count > 12) return;
-		for (var t = obj.GetType(); t != null && t != typeof(object) && t.Assembly != Engine; t = t.BaseType) {
-			foreach (var f in t.GetFields(Declared)) {
-				if (Serialized(f)) FillField(obj, t, f, host, chain, inPrefab);
-			}
-		}
+		foreach (var (t, f) in SerializedFields(obj)) FillField(obj, t, f, host, chain, inPrefab);
 	}
 
 	void FillField(object obj, Type owner, FieldInfo f, GameObject host, List<object> chain, bool inPrefab) {
