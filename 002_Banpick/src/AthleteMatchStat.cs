@@ -1,6 +1,6 @@
 using System;
 
-/// <summary>An athlete's numbers in one set: the champion played, kills, deaths, assists and damage.</summary>
+/// <summary>An athlete's numbers in one set: the champion played, kills, deaths, assists, damage and healing.</summary>
 [Serializable]
 public class AthleteGameStat {
 	public string Champion;
@@ -9,6 +9,7 @@ public class AthleteGameStat {
 	public int Assist;
 	public int Dealing;
 	public int Damaged;
+	public int Healing;
 }
 
 /// <summary>A set's numbers of one athlete, kept by ID in the set's GameStat.</summary>

@@ -49,6 +49,7 @@ public class ChampionView : EntityView {
 		Stat.Assist = frame.Assist;
 		Stat.Dealing = frame.Dealing;
 		Stat.Damaged = frame.Damaged;
+		Stat.Healing = frame.Healing;
 		ActionPlayingTime = frame.ActionTime;
 		if (frame.Action == Action) return;
 		Action = frame.Action;

@@ -145,7 +145,7 @@ public class Game {
 			data.Entities.Add(new EntityFrame {
 				ID = c.ID, Name = c.Info.Name, Team = c.Team, X = c.Position.x, Y = c.Position.y, Hp = c.Hp,
 				Action = c.Doing ? c.DoingName : "", ActionTime = c.Doing ? (c.DoingFrame - c.DoingStart) / (float) FramePerSecond : -1,
-				Dealing = c.Stat.Dealing, Damaged = c.Stat.Damaged, Kill = c.Stat.Kill, Death = c.Stat.Death, Assist = c.Stat.Assist,
+				Dealing = c.Stat.Dealing, Damaged = c.Stat.Damaged, Healing = c.Stat.Healing, Kill = c.Stat.Kill, Death = c.Stat.Death, Assist = c.Stat.Assist,
 			});
 		}
 		return data;
@@ -298,6 +298,7 @@ public class Game {
 	/// The action lands if its target is still near: damage by the champion's attack (or magic) and
 	/// its athlete's power, against the target's defence and guard. A skill or an ultimate staggers
 	/// the target; an ultimate hits a worn-down or (in a Together combo) staggered target harder.
+	/// A priest's action also heals the most hurt ally in its range as much as it took off the target.
 	/// </summary>
 	void Hit(Champion c) {
 		var action = c.Doing;
@@ -326,6 +327,18 @@ public class Game {
 		damage = Damage(c, t, damage);
 		if (t.Thorn && !isSkill && !c.IsDead) Damage(t, c, Mathf.Max(1, damage / 5));
 		if (c.Vamp > 0 && !c.IsDead) c.Hp = Mathf.Min(c.MaxHp, c.Hp + damage * c.Vamp / 100);
+		if (c.Info.Category == ChampionCategory.Priest && !c.IsDead) Heal(c, c.Range(action), damage);
+	}
+
+	// The ally least in health for its maximum, hurt and within range, gets the amount (up to its
+	// maximum); the healer's Healing counts it.
+	void Heal(Champion c, int range, int amount) {
+		var ally = FindChampions(a => a != c && a.Team == c.Team && !a.IsDead && a.Hp < a.MaxHp && c.Distance(a) <= range)
+			.OrderBy(a => a.Hp / (float) a.MaxHp).FirstOrDefault();
+		if (ally == null) return;
+		amount = Mathf.Min(amount, ally.MaxHp - ally.Hp);
+		ally.Hp += amount;
+		c.Stat.Healing += amount;
 	}
 
 	int Damage(Champion from, Champion to, int damage) {

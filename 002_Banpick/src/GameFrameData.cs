@@ -31,6 +31,7 @@ public class EntityFrame {
 	public float ActionTime;
 	public int Dealing;
 	public int Damaged;
+	public int Healing;
 	public int Kill;
 	public int Death;
 	public int Assist;

@@ -46,6 +46,7 @@ public class GameStat : Savable
                 Rate = played.Sum(p => p.Stat.Kill + p.Stat.Assist) / Math.Max(1f, played.Sum(p => p.Stat.Death)),
                 BanpickRate = (picks + bans) / (float)sets.Count,
                 AverDeal = played.Sum(p => p.Stat.Dealing) / (float)picks,
+                AverHeal = played.Sum(p => p.Stat.Healing) / (float)picks,
                 AverTank = played.Sum(p => p.Stat.Damaged) / (float)picks,
             });
         }

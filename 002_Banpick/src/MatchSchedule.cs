@@ -138,6 +138,7 @@ public class MatchSchedule : Savable
                 continue;
             }
             r.Deal += stat.Dealing;
+            r.Heal += stat.Healing;
             r.Tank += stat.Damaged;
             r.Kill += stat.Kill;
             r.Assist += stat.Assist;
