@@ -26,13 +26,15 @@ public class MatchRankBoard : MonoBehaviour {
 	}
 
 	public void Close() {
+		if (!gameObject.activeSelf) return;
+		gameObject.SetActive(false);
 		// In a multiplayer league the server moves the day on once every player is done.
 		if (NetworkHandler.Instance.State.IsInGame()) {
 			NetworkHandler.Instance.SendToServer(new EndLeagueScenePacket { State = MultiLeagueState.Match });
-			gameObject.SetActive(false);
 			return;
 		}
-		StartCoroutine(CloseRoutine());
+		// A hidden object runs no coroutine: the platform object (kept across scenes) runs the rest.
+		NetworkHandler.Instance.StartCoroutine(CloseRoutine());
 	}
 
 	// The day's other fixtures were played when the match started (MatchHandler.Init): the day

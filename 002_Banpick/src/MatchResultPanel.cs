@@ -31,6 +31,8 @@ public class MatchResultPanel : MonoBehaviour {
 	}
 
 	public void Process() {
+		if (!gameObject.activeSelf) return;
+		gameObject.SetActive(false);
 		Handler.CloseMatch(IsPlayerWin);
 	}
 
