@@ -315,6 +315,26 @@ public class MatchJobTests : IDisposable
     }
 
     [Fact]
+    public void PriestsHealTheirSideAndTheHealCountsInTheAthletesResultsAndChampionRanks()
+    {
+        var match = CareerAtMatchDay();
+        TeamInfo us = match.BlueTeam.ID == 0 ? match.BlueTeam : match.RedTeam, them = us == match.BlueTeam ? match.RedTeam : match.BlueTeam;
+        var game = new Game(2, 1, match.NeedWin, PlayerHost.Config.Game, us, them, new RandomWrapper(3), false);
+        game.AddChampion("Cleric", TeamType.Blue, us.Athletes[0]);
+        game.AddChampion("Knight", TeamType.Blue, us.Athletes[1]);
+        game.AddChampion("Druid", TeamType.Red, them.Athletes[0]);
+        game.AddChampion("Ninja", TeamType.Red, them.Athletes[1]);
+        while (!game.IsEnd) game.Step();
+        Assert.Equal(new[] { true, false, true, false }, game.Champions.Select(c => c.Stat.Healing > 0));
+        // The set is stored as MatchHandler.CloseMatch stores it.
+        game.SaveStat(match, game.Winner, game.BlueScore, game.RedScore, game.Champions.Select(c => new AthleteMatchStat { AthleteID = c.Athlete.Athlete.ID, Stat = c.Stat }).ToList());
+        foreach (var c in game.Champions) match.ApplyPlayerResult(game, c.Stat, c.Athlete.Athlete);
+        var heal = game.Champions[0].Stat.Healing;
+        Assert.Equal((heal, heal), (us.Athletes[0].Result.Heal, match.Competition.PlayerResults.Find(r => r.Athlete == us.Athletes[0]).Heal));
+        Assert.Equal(heal, GameStat.GetChampionRanks(PlayerHost.Config.Game, us.Athletes[0]).Single().AverHeal);
+    }
+
+    [Fact]
     public void PlayerPlaysAMatchDayFromTheIntroToItsSavedResult()
     {
         var match = CareerAtMatchDay();
@@ -366,6 +386,8 @@ public class MatchJobTests : IDisposable
             Until(() => handler.Phase == MatchPhase.EndMatch);
             Assert.True(handler.ResultPanel.gameObject.activeSelf);
             Assert.Equal(handler.BlueScore + handler.RedScore, handler.BlueAthletes.Concat(handler.RedAthletes).Sum(s => s.Stat.Stat.Kill));
+            // A second click finds the panel closed and changes nothing.
+            PlayerHost.Execute("MatchResultPanel.Process");
             PlayerHost.Execute("MatchResultPanel.Process");
         }
         // A new career's first match showed the tutorial's pages, each closed once.
@@ -390,8 +412,9 @@ public class MatchJobTests : IDisposable
         Until(() => handler.FinalResult.gameObject.activeSelf);
         var day = match.Date.Day;
         PlayerHost.Execute("MatchRankBoard.Close");
+        PlayerHost.Execute("MatchRankBoard.Close");
         Until(() => SceneManager.GetActiveScene().name == "InGameScene");
-        Assert.True(Store.Global.Get<TodayData>(0).Time.Day > day);
+        Assert.Equal(day + 1, Store.Global.Get<TodayData>(0).Time.Day);
         var saved = new Store(PlayerHost.Config, "slot_match.tfm", new RandomWrapper(1));
         Assert.Equal(Store.Global.Get<TodayData>(0).Time.Day, saved.Get<TodayData>(0).Time.Day);
         Assert.True(saved.Get<MatchSchedule>(match.ID).IsPlaying);
