@@ -36,7 +36,9 @@ public class MatchResultPanel : MonoBehaviour {
 		Handler.CloseMatch(IsPlayerWin);
 	}
 
+	// The server's word closes the set whether or not the panel shows yet (the host's own report can
+	// come back before EndMatch shows it).
 	public void MultiProcess() {
-		Process();
+		Handler.CloseMatch(IsPlayerWin);
 	}
 }
