@@ -1,25 +1,52 @@
-// Stand-in for the GOG Galaxy SDK's GogGalaxyManager component: no Galaxy client runs here, so nobody is
-// signed in. IsLoggedOn answers false, and storage and achievement calls fail the way the SDK fails for a
-// user who is not signed in: with an exception saying so.
+// Stand-in for the GOG Galaxy SDK's GogGalaxyManager component: a local user is signed in (name from the
+// setting GOG_USER_NAME, default the OS user name, and id from GOG_USER_ID, default derived from the name),
+// through the shared folder of LocalPlatformUser, on first use. SetAchievement keeps the achievement in the
+// user's achievements.json there, and CopyFileToLocalStorage copies the file into the user's "storage" folder.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using LocalPlatform;
 using UnityEngine;
 
 public class GogGalaxyManager : MonoBehaviour
 {
-    public readonly GalaxyStorage Storage = new GalaxyStorage();
-    public readonly GalaxyStatsAndAchievements StatsAndAchievements = new GalaxyStatsAndAchievements();
+    public readonly GalaxyStorage Storage;
+    public readonly GalaxyStatsAndAchievements StatsAndAchievements;
 
-    public bool IsLoggedOn(bool silent) => false;
+    public GogGalaxyManager()
+    {
+        var user = new Lazy<LocalPlatformUser>(() =>
+        {
+            var (name, id) = LocalPlatformUser.Account("GOG_USER_NAME", "GOG_USER_ID", 46000000000000000UL);
+            return new LocalPlatformUser("gog", id, name);
+        });
+        Storage = new GalaxyStorage { User = user };
+        StatsAndAchievements = new GalaxyStatsAndAchievements { User = user };
+    }
 
-    static Exception NotSignedIn(string call) => new InvalidOperationException($"GOG Galaxy {call}: no user is signed in");
+    public bool IsLoggedOn(bool silent) => true;
 
     public class GalaxyStorage
     {
-        public void CopyFileToLocalStorage(string path) => throw NotSignedIn("CopyFileToLocalStorage");
+        internal Lazy<LocalPlatformUser> User;
+
+        public void CopyFileToLocalStorage(string path)
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(User.Value.Home, "storage")).FullName;
+            File.Copy(path, Path.Combine(dir, Path.GetFileName(path)), true);
+        }
     }
 
     public class GalaxyStatsAndAchievements
     {
-        public void SetAchievement(string name) => throw NotSignedIn("SetAchievement");
+        internal Lazy<LocalPlatformUser> User;
+
+        public void SetAchievement(string name)
+        {
+            var got = User.Value.ReadJson<List<string>>("achievements.json") ?? new List<string>();
+            if (got.Contains(name)) return;
+            got.Add(name);
+            User.Value.WriteJson("achievements.json", got);
+        }
     }
 }

@@ -388,17 +388,20 @@ public class CareerTests
     [Fact]
     public void Job9AWonMatchSetsTheStatsThroughTheSdk()
     {
+        var shared = PlayerTests.TempDir();
+        Environment.SetEnvironmentVariable("PLATFORM_SHARED_DIR", shared);
         var today = QuickStart();
         Assert.IsType<SteamworksHandler>(SDK.Instance);
         int before = Steamworks.SteamUserStats.GetStatInt("TotalLeagueWinCount");
-        var logs = new List<string>();
-        Application.logMessageReceived += (m, st, t) => logs.Add(m);
         // The hub's auto play of the player's fixture (a forced win), as InGameManager.AutoRun does.
         var f = Fixtures(s => s.BlueTeam?.ID == 0 || s.RedTeam?.ID == 0).First();
         GameRunner.RunAutoSchedule(f, true, f.BlueTeam.ID == 0 ? GamePlayType.Win : GamePlayType.Lose);
         Assert.Equal(before + 1, Steamworks.SteamUserStats.GetStatInt("TotalLeagueWinCount"));
-        // The achievement itself goes to GOG, where nobody is signed in here.
-        Assert.Contains(logs, l => l.Contains("GetAchievement error") && l.Contains("no user is signed in"));
+        // The achievement itself goes to GOG, kept in the local GOG user's files, beside a copy of the save.
+        var got = Directory.GetFiles(Path.Combine(shared, "gog"), "achievements.json", SearchOption.AllDirectories).Single();
+        Assert.Contains("01_FIRST_WIN", Newtonsoft.Json.JsonConvert.DeserializeObject<string[]>(File.ReadAllText(got)));
+        Assert.Single(Directory.GetFiles(Path.Combine(Path.GetDirectoryName(got), "storage"), "slot_*.tfm"));
+        Environment.SetEnvironmentVariable("PLATFORM_SHARED_DIR", null);
     }
 
     [Fact]
