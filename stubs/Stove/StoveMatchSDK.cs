@@ -4,6 +4,7 @@
 // StoveMatchSDK.Callback on RunCallback. The static StoveMatchSDK acts through one StoveMatchClient; a test
 // can make another with `new StoveMatchClient(new LocalPlatformUser("stove", id, name, dir), new StoveMatchCallback())`.
 // A joiner gets EventJoinLobby and then EventUpdateLobbyUser for each member; the others get EventUserJoin.
+// A creator gets EventCreateLobby and then EventUpdateLobbyUser for itself, the owner.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -166,8 +167,14 @@ namespace Stove.PCSDK.NET.Matchmaking
 
         public void CreateLobby(string title, string password, int maxUser)
         {
-            if (!connected) Raise(c => c.EventCreateLobby, Fail("not connected"), new StovePCMatchmakingCreateLobby());
-            else Raise(c => c.EventCreateLobby, Ok, new StovePCMatchmakingCreateLobby { lobby = ToLobby(Core.CreateLobby(maxUser, true)) });
+            if (!connected)
+            {
+                Raise(c => c.EventCreateLobby, Fail("not connected"), new StovePCMatchmakingCreateLobby());
+                return;
+            }
+            var s = Core.CreateLobby(maxUser, true);
+            Raise(c => c.EventCreateLobby, Ok, new StovePCMatchmakingCreateLobby { lobby = ToLobby(s) });
+            Raise(c => c.EventUpdateLobbyUser, Ok, User<StovePCMatchmakingUpdateLobbyUser>(s, s.Member(Core.Id)));
         }
 
         public void JoinLobby(string lobby, string password)

@@ -245,20 +245,23 @@ public class MultiplayerTests : IDisposable
         Assert.Equal(7, new LocalPlatformUser("stove", StoveHost, "Host", Dir).ReadJson<Dictionary<string, long>>("stats.json")["MAXGOLD"]);
     }
 
-    // Behind a purchase (only a test can hand one in), the STOVE lobby and its packets work.
+    // Behind a purchase (only a test can hand one in), a league hosted over STOVE: a guest joins and
+    // sees its rules, and the lobby's packets work.
     [Fact]
     public void StoveLobbyAndPacketsWorkBehindTheOwnershipCheck()
     {
-        StoveStart(Owned());
+        var errors = StoveStart(Owned());
         Assert.False(Application.HasQuit);
-        var task = SDK.Matchmaking.CreateLobbyAsync(4);
-        Until(() => task.IsComplete && NetworkHandler.Instance.IsLobbyOwner);
-        Lobby.SetData("Title", "Cup");
+        Run("NewGameHostPanel.Open", "NewGameHostPanel.Title.set_text Cup", "NewGameHostPanel.SetSingleMatch false", "NewGameHostPanel.Create", "wait 5");
+        Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
+        Assert.True(NetworkHandler.Instance.IsLobbyOwner);
 
         var guest = new StoveMatchClient(new LocalPlatformUser("stove", StoveGuest, "Guest", Dir), new StoveMatchCallback());
         var got = new List<TFMPacket>();
         var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+        StovePCMatchmakingMetadata[] rules = null;
         guest.Callback.EventRequestLobbyList = (e, l) => guest.JoinLobby(l.lobbyDataArray.Single(x => x.metaData.Any(m => m.value == "Cup")).lobby, "");
+        guest.Callback.EventJoinLobby = (e, j) => rules = j.lobbyDataArray;
         guest.Callback.EventRecvLobbyBinarydata = (e, d) =>
         {
             var stove = (StovePacket)bf.Deserialize(new MemoryStream(d.binarydata, 4, BitConverter.ToInt32(d.binarydata, 0)));
@@ -271,6 +274,9 @@ public class MultiplayerTests : IDisposable
         guest.RunCallback();
         guest.SetLobbyUserdata(Lobby.Id, "TeamName", "Guest Team");
         Until(() => Lobby.MemberCount == 2 && Lobby.GetMemberData(SDK.Matchmaking.GetFriend(StoveGuest), "TeamName") == "Guest Team");
+        var multi = JsonConvert.DeserializeObject<MultiLeagueConfig>(rules.Single(m => m.key == "MultiConfig").value);
+        Assert.Equal((true, 1, 500), (multi.IsPatch, multi.LeagueLevel, multi.StartGold));
+        Assert.Empty(errors);
 
         // The game starts: the host's broadcast reaches the guest, the guest's packet reaches the
         // host's subscribed handler.
