@@ -209,6 +209,8 @@ public static class PlayerHost {
 		}
 		// A stored object (an athlete, a team, ...) by its ID, as a list's slot hands it on.
 		if (typeof(Savable).IsAssignableFrom(type)) return typeof(Store).GetMethod(nameof(Store.Get)).MakeGenericMethod(type).Invoke(Store.Global, new object[] { int.Parse(text) }) ?? throw new ArgumentException($"no {type.Name} {text}");
+		// A scene object's component (a slot) by the object's name or path, as a button's listener hands it on.
+		if (typeof(Component).IsAssignableFrom(type)) return FindOn(type, text) ?? throw new ArgumentException($"no {type.Name} on {text}");
 		var under = Nullable.GetUnderlyingType(type);
 		if (under != null) return Convert(text, under);
 		return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
