@@ -303,6 +303,18 @@ public class CareerTests
         EngineLoop.Run(200);
         Assert.Equal(("SeasonResultScene", 36), (SceneManager.GetActiveScene().name, today.Time.Day));
         Assert.Same(today.LastResult.Winner, team.Participating.Winner);
+        // The scene shows the result; its close saves the career and returns to the hub, where a
+        // continue opens the day after the awards.
+        var shown = PlayerHost.Execute("show");
+        Assert.Contains(I18n.Info.Table.Get("in_game.season_result.winner", new Dictionary<string, string> { { "team", today.LastResult.Winner.Name },
+            { "gold", today.LastResult.WinnerGold.ToString() }, { "item", Store.Global.Config.Items[today.LastResult.WinnerItemType][today.LastResult.WinnerItemID].Key } }), shown);
+        Assert.Contains(string.Join(", ", today.LastResult.Promote.Select(t => t.Name)), shown);
+        PlayerHost.Execute("SeasonResultBoard.Close");
+        Assert.Equal("InGameScene", SceneManager.GetActiveScene().name);
+        Store.Global = null;
+        PlayerHost.Load("InGameScene");
+        Assert.Equal((2022, 36), (Store.Global.Get<TodayData>(0).Time.Season, Store.Global.Get<TodayData>(0).Time.Day));
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
     }
 
     class Sdk : ISDK
