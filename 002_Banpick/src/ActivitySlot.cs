@@ -61,6 +61,10 @@ public class SpecialAthleteSelect : ActivityAthleteSelect
     {
         var config = Store.Global.Config;
         var today = Store.Global.Get<TodayData>(athlete.Team.ID);
+        if (today.Gold < config.SpecialTraining.StatCost)
+        {
+            return;
+        }
         var rand = new UnityRandom();
         int point = rand.Range(0f, 1f) < config.SpecialTraining.SuperProb ? config.SpecialTraining.SuperGet : config.SpecialTraining.Get;
         int exp = config.Growth.GetTrainingExp(rand, athlete.Age, athlete.Potential, point);

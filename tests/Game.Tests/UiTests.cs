@@ -318,6 +318,13 @@ public class UiTests
         Assert.Equal(5000 - cost, today.Gold);
         Assert.Same(main, FocusStack.Top);
 
+        // Special training with less gold than it costs is refused: no gold spent, no activity.
+        today.Gold = Store.Global.Config.SpecialTraining.StatCost - 1;
+        PlayerHost.Execute("WeeklyPanel.Open");
+        PlayerHost.Execute("WeeklyPanel.OpenSpecial");
+        PlayerHost.Execute("SpecialAthleteSelect.Choose 1");
+        Assert.Equal(Store.Global.Config.SpecialTraining.StatCost - 1, today.Gold);
+
         // Mental care lifts the chosen athlete's condition a step and spends the day's activity;
         // with none left, the weekly panel warns instead of opening an activity.
         Assert.Equal(1, today.RemainActivity);
