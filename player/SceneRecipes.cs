@@ -393,8 +393,9 @@ public class SceneRecipes {
 	// the recipe marks so, or one of an asset), else a child of the host.
 	Object MakeObject(Type ft, string name, Spec spec, GameObject host, List<object> chain, bool inPrefab, string field) {
 		var types = new List<Type>();
-		if (ft != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(ft) && !ft.IsAbstract) types.Add(ft);
 		if (spec != null) types.AddRange(spec.Components);
+		// The field's own type unless the recipe names one of its kind (an I18nLabel for a Text).
+		if (ft != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(ft) && !ft.IsAbstract && !types.Any(ft.IsAssignableFrom)) types.Insert(0, ft);
 		if (ft.IsAbstract && !types.Any(ft.IsAssignableFrom)) {
 			Debug.LogWarning($"player: {ft.Name} {field} left empty: the recipe names no {ft.Name} for it");
 			return null;
