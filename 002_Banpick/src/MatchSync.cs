@@ -221,6 +221,9 @@ public class CompetitionSync
     public static void OnSyncMatchResult(SyncMatchResultPacket packet)
     {
         var comp = Store.Global.Get<Competition>(packet.ID);
+        // The packet holds copies of the teams: each result goes back to this store's team of its ID.
+        foreach (var result in packet.Result)
+            result.Team = Store.Global.Get<TeamInfo>(result.Team.ID);
         comp.MatchResults = packet.Result;
     }
     

@@ -50,7 +50,7 @@ public class NewsPanel : MonoBehaviour
     /// team (at most MaxCount), 1 takes the PlayerCount strongest. A contract: 0 renews every
     /// athlete, 1 only the first team, releasing the others. Sponsor offers: the offer taken. A
     /// practice call: the opponent taken. An interview: the answer given.
-    /// The answer goes to the server as a bot's would (offline, it is handled here at once).
+    /// The answer is handled here as a bot's would be, and a guest's goes to the server too.
     /// </summary>
     public void Answer(int choice)
     {
@@ -87,8 +87,8 @@ public class NewsPanel : MonoBehaviour
     {
         if (NetworkHandler.Instance.State == NetworkConnectState.Client)
             NetworkHandler.Instance.SendToServer(packet);
-        else
-            NetworkHandler.Instance.SendToServerBot(NetworkHandler.PlayerIndex, packet);
+        // A guest's answer takes effect here too, as on the server.
+        NetworkHandler.Instance.SendToServerBot(NetworkHandler.PlayerIndex, packet);
     }
 
     public void Close()
