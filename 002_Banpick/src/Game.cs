@@ -17,7 +17,7 @@ public class Game {
 	public readonly GameConfig Config;
 	public readonly TeamInfo BlueTeam;
 	public readonly TeamInfo RedTeam;
-	public readonly RandomWrapper Rand;
+	public RandomWrapper Rand;
 	public readonly GameRule Rule;
 
 	public Strategy BlueStrategy;

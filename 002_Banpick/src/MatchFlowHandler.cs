@@ -19,6 +19,8 @@ public enum MatchFlowStep
 public class MatchFlowProcessPacket : TFMPacket
 {
     public (MatchFlowStep, int) Step;
+    // A set's end: the kills of the fixture's blue and red teams (MatchSchedule's) in that set.
+    public (int, int) Kills;
 }
 
 // Server to clients: both lineups, as athlete IDs in playing order.
@@ -94,14 +96,15 @@ public class MatchFlowState
         }
     }
 
-    // Set wins by team ID: a set's first GameEnd report names its winner (the step's argument).
+    // Set wins by team ID: a set's first GameEnd report names its winner (the step's argument) and its kills.
     private readonly Dictionary<int, int> Wins = new Dictionary<int, int>();
+    private (int, int) Kills;
     public bool IsOver => Wins.Values.Any(w => w >= Match.NeedWin);
 
-    public void Report(int playerIndex, MatchFlowStep step, int winner = -1)
+    public void Report(int playerIndex, MatchFlowStep step, int winner = -1, (int, int) kills = default)
     {
         if (step == MatchFlowStep.GameEnd && Phase == MatchPhase.InMatch && !Reports.Any(r => r.Item2 == step))
-            SetWon(winner);
+            SetWon(winner, kills);
         Reports.Add((playerIndex, step));
         var players = Players;
         // A decided fixture stays at its end: its players leave the match scene.
@@ -109,14 +112,15 @@ public class MatchFlowState
             Next();
     }
 
-    // The league records the fixture once a team has the sets it needs (kills are not reported).
-    private void SetWon(int winner)
+    // The league records the fixture once a team has the sets it needs, with the kills of its sets.
+    private void SetWon(int winner, (int, int) kills)
     {
         if (winner != Match.BlueTeam.ID && winner != Match.RedTeam.ID)
             return;
         Wins[winner] = Wins.GetValueOrDefault(winner) + 1;
+        Kills = (Kills.Item1 + kills.Item1, Kills.Item2 + kills.Item2);
         if (IsOver)
-            Match.ApplyMatchResult(Wins.GetValueOrDefault(Match.BlueTeam.ID), Wins.GetValueOrDefault(Match.RedTeam.ID), 0, 0);
+            Match.ApplyMatchResult(Wins.GetValueOrDefault(Match.BlueTeam.ID), Wins.GetValueOrDefault(Match.RedTeam.ID), Kills.Item1, Kills.Item2);
     }
 
     private void Next()
@@ -145,7 +149,7 @@ public class MatchFlowState
                 break;
             case MatchPhase.Ready:
                 Phase = MatchPhase.InMatch;
-                Send(new MatchStartPacket());
+                Send(new MatchStartPacket { Seed = UnityEngine.Random.Range(0, 100000000), BlueStrategy = BlueTeam.Strategy, RedStrategy = RedTeam.Strategy });
                 break;
             case MatchPhase.InMatch:
                 Phase = MatchPhase.EndMatch;
@@ -287,6 +291,6 @@ public class MatchFlowHandler
     {
         if (NetworkHandler.Instance.State != NetworkConnectState.Server || !Instance.States.TryGetValue(packet.PlayerIndex, out var state))
             return;
-        state.Report(packet.PlayerIndex, packet.Step.Item1, packet.Step.Item2);
+        state.Report(packet.PlayerIndex, packet.Step.Item1, packet.Step.Item2, packet.Kills);
     }
 }

@@ -545,7 +545,8 @@ public class MatchHandler : MonoBehaviour {
 
 
         NetworkHandler.Instance.SendToServer(new MatchFlowProcessPacket {
-            Step = (MatchFlowStep.GameEnd, (winTeam == TeamType.Blue ? BlueTeam : RedTeam).ID)
+            Step = (MatchFlowStep.GameEnd, (winTeam == TeamType.Blue ? BlueTeam : RedTeam).ID),
+            Kills = BlueTeam == Team1 ? (BlueScore, RedScore) : (RedScore, BlueScore)
         });
 
         var isPlayerWin = (winTeam == TeamType.Blue && BlueTeam.ID == NetworkHandler.PlayerIndex) || (winTeam == TeamType.Red && RedTeam.ID == NetworkHandler.PlayerIndex);
@@ -1046,7 +1047,12 @@ public class MatchHandler : MonoBehaviour {
 
     #region Handler
     [SubscribePacket]
-    public static void OnMatchStartPacket(MatchStartPacket a) => Instance.StartMatch();
+    public static void OnMatchStartPacket(MatchStartPacket a) {
+        Instance.BlueTeam.Strategy = a.BlueStrategy;
+        Instance.RedTeam.Strategy = a.RedStrategy;
+        Instance.Game.Rand = new RandomWrapper(a.Seed);
+        Instance.StartMatch();
+    }
     [SubscribePacket]
     public static void OnTimePacket(MatchTimePacket packet) => Instance.MultiTime = packet.Time;
 

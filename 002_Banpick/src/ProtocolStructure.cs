@@ -26,7 +26,10 @@ public class MatchLoadedPacket: TFMPacket
 [System.Serializable]
 public class MatchStartPacket: TFMPacket
 {
-
+	// The server's draw for the set's game and the sides' strategies: both players play the same game.
+	public int Seed;
+	public Strategy BlueStrategy;
+	public Strategy RedStrategy;
 }
 
 [System.Serializable]
