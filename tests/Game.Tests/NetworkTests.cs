@@ -466,6 +466,116 @@ public class NetworkTests : IDisposable
         worker.Interrupt();
     }
 
+    // A 1v1 of the host and the guest, started, the guest connected and both in the first scene.
+    Spy SingleMatch(params string[] rules)
+    {
+        HostLobby(true, "1v1");
+        Run(rules);
+        var guest = new LocalSteamUser(GuestId, "Guest", Dir);
+        Join(guest, "Guests").SetMemberData("IsReady", "1");
+        Run("wait 3", "SingleMatchLobby.Run");
+        var (client, worker) = Connects(guest);
+        client.Worker = worker;
+        Until(() => client.Got.Any(p => p is ChangeScenePacket));
+        return client;
+    }
+
+    [Fact]
+    public void Job18PlayersDraftTheAthletesInTurnThroughTheServer()
+    {
+        var client = SingleMatch("SingleMatchLobby.SetPlayerCount 2");
+        Until(() => SceneManager.GetActiveScene().name == "SingleMatchDraftScene");
+        // The pool: two athletes and a substitute a side. The host takes first: the guest's pick waits its turn.
+        var pool = Store.Global.GetAll<Athlete>();
+        Assert.Equal(6, pool.Count);
+        var teams = new[] { Store.Global.Get<TeamInfo>(0), Store.Global.Get<TeamInfo>(1) };
+        client.SendPacket(new AthleteSelectPacket { Selected = new List<int> { pool[1].ID } });
+        Received(client);
+        Assert.Empty(teams[1].Athletes);
+        for (int i = 0; i < 6; i += 2)
+        {
+            Run($"SingleMatchDraft.Pick {pool[i].ID}");
+            Until(() => teams[0].Athletes.Count == i / 2 + 1);
+            Assert.Contains(I18n.Info.Table.Get(pool[i].Name), Run("show"));
+            client.SendPacket(new AthleteSelectPacket { Selected = new List<int> { pool[i + 1].ID } });
+            Until(() => teams[1].Athletes.Count == i / 2 + 1);
+        }
+        // The pool is empty: both play the match with the teams drafted, and the guest saw every pick.
+        Until(() => SceneManager.GetActiveScene().name == "MatchScene");
+        var got = Received(client);
+        for (int t = 0; t < 2; t++)
+        {
+            Assert.Equal(new[] { pool[t], pool[t + 2], pool[t + 4] }, teams[t].Athletes);
+            Assert.All(teams[t].Athletes, a => Assert.Equal(AthleteBelong.FirstTeam, a.Belong));
+            Assert.Equal(teams[t].Athletes.Select(a => a.ID), got.OfType<SyncTeamAthletesPacket>().Last(p => p.ID == t).Athletes);
+        }
+        Assert.Equal("MatchScene", got.OfType<ChangeScenePacket>().Last().SceneName);
+        NoErrors();
+        NetworkHandler.Instance.CloseServer();
+        client.Worker.Interrupt();
+    }
+
+    [Fact]
+    public void BothPlayersOfASetPlayTheGameTheServerHandsOnAndItsKillsAreRecorded()
+    {
+        var client = SingleMatch("SingleMatchLobby.SetAthleteType Equal", "SingleMatchLobby.SetPlayerCount 2");
+        Until(() => PlayerHost.Find<MatchHandler>());
+        var handler = PlayerHost.Find<MatchHandler>();
+        var match = Store.Global.Get<MatchSchedule>(0);
+        var flow = MatchFlowHandler.Instance.GetStateByTeam(1);
+        var turns = Banpick.BanpickUtil.GetTurns(Store.Global.Get<TodayData>(0).BanpickRule);
+        var turn = typeof(BanPickView).GetField("Turn", BindingFlags.NonPublic | BindingFlags.Instance);
+        void Report(MatchFlowStep step, int winner = 0, (int, int) kills = default) => client.SendPacket(new MatchFlowProcessPacket { Step = (step, winner), Kills = kills });
+        Report(MatchFlowStep.Ready);
+        var kills = (0, 0);
+        while (!flow.IsOver)
+        {
+            Until(() => handler.Phase == MatchPhase.Select);
+            Run("press Y");
+            Report(MatchFlowStep.Banpick);
+            // The draft: the host chooses on its turns, the guest asks the server on its own.
+            var view = PlayerHost.Find<BanPickView>();
+            Until(() => handler.Phase == MatchPhase.BanPick);
+            while (true)
+            {
+                Until(() => view.State != BanPickState.Wait && (int)turn.GetValue(view) == flow.DraftTurn);
+                if (view.State == BanPickState.End) break;
+                var (step, champion) = (flow.DraftTurn, view.Slots.First(s => s.CanSelect()).Info.Name);
+                if ((turns[step].Item1 == TeamType.Blue) == (handler.BlueTeam.ID == 0))
+                    Run($"BanPickView.Choose {champion}");
+                else
+                    client.SendPacket(new BanPickRequestPacket { Step = step, ChampionID = champion });
+                Until(() => flow.DraftTurn > step);
+            }
+            Report(MatchFlowStep.Swap);
+            Until(() => handler.Phase == MatchPhase.Ready);
+            PlayerHost.Find<GameView>().PlaySpeed = 10;
+            Run("press Y");
+            Report(MatchFlowStep.Game);
+            Until(() => handler.Phase == MatchPhase.EndMatch);
+
+            // The guest's game: the lineup and picks both saw, the seed and strategies the set started with.
+            var game = (Game)typeof(MatchHandler).GetField("Game", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(handler);
+            var start = client.All<MatchStartPacket>().Last();
+            var guests = new Game(game.PlayerCount, game.Set, game.WinMatch, game.Config, game.BlueTeam, game.RedTeam, new RandomWrapper(start.Seed), false, null, start.BlueStrategy, start.RedStrategy);
+            foreach (var c in game.Champions.Take(game.PlayerCount * 2))
+                guests.AddChampion(c.Info.Name, c.Team, c.Athlete.Athlete, c.IsChange);
+            while (!guests.IsEnd) guests.Step();
+            Assert.Equal((game.BlueScore, game.RedScore, game.Frame, game.Winner), (guests.BlueScore, guests.RedScore, guests.Frame, guests.Winner));
+            var set = game.BlueTeam == match.BlueTeam ? (game.BlueScore, game.RedScore) : (game.RedScore, game.BlueScore);
+            kills = (kills.Item1 + set.Item1, kills.Item2 + set.Item2);
+            Report(MatchFlowStep.GameEnd, (game.Winner == TeamType.Blue ? game.BlueTeam : game.RedTeam).ID, set);
+            Until(() => flow.Phase == MatchPhase.EndMatch);
+            if (!flow.IsOver) Report(MatchFlowStep.Close);
+        }
+        // The fixture ends: the server recorded its sets and the kills of its sets; the host is back in the lobby.
+        Until(() => SceneManager.GetActiveScene().name == "SingleMatchLobbyScene");
+        Assert.Equal(match.NeedWin, Math.Max(match.BlueScore, match.RedScore));
+        Assert.Equal(kills, (match.BlueKill, match.RedKill));
+        NoErrors();
+        client.Worker.Interrupt();
+    }
+
     [Fact]
     public void Job16StartAMultiplayerLeague()
     {
