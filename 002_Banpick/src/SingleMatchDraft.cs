@@ -43,14 +43,19 @@ public class SingleMatchDraft : MonoBehaviour
         NetworkHandler.Instance.SendToServer(new AthleteSelectPacket { Selected = new List<int> { athlete.ID } });
     }
 
-    // The server: a pick counts from the player whose turn it is, of an athlete still in the pool;
-    // both players see it (TeamInfo.AddAthlete sends the team). The last one starts the match.
+    // The server, in the draft: a pick counts from the player whose turn it is, of an athlete still in
+    // the pool; both players see it (TeamInfo.AddAthlete sends the team). The last one starts the match.
     [SubscribePacket]
     public static void OnAthleteSelect(AthleteSelectPacket packet)
     {
+        var draft = FindObjectOfType<SingleMatchDraft>();
+        if (NetworkHandler.Instance.State != NetworkConnectState.Server || !draft)
+        {
+            return;
+        }
         var left = Left;
         var athlete = left.Find(a => a.ID == packet.Selected[0]);
-        if (NetworkHandler.Instance.State != NetworkConnectState.Server || athlete == null || packet.PlayerIndex != TurnOf)
+        if (athlete == null || packet.PlayerIndex != TurnOf)
         {
             return;
         }
@@ -58,9 +63,8 @@ public class SingleMatchDraft : MonoBehaviour
         athlete.ChangeBelong(AthleteBelong.FirstTeam);
         if (left.Count == 1)
         {
-            var scene = FindObjectOfType<SingleMatchDraft>().MatchScene;
-            NetworkHandler.Instance.SendToPlayer(1, new ChangeScenePacket { SceneName = scene });
-            SceneManager.LoadScene(scene);
+            NetworkHandler.Instance.SendToPlayer(1, new ChangeScenePacket { SceneName = draft.MatchScene });
+            SceneManager.LoadScene(draft.MatchScene);
         }
     }
 }
