@@ -30,10 +30,13 @@ public static class GameRunner {
 		return queue;
 	}
 
-	/// <summary>The AI's ban (or pick) for the team, by champion name; rev searches for a loss.</summary>
+	/// <summary>
+	/// The AI's ban (or pick) for the team, by champion name: the search's best for the team (it
+	/// searches as the side to move, isPlayer); rev searches for a loss (its worst).
+	/// </summary>
 	public static Task<string> RunBanpick(IBanPick banpick, TeamType team, bool isPick, bool rev) {
 		return Task.Run(() => {
-			var champ = isPick ? banpick.RecommendPick(team, false, SearchTime, rev) : banpick.RecommendBan(team, false, SearchTime, rev);
+			var champ = isPick ? banpick.RecommendPick(team, !rev, SearchTime, rev) : banpick.RecommendBan(team, !rev, SearchTime, rev);
 			return champ?.Name;
 		});
 	}

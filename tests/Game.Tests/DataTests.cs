@@ -195,6 +195,37 @@ public class DataTests : IDisposable
         }
     }
 
+    // Job 8: the AI's pick is its own side's best by its model: the champion it lost 0:10 with
+    // (beside the one it has) is its worst, which it takes only in a match it plays to lose (rev).
+    [Fact]
+    public void AiTakesItsOwnBestMoveAndItsWorstToLose()
+    {
+        var config = BareStore();
+        var pool = config.Game.GetChampionsByPatch(1);
+        var network = new MultiNetwork();
+        var athletes = Enumerable.Range(0, 4).Select(_ => MakeAthlete(20, 20)).ToList();
+        PickInfo Pick(int athlete, int champ) => new PickInfo(new AthleteCache(athletes[athlete]), config.Game.GetChampionIndex(pool[champ].Name));
+        network.Fit(new List<PickInfo> { Pick(0, 0), Pick(1, 1) }, new List<PickInfo> { Pick(2, 2), Pick(3, 3) }, 0, 10, default, default);
+        string LastPick(bool rev)
+        {
+            var engine = new MonteBanPick(network, config.Game, 1, new RandomWrapper(4), 0, 500);
+            for (var i = 0; i < 2; i++)
+            {
+                engine.Add(athletes[i], TeamType.Blue);
+                engine.Add(athletes[i + 2], TeamType.Red);
+            }
+            // Rule 0 (Bb Rb Bp Rp Rp Bp) up to blue's last pick.
+            engine.Ban(pool[4]);
+            engine.Ban(pool[5]);
+            engine.Pick(pool[0], TeamType.Blue, athletes[0]);
+            engine.Pick(pool[2], TeamType.Red, athletes[2]);
+            engine.Pick(pool[3], TeamType.Red, athletes[3]);
+            return GameRunner.RunBanpick(engine, TeamType.Blue, true, rev).Result;
+        }
+        Assert.NotEqual(pool[1].Name, LastPick(false));
+        Assert.Equal(pool[1].Name, LastPick(true));
+    }
+
     [Fact]
     public void GetBestGivesEachAthleteTheChampionItKnows()
     {

@@ -114,12 +114,12 @@ namespace Banpick
 
         public ChampionInfo RecommendBan(TeamType team, bool isPlayer, float timeLimit, bool rev)
         {
-            return Search(team, timeLimit, rev);
+            return Search(team, timeLimit, !isPlayer);
         }
 
         public ChampionInfo RecommendPick(TeamType team, bool isPlayer, float timeLimit, bool rev)
         {
-            return Search(team, timeLimit, rev);
+            return Search(team, timeLimit, !isPlayer);
         }
 
         /// <summary>The team's picks in the athletes' order that scores best for it (worst with rev).</summary>
@@ -203,7 +203,7 @@ namespace Banpick
             return turn == TeamType.Blue ? rate : 1 - rate;
         }
 
-        ChampionInfo Search(TeamType team, float timeLimit, bool rev)
+        ChampionInfo Search(TeamType team, float timeLimit, bool lowest)
         {
             var (turn, _, isPick) = GetNowTurn(BluePick, RedPick, Banned);
             var root = new Node { Turn = turn, Untried = Moves(turn, isPick, BluePick, RedPick, Banned) };
@@ -218,9 +218,10 @@ namespace Banpick
                     break;
             }
 
-            // The most visited move, or with rev the move that leaves the team's chance lowest.
+            // The most visited move, or with isPlayer false (read as MonteBanPick reads it) the move
+            // that leaves the team's chance lowest.
             Func<Node, float> forTeam = n => team == TeamType.Blue ? n.BlueWins / n.Visits : 1 - n.BlueWins / n.Visits;
-            var best = rev ? root.Children.OrderBy(forTeam).First() : root.Children.OrderByDescending(n => n.Visits).First();
+            var best = lowest ? root.Children.OrderBy(forTeam).First() : root.Children.OrderByDescending(n => n.Visits).First();
             return Config.GetChampion(best.Move);
         }
 
