@@ -4,11 +4,14 @@ using System.Collections.Generic;
 using System.Linq;
 using Banpick;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 /// <summary>
 /// The draft screen: a slot per champion of the patch, the turns of the ban/pick rule in order.
 /// On the player's turn the chosen slot is banned or picked; on the AI's turn MatchHandler's
-/// AutoBan/AutoPick chooses. Each move goes to MatchHandler (BanChampion, SelectChampion); when the
+/// AutoBan/AutoPick chooses, as it does for the player whose time per turn (GamePlusData.BanpickTime)
+/// runs out. Each move goes to MatchHandler (BanChampion, SelectChampion); when the
 /// last pick is made MatchHandler.InitMatch starts the swap phase.
 /// </summary>
 public class BanPickView : MonoBehaviour {
@@ -25,6 +28,9 @@ public class BanPickView : MonoBehaviour {
 	protected int Turn;
 	// How many champions each side has picked: its next pick goes to that athlete.
 	readonly Dictionary<TeamType, int> Picks = new Dictionary<TeamType, int>();
+	// The time per turn (0: no limit) and the seconds left of this turn.
+	int TurnSeconds;
+	float TimeLeft;
 
 	/// <summary>Makes the slots of the champions open at the patch and resets the turns of the rule.</summary>
 	public void Init(MatchSchedule schedule, int banpickRule, int patch, TeamType myTeam) {
@@ -41,6 +47,7 @@ public class BanPickView : MonoBehaviour {
 		foreach (var champion in champions) {
 			var slot = Instantiate(SlotPrefab, SlotContainer).GetComponent<BanPickSlot>();
 			slot.Init(this, Handler.Config.GetEntityViewInfo(champion.Name), myTeam);
+			slot.GetComponent<Button>().onClick.AddListener(slot.OnSelect);
 			Slots.Add(slot);
 		}
 		var today = Store.Global.Get<TodayData>(0);
@@ -74,7 +81,12 @@ public class BanPickView : MonoBehaviour {
 	/// <summary>Moves to the next turn: the player's turn waits for a slot, the AI's is searched.</summary>
 	public void ChangeState() {
 		var (team, left, isPick) = Turns[Turn];
+		// The panel takes the local player's clicks on that player's turns only.
+		GetComponent<CanvasGroup>().interactable = left > 0 && team == MyTeam;
+		TurnSeconds = Store.Global.Get<GamePlusData>(0)?.BanpickTime ?? 0;
+		TimeLeft = TurnSeconds;
 		if (left == 0) {
+			Handler.HeadPanel.ShowTime(null);
 			State = BanPickState.End;
 			TurnLabel.text = "match.banpick.end";
 			Handler.InitMatch();
@@ -86,6 +98,21 @@ public class BanPickView : MonoBehaviour {
 		if (team != MyTeam && !NetworkHandler.Instance.State.IsInGame()) {
 			StartCoroutine(AutoRoutine(team, isPick));
 		}
+	}
+
+	// The turn's clock: the header shows the seconds left (in a network game as the server counts
+	// them, and the server moves for the side whose time runs out); when the local player's time
+	// runs out, the AI chooses for that player.
+	void Update() {
+		if (TurnSeconds == 0 || State != BanPickState.Ban && State != BanPickState.Pick) return;
+		TimeLeft -= Time.deltaTime;
+		var network = NetworkHandler.Instance.State.IsInGame();
+		Handler.HeadPanel.ShowTime(network ? Handler.MultiTime : Mathf.Max(0, Mathf.CeilToInt(TimeLeft)));
+		var (team, _, isPick) = Turns[Turn];
+		if (TimeLeft > 0 || team != MyTeam || network) return;
+		State = BanPickState.Wait;
+		GetComponent<CanvasGroup>().interactable = false;
+		StartCoroutine(AutoRoutine(team, isPick));
 	}
 
 	IEnumerator AutoRoutine(TeamType team, bool isPick) {
@@ -115,11 +142,11 @@ public class BanPickView : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// A click on the named champion's slot (the player has no pointer: the slot's button calls
-	/// OnSelect).
+	/// A click on the named champion's slot: its button calls OnSelect, unless the panel (or the
+	/// slot) takes no clicks.
 	/// </summary>
 	public void Choose(string champion) {
-		Slots.Find(s => s.Info.Name == champion)?.OnSelect();
+		Slots.Find(s => s.Info.Name == champion)?.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
 	}
 
 	// The move is made; the next turn comes once its slot has played its animation.

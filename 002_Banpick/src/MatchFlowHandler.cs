@@ -34,7 +34,7 @@ public class MatchStartSelectPacket : TFMPacket
 {
 }
 
-// Server to clients: the seconds left to swap athletes.
+// Server to clients: the seconds left to swap athletes, or of a timed draft turn.
 [Serializable]
 public class MatchTimePacket : TFMPacket
 {
@@ -67,6 +67,7 @@ public class MatchFlowState
     public MatchSchedule Match;
     public MatchPhase Phase = MatchPhase.Tutorial;
     public int Set = 1;
+    // The seconds left of the swap time, or of a player's draft turn (GamePlusData.BanpickTime; 0 is no limit).
     public float SwapTime;
     // The draft's moves made so far in this set.
     public int DraftTurn;
@@ -161,10 +162,12 @@ public class MatchFlowState
         }
     }
 
-    // Counts the swap time down: every second the players see it, at zero the set starts.
+    // Counts the swap time down: every second the players see it, at zero the set starts. A timed
+    // draft turn counts down the same way: at zero the AI moves for the side whose turn it is.
     public void Tick(float deltaTime)
     {
-        if (Phase != MatchPhase.Ready)
+        var draft = Phase == MatchPhase.BanPick && SwapTime > 0;
+        if (Phase != MatchPhase.Ready && !draft)
             return;
         int before = (int)Math.Ceiling(SwapTime);
         SwapTime -= deltaTime;
@@ -172,7 +175,9 @@ public class MatchFlowState
         if (left == before)
             return;
         Send(new MatchTimePacket { Time = left });
-        if (left == 0)
+        if (left == 0 && draft)
+            BotMoves(true);
+        else if (left == 0)
             Next();
     }
 
@@ -204,8 +209,8 @@ public class MatchFlowState
 
     // A side nobody plays (a bot, or a player who left) drafts on its turns by the AI fixtures'
     // rule (GameRunner.BestKnown): it bans the open champion the other side knows best, its next athlete picks the open
-    // champion it knows best.
-    private void BotMoves()
+    // champion it knows best; so does a played side whose time ran out (timeUp), once. A player's turn starts its time.
+    private void BotMoves(bool timeUp = false)
     {
         var today = Store.Global.Get<TodayData>(0);
         var turns = Banpick.BanpickUtil.GetTurns(today.BanpickRule);
@@ -213,8 +218,14 @@ public class MatchFlowState
         {
             var (side, left, isPick) = turns[DraftTurn];
             var team = side == TeamType.Blue ? BlueTeam : RedTeam;
-            if (left == 0 || Players.Contains(team.ID))
+            if (left == 0 || Players.Contains(team.ID) && !timeUp)
+            {
+                SwapTime = left == 0 ? 0 : Store.Global.Get<GamePlusData>(0)?.BanpickTime ?? 0;
+                if (SwapTime > 0)
+                    Send(new MatchTimePacket { Time = (int)SwapTime });
                 return;
+            }
+            timeUp = false;
             var open = GameRunner.OpenChampions(Store.Global.Config.Game, today).Where(n => !Taken.Contains(n)).ToList();
             var picks = turns.Take(DraftTurn).Count(t => t.Item1 == side && t.Item3);
             var athletes = isPick ? new List<Athlete> { team.Athletes[picks] } : (team == BlueTeam ? RedTeam : BlueTeam).Athletes.Take(Match.PlayerCount).ToList();

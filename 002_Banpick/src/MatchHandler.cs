@@ -395,9 +395,6 @@ public class MatchHandler : MonoBehaviour {
         yield return new WaitForSeconds(0.5f);
         Tutorial.Banpick(() => {
             Phase = MatchPhase.BanPick;
-            // During ban/pick only the blue side can use the panel, because input is enabled only
-            // when the local player is blue.
-            BanPickPanel.GetComponent<CanvasGroup>().interactable = BlueTeam.ID == NetworkHandler.PlayerIndex;
             BanPickPanel.GetComponent<BanPickView>().ChangeState();
         });
     }

@@ -52,6 +52,12 @@ public class MatchHeader : MonoBehaviour {
 		StartCoroutine(UIAnimations.Move(rect, rect.anchoredPosition, new Vector2(rect.anchoredPosition.x, 0), EasingFunction.Ease.EaseOutCirc, time));
 	}
 
+	/// <summary>Shows the seconds left of a draft turn; null hides the timer.</summary>
+	public void ShowTime(int? seconds) {
+		Timer.SetActive(seconds != null);
+		Timer.GetComponent<Text>().text = $"{seconds}";
+	}
+
 	public void StartMatch() {
 		Timer.SetActive(true);
 		RoundInfo.gameObject.SetActive(true);

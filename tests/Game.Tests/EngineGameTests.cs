@@ -237,15 +237,15 @@ public class MatchJobTests : IDisposable
         Assert.True(done());
     }
 
-    // A new career as the new-game panel makes it, moved on to the player's first league match day.
-    static MatchSchedule CareerAtMatchDay()
+    // A new career as the new-game panel makes it (New Game+'s with plus), moved on to the player's first league match day.
+    static MatchSchedule CareerAtMatchDay(int seed = 7, GamePlusData plus = null)
     {
         PlayerTests.Boot();
         PlayerHost.Load("TitleScene");
-        var rand = new RandomWrapper(7);
+        var rand = new RandomWrapper(seed);
         FileHandler.SetPrefsString("RecentPlaying", "slot_match.tfm");
         Store.Global = new Store(PlayerHost.Config, "slot_match.tfm", rand, false);
-        GameData.CreateNewGame(new TeamInfo { NameKey = "Us", Symbol = 3 }, "Coach", 0, PlayerHost.Config, PlayerHost.Config.Hair, rand);
+        GameData.CreateNewGame(new TeamInfo { NameKey = "Us", Symbol = 3 }, "Coach", 0, PlayerHost.Config, PlayerHost.Config.Hair, rand, plus);
         var today = Store.Global.Get<TodayData>(0);
         MatchSchedule Fixture() => Store.Global.QuerySingle<MatchSchedule>(m => (m.BlueTeam?.ID == 0 || m.RedTeam?.ID == 0)
             && m.Date.Season == today.Time.Season && m.Date.Day == today.Time.Day);
@@ -268,6 +268,8 @@ public class MatchJobTests : IDisposable
             Assert.Equal(before + turn, view.Slots.Count(s => s.Selected));
             var taken = view.Slots.Where(s => s.Selected).ToList();
             var free = view.Slots.First(s => s.CanSelect());
+            // The panel takes clicks on the player's turns only, on either side.
+            Assert.Equal(team == mine, free.GetComponent<UnityEngine.UI.Button>().IsInteractable());
             // On the AI's turn the click is made with no frame after it, so the AI's own move
             // (which may take the same champion) cannot land before the refusal is checked.
             if (team == mine) PlayerHost.Execute($"BanPickView.Choose {free.Info.Name}");
@@ -285,6 +287,43 @@ public class MatchJobTests : IDisposable
             Assert.Equal(!isPick, free.Ban.activeSelf);
         }
         Until(() => handler.Phase == MatchPhase.Ready);
+    }
+
+    // A set where the player is red (the first of career 1's first match) is drafted by clicks.
+    [Fact]
+    public void PlayerDraftsAsTheRedSide()
+    {
+        CareerAtMatchDay(1);
+        PlayerHost.Load("MatchScene");
+        var handler = PlayerHost.Find<MatchHandler>();
+        Until(() => handler.Phase == MatchPhase.Select);
+        Assert.Equal(0, handler.RedTeam.ID);
+        PlayerHost.Execute("press Y");
+        Draft(handler, TeamType.Red);
+    }
+
+    // New Game+'s time per turn: the header counts the player's turn down, and when it runs out the
+    // AI bans for the player; with no time (0) the player's turn waits.
+    [Fact]
+    public void TheAiMovesForThePlayerWhoseTimeRunsOut()
+    {
+        CareerAtMatchDay(plus: new GamePlusData { PlayerCount = 2, BanpickTime = 10 });
+        PlayerHost.Load("MatchScene");
+        var handler = PlayerHost.Find<MatchHandler>();
+        var view = PlayerHost.Find<BanPickView>();
+        Until(() => handler.Phase == MatchPhase.Select);
+        PlayerHost.Execute("press Y");
+        // The player is blue: the first ban is theirs.
+        Until(() => view.State == BanPickState.Ban);
+        var taken = view.Slots.Count(s => s.Selected);
+        PlayerHost.Execute("wait 90");
+        Assert.Equal("9", handler.HeadPanel.Timer.GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Equal(taken, view.Slots.Count(s => s.Selected));
+        Until(() => view.Slots.Count(s => s.Selected) == taken + 1);
+        Store.Global.Get<GamePlusData>(0).BanpickTime = 0;
+        Until(() => view.State == BanPickState.Pick);
+        PlayerHost.Execute("wait 1200");
+        Assert.Equal((BanPickState.Pick, taken + 2), (view.State, view.Slots.Count(s => s.Selected)));
     }
 
     [Fact]

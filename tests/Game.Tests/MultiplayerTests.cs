@@ -386,11 +386,19 @@ public class MultiplayerTests : IDisposable
             var view = PlayerHost.Find<BanPickView>();
             var turn = typeof(BanPickView).GetField("Turn", BindingFlags.NonPublic | BindingFlags.Instance);
             Until(() => handler.Phase == MatchPhase.BanPick);
-            // The host's moves on its turns; the server makes the other side's.
+            // The host's moves on its turns; the server makes the other side's, and the host's first
+            // once the league's time per turn (30 s) has run out.
             while (true)
             {
                 Until(() => handler.Phase == MatchPhase.Ready || view.State != BanPickState.Wait && turns[(int)turn.GetValue(view)].Item1 == mine);
                 if (handler.Phase == MatchPhase.Ready) break;
+                if (handler.NowSet == 1 && (int)turn.GetValue(view) < 2)
+                {
+                    var at = (int)turn.GetValue(view);
+                    Run("wait 1900");
+                    Until(() => (int)turn.GetValue(view) > at);
+                    continue;
+                }
                 Run($"BanPickView.Choose {view.Slots.First(s => s.CanSelect()).Info.Name}");
             }
             Until(() => handler.Phase == MatchPhase.Ready);
