@@ -395,8 +395,8 @@ public class MatchJobTests : IDisposable
             if (set == 2)
             {
                 // The lineup is chosen again: the first athlete taken out and put back plays second.
-                PlayerHost.Find<MatchSelectPanel>().Toggle(lineup[0]);
-                PlayerHost.Find<MatchSelectPanel>().Toggle(lineup[0]);
+                PlayerHost.Execute($"MatchSelectPanel.Toggle {lineup[0].ID}");
+                PlayerHost.Execute($"MatchSelectPanel.Toggle {lineup[0].ID}");
                 lineup.Reverse();
             }
             PlayerHost.Execute("press Y");
@@ -404,11 +404,10 @@ public class MatchJobTests : IDisposable
             Assert.Equal(lineup, slots.Take(2).Select(s => s.GetInfo()));
             if (set == 2)
             {
-                // The player swaps the champions of two athletes before the game.
+                // The player swaps the champions of two athletes before the game, clicking their cards.
                 var (a, b) = (slots[0].Champion, slots[1].Champion);
-                var swap = PlayerHost.Find<SwapHandler>();
-                swap.Select(slots[0]);
-                swap.Select(slots[1]);
+                PlayerHost.Execute($"SwapHandler.Select {slots[0].name}");
+                PlayerHost.Execute($"SwapHandler.Select {slots[1].name}");
                 Assert.Equal((b, a), (slots[0].Champion, slots[1].Champion));
                 swapped = (slots[0].GetInfo().Name, b);
             }
