@@ -72,7 +72,7 @@ public class CommonStore {
 			if (FileHandler.Exists("common.data")) {
 				try {
 					using (var stream = FileHandler.OpenRead("common.data")) {
-						var formatter = new BinaryFormatter();
+						var formatter = new BinaryFormatter { Binder = new GameTypeBinder() };
 						instance = (CommonStore) formatter.Deserialize(stream);
 						if (instance.CustomLogos == null) {
 							instance.CustomLogos = new List<CustomLogoData>();

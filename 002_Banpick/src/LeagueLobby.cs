@@ -108,7 +108,7 @@ public class LeagueLobby : LobbyHandler
     {
         if (NetworkHandler.Instance.IsLobbyOwner)
         {
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new GameTypeBinder() };
             using (var stream = new MemoryStream(data))
             {
                 TFMPacket packet = (TFMPacket)formatter.Deserialize(stream);
@@ -126,7 +126,7 @@ public class LeagueLobby : LobbyHandler
         }
         else if (NetworkHandler.Instance.NowLobby.IsOwnedBy(id))
         {
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new GameTypeBinder() };
             using (var stream = new MemoryStream(data))
             {
                 TFMPacket packet = (TFMPacket)formatter.Deserialize(stream);

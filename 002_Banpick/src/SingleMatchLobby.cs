@@ -141,7 +141,7 @@ public class SingleMatchLobby : LobbyHandler
             Debug.Log(string.Format("owner not matched. owner = {0}, packet from: {1}", NetworkHandler.Instance.NowLobby.Owner.Id, id));
             return;
         }
-        var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+        var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new GameTypeBinder() };
         using (var stream = new MemoryStream(data))
         {
             var packet = (TFMPacket)bf.Deserialize(stream);

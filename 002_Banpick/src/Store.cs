@@ -43,9 +43,9 @@ public class Store {
 	}
 
 	public void TestReset() {
-		Data.Data[nameof(Competition)]?.Clear();
-		Data.Data[nameof(LeagueInfo)]?.Clear();
-		Data.Data[nameof(MatchSchedule)]?.Clear();
+		Data.Data.GetValueOrDefault(nameof(Competition))?.Clear();
+		Data.Data.GetValueOrDefault(nameof(LeagueInfo))?.Clear();
+		Data.Data.GetValueOrDefault(nameof(MatchSchedule))?.Clear();
 	}
 
 	public Store(Config config, string filePath, IRandomInterface rand, bool loadFrom = true) {
@@ -76,7 +76,7 @@ public class Store {
 	private void LoadData(string loadPath) {
 		Debug.Log("load data.. " + loadPath);
 
-		var formatter = new BinaryFormatter();
+		var formatter = new BinaryFormatter { Binder = new GameTypeBinder() };
 		using (var stream = FileHandler.OpenRead(loadPath)) {
 			formatter.Deserialize(stream);
 			Data = (StoreData) formatter.Deserialize(stream);
@@ -106,14 +106,14 @@ public class Store {
 
 	public static SavePreview ReadPreview(string path) {
 		using (var stream = FileHandler.OpenRead(path)) {
-			var formatter = new BinaryFormatter();
+			var formatter = new BinaryFormatter { Binder = new GameTypeBinder() };
 			return (SavePreview) formatter.Deserialize(stream);
 		}
 	}
 
 	public static StoreData Read(string path) {
 		using (var stream = FileHandler.OpenRead(path)) {
-			var formatter = new BinaryFormatter();
+			var formatter = new BinaryFormatter { Binder = new GameTypeBinder() };
 			formatter.Deserialize(stream);
 			return (StoreData) formatter.Deserialize(stream);
 		}
@@ -170,7 +170,7 @@ public class Store {
 	}
 
 	public void SaveFile() {
-		if (path == "")
+		if (string.IsNullOrEmpty(path))
 			throw new InvalidOperationException();
 
 		SaveFile(path);
@@ -288,7 +288,7 @@ public class Store {
 
 		var list = Data.Data[name];
 		for (var i = 0; i < list.Count; i++) {
-			if (list[i].ID == -1) {
+			if (list[i]?.ID == -1) {
 				list[i] = value;
 				value.Init(Config, this);
 				value.ID = i;

@@ -76,7 +76,7 @@ public class StoveMatchmakingHandler : MonoBehaviour, IMatchmakingSDK {
         var buffer = Buffers[(id, packet.PacketId)];
         Buffers.Remove((id, packet.PacketId));
         
-        var bf = new BinaryFormatter();
+        var bf = new BinaryFormatter { Binder = new GameTypeBinder() };
         using(var memStream = new System.IO.MemoryStream(buffer.ToArray())) {
           TFMPacket pkt = (TFMPacket)bf.Deserialize(memStream);
           Debug.Log(packet.Type);
@@ -370,7 +370,7 @@ public class StoveMatchmakingHandler : MonoBehaviour, IMatchmakingSDK {
       return;
     }
 
-    var bf = new BinaryFormatter();
+    var bf = new BinaryFormatter { Binder = new GameTypeBinder() };
 
     if (!LastSerial.ContainsKey(recvLobbyBinarydata.fromUID))
       LastSerial.Add(recvLobbyBinarydata.fromUID, 0);

@@ -233,7 +233,7 @@ public class TFMSocketManager : SocketManager
             ReceiveBuffer = new byte[size];
         Marshal.Copy(data, ReceiveBuffer, 0, size);
 
-        BinaryFormatter bf = new BinaryFormatter();
+        BinaryFormatter bf = new BinaryFormatter { Binder = new GameTypeBinder() };
         using (MemoryStream ms = new MemoryStream(ReceiveBuffer))
         {
             var packet = (TFMPacket)bf.Deserialize(ms);
@@ -371,7 +371,7 @@ public class TFMConnectionManager : ConnectionManager
             ReceiveBuffer = new byte[size];
         Marshal.Copy(data, ReceiveBuffer, 0, size);
 
-        BinaryFormatter bf = new BinaryFormatter();
+        BinaryFormatter bf = new BinaryFormatter { Binder = new GameTypeBinder() };
         using (MemoryStream ms = new MemoryStream(ReceiveBuffer))
         {
             var packet = (TFMPacket)bf.Deserialize(ms);

@@ -111,7 +111,7 @@ public class UsingChampPopup : Ver2.PopupWindow
         }
         using (var file = System.IO.File.OpenRead(path[0]))
         {
-            var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new GameTypeBinder() };
             // The binder must be set before Deserialize; without it the file could name any type.
             bf.Binder = new UsingChampDataBinder();
             Data = (UsingChampData)bf.Deserialize(file);

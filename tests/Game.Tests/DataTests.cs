@@ -90,6 +90,10 @@ public class DataTests : IDisposable
         Assert.Equal(5, fresh.ID);
         Assert.Same(fresh, store.Get<Athlete>(5));
         Assert.Equal(athletes, store.Count<Athlete>());
+        // A slot that Set padded is empty, not deleted: AddFirst passes it by.
+        store.Set(athletes + 1, MakeAthlete(10, 10));
+        store.AddFirst(MakeAthlete(10, 10));
+        Assert.Equal(athletes + 3, store.Count<Athlete>());
 
         // The slot is broken: the store loads the _backup copy written with it, renames included.
         File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "slot.tfm"), new byte[] { 1, 2, 3 });
@@ -103,7 +107,15 @@ public class DataTests : IDisposable
         Assert.Equal("Hero", I18n.Info.Table.Get(loaded.Get<TeamInfo>(0).Athletes[0].Name));
         Assert.Equal(store.Get<TodayData>(0).Patch, loaded.Get<TodayData>(0).Patch);
         Assert.Equal("team.t3", Store.ReadPreview("slot.tfm").Name);
+
+        // A save is read back only as the game's own types: a record of another type is not built.
+        loaded.Add(new ForeignRecord());
+        loaded.SaveFile("foreign.tfm");
+        Assert.Throws<System.Runtime.Serialization.SerializationException>(() => Store.Read("foreign.tfm"));
     }
+
+    [Serializable]
+    class ForeignRecord : Savable { }
 
     [Fact]
     public void I18nTableFillsSlotsFromParametersKeysAndNames()

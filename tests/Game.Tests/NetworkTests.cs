@@ -420,7 +420,15 @@ public class NetworkTests : IDisposable
         var rows = PlayerHost.Find<LobbyTeamContainer>().Teams.Select(t => t.GetComponent<LobbyTeamInfo>()).ToList();
         Assert.Equal(new[] { "Owner", "TFM Bot1", "TFM Bot2", "TFM Bot3" }, rows.Select(r => r.SteamIDValue.Replace("[Host] ", "")));
         NoErrors();
+
+        // A packet is read only as the game's own types: one of another type is not built, and the store stays.
+        owner.SendP2P(HostId, Serialize(new LobbyBufferPacket { Buffer = Serialize(new ForeignSync { Data = new StoreData() }), IsDone = true }));
+        PlayerHost.Execute("wait 3");
+        Assert.Equal(4, Store.Global.Count<TeamInfo>());
     }
+
+    [Serializable]
+    class ForeignSync : StoreSyncPacket { }
 
     // The other player's game answers the host's start: it connects to the host's server.
     (Spy, Thread) Connects(LocalSteamUser guest)
