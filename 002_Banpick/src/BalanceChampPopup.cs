@@ -150,7 +150,7 @@ public class BalanceChampPopup : Ver2.PopupWindow
         HostStat.Init(info, patch);
         GuestStat.Init(info, patch);
         View.Data.Find(obj =>
-                obj.GetComponent<BalanceChampSlot>().ChampName == Selected).GetComponent<BalanceChampSlot>()
+                obj.GetComponent<BalanceChampSlot>().ChampName == Selected)?.GetComponent<BalanceChampSlot>()
             .Init(this, info, patch);
     }
 
@@ -176,7 +176,7 @@ public class BalanceChampPopup : Ver2.PopupWindow
         HostStat.Init(info, patch);
         GuestStat.Init(info, patch);
         View.Data.Find(obj =>
-                obj.GetComponent<BalanceChampSlot>().ChampName == Selected).GetComponent<BalanceChampSlot>()
+                obj.GetComponent<BalanceChampSlot>().ChampName == Selected)?.GetComponent<BalanceChampSlot>()
             .Init(this, info, patch);
     }
 
@@ -202,7 +202,7 @@ public class BalanceChampPopup : Ver2.PopupWindow
         HostStat.Init(info, patch);
         GuestStat.Init(info, patch);
         View.Data.Find(obj =>
-                obj.GetComponent<BalanceChampSlot>().ChampName == Selected).GetComponent<BalanceChampSlot>()
+                obj.GetComponent<BalanceChampSlot>().ChampName == Selected)?.GetComponent<BalanceChampSlot>()
             .Init(this, info, patch);
     }
     
@@ -226,7 +226,7 @@ public class BalanceChampPopup : Ver2.PopupWindow
         HostStat.Init(info, patch);
         GuestStat.Init(info, patch);
         View.Data.Find(obj =>
-                obj.GetComponent<BalanceChampSlot>().ChampName == Selected).GetComponent<BalanceChampSlot>()
+                obj.GetComponent<BalanceChampSlot>().ChampName == Selected)?.GetComponent<BalanceChampSlot>()
             .Init(this, info, patch);
     }
 
@@ -242,7 +242,7 @@ public class BalanceChampPopup : Ver2.PopupWindow
         HostStat.Init(info, patch);
         GuestStat.Init(info, patch);
         View.Data.Find(obj =>
-                obj.GetComponent<BalanceChampSlot>().ChampName == Selected).GetComponent<BalanceChampSlot>()
+                obj.GetComponent<BalanceChampSlot>().ChampName == Selected)?.GetComponent<BalanceChampSlot>()
             .Init(this, info, patch);
     }
 
@@ -259,7 +259,7 @@ public class BalanceChampPopup : Ver2.PopupWindow
         HostStat.Init(info, patch);
         GuestStat.Init(info, patch);
         View.Data.Find(obj =>
-                obj.GetComponent<BalanceChampSlot>().ChampName == Selected).GetComponent<BalanceChampSlot>()
+                obj.GetComponent<BalanceChampSlot>().ChampName == Selected)?.GetComponent<BalanceChampSlot>()
             .Init(this, info, patch);
     }
 
@@ -284,7 +284,7 @@ public class BalanceChampPopup : Ver2.PopupWindow
         HostStat.Init(info, patch);
         GuestStat.Init(info, patch);
         View.Data.Find(obj =>
-                obj.GetComponent<BalanceChampSlot>().ChampName == Selected).GetComponent<BalanceChampSlot>()
+                obj.GetComponent<BalanceChampSlot>().ChampName == Selected)?.GetComponent<BalanceChampSlot>()
             .Init(this, info, patch);
     }
     
@@ -305,7 +305,7 @@ public class BalanceChampPopup : Ver2.PopupWindow
         HostStat.Init(info, patch);
         GuestStat.Init(info, patch);
         View.Data.Find(obj =>
-                obj.GetComponent<BalanceChampSlot>().ChampName == Selected).GetComponent<BalanceChampSlot>()
+                obj.GetComponent<BalanceChampSlot>().ChampName == Selected)?.GetComponent<BalanceChampSlot>()
             .Init(this, info, patch);
     }
 

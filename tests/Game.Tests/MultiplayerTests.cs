@@ -76,11 +76,11 @@ public class MultiplayerTests : IDisposable
         Run("LeagueDetail.Open", "DetailTermOption.Select 3", "DetailGetOption.Right", "DetailFearlessOption.Select 2", "LeagueDetail.Close");
         // The champion pool without the first and the sixth champion.
         Run("LeagueLobby.SetChampionUse Custom", "UsingChampPopup.Open", "UsingChampPopup.ToggleUse 0", "UsingChampPopup.ToggleUse 5", "UsingChampPopup.Close");
-        // Ogre's HP set to 800 (typed in tenths), the balance saved to a file.
+        // Ogre's HP set to 800 (typed in tenths) while the Ranger tab shows, the balance saved to a file.
         var file = Path.Combine(Dir, "ogre.tfmbc");
         Environment.SetEnvironmentVariable("FILE_DIALOG_PATH", file);
-        Run("LeagueLobby.SetChampionBalance Custom", "BalanceChampPopup.Open", "BalanceChampPopup.SelectChamp Ogre",
-            "InputField#HostStat/HpInput.set_text 80", "BalanceChampPopup.ChangeHp", "BalanceChampPopup.Save", "BalanceChampPopup.Close");
+        Assert.DoesNotContain("Exception", Run("LeagueLobby.SetChampionBalance Custom", "BalanceChampPopup.Open", "BalanceChampPopup.SelectChamp Ogre", "BalanceChampPopup.ChangeCategory 1",
+            "InputField#HostStat/HpInput.set_text 80", "BalanceChampPopup.ChangeHp", "BalanceChampPopup.Save", "BalanceChampPopup.Close"));
 
         // Another player on this machine reads the rules from the lobby.
         var lobby = new LocalSteamUser(GuestId, "Guest", Dir).LobbyList.WithKeyValue("GameType", "League").RequestAsync().Result.Single();
