@@ -119,7 +119,7 @@ public class InputHandler : MonoBehaviour
     /// </summary>
     private List<InputAction<T>> Filter<T>(List<InputAction<T>> handles) where T : System.Delegate
     {
-        return handles.Where(h => (MonoBehaviour)h.Func.Target &&
+        return handles.Where(h => h.Func.Target as MonoBehaviour &&
                                  ((MonoBehaviour)h.Func.Target).gameObject.activeInHierarchy &&
                                  h.Pred(this))
                       .ToList();

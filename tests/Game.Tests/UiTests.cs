@@ -58,6 +58,8 @@ public class UiTests
         popup.gameObject.SetActive(false);
         main.Bind(input);
         popup.Bind(input);
+        // A lambda over a local is no component's method: it is skipped, the others still answer.
+        input.BindButton(ButtonType.B, h => true, () => main.Got.Add(ButtonType.A));
         FocusStack.Push(main.GetComponent<CanvasGroup>());
         Assert.Null(FocusStack.Context);
 
