@@ -45,6 +45,7 @@ public class Chat : MonoBehaviour {
 	int viewIndex;
 	bool isPlaying;
 	bool isChocing;
+	Coroutine playing;
 
 	public GameObject Viewer;
 	MessageInfo Info;
@@ -158,7 +159,10 @@ public class Chat : MonoBehaviour {
 		instance.Viewer.GetComponent<ChatViewer>().SmallChoiceBase.SetActive(false);
 		instance.Viewer.SetActive(true);
 
-		instance.StartCoroutine(instance.Play());
+		// The last dialogue's typing may still be waiting out its delay; it must not type into this one.
+		if (instance.playing != null)
+			instance.StopCoroutine(instance.playing);
+		instance.playing = instance.StartCoroutine(instance.Play());
 	}
 
 	public static void Skip() {

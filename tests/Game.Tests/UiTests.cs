@@ -269,6 +269,13 @@ public class UiTests
         Assert.False(Chat.IsPlaying);
         Assert.All(bold, p => Assert.Equal(System.Math.Min(50, p.Value + 10), p.Key.Condition));
         Assert.Same(PlayerHost.Find<InGameManager>().Main, FocusStack.Top);
+        // A dialogue closed at once: the next one types at its own pace, a letter in two frames.
+        Chat.View(new MessageInfo { Messages = new[] { "Hello" }, Choices = new ChoiceInfo[0] });
+        Chat.Skip(); Chat.Skip();
+        Chat.View(new MessageInfo { Messages = new[] { "Goodbye" }, Choices = new ChoiceInfo[0] });
+        PlayerHost.Execute("wait 4");
+        Assert.Equal("Goo", Chat.PlayingMessage);
+        Chat.Skip(); Chat.Skip();
 
         // The music's volume follows its pref.
         FileHandler.SetPrefsFloat("BGM", 30, true);
