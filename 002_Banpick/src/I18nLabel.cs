@@ -18,7 +18,7 @@ public class I18nLabel : Text
     {
         get
         {
-            if (Application.isPlaying)
+            if (Application.isPlaying && I18n.Info)
             {
                 var s = new I18nString(base.text, I18n.Info.Table, false);
                 var t = s.Build(param);
