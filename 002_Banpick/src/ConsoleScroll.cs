@@ -126,7 +126,7 @@ public class ConsoleScroll : MonoBehaviour
         }
         else if (endV < endY)
         {
-            SetY(endY - rect.viewport.rect.height);
+            SetY(Mathf.Min(startY, endY - rect.viewport.rect.height));
         }
     }
 }
