@@ -11,12 +11,12 @@ public class SpeedBehaviour : StateMachineBehaviour
 
         float time = champ.ActionPlayingTime;
 
-        // A negative playing time keeps the current speeds unchanged.
-        if (time < 0)
+        // A playing time of zero or less keeps the current speeds unchanged.
+        if (time <= 0)
             return;
         
         // Scales playback so the clip fits the action time, e.g. a 2 s clip over 1 s plays at
-        // speed 2; a time of 0 makes the speed infinite.
+        // speed 2.
         animator.speed = stateInfo.length / time;
         champ.EffectRunner.speed = stateInfo.length / time;
 
