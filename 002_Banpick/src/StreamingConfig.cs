@@ -110,6 +110,6 @@ public class StreamingConfig : ScriptableObject {
             return;
         }
         // Blank lines are dropped so that an empty nick is never picked.
-        Nicks = NickStrings.text.Split('\n').Where(s=>s != "").ToArray();
+        Nicks = NickStrings.text.Split('\n').Select(s=>s.TrimEnd('\r')).Where(s=>s != "").ToArray();
     }
 }
