@@ -73,7 +73,7 @@ public class ProfilePanel : MonoBehaviour, IProfilePanel
 		RightPage.text = string.Format("{0}", SymbolPage + 2);
 
 		Left.SetActive(SymbolPage != 0);
-		Right.SetActive(((SymbolPage + 1) * Symbols.Count + 1 < LogoConfig.Symbol.Count + CommonStore.Data.CustomLogos.Count));
+		Right.SetActive(((SymbolPage + 1) * Symbols.Count < LogoConfig.Symbol.Count + CommonStore.Data.CustomLogos.Count));
 
 		for (int i = 0; i < Symbols.Count; i++)
 		{
