@@ -93,7 +93,10 @@ public class CommonStore {
 		var data = File.ReadAllBytes(path);
 		var tex = new Texture2D(2, 2);
 		tex.LoadImage(data);
-		CustomLogos.Add(new CustomLogoData(tex.Scale(30, 30).EncodeToPNG()));
+		var scaled = tex.Scale(30, 30);
+		CustomLogos.Add(new CustomLogoData(scaled.EncodeToPNG()));
+		UnityEngine.Object.Destroy(tex);
+		UnityEngine.Object.Destroy(scaled);
 	}
 
 	public void RemoveLogo(int idx) {
