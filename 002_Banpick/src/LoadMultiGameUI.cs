@@ -76,7 +76,8 @@ public class LoadMultiGameUI : Ver2.PopupWindow
 
     public void LoadSlot(string path)
     {
-        // IsLoad is never reset here, so each open of this window can start at most one load.
+        // IsLoad is reset only when lobby creation fails, so one load runs at a time and a failed
+        // one can be tried again.
         if (IsLoad) return;
         IsLoad = true;
         Store.Global = new Store(Config, path, RandomWrapper.Create(), true);
@@ -94,10 +95,13 @@ public class LoadMultiGameUI : Ver2.PopupWindow
         this.StartAsyncTaskRoutine(task, (result) =>
         {
             inCreate = false;
-            // A null result means lobby creation failed; inCreate is already cleared, so another
-            // attempt can start.
+            // A null result means lobby creation failed; inCreate is already cleared and IsLoad is
+            // cleared here, so another attempt can start.
             if (result == null)
+            {
+                IsLoad = false;
                 return;
+            }
             if (LoadHost.IsPublic)
             {
                 result.SetPublic();

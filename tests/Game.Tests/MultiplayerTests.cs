@@ -188,6 +188,16 @@ public class MultiplayerTests : IDisposable
         Assert.Equal(4, Lobby.MaxMembers);
         Assert.Equal((MultiplayType.League, 4), (Store.Global.Get<MultiplayData>(0).Type, Store.Global.Count<TeamInfo>()));
 
+        // Over STOVE, unconnected, no lobby is made; connected again, the next click hosts the slot.
+        StoveStart(Owned());
+        Application.SetPersistentDataPath(FileHandler.PersistentDataPath = save);
+        StoveMatchSDK.Disconnect();
+        Run("LoadMultiGameUI.Open", "LoadMultiGameSlot.Click", "wait 5");
+        StoveMatchSDK.Connect("Host");
+        Run("LoadMultiGameSlot.Click", "wait 5");
+        Assert.Equal("LeagueLobbyScene", SceneManager.GetActiveScene().name);
+        Environment.SetEnvironmentVariable("PLAYER_PLATFORM", null);
+
         // Back at the title, the slot is deleted (after the question), with its backup and cloud copy.
         EngineLoop.Reset();
         Boot(save: save);
