@@ -340,7 +340,7 @@ public class LeagueLobby : LobbyHandler
                 Type = MultiplayType.League,
                 League = new MultiLeagueConfig
                 {
-                    Round = int.Parse(NetworkHandler.Instance.NowLobby.GetData("Round")),
+                    Round = Mathf.Min(int.Parse(NetworkHandler.Instance.NowLobby.GetData("Round")), MaxRound(teamCount)),
                     RunPlayoff = NetworkHandler.Instance.NowLobby.GetData("Playoff") == "On",
                     AddNewChampion = Detail.MultiData.AddNewChampion,
                     IsExpand = Detail.MultiData.IsExpand,

@@ -582,7 +582,8 @@ public class NetworkTests : IDisposable
         HostLobby(false, "Sunday league");
         var guest = new LocalSteamUser(GuestId, "Guest", Dir);
         var lobby = Join(guest, "Guests");
-        Run("LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot");
+        // Six rounds are set for two teams; four more make six teams, which play at most four.
+        Run("LeagueLobby.RightRound", "LeagueLobby.RightRound", "LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot", "LobbyTeamContainer.AddBot");
         lobby.SetMemberData("IsReady", "1");
         Run("wait 3", "LeagueLobby.Run");
 
@@ -594,9 +595,10 @@ public class NetworkTests : IDisposable
         Assert.Equal(new[] { typeof(SetIndexPacket), typeof(PlayerCountPacket), typeof(StoreSyncPacket), typeof(ChangeScenePacket) }, got.Take(4).Select(p => p.GetType()));
         Assert.Equal((1, 2, "InGameScene"), (((SetIndexPacket)got[0]).Index, ((PlayerCountPacket)got[1]).PlayerCount, ((ChangeScenePacket)got[3]).SceneName));
 
-        // Host and guest hold the same world: four teams (two players, two bots), one league.
+        // Host and guest hold the same world: six teams (two players, four bots), one league of four rounds.
         var store = new Store(((StoreSyncPacket)got[2]).Data, new RandomWrapper(1));
-        Assert.Equal(new ulong?[] { HostId, GuestId, null, null }, store.GetAll<TeamInfo>().Select(t => t.LastPlayer));
+        Assert.Equal(new ulong?[] { HostId, GuestId, null, null, null, null }, store.GetAll<TeamInfo>().Select(t => t.LastPlayer));
+        Assert.Equal(4, store.Get<MultiplayData>(0).League.Round);
         Assert.Equal(Store.Global.GetAll<TeamInfo>().Select(t => t.Name), store.GetAll<TeamInfo>().Select(t => t.Name));
         Assert.Equal(MultiplayType.League, store.Get<MultiplayData>(0).Type);
         Assert.Equal(NetworkConnectState.Server, NetworkHandler.Instance.State);
