@@ -61,7 +61,10 @@ public class LobbyTeamContainer : MonoBehaviour {
         if(!NetworkHandler.Instance.IsLobbyOwner){
             return;
         }
-        // First throws if the leaving member had no team entry.
+        // A member SetTeam left unassigned has no team entry to free.
+        if(!Matching.Matching.ContainsValue(member.Id)){
+            return;
+        }
         var info = Matching.Matching.First(kvp => kvp.Value == member.Id);
         Matching.Matching.Remove(info.Key);
 

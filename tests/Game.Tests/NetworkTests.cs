@@ -335,6 +335,9 @@ public class NetworkTests : IDisposable
         Assert.Equal("[2]", lobby.GetData("BotID"));
         Assert.Equal($"Host: /kick {GuestId}", heard.Last());
         Assert.DoesNotContain("/kick", PlayerHost.Execute("show"));
+        // The guest (in no team of a new league) leaves; the host's room goes on.
+        lobby.Leave();
+        Assert.Contains("Guest left.", Run("wait 3", "show"));
         NoErrors();
     }
 
