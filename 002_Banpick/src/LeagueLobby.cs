@@ -238,7 +238,7 @@ public class LeagueLobby : LobbyHandler
                 balancedata = BalanceChampData.FromBase64(balanceText);
             }
 
-            GuestChampionBalance.text = "multiplayer.1v1.champion_use.custom_player";
+            GuestChampionBalance.text = "multiplayer.1v1.champion_balance.custom_player";
             GuestChampionBalance.SetBuildParam(new Dictionary<string, string>() { { "name", balancedata?.FileName ?? "Custom" } });
         }
 

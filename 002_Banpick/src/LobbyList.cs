@@ -41,6 +41,7 @@ public class LobbyList : MonoBehaviour {
 
     private bool IsSelected = false;
     private ILobby SelectedLobby;
+    private IAsyncTask<List<ILobby>> LastRequest;
 
     public bool IsSelectedLobby(ILobby lobby){
         if(!IsSelected){
@@ -142,10 +143,12 @@ public class LobbyList : MonoBehaviour {
             }
         }
         var task = query.RequestAsync();
+        LastRequest = task;
 
         this.StartAsyncTaskRoutine(task, (data) => {
-            // A null result (failed request) leaves the list empty rather than throwing.
-            if(data == null){
+            // A null result (failed request) leaves the list empty rather than throwing; a request
+            // overtaken by a later Refresh adds nothing.
+            if(data == null || task != LastRequest){
                 return;
             }
             foreach(var lobby in data){

@@ -184,7 +184,7 @@ public class SingleMatchLobby : LobbyHandler
         {
             var balanceChampStr = NetworkHandler.Instance.NowLobby.GetData("BalanceChamp");
             var balanceChamp = balanceChampStr == "" ? new BalanceChampData() : BalanceChampData.FromBase64(balanceChampStr);
-            GuestChampionBalance.text = "multiplayer.1v1.champion_use.custom_player";
+            GuestChampionBalance.text = "multiplayer.1v1.champion_balance.custom_player";
             GuestChampionBalance.SetBuildParam(new Dictionary<string, string> { { "name", balanceChamp?.FileName ?? "Custom" } });
         }
         var athleteType = NetworkHandler.Instance.NowLobby.GetData("AthleteType");
@@ -353,14 +353,20 @@ public class SingleMatchLobby : LobbyHandler
 
     public void SetAttack(string attack)
     {
-        string val = string.Format("{0}", Mathf.Clamp(int.Parse(attack), 1, 100));
+        int value;
+        // Unparsable input keeps the current value.
+        if (!int.TryParse(attack, out value)) value = int.Parse(NetworkHandler.Instance.NowLobby.GetData("Attack"));
+        string val = string.Format("{0}", Mathf.Clamp(value, 1, 100));
         NetworkHandler.Instance.NowLobby.SetData("Attack", val);
         AttackField.SetTextWithoutNotify(val);
     }
 
     public void SetDefence(string defence)
     {
-        string val = string.Format("{0}", Mathf.Clamp(int.Parse(defence), 1, 100));
+        int value;
+        // Unparsable input keeps the current value.
+        if (!int.TryParse(defence, out value)) value = int.Parse(NetworkHandler.Instance.NowLobby.GetData("Defence"));
+        string val = string.Format("{0}", Mathf.Clamp(value, 1, 100));
         NetworkHandler.Instance.NowLobby.SetData("Defence", val);
         DefenceField.SetTextWithoutNotify(val);
     }

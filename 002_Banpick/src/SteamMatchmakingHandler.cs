@@ -68,7 +68,9 @@ public class SteamMatchmakingHandler : MonoBehaviour, IMatchmakingSDK
     private void OnLobbyCreated(Steamworks.Result result, Steamworks.Data.Lobby lobby)
     {
         // Only the creator gets this callback, so the creator is always player index 0.
-        // OnLobbyEntered does not set PlayerIndex for joiners.
+        // OnLobbyEntered does not set PlayerIndex for joiners. A failed creation leaves no lobby.
+        if (result != Steamworks.Result.OK)
+            return;
         NetworkHandler.Instance.NowLobby = new SteamLobby(lobby);
         NetworkHandler.Instance.InLobby = true;
         NetworkHandler.PlayerIndex = 0;

@@ -10,6 +10,8 @@ public class TestLobbyHandler : MonoBehaviour
         IAsyncTask<List<ILobby>> lobbyTask = SDK.Matchmaking.LobbyList.RequestAsync();
         this.StartAsyncTaskRoutine(lobbyTask, v =>
         {
+            if (v == null || v.Count == 0)
+                return;
             this.StartAsyncTaskRoutine(SDK.Matchmaking.JoinLobbyAsync(v[0].Id), _ =>
             {
                 SceneManager.LoadScene("LeagueLobbyScene");
