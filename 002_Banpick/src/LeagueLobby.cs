@@ -238,7 +238,7 @@ public class LeagueLobby : LobbyHandler
                 balancedata = BalanceChampData.FromBase64(balanceText);
             }
 
-            GuestChampionBalance.text = "multiplayer.1v1.champion_use.custom_player";
+            GuestChampionBalance.text = "multiplayer.1v1.champion_balance.custom_player";
             GuestChampionBalance.SetBuildParam(new Dictionary<string, string>() { { "name", balancedata?.FileName ?? "Custom" } });
         }
 
@@ -340,7 +340,7 @@ public class LeagueLobby : LobbyHandler
                 Type = MultiplayType.League,
                 League = new MultiLeagueConfig
                 {
-                    Round = int.Parse(NetworkHandler.Instance.NowLobby.GetData("Round")),
+                    Round = Mathf.Min(int.Parse(NetworkHandler.Instance.NowLobby.GetData("Round")), MaxRound(teamCount)),
                     RunPlayoff = NetworkHandler.Instance.NowLobby.GetData("Playoff") == "On",
                     AddNewChampion = Detail.MultiData.AddNewChampion,
                     IsExpand = Detail.MultiData.IsExpand,
