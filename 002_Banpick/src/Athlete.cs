@@ -632,6 +632,7 @@ public class Athlete : Savable
         ++PlayingSeason;
         NetworkHandler.Instance.BroadcastToClient<SyncPlayingSeasonPacket>(new SyncPlayingSeasonPacket()
         {
+            ID = ID,
             Season = PlayingSeason,
         });
     }

@@ -56,53 +56,53 @@ public static class UpgradeTypeExt {
         switch(type) {
             case UpgradeType.GamingHouse: {
                 facility.AthleteLimit += 2;
-            } return;
+            } break;
             case UpgradeType.Training: {
                 facility.TrainingLimit++;
-                return;
+                break;
             }
             case UpgradeType.Simulation: {
                 // Raises both the remaining count for today and the limit, so the new slot can be
                 // used straight away.
                 Global.Get<TodayData>(index).RemainSimulation++;
                 facility.SimulationLimit++;
-                return;
+                break;
             }
             case UpgradeType.RecruitLimit: {
                 facility.RecruitLimit++;
-                return;
+                break;
             }
             case UpgradeType.RecruitCost: {
                 // RecruitCost is a percent discount. RecruitConfig computes Cost * (100 -
                 // RecruitCost) / 100.
                 facility.RecruitCost += 10;
-                return;
+                break;
             }
             case UpgradeType.RecruitSpeed: {
                 facility.RecruitSpeed++;
-                return;
+                break;
             }
             case UpgradeType.RecruitTypeScouter: {
                 // RecruitUsable holds one bit per recruit type. Each type's bit is set here when
                 // its upgrade is bought.
                 facility.RecruitUsable |= 1 << 1;
-                return;
+                break;
             }
             case UpgradeType.RecruitTypeVeteran: {
                 facility.RecruitUsable |= 1 << 3;
-                return;
+                break;
             }
             case UpgradeType.RecruitTypeRookie: {
                 facility.RecruitUsable |= 1 << 2;
-                return;
+                break;
             }
             case UpgradeType.RecruitTypeSuperRookie: {
                 facility.RecruitUsable |= 1 << 4;
-                return;
+                break;
             }
             case UpgradeType.SponserLimit: {
                 facility.SponserLimit++;
-                return;
+                break;
             }
             case UpgradeType.EquipMake:
             case UpgradeType.EquipSlot: {

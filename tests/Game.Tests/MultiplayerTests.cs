@@ -427,6 +427,12 @@ public class MultiplayerTests : IDisposable
         Until(() => Today.Time.Day == day + 1 && SceneManager.GetActiveScene().name == "InGameScene");
         Until(() => ann.All<SyncDayPacket>().Any(p => p.Time.Day == day + 1) && ann.All<ChangeScenePacket>().Count(c => c.SceneName == "InGameScene") == 2);
         Assert.Equal(new[] { false, false, true, true }, Store.Global.GetAll<TeamInfo>().Select(t => Store.Global.Get<TodayData>(t.ID).RemainActivity == 0));
+        // Ann buys a training upgrade, and a season ends for her athlete: she is sent her facility and his count.
+        var athlete = Store.Global.Get<TeamInfo>(1).Athletes.Last();
+        ann.SendPacket(new TryUpgradePacket { ID = 2 });
+        athlete.ProcessSeason();
+        Until(() => ann.All<SyncFacilityPacket>().Any(p => p.ID == 1 && p.Facility.TrainingLimit == Store.Global.Get<TodayData>(1).Facility.TrainingLimit)
+            && ann.All<SyncPlayingSeasonPacket>().Any(p => p.ID == athlete.ID && p.Season == athlete.PlayingSeason));
 
         // Ann leaves: from then on her team is a bot's, and the host's days go on alone.
         ann.Close();
