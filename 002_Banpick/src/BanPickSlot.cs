@@ -87,8 +87,8 @@ public class BanPickSlot : ChampionInfoSlot
             RequestType.text = "match.request.ban";
             RequestName.text = banevent.Target.Name;
         }
-        // Every state overlay is reset here because the same slot may be reused with leftover ban,
-        // pick or fearless markers.
+        // Every state overlay and selection flag is reset here because the same slot may be reused
+        // with leftover ban, pick or fearless markers.
         Ban.SetActive(false);
         Picked.gameObject.SetActive(false);
         BanAnim.GetComponent<SlotAnim>().Init();
@@ -103,6 +103,9 @@ public class BanPickSlot : ChampionInfoSlot
         FearlessEnemySlot.SetActive(false);
         FearlessCommonSlot.SetActive(false);
         FearlessTag.SetActive(false);
+        Selected = false;
+        FearlessMySelected = false;
+        FearlessEnemySelected = false;
 
         GetComponent<Selectable>().interactable = true;
 

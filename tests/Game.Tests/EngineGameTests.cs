@@ -300,6 +300,11 @@ public class MatchJobTests : IDisposable
         Assert.Equal(0, handler.RedTeam.ID);
         PlayerHost.Execute("press Y");
         Draft(handler, TeamType.Red);
+        // A taken slot made again for a new draft can be chosen again.
+        var view = PlayerHost.Find<BanPickView>();
+        var slot = view.Slots.First(s => s.Selected);
+        slot.Init(view, slot.Info, TeamType.Red);
+        Assert.True(slot.CanSelect());
     }
 
     // New Game+'s time per turn: the header counts the player's turn down, and when it runs out the
