@@ -351,6 +351,14 @@ public class DataTests : IDisposable
         game.RedScore = 10;
         store.AdjustNetwork(red.ID, game, TeamType.Red);
         Assert.True(network.Predict(Side(TeamType.Blue), Side(TeamType.Red), game.BlueStrategy, game.RedStrategy) < before);
+
+        // A champion learns the same from a set, whether its side played blue or red.
+        var (knight, archer) = Draft(config, 20, 20, "Knight", "Cleric", "Archer");
+        knight.RemoveAt(1);
+        var (asBlue, asRed, none) = (new MultiNetwork(), new MultiNetwork(), new List<PickInfo>());
+        asBlue.Fit(knight, archer, 10, 0, default, default);
+        asRed.Fit(archer, knight, 0, 10, default, default);
+        Assert.Equal(asBlue.Predict(knight, none, default, default), asRed.Predict(knight, none, default, default), 4);
     }
 
     // Job 4: the player starts at InGameScene; GameDataHandler opens the "RecentPlaying" slot (its

@@ -218,12 +218,11 @@ namespace Banpick
                 AdjustEnemy(blue.Champ.Name, redDelta);
             }
 
-            // Red tiers are adjusted by the full red and blue errors rather than the tier portions
-            // used for blue above.
+            // Red tiers are adjusted by the same tier portions as blue above.
             foreach (PickInfo red in redPick)
             {
-                AdjustAlly(red.Champ.Name, redDiff);
-                AdjustEnemy(red.Champ.Name, blueDiff);
+                AdjustAlly(red.Champ.Name, redDelta);
+                AdjustEnemy(red.Champ.Name, blueDelta);
             }
 
             // Pairwise updates get the prediction minus its tier part as the total, so each pair
