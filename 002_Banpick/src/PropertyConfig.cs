@@ -32,8 +32,9 @@ public class PropertyConfig : ScriptableObject {
     public AthleteProperty CreateProperty(IRandomInterface rand, List<AthleteProperty> has) {
         var props = new List<PropertyProb>();
         // Maps the held properties back to their table rows so that their Types can be checked.
+        // One that is no table row, such as the "null" no-traits property, maps to none.
         foreach(var h in has) {
-            props.Add(Properties.Find(p=>p.Name == h.Name));
+            props.AddRange(Properties.FindAll(p=>p.Name == h.Name));
         }
 		foreach (var p in Properties) {
 			// Entries are tried in table order, so earlier rows effectively get first chance at a

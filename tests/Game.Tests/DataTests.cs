@@ -295,6 +295,8 @@ public class DataTests : IDisposable
         Assert.True(config.Sponser.Data.Count >= 9);
         Assert.Equal(config.Hair.Hairs.Count, config.Hair.Hairs.Count(h => h != null));
         Assert.NotNull(config.GetEntityViewInfo("Knight"));
+        // A property re-rolled for an athlete with no traits (the "null" property, no table row).
+        config.Recruits[0].Properties.CreateProperty(new RandomWrapper(1), new List<AthleteProperty> { AthleteProperty.Create("null") });
     }
 
     // Job 8: the AI drafts a whole set with the career's network (as MatchHandler does through
