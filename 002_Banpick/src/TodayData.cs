@@ -1549,7 +1549,7 @@ public class TodayData : Savable
         {
             if (TodayType == 0 || TodayType == 3)
             {
-                if (!NetworkHandler.Instance.State.IsInGame() && Store.Global.Get<TeamInfo>(0).Participating is Tournament && Store.Global.Get<TeamInfo>(0).Participating.Winner.ID == 0)
+                if (!NetworkHandler.Instance.State.IsInGame() && Store.Global.Get<TeamInfo>(0).Participating is Tournament && Store.Global.Get<TeamInfo>(0).Participating.Winner.ID != 0)
                 {
                     HandleEventMatch();
                 }

@@ -218,6 +218,21 @@ public class CareerTests
         Assert.Equal(10, next.Teams.Count);
         Assert.Equal(3, today.PlayerCount);
         Assert.Equal(next.Teams.Contains(team) ? 90 : 0, Fixtures(s => s.Competition == next).Count);
+
+        // A Pro team that wins every set of its league goes to the worlds; knocked out of them, it
+        // is offered an event match on the settlement day (42).
+        var starter = new GameObject("Starter").AddComponent<TestStarter>();
+        (starter.Config, starter.Level, starter.TeamPower) = (PlayerHost.Config, LeagueLevel.Pro, TeamPower.Top);
+        EngineLoop.Run(3);
+        today = Store.Global.Get<TodayData>(0);
+        while (today.Time.Day < 42)
+        {
+            foreach (var s in Fixtures(s => !s.IsPlaying && s.Date.Day <= today.Time.Day && (s.BlueTeam?.ID == 0 || s.RedTeam?.ID == 0) && s.BlueTeam != null))
+                Play(s, For0(s, Enumerable.Repeat(today.Time.Day < 36, 3).ToArray()));
+            NextDay(today);
+        }
+        Assert.True(Store.Global.Get<TeamInfo>(0).Participating is Tournament t && t.Winner.ID != 0);
+        Assert.Equal(48, today.EventLast);
     }
 
     // The hub: reads and answers the day's news as a person would (close, or the first choice).
