@@ -1164,7 +1164,7 @@ public class TodayData : Savable
             {
                 ID = this.ID,
                 Level = result.Competition.Info.Level,
-                Rank = result.Competition.GetRank(Store.Global.Get<TeamInfo>(0)),
+                Rank = result.Competition.GetRank(team),
                 WinGame = win,
                 LoseGame = lose,
             });
