@@ -1093,9 +1093,8 @@ public class MatchHandler : MonoBehaviour {
     [SubscribePacket]
     public static void OnRunBanpickPacket(RunBanpickPacket a) {
         Instance.ResultPanel.gameObject.SetActive(false);
-        // Networked sets advance only through this packet, so Set, and with it the side swap,
-        // stays in step across clients.
-        Instance.Set++;
+        // Set, and with it the side swap, already advanced in CloseMatch when the set ended, so it
+        // is not advanced again here.
         Instance.Events.Clear();
         Instance.InitBanpick();
     }

@@ -531,6 +531,9 @@ public class NetworkTests : IDisposable
         while (!flow.IsOver)
         {
             Until(() => handler.Phase == MatchPhase.Select);
+            // The host's set is the server's, also when the server starts a set's draft itself.
+            if (flow.Set == 2) PacketHandler.Publish(new RunBanpickPacket());
+            Assert.Equal(flow.Set, handler.NowSet);
             Run("press Y");
             Report(MatchFlowStep.Banpick);
             // The draft: the host chooses on its turns, the guest asks the server on its own.
