@@ -114,19 +114,19 @@ public class AIGrowthData : Savable
 		{
 			chance *= 5f;
 		}
-		else if (athlete.StatSum > (expSumEver + 2))
-		{
-			chance *= 0.5f;
-		}
 		else if (athlete.StatSum > (expSumEver + 4))
 		{
 			chance *= 0.25f;
+		}
+		else if (athlete.StatSum > (expSumEver + 2))
+		{
+			chance *= 0.5f;
 		}
 
 		if (UnityEngine.Random.Range(0f, 1f) > chance)
 			return;
 
-		AddExp(athlete, expSumEver);
+		AddExp(athlete, expMax);
 
 	}
 

@@ -78,10 +78,10 @@ public struct ExpValue
 public struct AthleteStat : ICloneable
 {
     /// <summary>
-    /// Null Exp counts as 0 here, but Average reads Exp without that check.
+    /// Null Exp counts as 0.
     /// </summary>
     [IgnoreFormat] public int Sum => Attack.Stat + Defence.Stat + (Exp == null ? 0 : Exp.Aggregate(0, (l, r) => l + r.Value.Champ));
-	[IgnoreFormat] public float Average => (Attack.Stat + Defence.Stat + Exp.Aggregate(0, (l, r) => l + r.Value.Champ)) / 6f;
+	[IgnoreFormat] public float Average => (Attack.Stat + Defence.Stat + (Exp == null ? 0 : Exp.Aggregate(0, (l, r) => l + r.Value.Champ))) / 6f;
 
     [Index(0)] public ExpValue Attack;
     [Index(1)] public ExpValue Defence;

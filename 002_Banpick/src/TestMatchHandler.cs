@@ -87,6 +87,9 @@ public class TestMatchHandler : MatchHandler
         for (int i = 0; i < BluePlayer.Count; i++)
         {
             BlueAthletes[i].InitMatch();
+        }
+        for (int i = 0; i < RedPlayer.Count; i++)
+        {
             RedAthletes[i].InitMatch();
         }
 
