@@ -307,6 +307,8 @@ public class DataTests : IDisposable
         Assert.True(config.Sponser.Data.Count >= 9);
         Assert.Equal(config.Hair.Hairs.Count, config.Hair.Hairs.Count(h => h != null));
         Assert.NotNull(config.GetEntityViewInfo("Knight"));
+        // A property re-rolled for an athlete with no traits (the "null" property, no table row).
+        config.Recruits[0].Properties.CreateProperty(new RandomWrapper(1), new List<AthleteProperty> { AthleteProperty.Create("null") });
     }
 
     // Job 8: the AI drafts a whole set with the career's network (as MatchHandler does through
@@ -363,6 +365,14 @@ public class DataTests : IDisposable
         game.RedScore = 10;
         store.AdjustNetwork(red.ID, game, TeamType.Red);
         Assert.True(network.Predict(Side(TeamType.Blue), Side(TeamType.Red), game.BlueStrategy, game.RedStrategy) < before);
+
+        // A champion learns the same from a set, whether its side played blue or red.
+        var (knight, archer) = Draft(config, 20, 20, "Knight", "Cleric", "Archer");
+        knight.RemoveAt(1);
+        var (asBlue, asRed, none) = (new MultiNetwork(), new MultiNetwork(), new List<PickInfo>());
+        asBlue.Fit(knight, archer, 10, 0, default, default);
+        asRed.Fit(archer, knight, 0, 10, default, default);
+        Assert.Equal(asBlue.Predict(knight, none, default, default), asRed.Predict(knight, none, default, default), 4);
     }
 
     // Job 4: the player starts at InGameScene; GameDataHandler opens the "RecentPlaying" slot (its
