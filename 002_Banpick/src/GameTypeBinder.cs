@@ -7,15 +7,13 @@ using UnityEngine;
 /// <summary>
 /// The binary formatter's binder for packets and save files: it builds only the game's own types, the
 /// engine's value types (Vector2, Color, ...) and the plain data they hold (numbers, text, arrays, lists,
-/// dictionaries); any other type named in the bytes is refused.
+/// sets, dictionaries, pairs); any other type named in the bytes is refused.
 /// </summary>
 public class GameTypeBinder : SerializationBinder
 {
     static readonly HashSet<Type> Collections = new HashSet<Type> {
         typeof(List<>), typeof(Dictionary<,>), typeof(HashSet<>), typeof(KeyValuePair<,>), typeof(Nullable<>),
-        typeof(Queue<>), typeof(Stack<>), typeof(LinkedList<>), typeof(SortedList<,>),
-        typeof(ValueTuple<>), typeof(ValueTuple<,>), typeof(ValueTuple<,,>), typeof(ValueTuple<,,,>),
-        typeof(Tuple<>), typeof(Tuple<,>), typeof(Tuple<,,>), typeof(Tuple<,,,>),
+        typeof(ValueTuple<,>),
     };
     static readonly HashSet<Type> Plain = new HashSet<Type> {
         typeof(string), typeof(decimal), typeof(DateTime), typeof(TimeSpan), typeof(Guid),
