@@ -24,13 +24,13 @@ public static class PlayerHost {
 
 	/// <summary>
 	/// Finds the checkout (from the player's own folder, else the current one), points the streaming
-	/// assets at 002_Banpick/data (unless STREAMING_ASSETS_PATH is set), loads the Config and the
+	/// assets at data/ (unless STREAMING_ASSETS_PATH is set), loads the Config and the
 	/// scene recipes and hands them to SceneManager. Call after EngineLoop.Reset().
 	/// </summary>
 	public static void Boot() {
 		var root = FindRoot();
 		if (Environment.GetEnvironmentVariable("STREAMING_ASSETS_PATH") == null) {
-			Application.SetStreamingAssetsPath(Path.Combine(root, "002_Banpick", "data"));
+			Application.SetStreamingAssetsPath(Path.Combine(root, "data"));
 		}
 		var data = Application.streamingAssetsPath;
 		var configFile = Path.Combine(data, "Config.json");
@@ -49,12 +49,12 @@ public static class PlayerHost {
 	static string FindRoot() {
 		foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() }) {
 			for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent) {
-				if (Directory.Exists(Path.Combine(dir.FullName, "002_Banpick")) && Directory.Exists(Path.Combine(dir.FullName, "player", "scenes"))) {
+				if (Directory.Exists(Path.Combine(dir.FullName, "data")) && Directory.Exists(Path.Combine(dir.FullName, "player", "scenes"))) {
 					return dir.FullName;
 				}
 			}
 		}
-		throw new DirectoryNotFoundException("player: no checkout (002_Banpick and player/scenes) above the player or the current folder");
+		throw new DirectoryNotFoundException("player: no checkout (data and player/scenes) above the player or the current folder");
 	}
 
 	/// <summary>Loads the scene as SceneManager.LoadScene does and runs frames until its Start methods ran.</summary>

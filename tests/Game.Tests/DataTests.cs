@@ -18,9 +18,9 @@ public class DataTests : IDisposable
         get
         {
             var dir = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "002_Banpick", "data")))
+            while (!Directory.Exists(Path.Combine(dir, "data")))
                 dir = Path.GetDirectoryName(dir);
-            return Path.Combine(dir, "002_Banpick", "data");
+            return Path.Combine(dir, "data");
         }
     }
 
