@@ -148,7 +148,7 @@ public class AIGrowthData : Savable
 
         TodayData today = Store.Global.Get<TodayData>();
         // Season offset counted from 2023, clamped to 0..6; earlier seasons add nothing.
-        int yearDrift = Mathf.Clamp(today.Time.Season - 2021 - 2, 0, 6);
+        int yearDrift = Mathf.Clamp(today.Time.Season - TodayData.FirstSeason - 2, 0, 6);
 
         var statSumEver = today.StatLevel + yearDrift + Store.Global.Config.Difficulty.GetRelative(difficulty, level);
 
@@ -214,10 +214,10 @@ public class AIGrowthData : Savable
 		int def = others.Sum(o => o.Defence) / Mathf.Max(1, others.Count);
 
 		// Only shortfalls count; a stat already above the mean contributes nothing.
-		int ishi = Mathf.Max(0, atk - athlete.Attack) + Mathf.Max(0, def - athlete.Defence);
+		int deficit = Mathf.Max(0, atk - athlete.Attack) + Mathf.Max(0, def - athlete.Defence);
 
-        int atkpoint = Mathf.RoundToInt(ishi * rand.Range(0f, 1f));
-        int defpoint = ishi - atkpoint;
+        int atkpoint = Mathf.RoundToInt(deficit * rand.Range(0f, 1f));
+        int defpoint = deficit - atkpoint;
 
 		athlete.AddAttack(atkpoint);
 		athlete.AddDefence(defpoint);

@@ -74,7 +74,7 @@ public class Athlete : Savable
     {
         get
         {
-            return (int)(Mathf.FloorToInt(Salary * SalaryCoef) * (100 - Store.Global.Get<TodayData>(NetworkHandler.PlayerIndex).Facility.ContractCost) / 100);
+            return Mathf.FloorToInt(Salary * SalaryCoef) * (100 - Store.Global.Get<TodayData>(NetworkHandler.PlayerIndex).Facility.ContractCost) / 100;
         }
     }
     public int BestExp
@@ -248,8 +248,7 @@ public class Athlete : Savable
         {
             return 0;
         }
-        string name = info.Name;
-        return GetExp(name);
+        return GetExp(info.Name);
     }
 
     public List<ChampionExp> GetExps()

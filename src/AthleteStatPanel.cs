@@ -27,8 +27,7 @@ public class AthleteStatPanel : AthleteInfoSlot
 
     void OnRNav(InputValue value)
     {
-        var nav = value.Get<Vector2>();
-        NavDir = nav;
+        NavDir = value.Get<Vector2>();
     }
 
     void Update()

@@ -389,10 +389,10 @@ public class BalanceChampPopup : Ver2.PopupWindow
         // Total.
         var champs = Config.Game.Champions.Where(c => (NowCategory == ChampionCategory.Total || c.Category == NowCategory) && Using.Data.IsUsed(c.Name)).ToList();
 
-        View.UpdateData(SlotPrefab, (obj, data) =>
+        View.UpdateData(SlotPrefab, (obj, info) =>
         {
             obj.GetComponent<BalanceChampSlot>()
-                .Init(this, data, Data.GetData(data.Name));
+                .Init(this, info, Data.GetData(info.Name));
         }, champs, 0);
         View.FitHeight();
         foreach(var btn in TagButtons)

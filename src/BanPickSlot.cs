@@ -57,9 +57,9 @@ public class BanPickSlot : ChampionInfoSlot
 
     private IEnumerator IdleRoutine;
 
-    public void Init(BanPickView banpick, EntityViewInfo view, TeamType type)
+    public void Init(BanPickView banpick, EntityViewInfo info, TeamType type)
     {
-        Info = view;
+        Info = info;
 
         if (type == TeamType.Blue)
         {
@@ -70,8 +70,8 @@ public class BanPickSlot : ChampionInfoSlot
             Hover.material = RedHover;
         }
 
-        GamePickBonusEvent pickbonus = banpick.Handler.Events.Find((e) => e is GamePickBonusEvent && (e as GamePickBonusEvent).Champ == view.Name) as GamePickBonusEvent;
-        GameBanEvent banevent = banpick.Handler.Events.Find((e) => e is GameBanEvent && (e as GameBanEvent).Champ == view.Name) as GameBanEvent;
+        GamePickBonusEvent pickbonus = banpick.Handler.Events.Find((e) => e is GamePickBonusEvent && (e as GamePickBonusEvent).Champ == info.Name) as GamePickBonusEvent;
+        GameBanEvent banevent = banpick.Handler.Events.Find((e) => e is GameBanEvent && (e as GameBanEvent).Champ == info.Name) as GameBanEvent;
 
         PickIndicator.SetActive(pickbonus != null);
         // If both a pick and a ban request exist for this hero, the ban request is written second
@@ -113,7 +113,7 @@ public class BanPickSlot : ChampionInfoSlot
 
         // Grayscale left over from an earlier ban is cleared before the face is set.
         Face.GetComponent<UIEffect>().effectMode = EffectMode.None;
-        Init(view);
+        Init(info);
         SetFace(Info.Face);
     }
 
@@ -337,19 +337,19 @@ public class BanPickSlot : ChampionInfoSlot
         {
             // The first frame of each loop is held longer, 0.18s against 0.14s for the rest when
             // started from Update.
-            bool f = false;
+            bool firstShown = false;
             foreach (var sprite in sprites)
             {
                 SetFace(sprite);
 
-                if (f)
+                if (firstShown)
                 {
                     yield return new WaitForSeconds(perFrame);
                 }
                 else
                 {
                     yield return new WaitForSeconds(first);
-                    f = true;
+                    firstShown = true;
                 }
             }
         }

@@ -44,7 +44,7 @@ public class Chat : MonoBehaviour {
 	int pageIndex;
 	int viewIndex;
 	bool isPlaying;
-	bool isChocing;
+	bool isChoosing;
 	Coroutine playing;
 
 	public GameObject Viewer;
@@ -55,7 +55,7 @@ public class Chat : MonoBehaviour {
 	/// </summary>
 	public static void Choice(int idx) {
 		instance.isPlaying = false;
-		instance.isChocing = false;
+		instance.isChoosing = false;
 		instance.Viewer.SetActive(false);
 		// Clears UI selection so the chosen button does not keep focus.
 		UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
@@ -99,7 +99,7 @@ public class Chat : MonoBehaviour {
 	public static bool IsRunning {
 		get {
 			// While a choice is open, text is no longer counted as running.
-			if (!instance.isPlaying || instance.isChocing)
+			if (!instance.isPlaying || instance.isChoosing)
 				return false;
 			// Running lasts until the last character of the last page is reached.
 			if (instance.pageIndex != instance.Info.Messages.Length - 1 || instance.viewIndex != NowPageMessage.Length - 1)
@@ -166,13 +166,13 @@ public class Chat : MonoBehaviour {
 	}
 
 	public static void Skip() {
-		if (!instance.isPlaying || instance.isChocing)
+		if (!instance.isPlaying || instance.isChoosing)
 			return;
 
 		// At the very end, Skip either opens the choices or closes the box.
 		if (instance.pageIndex == instance.Info.Messages.Length - 1 && instance.viewIndex == NowPageMessage.Length - 1) {
 			if (instance.Info.Choices.Length != 0) {
-				instance.isChocing = true;
+				instance.isChoosing = true;
 				instance.Viewer.GetComponent<ChatViewer>().OpenChoice(instance.Info.IsBigChoice, instance.Info.Choices);
 			}
 			else {
@@ -183,10 +183,10 @@ public class Chat : MonoBehaviour {
 		else {
 			// Jumps to the end of the current line. With TextPerLine 10 and viewIndex 13, it jumps
 			// to 20, clamped to the page's last character.
-			int len = (instance.viewIndex / instance.TextPerLine + 1) * instance.TextPerLine;
-			len = Mathf.Min(len, NowPageMessage.Length - 1);
+			int lineEnd = (instance.viewIndex / instance.TextPerLine + 1) * instance.TextPerLine;
+			lineEnd = Mathf.Min(lineEnd, NowPageMessage.Length - 1);
 
-			instance.viewIndex = len;
+			instance.viewIndex = lineEnd;
 		}
 	}
 

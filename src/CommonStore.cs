@@ -10,8 +10,8 @@ public static class TextureUtils {
 		var result = new Texture2D(targetWidth, targetHeight, source.format, true);
 
 		var targetColors = result.GetPixels(0);
-		float incX = 1.0f / (float)targetWidth;
-		float incY = 1.0f / (float)targetHeight;
+		float incX = 1.0f / targetWidth;
+		float incY = 1.0f / targetHeight;
 
 		for (var i = 0; i < targetColors.Length; i++) {
 			targetColors[i] = source.GetPixel(

@@ -77,9 +77,7 @@ public class ConsoleScroll : MonoBehaviour
         var pageSize = rect.viewport.rect.width;
         var width = rect.content.rect.width - pageSize;
 
-        var startV = x;
-
-        var c = Mathf.Clamp((startV) / (float)width, 0.0f, 1.0f);
+        var c = Mathf.Clamp(x / width, 0.0f, 1.0f);
         rect.horizontalScrollbar.value = c;
     }
 
@@ -96,9 +94,7 @@ public class ConsoleScroll : MonoBehaviour
         var pageSize = rect.viewport.rect.height;
         var height = rect.content.rect.height - pageSize;
 
-        var startV = y;
-
-        var c = Mathf.Clamp((startV) / (float)height, 0.0f, 1.0f);
+        var c = Mathf.Clamp(y / height, 0.0f, 1.0f);
         rect.verticalScrollbar.value = 1 - c;
     }
 

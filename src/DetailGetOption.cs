@@ -61,9 +61,9 @@ public class DetailGetOption : LeagueDetailOptions
     /// <summary>
     /// Levels run from 1 to 4; any other value gives null.
     /// </summary>
-    string GetOption(int idx)
+    string GetOption(int level)
     {
-        switch(idx)
+        switch(level)
         {
             case 1:
                 return I18n.Info.Table.Get("league.amateur");

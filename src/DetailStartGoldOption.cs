@@ -37,7 +37,6 @@ public class DetailStartGoldOption : LeagueDetailOptions
         // Unparsable input keeps the current gold. Parsed values are clamped to 0–100000, so
         // 250000 becomes 100000.
         if(!int.TryParse(Text.text, out value)) value = Panel.MultiData.StartGold;
-        int start = Mathf.Clamp(value, 0, 100000);
-        Select(start);
+        Select(Mathf.Clamp(value, 0, 100000));
     }
 }

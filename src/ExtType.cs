@@ -28,10 +28,10 @@ public struct ExpValue
     {
         get {
 				int stat = Stat;
-				int needone = NeedStatExp(stat);
-				int needtwo = NeedStatExp(stat + 1);
+				int levelExp = NeedStatExp(stat);
+				int nextLevelExp = NeedStatExp(stat + 1);
 
-				return (float)(Math.Max(Exp, needone) - needone) / (needtwo - needone);
+				return (float)(Math.Max(Exp, levelExp) - levelExp) / (nextLevelExp - levelExp);
 			}
 	}
 
@@ -39,11 +39,11 @@ public struct ExpValue
     public float ChampExp
     {
         get {
-				int chmp = Champ;
-				int needone = NeedChampExp(chmp);
-				int needtwo = NeedChampExp(chmp + 1);
+				int champ = Champ;
+				int levelExp = NeedChampExp(champ);
+				int nextLevelExp = NeedChampExp(champ + 1);
 
-				return (float)(Math.Max(Exp, needone) - needone) / (needtwo - needone);
+				return (float)(Math.Max(Exp, levelExp) - levelExp) / (nextLevelExp - levelExp);
 			}
 	}
 
@@ -99,8 +99,7 @@ public struct AthleteStat : ICloneable
 		if (idx == -1)
 			return 0;
 
-		var champ = Exp[idx];
-		return champ.Value.Champ;
+		return Exp[idx].Value.Champ;
     }
 
 	public ChampionExp GetRawExp(string name)
@@ -129,22 +128,22 @@ public struct AthleteStat : ICloneable
     /// <summary>
     /// ChampionExp is copied out, changed and written back, so the list entry is replaced.
     /// </summary>
-    void AddChampionExp(int eidx, int exp)
+    void AddChampionExp(int index, int exp)
     {
-        var target = Exp[eidx]; 
+        var target = Exp[index]; 
 		target.Value.AddExp(exp);
 
-		Exp[eidx] = target;
+		Exp[index] = target;
 
 		SortExp();
 	}
 
-		public void AddChampionValue(int eidx, int delta)
+		public void AddChampionValue(int index, int delta)
 		{
-			var target = Exp[eidx];
+			var target = Exp[index];
 			target.Value.AddChamp(delta);
 
-			Exp[eidx] = target;
+			Exp[index] = target;
 
 			SortExp();
 		}
@@ -231,7 +230,7 @@ public struct AthleteLooks
         int tatoo = rand.Range(0f, 1f) < 0.8f ? 0 : rand.Range(1, config.Tatoos.Count - 1);
         int glasses = rand.Range(0f, 1f) < 0.8f ? 0 : rand.Range(1, config.Glasses.Count - 1);
         // Necklace is drawn using the Glasses count.
-        int necklass = rand.Range(0f, 1f) < 0.5f ? 0 : rand.Range(1, config.Glasses.Count - 1);
+        int necklace = rand.Range(0f, 1f) < 0.5f ? 0 : rand.Range(1, config.Glasses.Count - 1);
         return new AthleteLooks
         {
             Hair = hair,
@@ -241,7 +240,7 @@ public struct AthleteLooks
             HairColor = rand.Range(0, config.HairColors.Count - 1),
             FaceTatoo = tatoo,
             Glasses = glasses,
-            Necklace = necklass,
+            Necklace = necklace,
 
         };
     }

@@ -118,13 +118,13 @@ public class TeamInfo : Savable
     {
         get
         {
-            var data = Store.Global.QuerySingle<Competition>(
+            var league = Store.Global.QuerySingle<Competition>(
                 t => t is League && Store.Global.Get<TodayData>(0).Time.Season == t.Season && t.Teams.Contains(this)
             );
             // A tournament this season takes precedence over a league.
             return Store.Global.QuerySingle<Competition>(
                 t => t is Tournament && Store.Global.Get<TodayData>(0).Time.Season == t.Season && t.Teams.Contains(this)
-            ) ?? data;
+            ) ?? league;
         }
     }
 
@@ -350,27 +350,27 @@ public class TeamInfo : Savable
         int money = today.Gold - costTotal;
 
         // 考えるのをやめたAI戦略
-        foreach (var up in Store.Global.Config.AIPlayConfig.UpradeOrder)
+        foreach (var upgrade in Store.Global.Config.AIPlayConfig.UpradeOrder)
         {
-            if (up.IsDone(ID))
+            if (upgrade.IsDone(ID))
             {
                 continue;
             }
 
-            if (!up.OkPre(ID))
+            if (!upgrade.OkPre(ID))
             {
                 continue;
             }
 
             // This breaks rather than continues, so upgrades are bought strictly in configured
             // order: one unaffordable upgrade stops every later, cheaper one that day.
-            if (up.Cost > money)
+            if (upgrade.Cost > money)
             {
                 break;
             }
 
-            up.Apply(ID);
-            money -= up.Cost;
+            upgrade.Apply(ID);
+            money -= upgrade.Cost;
         }
 
         // Recruiting needs at least 500 spare, an empty slot 0, room under AthleteLimit, and a 30%
@@ -391,14 +391,14 @@ public class TeamInfo : Savable
         }
         if (today.Recruits[0].NowState == RecruitInfo.State.Result
             && money > today.Recruits[0].Result.Salary
-            && ((int)today.TodayType & 256) != 0)
+            && (today.TodayType & 256) != 0)
         {
             // 強いならもらうし、スロットに空きがある場合はもらう
 
-            var best = Athletes.Count(a => a.StatSum > today.Recruits[0].Result.StatSum);
+            var strongerCount = Athletes.Count(a => a.StatSum > today.Recruits[0].Result.StatSum);
             // Hire only when fewer than four current athletes beat the candidate's StatSum, i.e.
             // the candidate would rank in the top four.
-            if (best < 4)
+            if (strongerCount < 4)
             {
                 today.Recruit(0);
             }
@@ -450,18 +450,18 @@ public class TeamInfo : Savable
         var config = Store.Global.Config.FindTeam(NameKey);
 
         // Removes before adding, so the newcomer can take the freed Order slot.
-        var remove = Athletes.RandomSelect(rand);
-        RemoveAthlete(remove);
+        var leaving = Athletes.RandomSelect(rand);
+        RemoveAthlete(leaving);
 
-        var add = config.CreateAthlete(rand);
+        var newcomer = config.CreateAthlete(rand);
 
         // Adjusts the new athlete against the roster as it stands after the removal.
         Store.Global.Get<AIGrowthData>(0).Adjust(
             rand,
-            add,
+            newcomer,
             Athletes
         );
-        AddAthlete(add);
+        AddAthlete(newcomer);
     }
 
     public void ResetStrategy(IRandomInterface rand)

@@ -19,7 +19,7 @@ public class GameData {
 		Store.Global.Add(new KeepData());
 		Store.Global.Add(new AIGrowthData());
 		Store.Global.Add(mode ?? new BanpickModeData());
-		Store.Global.Add(new TodayData(200, rand, 2021));
+		Store.Global.Add(new TodayData(200, rand, TodayData.FirstSeason));
 		var todayData = Store.Global.Get<TodayData>(0);
 		todayData.CoachName = coachName;
 		todayData.CoachHair = coachHair;

@@ -20,9 +20,7 @@ public class I18nLabel : Text
         {
             if (Application.isPlaying && I18n.Info)
             {
-                var s = new I18nString(base.text, I18n.Info.Table, false);
-                var t = s.Build(param);
-                return t;
+                return new I18nString(base.text, I18n.Info.Table, false).Build(param);
             }
             else
             {

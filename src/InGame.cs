@@ -149,7 +149,7 @@ public class InGameManager : MonoBehaviour
 
         // The weekly button shows only on days without a match for this player. It also needs
         // game-plus data, a season after 2021, or day 10 or later.
-        WeeklyButton.SetActive(schedule == null && (Store.Global.Get<GamePlusData>(0) != null || today.Time.Season > 2021 || today.Time.Day >= 10));
+        WeeklyButton.SetActive(schedule == null && (Store.Global.Get<GamePlusData>(0) != null || today.Time.Season > TodayData.FirstSeason || today.Time.Day >= 10));
     }
 
     void AutoRandomPlay()
@@ -159,12 +159,12 @@ public class InGameManager : MonoBehaviour
 
     void AutoWinPlay()
     {
-        AutoRandomPlay(GamePlayType.Win);
+        AutoForcePlay(GamePlayType.Win);
     }
 
     void AutoLosePlay()
     {
-        AutoRandomPlay(GamePlayType.Lose);
+        AutoForcePlay(GamePlayType.Lose);
     }
 
     /// <summary>
@@ -291,7 +291,7 @@ public class InGameManager : MonoBehaviour
     /// Auto-resolves the day and forces the player's result to the given type. Matches in other
     /// competitions are random, and player-free matches in the player's competition use stats.
     /// </summary>
-    void AutoRandomPlay(GamePlayType type)
+    void AutoForcePlay(GamePlayType type)
     {
         if (FocusStack.Top != Main)
         {
@@ -583,11 +583,10 @@ public class InGameManager : MonoBehaviour
         }
 
         int todayType = Store.Global.Get<TodayData>(0).TodayType & DayTypeMask;
-        // Despite the flag's name, it only picks the award popup for offline award days. Every
-        // other day uses the next popup.
-        bool skipAward = !NetworkHandler.Instance.State.IsInGame() && todayType == DayTypeAward;
+        // Only offline award days get the award popup. Every other day uses the next popup.
+        bool openAward = !NetworkHandler.Instance.State.IsInGame() && todayType == DayTypeAward;
 
-        if (skipAward)
+        if (openAward)
         {
             FocusStack.Push(AwardPopup, true);
         }
@@ -714,8 +713,6 @@ public class InGameManager : MonoBehaviour
         Progress.Open();
         var today = Store.Global.Get<TodayData>(0);
 
-        var sd = new SeasonTime(today.Time.Season, today.Time.Day);
-
-        yield return Progress.RunRoutine(prog, sd);
+        yield return Progress.RunRoutine(prog, new SeasonTime(today.Time.Season, today.Time.Day));
     }
 }

@@ -158,7 +158,7 @@ public class InputHandler : MonoBehaviour
     {
         // Set before the BlockInput check, so a press is recorded even when input is blocked;
         // LateUpdate resets it each frame.
-        PressA = true;
+        AnyPressed = true;
         if (!ButtonHandler.ContainsKey(type))
             return;
         if (BlockInput)
@@ -247,10 +247,10 @@ public class InputHandler : MonoBehaviour
         EventSystem.current.SetSelectedGameObject(LastFocus);
     }
 
-    private bool PressA;
+    private bool AnyPressed;
     private void LateUpdate()
     {
-        PressA = false;
+        AnyPressed = false;
     }
 }
 

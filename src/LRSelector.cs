@@ -45,9 +45,9 @@ public class LRSelector : Selectable
         if (isFocused) return;
 
         isFocused = true;
-        var ColorBlock = colors;
-        ColorBlock.selectedColor = FocusedColor;
-        colors = ColorBlock;
+        var colorBlock = colors;
+        colorBlock.selectedColor = FocusedColor;
+        colors = colorBlock;
         navigation = off;
     }
 
@@ -55,9 +55,9 @@ public class LRSelector : Selectable
     {
         if (!isFocused) return;
 
-        var ColorBlock = colors;
-        ColorBlock.selectedColor = selectedColor;
-        colors = ColorBlock;
+        var colorBlock = colors;
+        colorBlock.selectedColor = selectedColor;
+        colors = colorBlock;
         
         isFocused = false;
         navigation = nav;

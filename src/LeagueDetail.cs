@@ -57,8 +57,7 @@ public class LeagueDetail : Ver2.PopupWindow
         {
             Plus = Store.Global.Get<GamePlusData>(0);
             BanpickMode = Store.Global.Get<BanpickModeData>(0);
-            MultiplayData multidata = Store.Global.Get<MultiplayData>(0);
-            MultiConfig = multidata.League;
+            MultiConfig = Store.Global.Get<MultiplayData>(0).League;
         }
     }
 
@@ -73,12 +72,12 @@ public class LeagueDetail : Ver2.PopupWindow
         // otherwise that set keeps its defaults.
         if(!NetworkHandler.Instance.IsLobbyOwner)
         {
-            string json = NetworkHandler.Instance.NowLobby.GetData("MultiConfig");
-            if(json != null) { MultiConfig = JsonConvert.DeserializeObject<MultiLeagueConfig>(json); }
-            string json2 = NetworkHandler.Instance.NowLobby.GetData("PlusData");
-            if(json2 != null) { Plus = JsonConvert.DeserializeObject<GamePlusData>(json2); }
-            string json3 = NetworkHandler.Instance.NowLobby.GetData("BanpickMode");
-            if(json3 != null) { BanpickMode = JsonConvert.DeserializeObject<BanpickModeData>(json3); }
+            string multiJson = NetworkHandler.Instance.NowLobby.GetData("MultiConfig");
+            if(multiJson != null) { MultiConfig = JsonConvert.DeserializeObject<MultiLeagueConfig>(multiJson); }
+            string plusJson = NetworkHandler.Instance.NowLobby.GetData("PlusData");
+            if(plusJson != null) { Plus = JsonConvert.DeserializeObject<GamePlusData>(plusJson); }
+            string banpickJson = NetworkHandler.Instance.NowLobby.GetData("BanpickMode");
+            if(banpickJson != null) { BanpickMode = JsonConvert.DeserializeObject<BanpickModeData>(banpickJson); }
         }
     }
 

@@ -309,7 +309,7 @@ public class LeagueLobby : LobbyHandler
             Store.Global.Add<NameData>(new NameData());
             for (int i = 0; i < teamCount; i++)
             {
-                Store.Global.Add<TodayData>(new TodayData(Detail.MultiData.StartGold, new UnityRandom(), 2021) { IsPlayTutorial = true, PlayerCount = playerCount, CoachName = Teams.Teams[i].GetComponent<LobbyTeamInfo>().CoachName, CoachHair = Teams.Teams[i].GetComponent<LobbyTeamInfo>().Hair });
+                Store.Global.Add<TodayData>(new TodayData(Detail.MultiData.StartGold, new UnityRandom(), TodayData.FirstSeason) { IsPlayTutorial = true, PlayerCount = playerCount, CoachName = Teams.Teams[i].GetComponent<LobbyTeamInfo>().CoachName, CoachHair = Teams.Teams[i].GetComponent<LobbyTeamInfo>().Hair });
             }
 
             Store.Global.Add<ChampionPatch>(new ChampionPatch());
@@ -410,7 +410,7 @@ public class LeagueLobby : LobbyHandler
                     Store.Global.Get<TeamInfo>(i).AddAthlete(config.CreateAthlete(Config.Hair, new UnityRandom()));
                 }
             }
-            LeagueInfo info = (LeagueInfo)(Config.GetCompetitionConfigByLevel(Detail.MultiData.LeagueLevel) as LeagueConfig).CreateWithTeams(Store.Global.GetAll<TeamInfo>());
+            LeagueInfo info = (Config.GetCompetitionConfigByLevel(Detail.MultiData.LeagueLevel) as LeagueConfig).CreateWithTeams(Store.Global.GetAll<TeamInfo>());
             info.Name = "league.multi";
             info.Symbol = 6;
             TodayData.StartGame(new UnityRandom());

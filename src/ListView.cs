@@ -15,9 +15,9 @@ public class ListView : ConsoleScroll
     /// </summary>
     public void Clear()
     {
-        foreach (var i in List)
+        foreach (var row in List)
         {
-            Destroy(i);
+            Destroy(row);
         }
         List.Clear();
         SetY(0);
@@ -93,23 +93,23 @@ public class ListView : ConsoleScroll
         var content = GetComponent<ScrollRect>().content;
         GameObject selected = null;
 
-        foreach (var i in List)
+        foreach (var row in List)
         {
-            var objRect = i.GetComponent<RectTransform>();
+            var objRect = row.GetComponent<RectTransform>();
             var h = -objRect.anchoredPosition.y + objRect.rect.height;
             // Truncates to int, so fractional heights are rounded down.
             height = Mathf.Max(height, (int)h);
 
             // Without a Checker, only the row that currently holds EventSystem selection counts.
             // With one, the last row it accepts wins.
-            if (Checker == null && EventSystem.current.currentSelectedGameObject != i)
+            if (Checker == null && EventSystem.current.currentSelectedGameObject != row)
             {
                 continue;
             }
 
-            if (Checker == null || Checker(i))
+            if (Checker == null || Checker(row))
             {
-                selected = i;
+                selected = row;
             }
         }
 

@@ -190,14 +190,14 @@ public class LobbyList : MonoBehaviour {
         var useData = champs == null ? new UsingChampData() : JsonConvert.DeserializeObject<UsingChampData>(champs);
 
         var balance = lobby.GetData("ChampionBalanceType");
-        var member = lobby.GetData("PlayerCount");
+        var playerCount = lobby.GetData("PlayerCount");
 
         // member count info
 
         var countName = table.Get("multiplayer.1v1.member.title");
 
         // PlayerCount is shown on both sides, e.g. "3" becomes "3vs3".
-        list.Add((countName, $"{member}vs{member}"));
+        list.Add((countName, $"{playerCount}vs{playerCount}"));
 
         // using champ info
 

@@ -193,20 +193,20 @@ public class LobbyTeamContainer : MonoBehaviour {
             Teams.RemoveAt(Teams.Count - 1);
         }
 
-        int id = 0;
+        int row = 0;
         foreach(var member in lobby.NowLobby.Members){
-            Teams[id].GetComponent<LobbyTeamInfo>().UpdateData(SelectPopup, lobby.NowLobby, member);
-            id ++;
+            Teams[row].GetComponent<LobbyTeamInfo>().UpdateData(SelectPopup, lobby.NowLobby, member);
+            row ++;
         }
 
         for(int i = 0; i < BotID.Count; i ++){
             
             var symbol = int.Parse(lobby.NowLobby.GetData($"Bot{BotID[i]}Symbol"));
             var team = lobby.NowLobby.GetData($"Bot{BotID[i]}Name");
-            while(id + i >= Teams.Count){
+            while(row + i >= Teams.Count){
                 AddInfo();
             }
-            Teams[id + i].GetComponent<LobbyTeamInfo>().UpdateBot(this, BotID[i], LogoConfig.Symbol[symbol], team);
+            Teams[row + i].GetComponent<LobbyTeamInfo>().UpdateBot(this, BotID[i], LogoConfig.Symbol[symbol], team);
         }
 
         // Keeps the "add bot" placeholder after the team rows.
@@ -244,8 +244,8 @@ public class LobbyTeamContainer : MonoBehaviour {
         int id = 1;
         for(int i = 0; i < teams.Count; i ++){
             if(Matching.Matching.ContainsKey(teams[i].ID)){
-                var steam = SDK.Matchmaking.GetFriend(Matching.Matching[teams[i].ID]);
-                Teams[i].GetComponent<LobbyTeamInfo>().UpdateData(SelectPopup, lobby.NowLobby, steam, teams[i].CustomLogo, teams[i].Name);
+                var member = SDK.Matchmaking.GetFriend(Matching.Matching[teams[i].ID]);
+                Teams[i].GetComponent<LobbyTeamInfo>().UpdateData(SelectPopup, lobby.NowLobby, member, teams[i].CustomLogo, teams[i].Name);
             } else {
                 Teams[i].GetComponent<LobbyTeamInfo>().UpdateBot(this, id, teams[i].CustomLogo, teams[i].Name);
 

@@ -59,7 +59,7 @@ public class LobbyTeamInfo : MonoBehaviour {
         UpdateData(selectPopup, lobby, member, Logo, name);
     }
 
-    public void UpdateData(TeamSelectPopup selectPopup, ILobby lobby, IFriend member, CustomLogoData logo, string id){
+    public void UpdateData(TeamSelectPopup selectPopup, ILobby lobby, IFriend member, CustomLogoData logo, string teamName){
         SelectPopup = selectPopup;
         IsBot = false;
         Lobby = lobby;
@@ -90,7 +90,7 @@ public class LobbyTeamInfo : MonoBehaviour {
             SteamID.text = member.Name;
         }
 
-        TeamName.text = id;
+        TeamName.text = teamName;
         Logo.UpdateTexture(logo.RawData);
         TeamLogo.sprite = Logo.Logo;
 
@@ -111,7 +111,7 @@ public class LobbyTeamInfo : MonoBehaviour {
         Container = container;
     }
 
-    public void UpdateBot(LobbyTeamContainer container, int index, Sprite logo, string id){
+    public void UpdateBot(LobbyTeamContainer container, int index, Sprite logo, string teamName){
         Container = container;
         IsBot = true;
         BotID = index;
@@ -130,7 +130,7 @@ public class LobbyTeamInfo : MonoBehaviour {
         InviteButton.SetActive(NetworkHandler.Instance.NowLobby.GetData("IsNewGame") == "False" && NetworkHandler.Instance.IsLobbyOwner && SDK.Matchmaking.SupportInviteFriend);
 
         SteamID.text = $"TFM Bot{index}";
-        TeamName.text = id;
+        TeamName.text = teamName;
         TeamLogo.sprite = logo;
         Logo.UpdateTexture(logo);
 
@@ -140,7 +140,7 @@ public class LobbyTeamInfo : MonoBehaviour {
         CoachName = $"Coach Bot{index}";
     }
 
-    public void UpdateBot(LobbyTeamContainer container, int index, CustomLogoData logo, string id){
+    public void UpdateBot(LobbyTeamContainer container, int index, CustomLogoData logo, string teamName){
         Container = container;
         IsBot = true;
         BotID = index;
@@ -157,7 +157,7 @@ public class LobbyTeamInfo : MonoBehaviour {
         InviteButton.SetActive(NetworkHandler.Instance.NowLobby.GetData("IsNewGame") == "False" && NetworkHandler.Instance.IsLobbyOwner && SDK.Matchmaking.SupportInviteFriend);
 
         SteamID.text = $"TFM Bot{index}";
-        TeamName.text = id;
+        TeamName.text = teamName;
         Logo.UpdateTexture(logo.RawData);
         TeamLogo.sprite = Logo.Logo;
 

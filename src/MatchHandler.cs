@@ -299,9 +299,9 @@ public class MatchHandler : MonoBehaviour {
         var championInfos = Store.Global.Config.Game.GetChampionsByPatch(patch);
         if (Match?.EventMatch != null) {
             if (Match.EventMatch.Type == EventMatchType.CategoryBan) {
-                foreach (var nameChamp in championInfos) {
-                    if (nameChamp.Category == Match.EventMatch.Category) {
-                        Banpick.GlobalBan(nameChamp);
+                foreach (var champion in championInfos) {
+                    if (champion.Category == Match.EventMatch.Category) {
+                        Banpick.GlobalBan(champion);
                     }
                 }
             }
@@ -778,9 +778,9 @@ public class MatchHandler : MonoBehaviour {
 
     public void SelectChampion(TeamType team, int idx, string name) {
         var athlete = team == TeamType.Blue ? BlueAthletes[idx] : RedAthletes[idx];
-        var category = Game.AddChampion(name, team, athlete.GetInfo(), IsChange(athlete.GetInfo()));
+        var championId = Game.AddChampion(name, team, athlete.GetInfo(), IsChange(athlete.GetInfo()));
         Banpick.Pick(Config.Game.GetEntity<ChampionInfo>(name), team, athlete.GetInfo());
-        athlete.InitInfo(View, category, name);
+        athlete.InitInfo(View, championId, name);
     }
 
     public void InitMatch() {
@@ -1044,10 +1044,10 @@ public class MatchHandler : MonoBehaviour {
 
     #region Handler
     [SubscribePacket]
-    public static void OnMatchStartPacket(MatchStartPacket a) {
-        Instance.BlueTeam.Strategy = a.BlueStrategy;
-        Instance.RedTeam.Strategy = a.RedStrategy;
-        Instance.Game.Rand = new RandomWrapper(a.Seed);
+    public static void OnMatchStartPacket(MatchStartPacket packet) {
+        Instance.BlueTeam.Strategy = packet.BlueStrategy;
+        Instance.RedTeam.Strategy = packet.RedStrategy;
+        Instance.Game.Rand = new RandomWrapper(packet.Seed);
         Instance.StartMatch();
     }
     [SubscribePacket]
@@ -1063,13 +1063,13 @@ public class MatchHandler : MonoBehaviour {
     }
 
     [SubscribePacket]
-    public static void OnStartSelectPacket(MatchStartSelectPacket a) {
+    public static void OnStartSelectPacket(MatchStartSelectPacket packet) {
         Instance.ResultPanel.gameObject.SetActive(false);
         Instance.InitSelect();
     }
 
     [SubscribePacket]
-    public static void OnSetStrategyPcket(SetStrategyPacket packet) {
+    public static void OnSetStrategyPacket(SetStrategyPacket packet) {
         Store.Global.Get<TeamInfo>(packet.Team).Strategy = packet.Strategy;
     }
 
@@ -1091,7 +1091,7 @@ public class MatchHandler : MonoBehaviour {
     }
 
     [SubscribePacket]
-    public static void OnRunBanpickPacket(RunBanpickPacket a) {
+    public static void OnRunBanpickPacket(RunBanpickPacket packet) {
         Instance.ResultPanel.gameObject.SetActive(false);
         // Set, and with it the side swap, already advanced in CloseMatch when the set ended, so it
         // is not advanced again here.
@@ -1100,7 +1100,7 @@ public class MatchHandler : MonoBehaviour {
     }
 
     [SubscribePacket]
-    public static void OnMatchGameEnd(MatchGameEndPacket a) => Instance.ResultPanel.MultiProcess();
+    public static void OnMatchGameEnd(MatchGameEndPacket packet) => Instance.ResultPanel.MultiProcess();
 
     [SubscribePacket]
     public static void OnSwapPacket(SwapAthletePacket packet) {

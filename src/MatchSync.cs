@@ -274,10 +274,10 @@ public class CompetitionSync
     [SubscribePacket]
     public static void OnSyncLeagueInfo(SyncLeagueInfoPacket packet)
     {
-        var sch = Store.Global.Get<LeagueInfo>(0);
-        sch.GoldBase = packet.GoldBase;
-        sch.MaterialBase = packet.MaterialBase;
-        sch.Level = packet.Level;
-        sch.Sponser = packet.Sponser;
+        var info = Store.Global.Get<LeagueInfo>(0);
+        info.GoldBase = packet.GoldBase;
+        info.MaterialBase = packet.MaterialBase;
+        info.Level = packet.Level;
+        info.Sponser = packet.Sponser;
     }
 }

@@ -23,12 +23,12 @@ public class NewGameHostPanel : Ver2.PopupWindow
 
     bool NoInputAct()
     {
-        var temp = new System.Collections.Generic.List<GameObject>();
-        SceneManager.GetActiveScene().GetRootGameObjects(temp);
-        for (int i = 0; i < temp.Count; i++)
+        var roots = new System.Collections.Generic.List<GameObject>();
+        SceneManager.GetActiveScene().GetRootGameObjects(roots);
+        for (int i = 0; i < roots.Count; i++)
         {
-            var filds = temp[i].GetComponentsInChildren<ConsoleInputField>(true);
-            foreach (var f in filds)
+            var fields = roots[i].GetComponentsInChildren<ConsoleInputField>(true);
+            foreach (var f in fields)
             {
                 if (f.isFocused)
                 {

@@ -156,8 +156,8 @@ public class ProfilePanel : MonoBehaviour, IProfilePanel
 		SceneManager.GetActiveScene().GetRootGameObjects(roots);
 		for (int it = 0; it < roots.Count; it++) 
 		{
-			var component = roots[it].GetComponentsInChildren<ConsoleInputField>(true);
-			foreach (ConsoleInputField c in component)
+			var fields = roots[it].GetComponentsInChildren<ConsoleInputField>(true);
+			foreach (ConsoleInputField c in fields)
 			{
 				if (c.isFocused)
 				{

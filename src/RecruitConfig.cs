@@ -31,8 +31,8 @@ public class RecruitConfig : ScriptableObject {
     /// </summary>
     public int UpgradedCost {
         get {
-            var val = Global.Get<TodayData>(NetworkHandler.PlayerIndex).Facility.RecruitCost;
-            return Cost * (100 - val) / 100;
+            var discount = Global.Get<TodayData>(NetworkHandler.PlayerIndex).Facility.RecruitCost;
+            return Cost * (100 - discount) / 100;
         }
     }
     /// <summary>
@@ -40,8 +40,8 @@ public class RecruitConfig : ScriptableObject {
     /// </summary>
     public int UpgradedTerm {
         get {
-            var val = Global.Get<TodayData>(NetworkHandler.PlayerIndex).Facility.RecruitSpeed;
-            return Mathf.Max (Term - val, 1);
+            var speed = Global.Get<TodayData>(NetworkHandler.PlayerIndex).Facility.RecruitSpeed;
+            return Mathf.Max (Term - speed, 1);
         }
     }
 
@@ -60,7 +60,7 @@ public class RecruitConfig : ScriptableObject {
             champions.Remove (sel);
             exps.Add (sel);
         }
-        var upgradeCost = Global.Get<TodayData>(NetworkHandler.PlayerIndex).Facility.RecruitCost;
+        var discount = Global.Get<TodayData>(NetworkHandler.PlayerIndex).Facility.RecruitCost;
 
         var stat = new AthleteStat {
             Attack = ExpValue.ByStatValue (this.AttackRange.RandomInt (rand)),
@@ -71,7 +71,7 @@ public class RecruitConfig : ScriptableObject {
 			Team = null,
             Potential = this.Potential,
 			Age = this.AgeRange.RandomInt (rand),
-			Salary = this.SalaryRange.RandomInt (rand) * (100 - upgradeCost) / 100,
+			Salary = this.SalaryRange.RandomInt (rand) * (100 - discount) / 100,
 			Look = AthleteLooks.CreateRandom (this.Hair, rand),
             Result = new PlayerResult(),
             Properties = this.Properties.CreateProperties(rand)

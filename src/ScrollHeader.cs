@@ -10,8 +10,7 @@ public class ScrollHeader : MonoBehaviour
     void Update()
     {
         var rect = GetComponent<RectTransform>();
-        var sizeDelta = rect.sizeDelta;
 
-        rect.sizeDelta = new Vector2(Rect.content.rect.width, sizeDelta.y);
+        rect.sizeDelta = new Vector2(Rect.content.rect.width, rect.sizeDelta.y);
     }
 }

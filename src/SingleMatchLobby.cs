@@ -356,9 +356,9 @@ public class SingleMatchLobby : LobbyHandler
         int value;
         // Unparsable input keeps the current value.
         if (!int.TryParse(attack, out value)) value = int.Parse(NetworkHandler.Instance.NowLobby.GetData("Attack"));
-        string val = string.Format("{0}", Mathf.Clamp(value, 1, 100));
-        NetworkHandler.Instance.NowLobby.SetData("Attack", val);
-        AttackField.SetTextWithoutNotify(val);
+        string clamped = string.Format("{0}", Mathf.Clamp(value, 1, 100));
+        NetworkHandler.Instance.NowLobby.SetData("Attack", clamped);
+        AttackField.SetTextWithoutNotify(clamped);
     }
 
     public void SetDefence(string defence)
@@ -366,9 +366,9 @@ public class SingleMatchLobby : LobbyHandler
         int value;
         // Unparsable input keeps the current value.
         if (!int.TryParse(defence, out value)) value = int.Parse(NetworkHandler.Instance.NowLobby.GetData("Defence"));
-        string val = string.Format("{0}", Mathf.Clamp(value, 1, 100));
-        NetworkHandler.Instance.NowLobby.SetData("Defence", val);
-        DefenceField.SetTextWithoutNotify(val);
+        string clamped = string.Format("{0}", Mathf.Clamp(value, 1, 100));
+        NetworkHandler.Instance.NowLobby.SetData("Defence", clamped);
+        DefenceField.SetTextWithoutNotify(clamped);
     }
 
     public void Run()
@@ -406,7 +406,7 @@ public class SingleMatchLobby : LobbyHandler
     {
         Store.Global.Add(new PatchOrderData());
         Store.Global.Add(new NameData());
-        var today = new TodayData(0, new UnityRandom(), 2021)
+        var today = new TodayData(0, new UnityRandom(), TodayData.FirstSeason)
         {
             IsPlayTutorial = true,
             PlayerCount = int.Parse(NetworkHandler.Instance.NowLobby.GetData("PlayerCount")),
@@ -433,7 +433,7 @@ public class SingleMatchLobby : LobbyHandler
             UseKey = true,
             LastPlayer = steamID
         });
-        Store.Global.Add(new TodayData(0, new UnityRandom(), 2021)
+        Store.Global.Add(new TodayData(0, new UnityRandom(), TodayData.FirstSeason)
         {
             IsPlayTutorial = true,
             PlayerCount = int.Parse(NetworkHandler.Instance.NowLobby.GetData("PlayerCount")),

@@ -148,12 +148,12 @@ public class StadiumIntro : MonoBehaviour
         EndRoutine = true;
     }
 
-    System.Collections.IEnumerator RunMove(Transform start, List<Athlete> athlete, List<Transform> goal, List<StadiumCard> card)
+    System.Collections.IEnumerator RunMove(Transform start, List<Athlete> athletes, List<Transform> goals, List<StadiumCard> cards)
     {
         MoveCount += 1;
         for (int i = 0; i < Schedule.PlayerCount; i++)
         {
-            card[i].Run(athlete[i], true);
+            cards[i].Run(athletes[i], true);
             yield return new WaitForSeconds(0.3f);
         }
         yield return new WaitForSeconds(0.5f);
@@ -162,7 +162,7 @@ public class StadiumIntro : MonoBehaviour
             var view = Instantiate(AthletePrefab);
             view.transform.SetParent(Stadium, false);
             view.transform.localPosition = start.localPosition;
-            view.GetComponent<StadiumAthlete>().Init(athlete[i], goal[i].localPosition);
+            view.GetComponent<StadiumAthlete>().Init(athletes[i], goals[i].localPosition);
             yield return new WaitForSeconds(0.3f);
         }
         MoveCount -= 1;

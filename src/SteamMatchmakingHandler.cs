@@ -46,23 +46,23 @@ public class SteamMatchmakingHandler : MonoBehaviour, IMatchmakingSDK
         SteamFriends.OnGameLobbyJoinRequested += OnGameLobbyJoinRequested;
     }
 
-    private void OnLobbyMemberDisconnectedHandle(Steamworks.Data.Lobby arg1, Friend arg2)
+    private void OnLobbyMemberDisconnectedHandle(Steamworks.Data.Lobby lobby, Friend friend)
     {
     }
 
-    private void OnLobbyMemberLeaveHandle(Steamworks.Data.Lobby arg1, Friend arg2)
+    private void OnLobbyMemberLeaveHandle(Steamworks.Data.Lobby lobby, Friend friend)
     {
-        InternalOnLobbyMemberLeave?.Invoke(new SteamLobby(arg1), new SteamFriend(arg2));
+        InternalOnLobbyMemberLeave?.Invoke(new SteamLobby(lobby), new SteamFriend(friend));
     }
 
-    private void OnP2PSessionRequestHandle(SteamId obj)
+    private void OnP2PSessionRequestHandle(SteamId steamId)
     {
-        OnP2PSessionRequest?.Invoke(obj.Value);
+        OnP2PSessionRequest?.Invoke(steamId.Value);
     }
 
-    private void OnLobbyDataChangedHandle(Steamworks.Data.Lobby obj)
+    private void OnLobbyDataChangedHandle(Steamworks.Data.Lobby lobby)
     {
-        InternalOnLobbyDataChanged?.Invoke(new SteamLobby(obj));
+        InternalOnLobbyDataChanged?.Invoke(new SteamLobby(lobby));
     }
 
     private void OnLobbyCreated(Steamworks.Result result, Steamworks.Data.Lobby lobby)
@@ -132,10 +132,9 @@ public class SteamMatchmakingHandler : MonoBehaviour, IMatchmakingSDK
         // Listeners get every chat message, including ones from other lobbies, before the kick
         // filtering below.
         InternalOnChatMessage?.Invoke(new SteamLobby(lobby), new SteamFriend(friend), message);
-        SteamId curLobbyID = lobby.Id;
         // Compares against NowLobby, so NowLobby must be set before any chat arrives or this
         // throws.
-        if (curLobbyID.ToString() != NetworkHandler.Instance.NowLobby.Id)
+        if (lobby.Id.ToString() != NetworkHandler.Instance.NowLobby.Id)
             return;
            
 

@@ -369,7 +369,7 @@ public class Store {
 				return true;
 			}
 
-			return (Get<GamePlusData>(0)?.Difficulty ?? 0) != GameDifficulty.Normal ||
+			return (Get<GamePlusData>(0)?.Difficulty ?? GameDifficulty.Normal) != GameDifficulty.Normal ||
 			       Get<TeamInfo>(0).Participating is Tournament;
 		}
 	}

@@ -142,18 +142,18 @@ public class StoveLobby : ILobby
 
     public string GetMemberData(IFriend friend, string key)
     {
-        foreach (var item in InternalMembers)
+        foreach (var member in InternalMembers)
         {
-            if (item.Item1.Id == friend.Id)
+            if (member.Item1.Id == friend.Id)
             {
-                foreach (var item2 in item.Item2)
+                foreach (var entry in member.Item2)
                 {
-                    if (item2.Item1 == key)
+                    if (entry.Item1 == key)
                     {
                         // Empty values are skipped because DeleteData writes "" rather than
                         // removing a key, so a cleared key reads the same as a missing one.
-                        if (item2.Item2 != "")
-                            return item2.Item2;
+                        if (entry.Item2 != "")
+                            return entry.Item2;
                     }
                 }
             }

@@ -110,8 +110,8 @@ public class StoveMatchmakingHandler : MonoBehaviour, IMatchmakingSDK {
       while(SendQueue.Count > 0) {
         if (sendBuf.Count >= 19000) break;
 
-        var (memberId, data) = SendQueue.Peek();
-        if (memberId != NetworkHandler.Instance.NowLobby?.Id) {
+        var (lobbyId, data) = SendQueue.Peek();
+        if (lobbyId != NetworkHandler.Instance.NowLobby?.Id) {
           SendQueue.Dequeue();
           continue;
         }
@@ -322,17 +322,17 @@ public class StoveMatchmakingHandler : MonoBehaviour, IMatchmakingSDK {
     WaitOnSend = true;
   }
 
-  void OnEventSendLobbyMessage(StovePCMatchmakingError error, StovePCMatchmakingSendLobbyMessage recvLobbyMessage) {
+  void OnEventSendLobbyMessage(StovePCMatchmakingError error, StovePCMatchmakingSendLobbyMessage sendLobbyMessage) {
     if (error.result != StovePCMatchmakingResult.STOVE_MATCHMAKING_OK) {
       Debug.Log("Error: " + error.message);
       return;
     }
 
-    if (recvLobbyMessage.lobby.ToString() != NetworkHandler.Instance.NowLobby?.Id) return;
+    if (sendLobbyMessage.lobby.ToString() != NetworkHandler.Instance.NowLobby?.Id) return;
 
-    OnChatMessage?.Invoke(NetworkHandler.Instance.NowLobby, new StoveFriend(recvLobbyMessage.toUID, recvLobbyMessage.toNickname), recvLobbyMessage.message);
-    if (recvLobbyMessage.toUID == NetworkHandler.Instance.NowLobby.Owner.Id && recvLobbyMessage.message.StartsWith("/kick")) {
-      var splitted = recvLobbyMessage.message.Split(' ');
+    OnChatMessage?.Invoke(NetworkHandler.Instance.NowLobby, new StoveFriend(sendLobbyMessage.toUID, sendLobbyMessage.toNickname), sendLobbyMessage.message);
+    if (sendLobbyMessage.toUID == NetworkHandler.Instance.NowLobby.Owner.Id && sendLobbyMessage.message.StartsWith("/kick")) {
+      var splitted = sendLobbyMessage.message.Split(' ');
       if (splitted.Length < 2) return;
       if (splitted[1] == SDK.Matchmaking.Id.ToString()) {
         NetworkHandler.Instance.LeaveLobby();
@@ -580,8 +580,7 @@ public class StoveMatchmakingHandler : MonoBehaviour, IMatchmakingSDK {
   }
 
   public bool IsConnected(int playerIndex) {
-    var me = NetworkHandler.Instance.NowLobby.Members.Any(m => new StoveConnection(m.Id).UserData == playerIndex);
-    return me;
+    return NetworkHandler.Instance.NowLobby.Members.Any(m => new StoveConnection(m.Id).UserData == playerIndex);
   }
 
   public bool IsP2PPacketAvailable() {
@@ -705,7 +704,7 @@ public class StoveMatchmakingHandler : MonoBehaviour, IMatchmakingSDK {
       return;
     }
 
-    SendToClient<T>((uint)links[idx].Id, packet);
+    SendToClient<T>(links[idx].Id, packet);
   }
 
   public void SetServerIndex(int idx) {

@@ -50,16 +50,16 @@ public class StreamingConfig : ScriptableObject {
     /// Success chance in percent. Type 0 always succeeds. Otherwise the chance is a difficulty roll
     /// plus (Attack + Defence) * StatCoef, and an unknown difficulty gives 0.
     /// </summary>
-    public int GetProb(IRandomInterface rand, Athlete info, int type, int difficult) {
+    public int GetProb(IRandomInterface rand, Athlete info, int type, int difficulty) {
         if(type == 0) {
             return 100;
         }
         var statCoef = Mathf.RoundToInt ((info.Attack + info.Defence) * StatCoef);
-        if (difficult == 0) {
+        if (difficulty == 0) {
             return EasyProb.RandomInt(rand) + statCoef;
-        } else if (difficult == 1) {
+        } else if (difficulty == 1) {
             return NormalProb.RandomInt(rand) + statCoef;
-        } else if (difficult == 2) {
+        } else if (difficulty == 2) {
             return HardProb.RandomInt(rand) + statCoef;
         }
         return 0;
@@ -67,12 +67,12 @@ public class StreamingConfig : ScriptableObject {
     /// <summary>
     /// Indexes Options by type, so type must be a valid index. An unknown difficulty gives 0.
     /// </summary>
-    public int GetValue(IRandomInterface rand, int type, int difficult) {
-        if (difficult == 0) {
+    public int GetValue(IRandomInterface rand, int type, int difficulty) {
+        if (difficulty == 0) {
             return Options[type].Easy.RandomInt(rand);
-        } else if (difficult == 1) {
+        } else if (difficulty == 1) {
             return Options[type].Normal.RandomInt(rand);
-        } else if (difficult == 2) {
+        } else if (difficulty == 2) {
             return Options[type].Hard.RandomInt(rand);
         }
         return 0;

@@ -192,20 +192,20 @@ public class TFMSocketManager : SocketManager
                 connection.Close(false, 0, "Closing Connection");
                 return;
             }
-            var User = Store.Global.QuerySingle<TeamInfo>(t => t.LastPlayer == info.Identity.SteamId.Value);
-            if (User == null)
+            var team = Store.Global.QuerySingle<TeamInfo>(t => t.LastPlayer == info.Identity.SteamId.Value);
+            if (team == null)
             {
                 connection.Close(false, 0, "Closing Connection");
                 return;
             }
             connection.Accept();
-            connection.UserData = User.ID;
+            connection.UserData = team.ID;
             return;
         }
         for (int i = 1; i < Store.Global.Count<TeamInfo>(); i++)
         {
-            var user = Store.Global.Get<TeamInfo>(i);
-            if (user.LastPlayer == null)
+            var team = Store.Global.Get<TeamInfo>(i);
+            if (team.LastPlayer == null)
             {
                 connection.UserData = i;
                 Store.Global.Get<TeamInfo>(i).LastPlayer = (ulong)i;
@@ -219,8 +219,8 @@ public class TFMSocketManager : SocketManager
     {
         base.OnDisconnected(connection, info);
 
-        var Multiplay = Store.Global.Get<MultiplayData>(0);
-        if (Multiplay?.Type == MultiplayType.SingleMatch)
+        var multiplay = Store.Global.Get<MultiplayData>(0);
+        if (multiplay?.Type == MultiplayType.SingleMatch)
         {
             NetworkHandler.Instance.CloseServer(false);
             SceneManager.LoadScene("SingleMatchLobbyScene");
@@ -321,16 +321,14 @@ public class TFMSocketManager : SocketManager
     {
         if (!UserData.ContainsKey(idx))
             return null;
-        var dict = UserData[idx];
-        return dict.Get(key);
+        return UserData[idx].Get(key);
     }
 
     public void SetUserData(int idx, string key, string value)
     {
         if (!UserData.ContainsKey(idx))
             UserData.Add(idx, new UserData());
-        var dict = UserData[idx];
-        dict.Add(key, value);
+        UserData[idx].Add(key, value);
     }
 }
 
@@ -383,8 +381,8 @@ public class TFMConnectionManager : ConnectionManager
     {
         base.OnDisconnected(info);
 
-        var Multiplay = Store.Global.Get<MultiplayData>(0);
-        if (Multiplay?.Type == MultiplayType.SingleMatch)
+        var multiplay = Store.Global.Get<MultiplayData>(0);
+        if (multiplay?.Type == MultiplayType.SingleMatch)
         {
             NetworkHandler.Instance.Disconnect(false);
             SceneManager.LoadScene("SingleMatchLobbyScene");

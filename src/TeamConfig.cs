@@ -20,7 +20,7 @@ public class TeamConfig : ScriptableObject {
 
     public Athlete CreateAthlete(IRandomInterface rand) {
         // Uses difficulty 0 when no GamePlusData exists.
-        var difficulty = (GameDifficulty)(Global.Get<GamePlusData>(0)?.Difficulty ?? 0);
+        var difficulty = Global.Get<GamePlusData>(0)?.Difficulty ?? GameDifficulty.Normal;
         var champions = this.Config.GetChampionsByPatch (Global.Get<TodayData>(0).Patch);
         // Picks two different champions, so the patch must offer at least two.
         var first = champions.RandomSelect (rand);

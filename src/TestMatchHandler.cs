@@ -42,7 +42,6 @@ public class TestMatchHandler : MatchHandler
                 Defence = ExpValue.ByStatValue(999),
                 Exp = new List<ChampionExp>()
             };
-            List<AthleteProperty> property = new();
 
             Athlete athlete = new(false, stat, new UnityRandom())
             {
@@ -51,7 +50,7 @@ public class TestMatchHandler : MatchHandler
                 Team = null,
                 Look = new AthleteLooks(),
                 Result = new PlayerResult(),
-                Properties = property,
+                Properties = new List<AthleteProperty>(),
             };
 
             BlueAthletes[i].gameObject.SetActive(true);

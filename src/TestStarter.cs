@@ -15,7 +15,7 @@ public class TestStarter : MonoBehaviour
 	public void Start()
 	{
 		// The tick count gives every quick start its own save file name.
-		string path = $"slot_{System.DateTime.UtcNow.Ticks}.{"tfm"}";
+		string path = $"slot_{System.DateTime.UtcNow.Ticks}.{Store.Ext}";
 		
 		// Records the new save as the most recently played slot.
 		FileHandler.SetPrefsString("RecentPlaying", path);
@@ -73,11 +73,11 @@ public class TestStarter : MonoBehaviour
 		Store.Global.Get<PatchOrderData>().InitPatchOrder(today, null, this.Config.Game, default(UnityRandom));
 		
 		// League configs are numbered from 1, so the enum value is shifted by one.
-		CompetitionConfig TestLeagueConfig = this.Config.GetCompetitionConfigByLevel(((int)Level) + 1);
+		CompetitionConfig testLeagueConfig = this.Config.GetCompetitionConfigByLevel(((int)Level) + 1);
 		// Each TeamPower step skips four teams, clamped to the last team. For example, TeamPower 2
 		// asks for index 8, but a six-team league gives 5.
-		int teamIndex = Mathf.Min(TestLeagueConfig.Teams.Count - 1, (int)(TeamPower) * 4);
-		var myTeam = TestLeagueConfig.Teams[teamIndex].CreateTeam(default(UnityRandom));
+		int teamIndex = Mathf.Min(testLeagueConfig.Teams.Count - 1, (int)(TeamPower) * 4);
+		var myTeam = testLeagueConfig.Teams[teamIndex].CreateTeam(default(UnityRandom));
 		myTeam.NameKey = I18n.Info.Table.Get(myTeam.NameKey);
 		myTeam.UseKey = true;
 		List<LeagueConfig> leagueConfigs = new List<LeagueConfig>
@@ -92,9 +92,7 @@ public class TestStarter : MonoBehaviour
 			// Only the league whose level matches the chosen one gets true.
 			league.CreateLeage(league.Level == ((int)Level) + 1, default(UnityRandom));
 		}
-		var worlds = this.Config.Worlds.CreateTeams(default(UnityRandom));
-
-		today.Worlds = worlds;
+		today.Worlds = this.Config.Worlds.CreateTeams(default(UnityRandom));
 		
 		TodayData.StartGame(default(UnityRandom));
 		

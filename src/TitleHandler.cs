@@ -122,8 +122,8 @@ public class TitleHandler : MonoBehaviour
 
     private void InitLang()
     {
-        string isPrev = FileHandler.GetPrefsString("Language", "");
-        if (isPrev != "") return;
+        string savedLanguage = FileHandler.GetPrefsString("Language", "");
+        if (savedLanguage != "") return;
 
         switch (Application.systemLanguage)
         {

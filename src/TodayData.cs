@@ -128,7 +128,7 @@ public class TodayData : Savable
     /// Builds a fresh save: day 1 of the given season, patch 1, a shuffled name pool, four recruit
     /// slots and three crafting slots.
     /// </summary>
-    public TodayData(int gold, IRandomInterface rand, int season = 2021)
+    public TodayData(int gold, IRandomInterface rand, int season = FirstSeason)
     {
         this.Time = new SeasonTime(season, 1);
         this.Gold = gold;
@@ -267,7 +267,7 @@ public class TodayData : Savable
     /// </summary>
     public void StartMaking(int slot)
     {
-        var data = this.Materials;
+        var stock = this.Materials;
         var making = this.Makings[slot];
 
         int price = 0;
@@ -280,7 +280,7 @@ public class TodayData : Savable
 
         for (int i = 0; i < making.Used.Length; i++)
         {
-            price += (10 - this.Facility.EquipCost) * Mathf.Max(0, making.Used[i] - data[i]);
+            price += (10 - this.Facility.EquipCost) * Mathf.Max(0, making.Used[i] - stock[i]);
         }
 
         // Not enough gold aborts before any state changes, so materials and slot stay untouched.
@@ -618,24 +618,24 @@ public class TodayData : Savable
     /// </summary>
     public static void ToNext(IRandomInterface rand)
     {
-        var eve = Store.Global.Get<TodayData>(0);
+        var shared = Store.Global.Get<TodayData>(0);
         do
         {
-            if (eve.Time.Day == 48)
+            if (shared.Time.Day == 48)
             {
                 ToNextSeason(rand);
             }
             else
             {
-                eve.Time.Day++;
-                eve.Time.Run = 0;
+                shared.Time.Day++;
+                shared.Time.Run = 0;
                 NetworkHandler.Instance.BroadcastToClient(new SyncDayPacket()
                 {
-                    Time = eve.Time,
+                    Time = shared.Time,
                 });
                 ProcessDay(rand);
             }
-        } while ((eve.TodayType & 7) == 1);
+        } while ((shared.TodayType & 7) == 1);
     }
 
     /// <summary>
@@ -920,20 +920,20 @@ public class TodayData : Savable
                 }
             }
         }
-        var patchItemIndice = isAddChamp ? Config.Game.GetNowPatched(Patch) : new List<string>();
+        var newChampions = isAddChamp ? Config.Game.GetNowPatched(Patch) : new List<string>();
         foreach (var p in patchs)
         {
             Store.Global.Get<ChampionPatch>(0).ApplyPatch(p);
         }
         // No news or network reset when nothing changed.
-        if (patchItemIndice.Count == 0 && patchs.Count == 0)
+        if (newChampions.Count == 0 && patchs.Count == 0)
         {
             return;
         }
 
         foreach (var today in Store.Global.GetAll<TodayData>())
         {
-            today.AddNews(new PatchNews(this.Time, patchItemIndice, patchs));
+            today.AddNews(new PatchNews(this.Time, newChampions, patchs));
         }
         // Sent after the news so clients resync with the patched state.
         Store.Global.SoftResetNetwork();
@@ -1268,11 +1268,11 @@ public class TodayData : Savable
                     // Sorts by descending use count, so Take(count / 2) keeps the most-played
                     // half.
                     champs.Sort((l, r) => patch.GetUseCount(Store.Global.Config.Game.GetChampionIndex(r.Name)).CompareTo(patch.GetUseCount(Store.Global.Config.Game.GetChampionIndex(l.Name))));
-                    var level = champs.Take(champs.Count / 2).ToList().RandomSelect(rand);
-                    GlobalBan = level.Name;
+                    var champ = champs.Take(champs.Count / 2).ToList().RandomSelect(rand);
+                    GlobalBan = champ.Name;
                     foreach (var today in Store.Global.GetAll<TodayData>())
                     {
-                        today.AddNews(new GlobalBanNews(this.Time, level.Name));
+                        today.AddNews(new GlobalBanNews(this.Time, champ.Name));
                     }
                     NetworkHandler.Instance.BroadcastToClient(new SyncGlobalBanPacket()
                     {
@@ -1369,9 +1369,9 @@ public class TodayData : Savable
     private void HandleRoster()
     {
         var team = Store.Global.Get<TeamInfo>(this.ID);
-        var rule = team.Participating;
+        var competition = team.Participating;
 
-        if (rule is League l1 && l1.Playoff != null && l1.GetRank(team) > l1.Teams.Count / 2)
+        if (competition is League l1 && l1.Playoff != null && l1.GetRank(team) > l1.Teams.Count / 2)
         {
             return;
         }
@@ -1415,7 +1415,7 @@ public class TodayData : Savable
         // The size passed to the news is PlayerCount + 1, or + 2 in 4v4.
         int final = this.PlayerCount + 1;
         if (this.PlayerCount == 4) final++;
-        if (rule is League l)
+        if (competition is League l)
         {
             if (l.Playoff != null)
             {
@@ -1432,7 +1432,7 @@ public class TodayData : Savable
         }
         else
         {
-            this.AddNews(new RosterNews(this.Time, rule.Info.Name, this.Time.Season, this.PlayerCount, final, "championship", team.Athletes));
+            this.AddNews(new RosterNews(this.Time, competition.Info.Name, this.Time.Season, this.PlayerCount, final, "championship", team.Athletes));
         }
     }
 
@@ -1502,9 +1502,9 @@ public class TodayData : Savable
                     {
                         return;
                     }
-                    var target2 = list.RandomSelect(new UnityRandom());
-                    itemId = target2.ID;
-                    itemType = (int)target2.Type;
+                    var item = list.RandomSelect(new UnityRandom());
+                    itemId = item.ID;
+                    itemType = (int)item.Type;
                     break;
                 }
                 r -= target.ByItemLevel[level - 1];
@@ -1721,14 +1721,14 @@ public class TodayData : Savable
         {
             var now = leagueArr[i];
             var competition = Store.Global.QuerySingle<Competition>(c => c.Info == now && c.Season == season);
-            var org = competition as League;
-            var promote = org.GetPromoted();
-            var demote = org.GetDemoted();
+            var league = competition as League;
+            var promote = league.GetPromoted();
+            var demote = league.GetDemoted();
 
-            if (org.Teams.Find(t => t.ID == this.ID) != null)
+            if (league.Teams.Find(t => t.ID == this.ID) != null)
             {
-                result.Competition = org;
-                result.Name = org.Info.Name;
+                result.Competition = league;
+                result.Name = league.Info.Name;
                 result.PlayerCount = this.PlayerCount;
                 // Leagues are ordered so that i + 1 is the one promoted into and i - 1 the one
                 // relegated into.
@@ -1743,7 +1743,7 @@ public class TodayData : Savable
                     result.PreName = leagueArr[i - 1].Name;
                     result.Demote = new List<TeamInfo>(demote);
                 }
-                result.CreateSeasonResult(org);
+                result.CreateSeasonResult(league);
             }
         }
 
@@ -1816,13 +1816,13 @@ public class TodayData : Savable
         }
         else
         {
-            var swiss = new List<TeamInfo>(league.Teams);
-            swiss.Sort((l, r) => r.Stat.CompareTo(l.Stat));
-            swiss = swiss.Take(4).ToList();
-            rand.Shuffle(swiss);
-            winners.Add(swiss[0]);
-            secs.Add(swiss[1]);
-            thds.Add(swiss[2]);
+            var strongest = new List<TeamInfo>(league.Teams);
+            strongest.Sort((l, r) => r.Stat.CompareTo(l.Stat));
+            strongest = strongest.Take(4).ToList();
+            rand.Shuffle(strongest);
+            winners.Add(strongest[0]);
+            secs.Add(strongest[1]);
+            thds.Add(strongest[2]);
             HandleEventMatch();
 
         }
@@ -1945,7 +1945,7 @@ public class TodayData : Savable
             }
         }
 
-        var f = pick.MaxBy(d => d.Count);
+        var mostPicked = pick.MaxBy(d => d.Count);
 
         // Four or more wins out of five gives the good story, and two or fewer gives the bad one.
         if (count >= 4)
@@ -1959,7 +1959,7 @@ public class TodayData : Savable
                 {"match", $"{schedule.Count}"},
                 {"win",   $"{count}"},
                 {"lose",   $"{schedule.Count - count}"},
-                {"champion",  "champion." + f.Name.ToEnLower()},
+                {"champion",  "champion." + mostPicked.Name.ToEnLower()},
             }, this.HousePicture));
         }
         if (count <= 2 && schedule[0].Winner.ID != 0)
@@ -1973,7 +1973,7 @@ public class TodayData : Savable
                 {"match", $"{schedule.Count}"},
                 {"win",   $"{count}"},
                 {"lose",   $"{schedule.Count - count}"},
-                {"champion",  "champion." + f.Name.ToEnLower()},
+                {"champion",  "champion." + mostPicked.Name.ToEnLower()},
             }, this.HousePicture));
         }
 

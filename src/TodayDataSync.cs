@@ -240,7 +240,7 @@ public static class TodayDataSync
     }
 
     [SubscribePacket]
-    public static void OnSyncSeasonResult(SyncSeasonResultPacket a)
+    public static void OnSyncSeasonResult(SyncSeasonResultPacket packet)
     {
         var today = Store.Global.Get<TodayData>(NetworkHandler.PlayerIndex);
         today.SetSeasonResult();

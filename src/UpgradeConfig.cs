@@ -10,7 +10,7 @@ public static class UpgradeTypeExt {
     /// <summary>
     /// Unlisted types return an empty key.
     /// </summary>
-    public static string ToType(this UpgradeType type) {
+    public static string ToKey(this UpgradeType type) {
         switch (type) {
             case UpgradeType.GamingHouse : return "upgrade.type.gaming_house";
             case UpgradeType.Training : return "upgrade.type.training";

@@ -44,9 +44,9 @@ public class WaitingRoom : MonoBehaviour
     {
         if (!Instance) return;
         if (!Instance.Waiter.ContainsKey(packet.Data.PlayerIndex)) return;
-        var text = Instantiate(Instance.ChatPrefab);
+        var bubble = Instantiate(Instance.ChatPrefab);
         var player = Instance.Waiter[packet.Data.PlayerIndex].transform;
-        text.GetComponent<RectTransform>().SetParent(Instance.ChatCanvas, false);
-        text.GetComponent<WaitingChatBubble>().Init(player, packet.Data.Text);
+        bubble.GetComponent<RectTransform>().SetParent(Instance.ChatCanvas, false);
+        bubble.GetComponent<WaitingChatBubble>().Init(player, packet.Data.Text);
     }
 }

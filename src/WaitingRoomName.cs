@@ -10,9 +10,9 @@ public class WaitingRoomName : MonoBehaviour
     {
         Member = member;
         string steamName = Store.Global.Get<TeamInfo>(index).SteamName;
-        string academyName = Store.Global.Get<TeamInfo>(index).Name;
-        string teamName = Store.Global.Get<TodayData>(index).CoachName;
-        GetComponent<Text>().text = $"{teamName}\n[{academyName}]\n{steamName}";
+        string teamName = Store.Global.Get<TeamInfo>(index).Name;
+        string coachName = Store.Global.Get<TodayData>(index).CoachName;
+        GetComponent<Text>().text = $"{coachName}\n[{teamName}]\n{steamName}";
         if(index == NetworkHandler.PlayerIndex)
         {
             GetComponent<Text>().color = Layout.GetColor("MainSelectedYellow");

@@ -32,7 +32,7 @@ namespace Banpick
 
         public abstract float GetWeightSum(List<PickInfo> picked, List<PickInfo> enemyPicked);
 
-        public abstract void Adjust(List<PickInfo> bluePick, List<PickInfo> redPick, int blueS, int redS);
+        public abstract void Adjust(List<PickInfo> bluePick, List<PickInfo> redPick, int blueScore, int redScore);
 
         public abstract void SoftReset();
 

@@ -32,10 +32,10 @@ namespace Banpick
         /// </summary>
         public override float GetWeightDiff(List<PickInfo> my, List<PickInfo> enemy)
         {
-            float blueScore = GetWeightSum(my, enemy);
-            float redScore = GetWeightSum(enemy, my);
+            float myScore = GetWeightSum(my, enemy);
+            float enemyScore = GetWeightSum(enemy, my);
 
-            return blueScore - redScore;
+            return myScore - enemyScore;
         }
 
         /// <summary>
@@ -51,10 +51,10 @@ namespace Banpick
             if(picked.Count == 1)
                 return GetAllScore(picked[0]);
 
-            foreach (PickInfo allies in picked)
+            foreach (PickInfo ally in picked)
                 foreach (PickInfo target in picked)
-                    if (allies != target)
-                        score += GetAllyScore(allies, target);
+                    if (ally != target)
+                        score += GetAllyScore(ally, target);
 
             return score;
         }
@@ -72,14 +72,14 @@ namespace Banpick
             if (picked.Count == 1 && enemyPicked.Count == 0)
                 return GetAllScore(picked[0]);
 
-            foreach (PickInfo allies in picked)
+            foreach (PickInfo ally in picked)
             {
                 foreach (PickInfo enemy in enemyPicked)
-                    score += GetEnemyScore(allies, enemy);
+                    score += GetEnemyScore(ally, enemy);
 
                 foreach (PickInfo target in picked)
-                    if (allies != target)
-                        score += GetAllyScore(allies, target);
+                    if (ally != target)
+                        score += GetAllyScore(ally, target);
             }
 
             return score;
@@ -185,26 +185,26 @@ namespace Banpick
         }
 
         /// <summary>
-        /// Learns from one finished match. blueS and redS are the observed scores; each side's
+        /// Learns from one finished match. blueScore and redScore are the observed scores; each side's
         /// error against the predicted sum is split into a tier part and a pair part.
         /// </summary>
-        public override void Adjust(List<PickInfo> bluePick, List<PickInfo> redPick, int blueS, int redS)
+        public override void Adjust(List<PickInfo> bluePick, List<PickInfo> redPick, int blueScore, int redScore)
         {
             float blueSum = GetWeightSum(bluePick, redPick);
             float redSum = GetWeightSum(redPick, bluePick);
 
-            float blueDiff = blueS - blueSum;
-            float redDiff = redS - redSum;
+            float blueDiff = blueScore - blueSum;
+            float redDiff = redScore - redSum;
 
             // The tier share of each prediction is own ally tiers plus the other side's enemy
             // tiers, so the two sums cover different entries.
-            float tierSum = GetTierSum(bluePick, redPick);
+            float blueTierSum = GetTierSum(bluePick, redPick);
             float redTierSum = GetTierSum(redPick, bluePick);
 
             // The tier portion of the error is in proportion to how much of the prediction came
             // from tiers. With an error of 4, a tier sum of 3 and a prediction of 12, the tier
             // delta is 1. A prediction of zero divides by zero here.
-            float blueDelta = blueDiff * (tierSum / blueSum);
+            float blueDelta = blueDiff * (blueTierSum / blueSum);
             float redDelta = redDiff * (redTierSum / redSum);
 
             // Whatever error is not given to tiers goes to the pairwise weights.
@@ -227,30 +227,30 @@ namespace Banpick
 
             // Pairwise updates get the prediction minus its tier part as the total, so each pair
             // term can be scaled by its share of that remainder.
-            foreach (PickInfo allies in bluePick)
+            foreach (PickInfo ally in bluePick)
             {
-                int atk = allies.Athlete.Attack;
-                int def = allies.Athlete.Defence;
+                int atk = ally.Athlete.Attack;
+                int def = ally.Athlete.Defence;
 
                 foreach (PickInfo target in redPick)
-                    AdjustEnemy(allies.Champ.Name, target.Champ.Name, atk, def, blueSum - tierSum, blueAlly);
+                    AdjustEnemy(ally.Champ.Name, target.Champ.Name, atk, def, blueSum - blueTierSum, blueAlly);
 
                 foreach (PickInfo target in bluePick)
-                    if(allies != target)
-                        AdjustAlly(allies.Champ.Name,  target.Champ.Name, atk, def, blueSum - tierSum, blueAlly);
+                    if(ally != target)
+                        AdjustAlly(ally.Champ.Name,  target.Champ.Name, atk, def, blueSum - blueTierSum, blueAlly);
             }
 
-            foreach (PickInfo allies in redPick)
+            foreach (PickInfo ally in redPick)
             {
-                int atk = allies.Athlete.Attack;
-                int def = allies.Athlete.Defence;
+                int atk = ally.Athlete.Attack;
+                int def = ally.Athlete.Defence;
 
                 foreach (PickInfo target in bluePick)
-                    AdjustEnemy(allies.Champ.Name, target.Champ.Name, atk, def, redSum - redTierSum, redAlly);
+                    AdjustEnemy(ally.Champ.Name, target.Champ.Name, atk, def, redSum - redTierSum, redAlly);
 
                 foreach (PickInfo target in redPick)
-                    if (allies != target)
-                        AdjustAlly(allies.Champ.Name, target.Champ.Name, atk, def, redSum - redTierSum, redAlly);
+                    if (ally != target)
+                        AdjustAlly(ally.Champ.Name, target.Champ.Name, atk, def, redSum - redTierSum, redAlly);
             }
         }
 

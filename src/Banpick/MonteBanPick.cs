@@ -398,12 +398,12 @@ namespace Banpick
             bool[] used = new bool[40];
 
             List<int> ord = new List<int>();
-            int myPtr = 0, enemyPtr = 0;
+            int enemyRemainPtr = 0, myRemainPtr = 0;
 
             while (true)
             {
-                var (turn, ord_left, isPick) = GetNowTurn(blue, red, ban);
-                if (ord_left == 0)
+                var (turn, movesLeft, isPick) = GetNowTurn(blue, red, ban);
+                if (movesLeft == 0)
                     break;
 
                 if (turn == myTeam)
@@ -428,35 +428,35 @@ namespace Banpick
                     {
                         // Bans and enemy picks walk a shuffled list with a pointer, skipping used
                         // entries, so every draw in one rollout is different.
-                        while (used[enemyRemain[myPtr]] == true)
-                            myPtr++;
-                        used[enemyRemain[myPtr]] = true;
+                        while (used[enemyRemain[enemyRemainPtr]] == true)
+                            enemyRemainPtr++;
+                        used[enemyRemain[enemyRemainPtr]] = true;
 
-                        SearchAdd(enemyRemain[myPtr], turn, isPick, blue, red, ban);
-                        ord.Add(enemyRemain[myPtr]);
+                        SearchAdd(enemyRemain[enemyRemainPtr], turn, isPick, blue, red, ban);
+                        ord.Add(enemyRemain[enemyRemainPtr]);
                     }
                 }
                 else
                 {
                     if (isPick == true)
                     {
-                        while (used[enemyRemain[myPtr]] == true)
-                            myPtr++;
-                        used[enemyRemain[myPtr]] = true;
+                        while (used[enemyRemain[enemyRemainPtr]] == true)
+                            enemyRemainPtr++;
+                        used[enemyRemain[enemyRemainPtr]] = true;
 
-                        SearchAdd(enemyRemain[myPtr], turn, isPick, blue, red, ban);
+                        SearchAdd(enemyRemain[enemyRemainPtr], turn, isPick, blue, red, ban);
 
-                        ord.Add(enemyRemain[myPtr]);
+                        ord.Add(enemyRemain[enemyRemainPtr]);
                     }
                     else
                     {
-                        while (used[myRemain[enemyPtr]] == true)
-                            enemyPtr++;
-                        used[myRemain[enemyPtr]] = true;
+                        while (used[myRemain[myRemainPtr]] == true)
+                            myRemainPtr++;
+                        used[myRemain[myRemainPtr]] = true;
 
-                        SearchAdd(myRemain[enemyPtr], turn, isPick, blue, red, ban);
+                        SearchAdd(myRemain[myRemainPtr], turn, isPick, blue, red, ban);
 
-                        ord.Add(myRemain[enemyPtr]);
+                        ord.Add(myRemain[myRemainPtr]);
                     }
                 }
             }
@@ -487,16 +487,16 @@ namespace Banpick
             }
             else if(Network is MultiNetwork m)
             {
-                var mine = team == TeamType.Blue ? my : enemy;
-                var enemies = team == TeamType.Blue ? enemy : my;
-                List<PickInfo> a = new List<PickInfo>(), b = new List<PickInfo>();
+                var blueChamps = team == TeamType.Blue ? my : enemy;
+                var redChamps = team == TeamType.Blue ? enemy : my;
+                List<PickInfo> blue = new List<PickInfo>(), red = new List<PickInfo>();
                 // Pairs my.Count entries from both lists, so the enemy list must be at least as
                 // long as mine.
                 for (int i = 0; i < my.Count; i++)
-                    a.Add(new PickInfo(Blue[i], mine[i]));
+                    blue.Add(new PickInfo(Blue[i], blueChamps[i]));
                 for (int i = 0; i < my.Count; i++)
-                    b.Add(new PickInfo(Red[i], enemies[i]));
-                return m.OrderPredict(a, b, BlueStrategy, RedStrategy);
+                    red.Add(new PickInfo(Red[i], redChamps[i]));
+                return m.OrderPredict(blue, red, BlueStrategy, RedStrategy);
             }
             return 0;
         }
